@@ -1,0 +1,13 @@
+namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine
+{
+    /// <summary>
+    /// Kind of data a port carries. AudioOrWaveform is used for ports that accept either kind.
+    /// </summary>
+    public enum IOType
+    {
+        Audio,
+        Midi,
+        Waveform,
+        AudioOrWaveform,
+    }
+}

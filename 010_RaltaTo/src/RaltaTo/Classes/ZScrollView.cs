@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace Raltato.Classes
+{
+    public class ZScrollView : ScrollView
+    {
+        /// <summary>
+        /// Only forwards to the base layout.
+        /// </summary>
+        protected override void LayoutChildren(double x, double y, double width, double height)
+        {
+            base.LayoutChildren(x, y, width, height);
+        }
+    }
+}

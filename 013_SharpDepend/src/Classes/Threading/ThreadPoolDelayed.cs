@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace SharpDepend.Classes.Threading
+{
+    /// <summary>
+    /// Like ThreadPool but each post carries a start time.
+    /// </summary>
+    public sealed class ThreadPoolDelayed : IDisposable
+    {
+        public static int TotalRunningThreadPools { get; private set; }
+		private RunningThread mRunning;
+
+        public void Start()
+        {
+            lock (this)
+            {
+                mRunning = new RunningThread();
+            }
+        }
+
+        public void Stop()
+        {
+            var old = mRunning;
+            mRunning = null;
+
+            if (old != null) old.Dispose();
+        }
+
+        public void AddPost(Action method, TimeSpan delay)
+        {
+            if (mRunning != null) mRunning.AddPost(method, delay);
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+
+        struct DelayedMethod
+        {
+            public DateTime ToStart;
+            public Action Method;
+        }
+
+        /// <summary>
+        /// One background thread; Dispose signals and stops it.
+        /// </summary>
+        class RunningThread : IDisposable
+        {
+            private List<DelayedMethod> mDelayedMethodsDoubleBuffered;
+            private List<DelayedMethod> mDelayedMethods;
+            private ManualResetEvent mEventDelayed;
+            private bool mRunning;
+
+            internal RunningThread()
+            {
+                mDelayedMethodsDoubleBuffered = new List<DelayedMethod>();
+                mDelayedMethods = new List<DelayedMethod>();
+                mEventDelayed = new ManualResetEvent(true);
+                mRunning = true;
+
+                Manager.ThreadManager.RunThread("ThreadPool delayed", ThreadLoopDelayed);
+            }
+
+            private void ThreadLoopDelayed()
+            {
+                TotalRunningThreadPools++;
+                var mEvent = this.mEventDelayed;
+                var delayedMethods = this.mDelayedMethods;
+
+                while (mEvent != null && this.mRunning)
+                {
+                    mEvent.WaitOne();
+
+                    lock (this)
+                    {
+                        if (this.mEventDelayed == null) break;
+
+                        delayedMethods.AddRange(mDelayedMethodsDoubleBuffered);
+                        mDelayedMethodsDoubleBuffered.Clear();
+
+                        mEvent.Reset();
+                    }
+
+                    // ToStart is never compared here, so the delay is not applied: actions run as
+                    // soon as the thread wakes.
+                    while (delayedMethods.Count > 0)
+                    {
+                        try
+                        {
+                            delayedMethods[0].Method();
+                        }
+                        catch (Exception e)
+                        {
+                            // A failing action is logged and removed, so the rest of the batch
+                            // still runs.
+                            Log.Error(this, e.Message);
+                        }
+                        delayedMethods.RemoveAt(0);
+                    }
+                }
+
+                TotalRunningThreadPools--;
+            }
+
+            internal void AddPost(Action method, TimeSpan delay)
+            {
+                lock (this)
+                {
+                    mDelayedMethodsDoubleBuffered.Add(new DelayedMethod
+                    {
+                        Method = method,
+                        ToStart = DateTime.Now + delay
+                    });
+
+					mEventDelayed.Set();
+                }
+            }
+
+            internal void ManuallySetPost()
+            {
+                mEventDelayed.Set();
+            }
+
+            public void Dispose()
+            {
+                this.mRunning = false;
+
+				var mEventDelayed = this.mEventDelayed;
+				this.mEventDelayed = null;
+
+				mEventDelayed.Set();
+				mEventDelayed.Dispose();
+            }
+        }
+    }
+}

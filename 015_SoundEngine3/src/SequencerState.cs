@@ -1,0 +1,12 @@
+namespace SoundEngine3
+{
+    /// <summary>
+    /// Transport state of the sequencer.
+    /// </summary>
+    public enum SequencerState
+    {
+        Playing,
+        Paused,
+        Stopped,
+    }
+}

@@ -1,0 +1,14 @@
+namespace SoundEngine3.VideoProcessing
+{
+    /// <summary>
+    /// Holds no state or behaviour.
+    /// </summary>
+    public class VideoChannel
+    {
+        public VideoChannel()
+        {
+        }
+
+
+    }
+}

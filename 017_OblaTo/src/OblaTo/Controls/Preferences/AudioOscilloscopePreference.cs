@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using System.Windows.Controls;
+using System.Windows.Media;
+using ValraVo;
+using ValraVo.ApplicationInterface;
+using ValraVo.Preference;
+using OblaTo.Controls.Preferences.ValueEdits;
+
+namespace OblaTo.Controls.Preferences
+{
+    public class AudioOscilloscopePreference : BasePreferenceObject
+    {
+        private class Preview : System.Windows.Controls.ContentControl, IPreferencePreview
+        {
+            public TElement GetElement<TElement>() where TElement : class
+            {
+                return this as TElement;
+            }
+        }
+
+        private ColorEdit mEditLineColor;
+        private ColorEdit mEditBackgroundColor;
+
+        private Color mLineColor;
+        private Color mBackgroundColor;
+
+        public AudioOscilloscopePreference(IValraVoApplication application)
+            : base("Oscilloscope", application)
+        {
+
+        }
+
+        /// <summary>
+        /// Each channel is saved as its own byte property; the keys must match those read in
+        /// OnLoadPreference.
+        /// </summary>
+        public override void OnSavePreference(SharpDepend.Storage.CustomNode node)
+        {
+            node.AddProperty("LA", mLineColor.A);
+            node.AddProperty("LR", mLineColor.R);
+            node.AddProperty("LG", mLineColor.G);
+            node.AddProperty("LB", mLineColor.B);
+
+            node.AddProperty("BA", mBackgroundColor.A);
+            node.AddProperty("BR", mBackgroundColor.R);
+            node.AddProperty("BG", mBackgroundColor.G);
+            node.AddProperty("BB", mBackgroundColor.B);
+        }
+
+        public override void OnLoadPreference(SharpDepend.Storage.CustomNode node)
+        {
+            // Missing keys fall back to defaults; line and background share the same defaults
+            // (255, 180, 200, 255), so an empty node gives both the same colour.
+            byte la = node.GetPropertyValue<byte>("LA", 255);
+            byte lr = node.GetPropertyValue<byte>("LR", 180);
+            byte lg = node.GetPropertyValue<byte>("LG", 200);
+            byte lb = node.GetPropertyValue<byte>("LB", 255);
+
+            byte ba = node.GetPropertyValue<byte>("BA", 255);
+            byte br = node.GetPropertyValue<byte>("BR", 180);
+            byte bg = node.GetPropertyValue<byte>("BG", 200);
+            byte bb = node.GetPropertyValue<byte>("BB", 255);
+
+            // Going through the setters also pushes the loaded colours into the shared brushes,
+            // not just the fields.
+            SetLineColor(Color.FromArgb(la, lr, lg, lb));
+            SetBackground(Color.FromArgb(ba, br, bg, bb));
+        }
+
+        protected override IPreferencePreview OnPreviewCreate()
+        {
+            return new AudioOscilloscopePreference.Preview();
+        }
+
+        protected override void OnPreviewDisposed()
+        {
+
+        }
+
+        protected override void OnEditCreate(List<IPreferenceValueEdit> tabs)
+        {
+            // The edit stored as mEditLineColor is labelled and wired as the background colour,
+            // and mEditBackgroundColor as the line colour; the label and handler pairs match each
+            // other.
+            mEditLineColor = new ColorEdit();
+            mEditLineColor.ColorPick.SelectedColor = mBackgroundColor;
+            mEditLineColor.OnColorChanged += SetBackground;
+            mEditLineColor.EditName = "Background color";
+            tabs.Add(mEditLineColor);
+
+            mEditBackgroundColor = new ColorEdit();
+            mEditBackgroundColor.ColorPick.SelectedColor = mLineColor;
+            mEditBackgroundColor.OnColorChanged += SetLineColor;
+            mEditBackgroundColor.EditName = "Line color";
+            tabs.Add(mEditBackgroundColor);
+        }
+
+        protected override void OnEditDisposed(List<IPreferenceValueEdit> tabs)
+        {
+            // Only the edit wired to SetLineColor is unsubscribed here.
+            mEditBackgroundColor.OnColorChanged -= SetLineColor;
+            mEditBackgroundColor = null;
+        }
+
+        private void SetBackground(Color color)
+        {
+            mBackgroundColor = color;
+            Classes.PreDefinedColors.OscilloscopeBackgroundColor.Color = color;
+        }
+
+        private void SetLineColor(Color color)
+        {
+            mLineColor = color;
+            Classes.PreDefinedColors.OscilloscopeLineColor.Color = color;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using OblaTo.Controls.Sub.Command;
+
+namespace OblaTo.Controls.Sub.Vendors
+{
+    /// <summary>
+    /// Search modes: Instant or Delayed.
+    /// </summary>
+    public enum SearchMode
+    {
+        Instant,
+        Delayed,
+    }
+}

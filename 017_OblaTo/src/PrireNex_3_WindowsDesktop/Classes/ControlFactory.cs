@@ -1,0 +1,40 @@
+using System;
+using SharpDepend;
+using SharpDepend.Datatypes;
+using SoundEngine3.DspPlugins.Meta;
+using RaltaTo.Core.DspHost;
+using ValraVo;
+using ValraVo.Misc;
+using ValraVo.WindowsManager;
+using ValraVo.WindowsManager.Windows;
+
+namespace PrireNex_3_WindowsDesktop.Classes
+{
+  class ControlFactory : IControlFactory
+  {
+    public IParameterControl CreateControl(ParameterControl parameterControl, ParameterProperties parameter, IValraVoApplication application, BitVector8 parameters)
+    {
+      switch (parameterControl)
+      {
+        case ParameterControl.FileBrowser:
+          return new Controls.Sub.ParameterFileListboxItem(parameter, application);
+        case ParameterControl.Default:
+          return new Controls.Sub.ParameterListboxItem(parameter);
+        case ParameterControl.ComboBox:
+          return new Controls.Sub.ParameterComboboxListboxItem(parameter);
+        case ParameterControl.Button:
+          return new Controls.Sub.ListItems.ParameterButtonListboxItem(parameter);
+      }
+
+      throw new NotSupportedException(parameterControl.ToString());
+    }
+
+    public IWindowControl CreateWindow(DialogButtons buttons, DialogResultCallback callback)
+    {
+      var window = new Windows.WindowControl(buttons, callback);
+      window.Show();
+
+      return window;
+    }
+  }
+}

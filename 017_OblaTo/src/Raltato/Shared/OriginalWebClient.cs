@@ -1,0 +1,63 @@
+using SharpDepend.Manager;
+using System;
+using System.Text;
+using OneDrive;
+using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
+
+namespace Raltato.Shared
+{
+    public class OriginalWebClient : IWebClient
+    {
+        #region Events
+
+        public event DownloadProgressChangedEventHandler DownloadProgressChanged;
+        public event OpenReadCompletedEventHandler OpenReadCompleted;
+
+        #endregion
+        /// <summary>
+        /// Runs the GET on a separate thread and polls every 100 ms until each task finishes.
+        /// OpenReadCompleted is raised on that thread.
+        /// </summary>
+        public void OpenReadAsync(Uri Address)
+        {
+
+            var httpClient = new WrappedHttpClientRequest(Address);
+            httpClient.Method = "GET";
+
+            ThreadManager.RunThread("HttpClientRequest", (Action)(() =>
+            {
+                var f = httpClient.GetResponseAsync();
+
+                while (!f.IsCompleted)
+                {
+                    ThreadManager.Sleep(100);
+                }
+
+
+                var result = f.Result;
+
+                var task2 = result.GetResponseStreamAsync();
+
+                while (!task2.IsCompleted)
+                {
+                    ThreadManager.Sleep(100);
+                }
+
+
+                var responseString = task2.Result;
+
+                // The buffer is sized from the stream's Length, so the stream must report its
+                // length.
+                var bytes = new byte[responseString.Length];
+                responseString.Read(bytes, 0, bytes.Length);
+                var xml = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
+
+                if (OpenReadCompleted != null)
+                    OpenReadCompleted(this, new OpenReadCompletedEventArgs { ContentType = result.ContentType, Stream = responseString, ContentHeaders = result.ContentHeaders });
+                return;
+            }));
+
+
+        }
+    }
+}

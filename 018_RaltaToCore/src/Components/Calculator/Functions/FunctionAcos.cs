@@ -1,0 +1,22 @@
+using System;
+
+namespace RaltaTo.Core.Components.Calculator.Functions {
+    /// <summary>
+    /// Applies Math.Acos to each sample; inputs outside -1..1 give NaN.
+    /// </summary>
+    public class FunctionAcos : BaseFunction {
+        double[] Arg1;
+        public override int Arguments { get { return 1; } }
+        public override string Name { get { return "acos"; } }
+
+        public override void SetArgument(int index, double[] value) {
+            this.Arg1 = value;
+        }
+
+        public override void Process(double[] output) {
+            for (int i = 0; i < output.Length; i++) {
+                output[i] = Math.Acos(Arg1[i]);
+            }
+        }
+    }
+}

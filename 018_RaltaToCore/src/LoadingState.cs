@@ -1,0 +1,12 @@
+namespace Raltato.Core
+{
+    /// <summary>
+    /// Stage reported through FormatProgress.SetLoadingState.
+    /// </summary>
+    public enum LoadingState
+    {
+        Loading,
+        Exporting,
+        Finished
+    }
+}

@@ -1,0 +1,7 @@
+namespace Raltato.Core.Utils
+{
+    /// <summary>
+    /// Called on each animation step. finish is true on the last tick.
+    /// </summary>
+    public delegate void AnimationTick<T>(double value, bool finish, T data);
+}

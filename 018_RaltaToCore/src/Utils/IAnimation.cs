@@ -1,0 +1,10 @@
+namespace Raltato.Core.Utils
+{
+    /// <summary>
+    /// Maps an input value to an animated output value.
+    /// </summary>
+    public interface IAnimation
+    {
+        double Process(double value);
+    }
+}

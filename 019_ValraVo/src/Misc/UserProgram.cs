@@ -1,0 +1,94 @@
+using SoundEngine3.DspPlugins;
+using System;
+using SoundEngine3.DspPlugins.Meta;
+using SoundEngine3.AudioContent;
+using SharpDepend;
+using SharpDepend.Storage;
+using SharpDepend.Storage.DataFormats;
+using System.Text;
+using System.IO;
+using Raltato.Core.Utils;
+using Raltato.Core.Formats;
+using Raltato.Core.Album.ProjectFormats;
+using Raltato.Core;
+using Raltato.Core.Playing;
+
+namespace ValraVo.Misc
+{
+	/// <summary>
+	/// A preset that the user saved to a file, which is loaded into the plugin instance when
+	/// selected.
+	/// </summary>
+	public class UserProgram : SoundEngine3.DspPlugins.Meta.Program
+	{
+		IValraVoApplication mApplication;
+		
+		
+		BaseDspPluginInstance mDsp;
+		string mFilePath;
+		
+		/// <summary>
+		/// UseProgram relies on the plugin and path that only the other constructor sets.
+		/// </summary>
+		public UserProgram(IValraVoApplication application)
+		{
+			mApplication = application;
+		}
+		
+		public UserProgram(IValraVoApplication application, BaseDspPluginInstance dsp, string filePath)
+		{
+			if(application == null)
+				throw new ArgumentNullException("application");
+			if(dsp == null)
+				throw new ArgumentNullException("dsp");
+			if(filePath == null)
+				throw new ArgumentNullException("filePath");
+			
+			mApplication = application;
+			
+			mDsp = dsp;
+			mFilePath = filePath;
+			
+			Name = StringUtils.GetFilenameFromFullPath(filePath);
+
+			Index = -1;
+		}
+		
+		public override void UseProgram()
+		{
+			CustomNodeFile userProgramFile = new CustomNodeFile(new SimpleC2());
+			ProblemHandler problemHandler = new ProblemHandler(mApplication.Core);
+			
+			// A failed load is shown to the user rather than thrown, and any problems recorded
+			// before the failure are still reported below.
+			try
+			{
+				using(Stream stream = Manager.FileManager.OpenFile(mFilePath))
+				{
+					userProgramFile.Load(stream);
+
+					PrireNexImportFormat.LoadDspDataAndParameters(mApplication.Core.CurrentSong, mDsp, userProgramFile, mApplication.Core, problemHandler, null);
+				}
+			}
+			catch(Exception e)
+			{
+				UserError.Error(e, "Unable to load program file.");
+			}
+			
+			// All problems gathered while loading are shown in one warning and then cleared from
+			// the handler.
+			if(problemHandler.HasProblems == true)
+			{
+				StringBuilder str = new StringBuilder();
+				
+				foreach(string problem in problemHandler)
+				{
+					str.AppendLine(problem);
+				}
+				
+				Manager.DialogManager.Show("Loaded program with some problems:\n" + str.ToString(), "Warning", DialogIcon.Warning);
+				problemHandler.ClearProblems();
+			}
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+using ValraVo.Misc;
+
+namespace ValraVo.Network
+{
+    /// <summary>
+    /// Reports an available version for a platform, with its download location.
+    /// </summary>
+    public delegate void AvailableDesktopVersionInfo(
+        Platform platform,
+        Version version,
+        String downloadUrl);
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace ValraVo.Network
+{
+	/// <summary>
+	/// Definitions used between the networking servers
+	/// and clients.
+	/// </summary>
+    public static class Definitions
+    {
+        /// <summary>
+        /// Group address in the IPv4 multicast range; servers and clients must use the same one.
+        /// </summary>
+        public const String MulticastIp = "239.0.0.222";
+        public const ushort  MulticastPort = 2224;
+        public const ushort DefaultServerPort = 2105;
+    }
+}

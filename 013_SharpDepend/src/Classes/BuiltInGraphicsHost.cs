@@ -308,9 +308,10 @@ namespace SharpDepend.Classes
                                 int pos = backbufferWidthY + x;
                                 int col = backbuffer[pos];
 
-                                byte a2 = (byte)(colorB & 0x000000FF);
-                                byte b2 = (byte)((colorB & 0x0000FF00) >> 8);
-                                byte c2 = (byte)((colorB & 0x00FF0000) >> 16);
+                                // The back buffer holds ARGB, so its red is the third byte.
+                                byte a2 = (byte)((col & 0x00FF0000) >> 16);
+                                byte b2 = (byte)((col & 0x0000FF00) >> 8);
+                                byte c2 = (byte)(col & 0x000000FF);
 
                                 // ~ on a byte gives 255 minus its value, e.g. d = 64 gives 191.
                                 byte nalf = (byte)~d;
@@ -346,14 +347,14 @@ namespace SharpDepend.Classes
 
                                 // Each channel blends as (old * (255 - A) + new * A) >> 8, e.g.
                                 // old 0, new 200 and A 128 give 100.
-                                a = (byte)(((a * (byte)~A) + R * A) >> 8);
+                                a = (byte)(((a * (byte)~A) + B * A) >> 8);
                                 b = (byte)(((b * (byte)~A) + G * A) >> 8);
-                                c = (byte)(((c * (byte)~A) + B * A) >> 8);
+                                c = (byte)(((c * (byte)~A) + R * A) >> 8);
                                 // Destination alpha adds up and saturates, e.g. 200 + 100 stays at
                                 // 255.
                                 d = (byte)(A + d > 255 ? 255 : A + d);
 
-                                backbuffer[pos] = (int)((d << 24) | (a << 16) | (b << 8) | c);
+                                backbuffer[pos] = (int)((d << 24) | (c << 16) | (b << 8) | a);
                             }
                         }
                     }
@@ -420,9 +421,13 @@ namespace SharpDepend.Classes
                                 int pos2 = backbufferWidthY + x;
                                 int col = backbuffer[pos2];
 
-                                byte a2 = (byte)(colorB & 0x000000FF);
-                                byte b2 = (byte)((colorB & 0x0000FF00) >> 8);
-                                byte c2 = (byte)((colorB & 0x00FF0000) >> 16);
+                                a = (byte)((R * a) >> 8);
+                                b = (byte)((G * b) >> 8);
+                                c = (byte)((B * c) >> 8);
+
+                                byte a2 = (byte)((col & 0x00FF0000) >> 16);
+                                byte b2 = (byte)((col & 0x0000FF00) >> 8);
+                                byte c2 = (byte)(col & 0x000000FF);
 
                                 byte nalf = (byte)~d;
 
@@ -430,7 +435,7 @@ namespace SharpDepend.Classes
                                 b2 = (byte)(((b2 * nalf) + b * d)>>8);
                                 c2 = (byte)(((c2 * nalf) + c * d)>>8);
 
-                                backbuffer[pos2] = unchecked((int)(0xFF000000 | a << 16 | b << 8 | c));
+                                backbuffer[pos2] = unchecked((int)(0xFF000000 | a2 << 16 | b2 << 8 | c2));
                             }
                         }
                     }
@@ -459,7 +464,7 @@ namespace SharpDepend.Classes
                     int dwOff = backbufferWidth * i + startX;
                     int length = endX - startX;
 
-                    PeformanceHelper.MemSet(backbuffer, dwOff, length, (int)color.Packet);
+                    PeformanceHelper.MemSet(backbuffer, dwOff, length, ToArgb(color));
                 }
             }
         }
@@ -898,9 +903,87 @@ namespace SharpDepend.Classes
                                 }
 
                                 int index = backbufferWidth * yd + xd;
-                                backbuffer[index] = (int)color.Packet;
+                                backbuffer[index] = ToArgb(color);
                             }
                         }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Packs a colour the way the back buffer stores it: alpha, red, green, blue from the top
+        /// byte down.
+        /// </summary>
+        private static int ToArgb(Color color)
+        {
+            return (color.A << 24) | (color.R << 16) | (color.G << 8) | color.B;
+        }
+
+        /// <summary>
+        /// Fills each triangle of three indices. The colour is interpolated between the colours of
+        /// the three vertices and blended by its alpha.
+        /// </summary>
+        public void DrawTriangles(FastStructList<Vector2> vertices, FastStructList<ushort> indices, FastStructList<Color> colors)
+        {
+            if (!Enable)
+                return;
+
+            int width = mWidth;
+            int height = mHeight;
+            int[] backbuffer = mBackBuffer;
+            for (int i = 0; i + 2 < indices.Count; i += 3)
+            {
+                Vector2 p0 = vertices[indices[i]];
+                Vector2 p1 = vertices[indices[i + 1]];
+                Vector2 p2 = vertices[indices[i + 2]];
+                Color c0 = colors[indices[i]];
+                Color c1 = colors[indices[i + 1]];
+                Color c2 = colors[indices[i + 2]];
+
+                double area = (p1.X - p0.X) * (p2.Y - p0.Y) - (p2.X - p0.X) * (p1.Y - p0.Y);
+                if (area == 0)
+                    continue;
+
+                int minX = Math.Max(0, (int)Math.Floor(Math.Min(p0.X, Math.Min(p1.X, p2.X))));
+                int minY = Math.Max(0, (int)Math.Floor(Math.Min(p0.Y, Math.Min(p1.Y, p2.Y))));
+                int maxX = Math.Min(width - 1, (int)Math.Ceiling(Math.Max(p0.X, Math.Max(p1.X, p2.X))));
+                int maxY = Math.Min(height - 1, (int)Math.Ceiling(Math.Max(p0.Y, Math.Max(p1.Y, p2.Y))));
+                if (mClipPlaneEnable)
+                {
+                    minX = Math.Max(minX, (int)Math.Ceiling(mClipPlane.X1));
+                    minY = Math.Max(minY, (int)Math.Ceiling(mClipPlane.Y1));
+                    maxX = Math.Min(maxX, (int)mClipPlane.X2);
+                    maxY = Math.Min(maxY, (int)mClipPlane.Y2);
+                }
+
+                for (int y = minY; y <= maxY; y++)
+                {
+                    double py = y + 0.5;
+                    for (int x = minX; x <= maxX; x++)
+                    {
+                        double px = x + 0.5;
+                        // Barycentric weights of the pixel centre; all three share the sign of
+                        // area inside the triangle.
+                        double w0 = ((p1.X - px) * (p2.Y - py) - (p2.X - px) * (p1.Y - py)) / area;
+                        double w1 = ((p2.X - px) * (p0.Y - py) - (p0.X - px) * (p2.Y - py)) / area;
+                        double w2 = 1.0 - w0 - w1;
+                        if (w0 < 0 || w1 < 0 || w2 < 0)
+                            continue;
+
+                        int alpha = (int)(c0.A * w0 + c1.A * w1 + c2.A * w2);
+                        int r = (int)(c0.R * w0 + c1.R * w1 + c2.R * w2);
+                        int g = (int)(c0.G * w0 + c1.G * w1 + c2.G * w2);
+                        int b = (int)(c0.B * w0 + c1.B * w1 + c2.B * w2);
+
+                        int pos = width * y + x;
+                        int col = backbuffer[pos];
+                        int inverse = 255 - alpha;
+                        r = (((col >> 16) & 0xFF) * inverse + r * alpha) / 255;
+                        g = (((col >> 8) & 0xFF) * inverse + g * alpha) / 255;
+                        b = ((col & 0xFF) * inverse + b * alpha) / 255;
+                        int a = Math.Min(255, ((col >> 24) & 0xFF) + alpha);
+                        backbuffer[pos] = (a << 24) | (r << 16) | (g << 8) | b;
                     }
                 }
             }

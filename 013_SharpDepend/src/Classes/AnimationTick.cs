@@ -1,4 +1,4 @@
-namespace Raltato.Core.Utils
+namespace SharpDepend.Classes
 {
     /// <summary>
     /// Called on each animation step. finish is true on the last tick.

@@ -1,4 +1,4 @@
-namespace Raltato.Core.Utils
+namespace SharpDepend.Classes
 {
     /// <summary>
     /// Maps an input value to an animated output value.

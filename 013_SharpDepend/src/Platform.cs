@@ -1,4 +1,4 @@
-namespace ValraVo.Misc
+namespace SharpDepend
 {
     /// <summary>
     /// The platform which runs caltenex studio 3.

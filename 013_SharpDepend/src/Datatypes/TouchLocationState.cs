@@ -1,0 +1,11 @@
+namespace SharpDepend.Datatypes
+{
+    public enum TouchLocationState
+    {
+        Pressed,
+        Moved,
+        Move = Moved,
+        Released,
+        Hovering
+    }
+}

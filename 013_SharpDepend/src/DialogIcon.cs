@@ -1,0 +1,12 @@
+namespace SharpDepend
+{
+    public enum DialogIcon
+    {
+        None,
+        Information,
+        Warning,
+        Error,
+        Question,
+        Help
+    }
+}

@@ -1,0 +1,9 @@
+namespace SharpDepend
+{
+    public enum DriveType
+    {
+        All,
+        Local,
+        Cloud
+    }
+}

@@ -1,0 +1,6 @@
+namespace SharpDepend
+{
+    public interface ICameraManager
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace SharpDepend
+{
+    public interface IGUITimerManager
+    {
+        IGuiTimer CreateTimer(string timerName = null);
+    }
+}

@@ -1,0 +1,9 @@
+namespace SharpDepend
+{
+    /// <summary>
+    /// Touch input of one native element; implementations are also an ITouchControl.
+    /// </summary>
+    public interface IMultiTouch
+    {
+    }
+}

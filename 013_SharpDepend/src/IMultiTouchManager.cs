@@ -1,0 +1,7 @@
+namespace SharpDepend
+{
+    public interface IMultiTouchManager
+    {
+        IMultiTouch CreateMultiTouch<T>(T onUIElement);
+    }
+}

@@ -1,0 +1,7 @@
+namespace SharpDepend
+{
+    public interface ISocketMulticastManager
+    {
+        ISocketMulticast CreateMulticast();
+    }
+}

@@ -1,0 +1,9 @@
+namespace SharpDepend
+{
+    public interface IStopwatch
+    {
+        double ElapsedTicks { get; }
+        void Start();
+        void Stop();
+    }
+}

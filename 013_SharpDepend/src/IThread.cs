@@ -1,0 +1,8 @@
+namespace SharpDepend
+{
+    public interface IThread
+    {
+        void Start();
+        void Join();
+    }
+}

@@ -1,0 +1,9 @@
+namespace SharpDepend
+{
+    public enum Key
+    {
+        None,
+        V,
+        X
+    }
+}

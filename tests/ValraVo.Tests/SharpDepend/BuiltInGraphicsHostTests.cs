@@ -1,0 +1,79 @@
+using SharpDepend.Classes;
+using SharpDepend.Datatypes;
+using Xunit;
+
+namespace ValraVo.Tests.SharpDepend
+{
+    public class BuiltInGraphicsHostTests
+    {
+        // The back buffer holds one ARGB int per pixel, as a Bgra32 bitmap shows it.
+        private static int Pixel(BuiltInGraphicsHost host, int x, int y) => host.BackBuffer[y * host.RenderWidth + x];
+
+        private static BuiltInGraphicsHost NewHost()
+        {
+            var host = new BuiltInGraphicsHost(16, 16) { Enable = true };
+            host.BeginRender();
+            return host;
+        }
+
+        [Fact]
+        public void FilledRectangleKeepsRedAndBlueInPlace()
+        {
+            var host = NewHost();
+            var rectangle = new Vector4(2, 2, 8, 8);
+            host.Draw(ref rectangle, new Color(255, 255, 0, 0));
+
+            Assert.Equal(unchecked((int)0xFFFF0000), Pixel(host, 4, 4));
+            Assert.Equal(0, Pixel(host, 10, 10));
+        }
+
+        [Fact]
+        public void HalfTransparentColourBlendsWithWhatIsBelow()
+        {
+            var host = NewHost();
+            var rectangle = new Vector4(0, 0, 10, 10);
+            host.Draw(ref rectangle, new Color(255, 0, 0, 255));
+            host.Draw(ref rectangle, new Color(128, 255, 0, 0));
+
+            int pixel = Pixel(host, 4, 4);
+            Assert.InRange((pixel >> 16) & 0xFF, 120, 135);
+            Assert.InRange(pixel & 0xFF, 120, 135);
+        }
+
+        [Fact]
+        public void TexturedRectangleBlendsTranslucentTexelsOverTheBackground()
+        {
+            var host = NewHost();
+            var background = new Vector4(0, 0, 12, 12);
+            host.Draw(ref background, new Color(255, 0, 0, 255));
+
+            // Texels hold R in the low byte: an opaque white texel and a fully transparent one.
+            var texture = new Texture(2, 1, new[] { unchecked((int)0xFFFFFFFF), 0x00FFFFFF });
+            var rectangle = new Vector4(0, 0, 10, 10);
+            var uv = Vector4.ZeroOne;
+            host.Draw(ref rectangle, Color.White, texture, ref uv);
+
+            Assert.Equal(0xFE, (Pixel(host, 2, 2) >> 16) & 0xFF);
+            int clear = Pixel(host, 7, 2);
+            Assert.Equal(0, (clear >> 16) & 0xFF);
+            Assert.InRange(clear & 0xFF, 250, 255);
+        }
+
+        [Fact]
+        public void TrianglesFillTheirInsideOnly()
+        {
+            var host = NewHost();
+            var vertices = new FastStructList<Vector2>();
+            vertices.AddRange(new[] { new Vector2(0, 0), new Vector2(15, 0), new Vector2(0, 15) });
+            var indices = new FastStructList<ushort>();
+            indices.AddRange(new ushort[] { 0, 1, 2 });
+            var colors = new FastStructList<Color>();
+            colors.AddRange(new[] { Color.Green, Color.Green, Color.Green });
+
+            host.DrawTriangles(vertices, indices, colors);
+
+            Assert.Equal(unchecked((int)0xFF00FF00), Pixel(host, 3, 3));
+            Assert.Equal(0, Pixel(host, 13, 13));
+        }
+    }
+}

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using CannedBytes.Midi;
 
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using ValraVo.Misc;
 
 using SoundEngine3.MIDI;

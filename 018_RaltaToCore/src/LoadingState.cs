@@ -1,4 +1,4 @@
-namespace Raltato.Core
+namespace RaltaTo.Core
 {
     /// <summary>
     /// Stage reported through FormatProgress.SetLoadingState.

@@ -1,6 +1,6 @@
 namespace ValraVo
 {
-	using SharpDepend.Manager;
+	using static SharpDepend.Manager;
 	using System.IO;
 	using SoundEngine3.DspPlugins;
 	using ValraVo.Resources;

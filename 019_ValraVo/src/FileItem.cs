@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using RaltaTo.Core.Utils;
 
 namespace ValraVo

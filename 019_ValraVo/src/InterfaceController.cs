@@ -1,7 +1,7 @@
 using SharpDepend;
 using SharpDepend.Datatypes;
 using SharpDepend.Datatypes.Extensions;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 
 using SoundEngine3;
 using SoundEngine3.AudioContent;
@@ -18,14 +18,14 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
-using Raltato.Core;
-using Raltato.Core.Album;
-using Raltato.Core.Album.ProjectFormats;
-using Raltato.Core.DspPlugins;
-using Raltato.Core.Formats;
-using Raltato.Core.Storage.FileSystemStorage;
-using Raltato.Core.Storage.FileSystemStorage.BuiltInPlugins;
-using Raltato.Core.Utils;
+using RaltaTo.Core;
+using RaltaTo.Core.Album;
+using RaltaTo.Core.Album.ProjectFormats;
+using RaltaTo.Core.DspPlugins;
+using RaltaTo.Core.Formats;
+using RaltaTo.Core.Storage.FileSystemStorage;
+using RaltaTo.Core.Storage.FileSystemStorage.BuiltInPlugins;
+using RaltaTo.Core.Utils;
 
 using ValraVo.ApplicationInterface;
 using ValraVo.Commands.BuiltInCommands;
@@ -957,7 +957,7 @@ namespace ValraVo
 
 		#endregion
 
-		public InterfaceController(IValraVoApplication application, RaltatoCore core)
+		public InterfaceController(IValraVoApplication application, RaltaToCore core)
 		{
 			if (application == null)
 				throw new ArgumentNullException("application");
@@ -2195,7 +2195,7 @@ namespace ValraVo
 
 		private static Stream CreateUniqueFileStream(ref string outputFile)
 		{
-			outputFile = RaltatoContext.GetUniqueFilenamePath(outputFile);
+			outputFile = RaltaToContext.GetUniqueFilenamePath(outputFile);
 			return FileManager.CreateFile(outputFile);
 		}
 

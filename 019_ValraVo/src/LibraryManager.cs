@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend.Storage;
 using RaltaTo.Core;
 using RaltaTo.Core.Album;

@@ -4,7 +4,7 @@ namespace ValraVo
     using System.Collections.Generic;
     using RaltaTo.Core;
     using SoundEngine3.Debug;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend.Classes;
 using SharpDepend;
     /// <summary>

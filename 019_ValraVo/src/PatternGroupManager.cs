@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using ValraVo.PageControls;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend;
 using ValraVo.ApplicationInterface;
 using ValraVo.Utils;

@@ -1,7 +1,7 @@
 using DataStreamer.Delegates;
 using DataStreamer.Messages;
 using SharpDepend;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using System;
 
 namespace DataStreamer.Sockets

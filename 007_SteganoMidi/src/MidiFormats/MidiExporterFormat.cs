@@ -3,7 +3,7 @@ using RaltaTo.Core.Formats;
 using RaltaTo.Core.Album;
 using SoundEngine3.SequenceContent;
 using SoundEngine3.AudioContent;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.DspPlugins.Meta;
 
 namespace MidiFormats

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using SteganoMidi;
 using SoundEngine3;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using RaltaTo.Core.Formats;
 using RaltaTo.Core.Album;
 using SoundEngine3.SequenceContent;

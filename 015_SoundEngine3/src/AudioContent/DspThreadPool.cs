@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.DspPlugins;
 
 namespace SoundEngine3.AudioContent

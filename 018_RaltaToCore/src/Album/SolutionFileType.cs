@@ -1,4 +1,4 @@
-namespace Raltato.Core.Album
+namespace RaltaTo.Core.Album
 {
     /// <summary>
     /// Kind of entry in an album index. It is saved by name with ToString, so renaming a member

@@ -1,6 +1,6 @@
 using SoundEngine3.DspPlugins.Meta;
 
-namespace Raltato.Core.DspHost
+namespace RaltaTo.Core.DspHost
 {
     /// <summary>
     /// A DSP that can accept parameters added from outside.

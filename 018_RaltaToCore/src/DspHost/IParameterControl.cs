@@ -1,7 +1,7 @@
 using System;
 using SoundEngine3.DspPlugins.Meta;
 
-namespace Raltato.Core.DspHost
+namespace RaltaTo.Core.DspHost
 {
     /// <summary>
     /// UI control tied to one parameter. It is disposable so it can be released when removed.

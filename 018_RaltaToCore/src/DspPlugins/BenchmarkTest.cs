@@ -1,4 +1,4 @@
-namespace Raltato.Core.DspPlugins
+namespace RaltaTo.Core.DspPlugins
 {
     /// <summary>
     /// Each test exists in a C++ and a C# variant so the two can be compared.

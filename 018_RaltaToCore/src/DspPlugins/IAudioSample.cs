@@ -1,8 +1,8 @@
 using SoundEngine3.AudioContent;
 using SoundEngine3.AudioFile;
-using Raltato.Core.Album;
+using RaltaTo.Core.Album;
 
-namespace Raltato.Core.DspPlugins
+namespace RaltaTo.Core.DspPlugins
 {
     /// <summary>
     /// Sample player that loads audio content and plays notes. LoadSample loads content, and

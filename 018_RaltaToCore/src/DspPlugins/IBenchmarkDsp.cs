@@ -1,4 +1,4 @@
-namespace Raltato.Core.DspPlugins
+namespace RaltaTo.Core.DspPlugins
 {
     public interface IBenchmarkDsp
     {

@@ -1,4 +1,4 @@
-namespace Raltato.Core.Utils
+namespace RaltaTo.Core.Utils
 {
     /// <summary>
     /// A view exposing its controller. The constraint limits TController to reference types.

@@ -1,4 +1,4 @@
-using Raltato.Core.Album;
+using RaltaTo.Core.Album;
 using ValraVo.ApplicationInterface;
 using ValraVo.PageControls;
 

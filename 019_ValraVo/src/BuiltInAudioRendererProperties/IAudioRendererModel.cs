@@ -1,5 +1,5 @@
 using SoundEngine3.AudioFile;
-using Raltato.Core.Album;
+using RaltaTo.Core.Album;
 using ValraVo.WindowsManager.Windows.Album;
 
 namespace ValraVo.BuiltInAudioRendererProperties

@@ -19,7 +19,7 @@ namespace ValraVo.DockablePanels
 			protected set;
 		}
 		
-		public IValraVoApplication RaltatoApplication
+		public IValraVoApplication RaltaToApplication
 		{
 			get;
 			private set;
@@ -63,7 +63,7 @@ namespace ValraVo.DockablePanels
 			if(dockingManager == null)
 				throw new ArgumentNullException("dockingManager");			
 			
-			RaltatoApplication = core;
+			RaltaToApplication = core;
 			DockingManager = dockingManager;
 		}
 		

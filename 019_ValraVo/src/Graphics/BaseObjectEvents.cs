@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ValraVo.Graphics.Components;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 
 namespace ValraVo.Graphics
 {

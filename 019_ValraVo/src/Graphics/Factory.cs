@@ -3,7 +3,7 @@ using ValraVo.Graphics.Components;
 using SharpDepend.Datatypes;
 using System.IO;
 using ValraVo.Graphics.GUI;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 
 namespace ValraVo.Graphics
 {

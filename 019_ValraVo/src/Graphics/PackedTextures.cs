@@ -1,6 +1,6 @@
 using SharpDepend.Classes.ProfileredDatatypes.Collections.Generic;
 using SharpDepend.Datatypes;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend.Storage;
 using SharpDepend.Storage.DataFormats;
 using System;

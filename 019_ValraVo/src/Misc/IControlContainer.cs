@@ -1,4 +1,4 @@
-using Raltato.Core.DspHost;
+using RaltaTo.Core.DspHost;
 using ValraVo.ApplicationInterface;
 using SoundEngine3.DspPlugins;
 using ValraVo.WindowsManager.Windows;

@@ -1,6 +1,6 @@
 using ValraVo.ApplicationInterface;
 using ValraVo.WindowsManager.Windows;
-using Raltato.Core.DspHost;
+using RaltaTo.Core.DspHost;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
 using ValraVo.WindowsManager;

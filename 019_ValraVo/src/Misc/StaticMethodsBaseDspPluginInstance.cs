@@ -5,7 +5,7 @@ using SharpDepend;
 using SharpDepend.Storage;
 using SharpDepend.Storage.DataFormats;
 using System.IO;
-using Raltato.Core.Album.ProjectFormats;
+using RaltaTo.Core.Album.ProjectFormats;
 using SoundEngine3.AudioContent;
 
 namespace ValraVo.Misc

@@ -7,11 +7,11 @@ using SharpDepend.Storage;
 using SharpDepend.Storage.DataFormats;
 using System.Text;
 using System.IO;
-using Raltato.Core.Utils;
-using Raltato.Core.Formats;
-using Raltato.Core.Album.ProjectFormats;
-using Raltato.Core;
-using Raltato.Core.Playing;
+using RaltaTo.Core.Utils;
+using RaltaTo.Core.Formats;
+using RaltaTo.Core.Album.ProjectFormats;
+using RaltaTo.Core;
+using RaltaTo.Core.Playing;
 
 namespace ValraVo.Misc
 {

@@ -2,7 +2,7 @@ using DataStreamer;
 using DataStreamer.Delegates;
 using DataStreamer.Types;
 using SharpDepend;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.AudioContent;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;

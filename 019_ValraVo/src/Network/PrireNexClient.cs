@@ -1,5 +1,5 @@
 using ValraVo.Network.Messages;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using System.Collections.Generic;
 using System;
 using ValraVo.WindowsManager.Windows;

@@ -5,7 +5,7 @@ using DataStreamer;
 using DataStreamer.Delegates;
 using ValraVo.Network.Messages;
 using SoundEngine3.Debug;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend;
 using DataStreamer.Attributes;
 using DataStreamer.Types;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using SoundEngine3.Debug;
 using System;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 
 namespace ValraVo.Preference
 {

@@ -1,4 +1,4 @@
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -201,7 +201,7 @@ namespace ValraVo.Scripts
 
             mScriptEngine.RegisterAssembly(Assembly.Load("SharpDepend"));
             mScriptEngine.RegisterAssembly(Assembly.Load("SoundEngine3"));
-            mScriptEngine.RegisterAssembly(Assembly.Load("Raltato.Host"));
+            mScriptEngine.RegisterAssembly(Assembly.Load("RaltaTo.Host"));
             mScriptEngine.RegisterType(typeof(ScriptContext));
             mScriptEngine.RegisterInstance("ZDebug", this.mConsoleCall);
             

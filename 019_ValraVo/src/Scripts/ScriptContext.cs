@@ -1,6 +1,6 @@
 using SharpDepend;
 using SharpDepend.Classes;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using System;
 using System.Collections.Generic;
 using ValraVo.Scripts.BaseScript;

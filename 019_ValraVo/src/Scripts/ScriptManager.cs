@@ -5,7 +5,7 @@ using System.Text;
 using ValraVo.Scripts.ScriptContainer;
 using System.Collections.ObjectModel;
 using SoundEngine3.Debug;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using ValraVo.DspPlugins;
 using ValraVo.WindowsManager.Windows;
 using ValraVo.Scripts.BaseScript;

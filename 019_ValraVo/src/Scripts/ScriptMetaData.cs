@@ -1,8 +1,8 @@
 using System;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend.Storage;
 using SharpDepend;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 
 namespace ValraVo.Scripts
 {

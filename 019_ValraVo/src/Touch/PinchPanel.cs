@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SharpDepend;
 using SharpDepend.Classes;
 using SharpDepend.Datatypes;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using ValraVo.Helpers;
 using ValraVo.Touch.Events;
 namespace ValraVo.Touch

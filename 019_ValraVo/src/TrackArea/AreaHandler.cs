@@ -17,8 +17,8 @@ using ValraVo.Sequencer;
 using ValraVo.Touch;
 using ValraVo.TrackArea;
 using ValraVo.TrackArea.Events;
-using Raltato.Core;
-using Raltato.Core.Utils;
+using RaltaTo.Core;
+using RaltaTo.Core.Utils;
 using Math = System.Math;
 
 namespace ValraVo.TrackArea

@@ -7,7 +7,7 @@ using SharpDepend.InterfaceToolkit;
 using ValraVo.Sequencer;
 using SharpDepend.Datatypes;
 using SharpDepend;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using ValraVo.Commands.BuiltInCommands;
 using ValraVo.Commands;
 

@@ -1,7 +1,7 @@
 using ValraVo.Commands;
 using ValraVo.Commands.BuiltInCommands;
 using SharpDepend;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.SequenceContent;
 using System;
 using System.Collections.Generic;

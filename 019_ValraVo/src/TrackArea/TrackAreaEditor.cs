@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using SoundEngine3.SequenceContent;
 using SharpDepend;
 using SharpDepend.Drawing;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend.Datatypes;
 using SharpDepend.Utils;
 using SharpDepend.Input;

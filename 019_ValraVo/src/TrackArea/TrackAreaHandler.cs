@@ -1,8 +1,8 @@
 using System;
 using ValraVo.Sequencer;
 using SharpDepend.Datatypes;
-using Raltato.Core;
-using Raltato.Core.Utils;
+using RaltaTo.Core;
+using RaltaTo.Core.Utils;
 
 namespace ValraVo.TrackArea
 {

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using System.IO;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 using SharpCompress.Writer;
 using SharpCompress.Common;
 using SharpCompress.Reader;
@@ -16,7 +16,7 @@ namespace ValraVo.Utils
         /// Shared corrector, cleared at the start of each call so names from earlier calls do not
         /// carry over.
         /// </summary>
-        static Raltato.Core.Utils.UniqueNameCorrector sCorrector = new Raltato.Core.Utils.UniqueNameCorrector();
+        static RaltaTo.Core.Utils.UniqueNameCorrector sCorrector = new RaltaTo.Core.Utils.UniqueNameCorrector();
         public static void CreateFolderIfNotExist(string path)
         {
             if (!FileManager.PathExist(path, true))
@@ -87,7 +87,7 @@ namespace ValraVo.Utils
             {
                 foreach (string file in files)
                 {
-                    string peekFileName = Raltato.Core.Utils.StringUtils.GetFilenameOrFolderNameFromFullPath(file);
+                    string peekFileName = RaltaTo.Core.Utils.StringUtils.GetFilenameOrFolderNameFromFullPath(file);
                     using (Stream fileStream = FileManager.OpenFile(file))
                     {
                         writer.Write(peekFileName, fileStream);
@@ -138,7 +138,7 @@ namespace ValraVo.Utils
                 {
                     // toPath is joined directly, so it must end with a separator.
                     string temporalPath = toPath + peekFileName;
-                    string[] folders = Raltato.Core.Utils.StringUtils.GetPathFromFullPath(temporalPath).Split('/');
+                    string[] folders = RaltaTo.Core.Utils.StringUtils.GetPathFromFullPath(temporalPath).Split('/');
                     string tempPath = string.Empty;
                     // Each cumulative prefix of the folder path is created, parent first.
                     foreach (string folder in folders)

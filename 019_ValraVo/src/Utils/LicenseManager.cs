@@ -1,6 +1,6 @@
 using System;
-using Raltato.Core;
-using SharpDepend.Manager;
+using RaltaTo.Core;
+using static SharpDepend.Manager;
 
 namespace ValraVo.Utils
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using SoundEngine3.DspPlugins.Meta;
-using Raltato.Core.DspHost;
+using RaltaTo.Core.DspHost;
 using ValraVo.WindowsManager.Windows;
 namespace ValraVo.WindowsManager
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 using ValraVo.WindowsManager.Windows;
 using ValraVo.WindowsManager.Windows.Album;
 namespace ValraVo.WindowsManager

@@ -1,5 +1,5 @@
 using DefaultDspPluginsLib.Depricated;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3;
 using SoundEngine3.AudioContent;
 using SoundEngine3.AudioProcessing;

@@ -1,6 +1,6 @@
 using OneDrive;
 using OneDrive.Http;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using System;
 using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
 

@@ -1,8 +1,8 @@
 using System;
-using Raltato.Core.DspHost;
-using Raltato.Controls.Sub.ListItems;
+using RaltaTo.Core.DspHost;
+using RaltaTo.Controls.Sub.ListItems;
 using SoundEngine3.DspPlugins.Meta;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 using SharpDepend.Datatypes;
 using ValraVo.Misc;
 using ValraVo;
@@ -10,7 +10,7 @@ using ValraVo.WindowsManager;
 using ValraVo.WindowsManager.Windows;
 
 
-namespace Raltato.Classes
+namespace RaltaTo.Classes
 {
     /// <summary>
     /// Builds the platform controls and windows the host asks for.
@@ -38,7 +38,7 @@ namespace Raltato.Classes
                     }
                 case ParameterControl.ComboboxParameter:
                     {
-                        return new ParameterComboboxListboxItem(application, parameter, (Raltato.Controls.Sub.ListItems.ParameterComboboxListboxItemDescription)parameters);
+                        return new ParameterComboboxListboxItem(application, parameter, (RaltaTo.Controls.Sub.ListItems.ParameterComboboxListboxItemDescription)parameters);
                     }
                 default:
                     throw new NotImplementedException(parameterControl.ToString());
@@ -50,7 +50,7 @@ namespace Raltato.Classes
         /// </summary>
         public IWindowControl CreateWindow(SharpDepend.DialogButtons buttons, SharpDepend.DialogResultCallback callback)
         {
-            Raltato.Windows.WindowControl windowControl = new Windows.WindowControl(App.Instance.Navigator, buttons, callback);
+            RaltaTo.Windows.WindowControl windowControl = new Windows.WindowControl(App.Instance.Navigator, buttons, callback);
             windowControl.Show();
             return windowControl;
         }

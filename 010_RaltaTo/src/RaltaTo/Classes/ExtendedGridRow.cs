@@ -4,9 +4,9 @@ using System.Linq;
 
 
 using Xamarin.Forms;
-using Raltato.Classes.Primitives;
+using RaltaTo.Classes.Primitives;
 
-namespace Raltato.Classes
+namespace RaltaTo.Classes
 {
     /// <summary>
     /// Grid row whose background reflects the selected and highlight states, with registered

@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace Raltato.Classes
+namespace RaltaTo.Classes
 {
     /// <summary>
     /// Shared palette; Xamarin.Forms colours take components from 0 to 1, so 0.5 is mid grey, and

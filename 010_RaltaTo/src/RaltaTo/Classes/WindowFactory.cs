@@ -1,7 +1,7 @@
 using ValraVo;
 using ValraVo.WindowsManager;
 
-namespace Raltato.Classes
+namespace RaltaTo.Classes
 {
     public class WindowFactory
     {

@@ -5,7 +5,7 @@ using Size = SharpDepend.Datatypes.Size;
 using ValraVo.Resources;
 using System.IO;
 
-namespace Raltato.Classes
+namespace RaltaTo.Classes
 {
     public static class XamarinFormsHelper
     {

@@ -1,8 +1,8 @@
 using SoundEngine3.DataTypes;
 
-using Raltato.Controls.Sub;
+using RaltaTo.Controls.Sub;
 
-namespace Raltato.Classes
+namespace RaltaTo.Classes
 {
     static class XamarinObjectPools
     {

@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace Raltato.Classes
+namespace RaltaTo.Classes
 {
     public class ZScrollView : ScrollView
     {

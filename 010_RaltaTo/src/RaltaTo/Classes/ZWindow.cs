@@ -4,7 +4,7 @@ using ValraVo.WindowsManager.Windows;
 using System;
 using System.Runtime.CompilerServices;
 
-namespace Raltato.Classes
+namespace RaltaTo.Classes
 {
     /// <summary>
     /// Each new window must inherit this.

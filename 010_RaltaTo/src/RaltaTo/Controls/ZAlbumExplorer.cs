@@ -1,5 +1,5 @@
 using SharpDepend;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend.XamarinForms;
 using System;
 using System.Collections.Generic;

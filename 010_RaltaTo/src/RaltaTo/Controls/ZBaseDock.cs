@@ -3,7 +3,7 @@ using ValraVo;
 using ValraVo.ApplicationInterface;
 using ValraVo.DockablePanels;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
     /// <summary>
     /// Dock that hosts a page of type <typeparamref name="T"/>.
@@ -43,7 +43,7 @@ namespace Raltato.Controls
 
         public override void Initialize()
         {
-            ZContent.Initialize(RaltatoApplication);
+            ZContent.Initialize(RaltaToApplication);
         }
 
 

@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend;
 using SharpDepend.Classes;
 using ValraVo.ApplicationInterface;
 using Xamarin.Forms;
 using ValraVo;
-using Raltato.Classes.Primitives;
-using Raltato.Classes;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Classes;
 using SoundEngine3.SequenceContent;
-using Raltato.Controls.Sub.ListItems;
-using Raltato.Core.Utils;
+using RaltaTo.Controls.Sub.ListItems;
+using RaltaTo.Core.Utils;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
     /// <summary>
     /// Pattern roll page: a touch display with piano and drum-pad toggles, an instrument edit

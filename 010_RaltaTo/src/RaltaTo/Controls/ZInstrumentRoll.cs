@@ -4,7 +4,7 @@ using SharpDepend.Classes;
 using Xamarin.Forms;
 using SharpDepend;
 using SharpDepend.Datatypes;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using ValraVo.ApplicationInterface;
 using ValraVo.TrackArea;
 using ValraVo.TrackArea.Events;
@@ -14,10 +14,10 @@ using SoundEngine3.SequenceContent;
 using ValraVo.Commands.BuiltInCommands;
 using ValraVo.Sequencer;
 using ValraVo.Commands;
-using Raltato.Classes;
-using Primitives = Raltato.Classes.Primitives;
+using RaltaTo.Classes;
+using Primitives = RaltaTo.Classes.Primitives;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
 	/// <summary>
 	/// Pattern-editing panel: a star-sized drawing surface on top and a horizontally scrolling

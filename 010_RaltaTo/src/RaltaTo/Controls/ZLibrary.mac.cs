@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using SoundEngine3.SequenceContent;
 using ValraVo;
-using Raltato.Classes;
-using Raltato.Classes.Primitives;
+using RaltaTo.Classes;
+using RaltaTo.Classes.Primitives;
 using Xamarin.Forms;
 using ValraVo.ApplicationInterface;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
     /// <summary>
     /// Library page: lists files in a tree, previews files on tap and inserts the selected item as

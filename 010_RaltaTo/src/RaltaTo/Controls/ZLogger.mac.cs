@@ -1,12 +1,12 @@
 using System;
 using Xamarin.Forms;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using ValraVo.ApplicationInterface;
 using ValraVo;
 using System.Collections.Generic;
 using ValraVo.Network.Chat;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
     /// <summary>
     /// Logger page: one button and one label per log category, with all labels stacked in the same

@@ -3,11 +3,11 @@ using Xamarin.Forms;
 using SoundEngine3.AudioContent;
 using ValraVo.ApplicationInterface;
 using ValraVo;
-using SharpDepend.Manager;
-using Raltato.Classes;
-using Raltato.Classes.Primitives;
+using static SharpDepend.Manager;
+using RaltaTo.Classes;
+using RaltaTo.Classes.Primitives;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
     /// <summary>
     /// Mixer page: a menu row with the channel name and an add button, above a graphics display

@@ -4,10 +4,10 @@ using Xamarin.Forms;
 using ValraVo;
 using ValraVo.ApplicationInterface;
 using ValraVo.Network.Chat;
-using Raltato.Classes;
-using Raltato.Classes.Primitives;
+using RaltaTo.Classes;
+using RaltaTo.Classes.Primitives;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
     /// <summary>
     /// Chat page: the message log and entry on the left, and the connected-users list on the right

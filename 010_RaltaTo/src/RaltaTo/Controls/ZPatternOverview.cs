@@ -1,17 +1,17 @@
 using System;
 using System.Collections.Generic;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend;
 using SharpDepend.Classes;
 using ValraVo.ApplicationInterface;
 using Xamarin.Forms;
 using ValraVo;
-using Raltato.Classes.Primitives;
-using Raltato.Classes;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Classes;
 using SharpDepend.Datatypes;
 using ValraVo.PageControls;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
     /// <summary>
     /// Pattern overview page: a list of pattern groups on the left and a touch display on the right

@@ -1,16 +1,16 @@
 using System;
 using System.Collections.Generic;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend;
 using ValraVo.ApplicationInterface;
 using Xamarin.Forms;
 using ValraVo;
-using Raltato.Classes.Primitives;
-using Raltato.Classes;
-using Raltato.Controls.Sub;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Classes;
+using RaltaTo.Controls.Sub;
 using SoundEngine3.SequenceContent;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
        /// <summary>
        /// Patterns page: a name entry with an add button above a scrolling list of pattern rows,

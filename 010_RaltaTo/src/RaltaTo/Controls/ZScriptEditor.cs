@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using SharpDepend.XamarinForms.Controls;
 using Xamarin.Forms;
-using Raltato.Classes;
-using Raltato.Classes.Primitives;
+using RaltaTo.Classes;
+using RaltaTo.Classes.Primitives;
 using ValraVo;
 using ValraVo.ApplicationInterface;
 using ValraVo.Scripts;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
     /// <summary>
     /// Script editing page: the left column holds a button row, the editor and the output pane, and

@@ -1,11 +1,11 @@
-using Raltato.Classes;
-using Raltato.Classes.Primitives;
-using Raltato.Controls.Sub;
+using RaltaTo.Classes;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Controls.Sub;
 using Xamarin.Forms;
 using ValraVo;
 using ValraVo.ApplicationInterface;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
     /// <summary>
     /// Horizontal scroll strip holding the transport controls; Initialize must run before any click

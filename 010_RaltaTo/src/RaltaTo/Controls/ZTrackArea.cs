@@ -2,11 +2,11 @@ using System;
 using SharpDepend;
 using SharpDepend.Classes;
 using SharpDepend.Datatypes;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using Xamarin.Forms;
-using Raltato.Classes;
-using Raltato.Classes.Primitives;
-using Raltato.Controls.Sub.ListItems;
+using RaltaTo.Classes;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Controls.Sub.ListItems;
 using ValraVo;
 using ValraVo.ApplicationInterface;
 using ValraVo.Scripts;
@@ -14,7 +14,7 @@ using ValraVo.Sequencer;
 using ValraVo.TrackArea;
 using MouseCursor = ValraVo.TrackArea.MouseCursor;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
     /// <summary>
     /// Track arrangement page: a full-size graphics display with a scrollable toolbar of tool

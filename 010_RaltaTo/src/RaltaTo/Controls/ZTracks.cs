@@ -1,13 +1,13 @@
-using Raltato.Classes;
-using Raltato.Classes.Primitives;
-using Raltato.Controls.Sub;
+using RaltaTo.Classes;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Controls.Sub;
 using SoundEngine3.SequenceContent;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using ValraVo;
 using ValraVo.ApplicationInterface;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
     /// <summary>
     /// Instrument list page: a name entry with an add button on row 0, and a scrolling stack of

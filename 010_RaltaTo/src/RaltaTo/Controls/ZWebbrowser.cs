@@ -1,11 +1,11 @@
-using Raltato.Classes;
+using RaltaTo.Classes;
 using ValraVo.ApplicationInterface;
 using System;
 using ValraVo.Network;
 using Xamarin.Forms;
 using ValraVo;
 
-namespace Raltato.Controls
+namespace RaltaTo.Controls
 {
     /// <summary>
     /// Web view page that registers itself with the host as its browser.

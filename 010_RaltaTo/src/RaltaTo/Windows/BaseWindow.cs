@@ -1,12 +1,12 @@
-namespace Raltato.Windows
+namespace RaltaTo.Windows
 {
     using global::ValraVo;
     using global::ValraVo.WindowsManager;
     using Shared;
     using System;
     using Xamarin.Forms;
-    using Raltato.Classes;
-    using Raltato.Classes.Primitives;
+    using RaltaTo.Classes;
+    using RaltaTo.Classes.Primitives;
     using SoundEngine3.AudioContent;
     using SoundEngine3.AudioProcessing;
     using ValraVo.WindowsManager.Windows;

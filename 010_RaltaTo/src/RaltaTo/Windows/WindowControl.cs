@@ -5,11 +5,11 @@ using Xamarin.Forms;
 using ValraVo;
 using ValraVo.WindowsManager;
 using ValraVo.WindowsManager.Windows;
-using Raltato.Classes.Primitives;
+using RaltaTo.Classes.Primitives;
 using SharpDepend;
-using Raltato.Classes;
+using RaltaTo.Classes;
 
-namespace Raltato.Windows
+namespace RaltaTo.Windows
 {
     /// <summary>
     /// Modal dialog whose buttons come from DialogButtons. Each button reports its result to the
@@ -156,13 +156,13 @@ namespace Raltato.Windows
             }
         }
 
-        public void OnControlAdded(Raltato.Core.DspHost.IParameterControl control)
+        public void OnControlAdded(RaltaTo.Core.DspHost.IParameterControl control)
         {
             // Controls must be Xamarin.Forms views; anything else throws InvalidCastException.
             mContainern.Children.Add((Xamarin.Forms.View)control);
         }
 
-        public void OnControlRemoved(Raltato.Core.DspHost.IParameterControl control)
+        public void OnControlRemoved(RaltaTo.Core.DspHost.IParameterControl control)
         {
             mContainern.Children.Remove((View)control);
         }

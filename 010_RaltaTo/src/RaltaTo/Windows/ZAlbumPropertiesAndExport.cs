@@ -1,4 +1,4 @@
-namespace Raltato.Windows
+namespace RaltaTo.Windows
 {
     using global::ValraVo;
     using global::ValraVo.WindowsManager;
@@ -8,10 +8,10 @@ namespace Raltato.Windows
     using System.Collections.Generic;
     using System.Linq;
     using Xamarin.Forms;
-    using Raltato.Core;
-    using Raltato.Core.Album;
-    using Raltato.Core.Utils;
-    using Raltato.Classes.Primitives;
+    using RaltaTo.Core;
+    using RaltaTo.Core.Album;
+    using RaltaTo.Core.Utils;
+    using RaltaTo.Classes.Primitives;
 
     /// <summary>
     /// Album properties and export window content. Controller is null until Initialize runs.

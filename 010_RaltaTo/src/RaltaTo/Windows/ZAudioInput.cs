@@ -1,15 +1,15 @@
-namespace Raltato.Windows
+namespace RaltaTo.Windows
 {
     using global::ValraVo;
     using global::ValraVo.WindowsManager;
     using global::ValraVo.WindowsManager.Windows;
     using System;
     using Xamarin.Forms;
-    using Raltato.Classes.Primitives;
+    using RaltaTo.Classes.Primitives;
     using SoundEngine3;
     using SoundEngine3.AudioContent;
     using SoundEngine3.AudioProcessing;
-    using global::Raltato.Core.Utils;
+    using global::RaltaTo.Core.Utils;
     using Shared;
     /// <summary>
     /// Lists the engine's audio inputs. Tapping one hands it to the callback and closes the window.

@@ -1,6 +1,6 @@
 using System;
-using Raltato.Classes.Primitives;
-using Raltato.Classes;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Classes;
 using System.Collections.ObjectModel;
 using SoundEngine3.DspPlugins;
 using ValraVo.WindowsManager.Windows;
@@ -9,7 +9,7 @@ using ValraVo.WindowsManager;
 using SoundEngine3.DspPlugins.Contracts;
 using Xamarin.Forms;
 
-namespace Raltato.Windows
+namespace RaltaTo.Windows
 {
     /// <summary>
     /// Window listing the non-internal effects or synthesizers; tapping one passes it to the

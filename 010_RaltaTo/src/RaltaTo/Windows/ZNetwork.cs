@@ -1,13 +1,13 @@
 using System;
 using ValraVo.WindowsManager.Windows;
 using ValraVo;
-using Raltato.Classes.Primitives;
-using SharpDepend.Manager;
+using RaltaTo.Classes.Primitives;
+using static SharpDepend.Manager;
 using Xamarin.Forms;
 using ValraVo.WindowsManager;
 using SoundEngine3.DspPlugins;
 
-namespace Raltato.Windows
+namespace RaltaTo.Windows
 {
     /// <summary>
     /// Connection form: remote IP and port fields plus a list of the local servers found by the

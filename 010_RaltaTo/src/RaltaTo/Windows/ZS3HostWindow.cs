@@ -10,7 +10,7 @@ using RaltaTo.Classes;
 using RaltaTo.Wrappers.Elements;
 using Xamarin.Forms;
 using ValraVo.DspHost;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 
 namespace RaltaTo.Windows
 {

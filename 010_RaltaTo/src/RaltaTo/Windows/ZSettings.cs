@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using System.Text;
 using SharpDepend;
 using SoundEngine3.DspPlugins.Meta;
-using Raltato.Classes;
-using Raltato.Classes.Primitives;
+using RaltaTo.Classes;
+using RaltaTo.Classes.Primitives;
 using Xamarin.Forms;
 using ValraVo;
 using ValraVo.Misc;
@@ -13,11 +13,11 @@ using ValraVo.WindowsManager;
 using ValraVo.WindowsManager.Windows;
 using ValraVo.Graphics.Manager;
 using SoundEngine3;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 using SoundEngine3.MIDI;
 using ValraVo.Network.PrireNexClient;
 
-namespace Raltato.Windows
+namespace RaltaTo.Windows
 {
     /// <summary>
     /// Settings window with three tabs (Audio, Midi ports, Device info); WindowSettingsController
@@ -322,7 +322,7 @@ namespace Raltato.Windows
 
         #region IControlContainer Members
 
-        public void OnControlAdded(Raltato.Core.DspHost.IParameterControl control)
+        public void OnControlAdded(RaltaTo.Core.DspHost.IParameterControl control)
         {
             // Event calls are turned off as the control is added, before it is placed in the
             // layout.
@@ -335,7 +335,7 @@ namespace Raltato.Windows
             mParameters.Add(control.Parameter);
         }
 
-        public void OnControlRemoved(Raltato.Core.DspHost.IParameterControl control)
+        public void OnControlRemoved(RaltaTo.Core.DspHost.IParameterControl control)
         {
             SoundDriverPlaceholder.Children.Remove((View)control);
             mParameters.Remove(control.Parameter);

@@ -1,17 +1,17 @@
 using System;
 using System.Collections.Generic;
-using Raltato.Classes.Primitives;
+using RaltaTo.Classes.Primitives;
 using Xamarin.Forms;
-using Raltato.Classes;
+using RaltaTo.Classes;
 using SoundEngine3.DspPlugins;
 using ValraVo.WindowsManager.Windows;
 using ValraVo;
 using ValraVo.Network.WebServices;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using ValraVo.WindowsManager;
 using System.IO;
 
-namespace Raltato.Windows
+namespace RaltaTo.Windows
 {
     /// <summary>
     /// Store browser: a search field, a product list, product details with an image, the product's
@@ -49,7 +49,7 @@ namespace Raltato.Windows
             this.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(50, GridUnitType.Star) });
             this.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(50, GridUnitType.Star) });
 
-            this.SearchText = new Raltato.Classes.Primitives.ZEntry();
+            this.SearchText = new RaltaTo.Classes.Primitives.ZEntry();
             this.SearchText.TextChanged += SearchText_TextChanged;
 
             this.Children.Add(SearchText);

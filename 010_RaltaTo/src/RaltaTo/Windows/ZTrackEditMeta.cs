@@ -1,15 +1,15 @@
 using SharpDepend.Datatypes;
 using System;
 using Xamarin.Forms;
-using Raltato.Classes;
-using Raltato.Classes.Primitives;
-using Raltato.Core;
+using RaltaTo.Classes;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Core;
 using ValraVo;
 using ValraVo.VisualComponents;
 using ValraVo.WindowsManager;
 using ValraVo.WindowsManager.Windows;
 
-namespace Raltato.Windows
+namespace RaltaTo.Windows
 {
     /// <summary>
     /// Editor for one track's name and colour. Nothing is bound until OnShown supplies the track,

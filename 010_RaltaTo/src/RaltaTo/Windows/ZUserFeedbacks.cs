@@ -1,13 +1,13 @@
 using System;
-using Raltato.Classes.Primitives;
+using RaltaTo.Classes.Primitives;
 using ValraVo;
 using ValraVo.WindowsManager;
 using ValraVo.WindowsManager.Windows;
 using Xamarin.Forms;
 using ValraVo.Network;
-using Raltato.Classes;
+using RaltaTo.Classes;
 
-namespace Raltato.Windows
+namespace RaltaTo.Windows
 {
     /// <summary>
     /// Feedback form. Initialize must run before Send is pressed, because sending uses the

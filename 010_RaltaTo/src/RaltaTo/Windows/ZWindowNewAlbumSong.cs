@@ -1,17 +1,17 @@
 using System;
 using System.Collections.Generic;
-using Raltato.Classes.Primitives;
+using RaltaTo.Classes.Primitives;
 using ValraVo;
 using ValraVo.WindowsManager;
 using ValraVo.WindowsManager.Windows;
 using Xamarin.Forms;
-using Raltato.Core.Album;
+using RaltaTo.Core.Album;
 using ValraVo.Input;
-using Raltato.Core.Utils;
-using Raltato.Core;
-using Raltato.Classes;
+using RaltaTo.Core.Utils;
+using RaltaTo.Core;
+using RaltaTo.Classes;
 
-namespace Raltato.Windows
+namespace RaltaTo.Windows
 {
     /// <summary>
     /// Dialog for creating either an album or a song. OnShown picks which, and the Save button acts

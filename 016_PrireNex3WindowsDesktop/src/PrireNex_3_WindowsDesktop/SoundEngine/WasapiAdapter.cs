@@ -3,7 +3,7 @@ using System.Linq;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
 
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend;
 using System;
 

@@ -1,6 +1,6 @@
 using Microsoft.Win32;
 using SharpDepend;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.SequenceContent;
 using System;
 using System.Collections.Generic;

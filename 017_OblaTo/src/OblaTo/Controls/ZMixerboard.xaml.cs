@@ -1,5 +1,5 @@
 using SharpDepend;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.AudioContent;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,5 @@
 using SharpDepend;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.CompilerServices;
 using SoundEngine3.SequenceContent;
 using System;

@@ -1,5 +1,5 @@
 using SharpDepend;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using System.Windows;
 using System.Windows.Controls;
 using ValraVo;

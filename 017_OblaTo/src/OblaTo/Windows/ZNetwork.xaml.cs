@@ -7,7 +7,7 @@ namespace OblaTo.Windows
     using ValraVo.Network;
     using ValraVo.WindowsManager.Windows;
     using SharpDepend;
-    using SharpDepend.Manager;
+    using static SharpDepend.Manager;
 
     public partial class ZNetwork : UserControl, IWindowNetwork
     {

@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using OneDrive;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
 
-namespace Raltato.Shared
+namespace RaltaTo.Shared
 {
     /// <summary>
     /// Wraps OneDrive calls, with all paths made relative to the app's own folder

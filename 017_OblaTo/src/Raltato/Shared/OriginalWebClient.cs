@@ -1,10 +1,10 @@
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using System;
 using System.Text;
 using OneDrive;
 using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
 
-namespace Raltato.Shared
+namespace RaltaTo.Shared
 {
     public class OriginalWebClient : IWebClient
     {

@@ -6,11 +6,11 @@ using SharpDepend.Storage;
 using SharpDepend.Storage.DataFormats;
 using SoundEngine3.AudioContent;
 using SoundEngine3.SequenceContent;
-using Raltato.Core.Formats;
-using Raltato.Core.Storage.FileSystemStorage;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Formats;
+using RaltaTo.Core.Storage.FileSystemStorage;
+using RaltaTo.Core.Utils;
 
-namespace Raltato.Core.Album.ProjectFormats
+namespace RaltaTo.Core.Album.ProjectFormats
 {
     /// <summary>
     /// Writes albums and songs in this program's own node-based project format. Albums get an index

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using SharpDepend.Storage;
 using SharpDepend.Storage.DataFormats;
-using SharpDepend.Utils.Math;
+using static SharpDepend.Utils.Math;
 using SoundEngine3.AudioContent;
 using SoundEngine3.AudioFile;
 using SoundEngine3.AudioProcessing;

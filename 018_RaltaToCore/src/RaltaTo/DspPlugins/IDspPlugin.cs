@@ -1,7 +1,7 @@
 using SoundEngine3.DspPlugins;
-using Raltato.Core;
+using RaltaTo.Core;
 
-namespace Raltato.DspPlugins
+namespace RaltaTo.DspPlugins
 {
     /// <summary>
     /// Factory entry point. It describes a plugin and creates DSP instances for a context.
@@ -9,6 +9,6 @@ namespace Raltato.DspPlugins
     public interface IDspPlugin
     {
         DspPluginInfo GetDspPluginInfo();
-        BaseDspPluginInstance CreateDsp(RaltatoContext context, DspPluginInfo info);
+        BaseDspPluginInstance CreateDsp(RaltaToContext context, DspPluginInfo info);
     }
 }

@@ -1,7 +1,7 @@
 using SoundEngine3.DspPlugins;
-using Raltato.Core;
+using RaltaTo.Core;
 
-namespace Raltato.DspPlugins
+namespace RaltaTo.DspPlugins
 {
     /// <summary>
     /// Factory entry point that creates the UI adapter for an existing DSP instance.
@@ -9,6 +9,6 @@ namespace Raltato.DspPlugins
     public interface IDspUIPlugin
     {
         IDspUIPluginInfo GetDspUIPluginInfo();
-        BaseDspUIPluginAdapter CreateDspUI(RaltatoContext context, BaseDspPluginInstance dsp);
+        BaseDspUIPluginAdapter CreateDspUI(RaltaToContext context, BaseDspPluginInstance dsp);
     }
 }

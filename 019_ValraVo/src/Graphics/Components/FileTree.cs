@@ -1,7 +1,7 @@
 using SharpDepend;
 using SharpDepend.Datatypes;
 using ValraVo.Graphics.GUI;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using System.Collections.Generic;
 
 namespace ValraVo.Graphics.Components

@@ -1,5 +1,5 @@
 using SharpDepend.Datatypes;
-using SharpDepend.Utils.Math;
+using static SharpDepend.Utils.Math;
 using System.Collections.Generic;
 using ValraVo.Graphics.GUI;
 

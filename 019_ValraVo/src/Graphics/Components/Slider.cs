@@ -8,7 +8,7 @@ using ValraVo.Graphics.EntityProperties;
 using ValraVo.Graphics.Components.Interfaces;
 using ValraVo.Graphics.GUI;
 using ValraVo.Touch.Events;
-using SharpDepend.Utils.Math;
+using static SharpDepend.Utils.Math;
 
 #endregion
 

@@ -3,7 +3,7 @@ using ValraVo.Graphics.EntityProperties;
 using ValraVo.Graphics.GUI;
 using SharpDepend;
 using SharpDepend.Datatypes;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend.Components;
 
 namespace ValraVo.Graphics.Components {

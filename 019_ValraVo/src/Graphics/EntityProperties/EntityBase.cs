@@ -1,6 +1,6 @@
 using System;
 using ValraVo.Graphics.Components;
-using SharpDepend.Utils.Math;
+using static SharpDepend.Utils.Math;
 using SharpDepend.Datatypes;
 
 namespace ValraVo.Graphics.EntityProperties

@@ -1,5 +1,5 @@
 using System;
-using SharpDepend.Utils.Math;
+using static SharpDepend.Utils.Math;
 using ValraVo.Graphics.Components;
 
 namespace ValraVo.Graphics.EntityProperties

@@ -1,6 +1,6 @@
 using ValraVo.Graphics.Components;
 using System.Reflection;
-using SharpDepend.Utils.Math;
+using static SharpDepend.Utils.Math;
 
 namespace ValraVo.Graphics.EntityProperties
 {

@@ -1,6 +1,6 @@
 using System;
 using SharpDepend.Datatypes;
-using SharpDepend.Utils.Math;
+using static SharpDepend.Utils.Math;
 using ValraVo.Graphics.Components;
 
 namespace ValraVo.Graphics.EntityProperties

@@ -1,7 +1,7 @@
 using SharpDepend.Datatypes;
 using ValraVo.Graphics.Components;
 using System;
-using SharpDepend.Utils.Math;
+using static SharpDepend.Utils.Math;
 
 namespace ValraVo.Graphics.EntityProperties
 {

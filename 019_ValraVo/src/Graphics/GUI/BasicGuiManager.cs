@@ -5,7 +5,7 @@ using System.IO;
 using SharpDepend;
 using SharpDepend.Classes;
 using SharpDepend.Datatypes;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend.Mathematic;
 using SharpDepend.Storage;
 using SharpDepend.Storage.DataFormats;

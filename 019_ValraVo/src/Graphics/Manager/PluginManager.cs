@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using SharpDepend;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend.Classes.ProfileredDatatypes.Collections.Generic;
 using SoundEngine3;
 using SoundEngine3.Internal;

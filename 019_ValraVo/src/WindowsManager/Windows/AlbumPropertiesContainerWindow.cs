@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using SharpDepend.Manager;
-using Raltato.Core.Album;
-using Raltato.Core.Utils;
+using static SharpDepend.Manager;
+using RaltaTo.Core.Album;
+using RaltaTo.Core.Utils;
 using ValraVo.WindowsManager.Windows.Album;
 namespace ValraVo.WindowsManager.Windows
 {

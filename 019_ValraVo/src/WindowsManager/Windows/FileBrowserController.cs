@@ -1,5 +1,5 @@
 using SharpDepend;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 namespace ValraVo.WindowsManager.Windows
 {
     public class FileBrowserController : Controller<IFileBrowser>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using Raltato.Core.Album;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Album;
+using RaltaTo.Core.Utils;
 using ValraVo.WindowsManager.Windows.Album;
 
 namespace ValraVo.WindowsManager.Windows

@@ -1,5 +1,5 @@
 using System;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 
 namespace ValraVo.WindowsManager.Windows
 {

@@ -1,5 +1,5 @@
 using System;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 using SharpDepend.Datatypes;
 
 namespace ValraVo.WindowsManager.Windows

@@ -1,5 +1,5 @@
 using SoundEngine3.SequenceContent;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 
 namespace ValraVo.WindowsManager.Windows
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Raltato.Core.Album;
+using RaltaTo.Core.Album;
 
 namespace ValraVo.WindowsManager.Windows
 {

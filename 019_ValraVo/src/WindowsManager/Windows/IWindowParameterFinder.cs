@@ -1,8 +1,8 @@
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
 using System;
-using Raltato.Core.DspHost;
-using Raltato.Core.Utils;
+using RaltaTo.Core.DspHost;
+using RaltaTo.Core.Utils;
 using ValraVo.Misc;
 
 namespace ValraVo.WindowsManager.Windows

@@ -1,7 +1,7 @@
 using System;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 
 namespace ValraVo.WindowsManager.Windows
 {

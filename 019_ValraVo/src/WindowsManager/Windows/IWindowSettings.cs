@@ -2,7 +2,7 @@ using System;
 using ValraVo.Graphics.Manager;
 using SoundEngine3;
 using SoundEngine3.MIDI;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 
 namespace ValraVo.WindowsManager.Windows
 {

@@ -1,5 +1,5 @@
 using SharpDepend.Datatypes;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 using ValraVo.Scripts;
 namespace ValraVo.WindowsManager.Windows
 {

@@ -1,6 +1,6 @@
 using SoundEngine3.DspPlugins.Meta;
 using SoundEngine3.SequenceContent;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 namespace ValraVo.WindowsManager.Windows
 {
     /// <summary>

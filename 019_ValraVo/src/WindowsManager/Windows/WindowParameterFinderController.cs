@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
-using Raltato.Core.DspHost;
-using Raltato.Core.Utils;
+using RaltaTo.Core.DspHost;
+using RaltaTo.Core.Utils;
 namespace ValraVo.WindowsManager.Windows
 {
     public class WindowParameterFinderController : Controller<IWindowParameterFinder>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using SoundEngine3.DspPlugins;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 namespace ValraVo.WindowsManager.Windows
 {
     public class WindowProgramFinderController : Controller<IWindowProgramFinder>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using SoundEngine3.MIDI;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 using ValraVo.Graphics.Manager;
 namespace ValraVo.WindowsManager.Windows
 {

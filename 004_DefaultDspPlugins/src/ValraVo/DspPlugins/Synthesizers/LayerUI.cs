@@ -10,7 +10,7 @@ using Label = ValraVo.Graphics.Components.Label;
 using Button = ValraVo.Graphics.Components.Button;
 using SoundEngine3.SequenceContent;
 using SoundEngine3.DspPlugins;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend;
 using SharpDepend.Datatypes;
 using ValraVo.Touch.Events;

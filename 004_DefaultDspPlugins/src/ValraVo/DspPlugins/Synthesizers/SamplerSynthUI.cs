@@ -11,7 +11,7 @@ using ValraVo.DspPlugins;
 using ValraVo.Manager;
 using ValraVo.Win;
 using SharpDepend.Datatypes;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.AudioFile;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;

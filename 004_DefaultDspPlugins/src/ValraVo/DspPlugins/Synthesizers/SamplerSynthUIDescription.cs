@@ -6,7 +6,7 @@ using ValraVo.Graphics.Components;
 using SoundEngine3.SequenceContent;
 using ValraVo.Graphics.Points;
 using IndirectDrawingInstance = ValraVo.Graphics.Components.IndirectDrawingInstance;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend;
 using SharpDepend.Datatypes;
 

@@ -16,7 +16,7 @@ using RaltaTo.DspPlugins;
 using SharpDepend.Storage;
 using SoundEngine3.DspPlugins.Meta;
 using SoundEngine3.AudioFile;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.AudioProcessing;
 using RaltaTo.Core.Utils;
 using InterpolationState = SoundEngine3.AudioProcessing.Algorithms.SampleInterpolations.InterpolationState;

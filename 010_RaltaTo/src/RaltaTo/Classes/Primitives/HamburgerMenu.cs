@@ -2,7 +2,7 @@ using Xamarin.Forms;
 using System;
 using System.Collections.Generic;
 
-namespace Raltato.Classes.Primitives
+namespace RaltaTo.Classes.Primitives
 {
     public struct HamburgerMenuLayout {
         public HamburgerMenuLayout(double landscapeLeftWidth, double landscapeRightWidth, double portrainLeftWidth, double portrainRightWidth) {

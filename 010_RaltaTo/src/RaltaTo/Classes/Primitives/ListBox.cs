@@ -3,7 +3,7 @@ using Xamarin.Forms;
 using System;
 using System.Collections;
 
-namespace Raltato.Classes.Primitives
+namespace RaltaTo.Classes.Primitives
 {
     /// <summary>
     /// Tappable list over a TableView. Each row is keyed by a command object, which must be unique

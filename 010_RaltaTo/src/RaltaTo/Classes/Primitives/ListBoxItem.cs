@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 
-namespace Raltato.Classes.Primitives
+namespace RaltaTo.Classes.Primitives
 {
     /// <summary>
     /// Horizontal list row with the icon on the left and a caption that fills the rest. Item

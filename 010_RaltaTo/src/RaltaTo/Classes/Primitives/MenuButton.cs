@@ -3,7 +3,7 @@ using Xamarin.Forms;
 using System.Collections.Generic;
 
 
-namespace Raltato.Classes.Primitives
+namespace RaltaTo.Classes.Primitives
 {
     /// <summary>
     /// Menu entry wrapping a ZButton; it may own child entries, and the hamburger menu shows those

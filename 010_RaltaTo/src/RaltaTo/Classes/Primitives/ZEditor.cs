@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 
-namespace Raltato.Classes.Primitives
+namespace RaltaTo.Classes.Primitives
 {
     /// <summary>
     /// Wraps an Editor and forwards its text-change notifications with this wrapper as sender.

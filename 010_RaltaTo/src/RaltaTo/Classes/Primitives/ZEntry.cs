@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 
-namespace Raltato.Classes.Primitives
+namespace RaltaTo.Classes.Primitives
 {
     /// <summary>
     /// Entry wrapper with per-platform padding and font size.

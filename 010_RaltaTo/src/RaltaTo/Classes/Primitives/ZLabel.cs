@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 
-namespace Raltato.Classes.Primitives
+namespace RaltaTo.Classes.Primitives
 {
     /// <summary>
     /// Label whose default size depends on platform and idiom, with optional sizing from its own

@@ -6,12 +6,12 @@ using ValraVo.WindowsManager;
 using System.Runtime.CompilerServices;
 using System.Collections.ObjectModel;
 using ValraVo;
-using Raltato.Windows;
-using Raltato.ViewModel;
-using Raltato.Resources;
+using RaltaTo.Windows;
+using RaltaTo.ViewModel;
+using RaltaTo.Resources;
 using System.Collections;
 
-namespace Raltato.Classes.Primitives
+namespace RaltaTo.Classes.Primitives
 {
     /// <summary>
     /// A button that opens a window with a list; the button text shows the selected item.

@@ -1,4 +1,4 @@
-using Raltato.Classes;
+using RaltaTo.Classes;
 using ValraVo;
 using ValraVo.Extensions.Event;
 using ValraVo.Graphics;
@@ -6,7 +6,7 @@ using ValraVo.Graphics.GUI;
 using Xamarin.Forms;
 using System;
 
-namespace Raltato.Controls.Sub
+namespace RaltaTo.Controls.Sub
 {
     /// <summary>
     /// Wrapper that hosts a volume visualizer's graphics as its content; Initialize must run before

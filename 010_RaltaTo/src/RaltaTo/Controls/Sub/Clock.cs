@@ -1,10 +1,10 @@
-using Raltato.Classes;
+using RaltaTo.Classes;
 using System;
 using System.Text;
 using Xamarin.Forms;
 using SharpDepend;
 
-namespace Raltato.Controls.Sub
+namespace RaltaTo.Controls.Sub
 {
     public class Clock : Label
     {

@@ -1,10 +1,10 @@
-using Raltato.Classes.Primitives;
-using Raltato.Classes;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Classes;
 using Xamarin.Forms;
 using SharpDepend;
 using System;
 
-namespace Raltato.Controls.Sub
+namespace RaltaTo.Controls.Sub
 {
     /// <summary>
     /// Integer up/down control, with a display spanning both rows and arrow buttons in a 26-wide

@@ -3,10 +3,10 @@ using Xamarin.Forms;
 using ValraVo;
 using SoundEngine3.AudioContent;
 using SoundEngine3.DspPlugins;
-using Raltato.Classes;
-using Raltato.Classes.Primitives;
+using RaltaTo.Classes;
+using RaltaTo.Classes.Primitives;
 
-namespace Raltato.Controls.Sub
+namespace RaltaTo.Controls.Sub
 {
     /// <summary>
     /// Row for one effect on a mixer channel: a name button that opens the effect window, up and

@@ -1,14 +1,14 @@
 using Xamarin.Forms;
 using SoundEngine3.SequenceContent;
-using Raltato.Classes.Primitives;
-using Raltato.Classes;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Classes;
 using SharpDepend;
 using ValraVo;
 using SharpDepend.Datatypes;
 using SharpDepend.Classes;
 
 
-namespace Raltato.Controls.Sub
+namespace RaltaTo.Controls.Sub
 {
     /// <summary>
     /// Row for one pattern: name button, activity light, up and down arrows, settings button and

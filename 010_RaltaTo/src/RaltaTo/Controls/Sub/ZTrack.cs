@@ -1,6 +1,6 @@
 using Xamarin.Forms;
-using Raltato.Classes.Primitives;
-using Raltato.Classes;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Classes;
 using SoundEngine3.SequenceContent;
 using ValraVo;
 using SoundEngine3.AudioContent;
@@ -8,7 +8,7 @@ using SharpDepend;
 using SharpDepend.Datatypes;
 using SharpDepend.Classes;
 
-namespace Raltato.Controls.Sub
+namespace RaltaTo.Controls.Sub
 {
     /// <summary>
     /// Row for one track. Columns 0 to 7 hold the name, the activity light, the arrows, the show,

@@ -1,13 +1,13 @@
-namespace Raltato.Wrappers.Elements
+namespace RaltaTo.Wrappers.Elements
 {
-    using global::Raltato.Core.Utils;
+    using global::RaltaTo.Core.Utils;
     using global::ValraVo;
     using Shared.Elements;
     using System;
     using System.Linq;
     using Xamarin.Forms;
-    using Raltato.Classes;
-    using Raltato.Classes.Primitives;
+    using RaltaTo.Classes;
+    using RaltaTo.Classes.Primitives;
 
     /// <summary>
     /// Base for the open and save dialogs: a filename entry, a list of files in one folder and an

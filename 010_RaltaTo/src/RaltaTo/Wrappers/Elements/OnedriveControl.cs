@@ -1,4 +1,4 @@
-namespace Raltato.Wrappers.Elements
+namespace RaltaTo.Wrappers.Elements
 {
     using System;
     using ValraVo;

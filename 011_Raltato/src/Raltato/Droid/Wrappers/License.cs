@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using Android.App;
 using Xamarin.InAppBilling;
 using SharpDepend;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using Android.Content;
 using ValraVo.Utils;
 using Android.Runtime;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 
 namespace Raltato.Droid.Wrappers
 {

@@ -8,7 +8,7 @@ using SharpDepend.Datatypes;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-using Raltato.Classes;
+using RaltaTo.Classes;
 
 using Rectangle = Xamarin.Forms.Rectangle;
 

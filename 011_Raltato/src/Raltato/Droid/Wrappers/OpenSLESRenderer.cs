@@ -1,5 +1,5 @@
 using SharpDepend;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3;
 using SoundEngine3.AudioIO;
 using SoundEngine3.AudioProcessing;

@@ -9,7 +9,7 @@ using Android.OS;
 using SoundEngine3.AudioProcessing;
 using SoundEngine3.AudioIO;
 using SharpDepend;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3;
 using SoundEngine3.Debug;
 

@@ -5,7 +5,7 @@ using SoundEngine3.AudioIO;
 using SoundEngine3.LoadSave;
 using System.Diagnostics;
 using SoundEngine3.EventClasses;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.RealTimeComponents;
 using SharpDepend;
 using System.Runtime.CompilerServices;

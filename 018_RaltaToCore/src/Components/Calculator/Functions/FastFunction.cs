@@ -1,4 +1,4 @@
-namespace Raltato.Core.Components.Calculator.Functions
+namespace RaltaTo.Core.Components.Calculator.Functions
 {
     static class FastFunction
     {

@@ -13,7 +13,7 @@ using SharpDepend.Font;
 using ValraVo.Filesystem;
 
 using ValraVo.Graphics.EntityProperties;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 
 
 namespace ValraVo.Graphics.Components.Experiments

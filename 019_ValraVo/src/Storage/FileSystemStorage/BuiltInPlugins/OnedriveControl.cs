@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using ValraVo;
 
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 
 namespace ValraVo.Storage.FileSystemStorage.BuiltInPlugins
 {

@@ -3,7 +3,7 @@ using RaltaTo.Core.Storage.FileSystemStorage;
 using System.IO;
 using SharpDepend;
 using RaltaTo.Core;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using ValraVo.WindowsManager.Windows;
 
 namespace ValraVo.Storage.FileSystemStorage.BuiltInPlugins

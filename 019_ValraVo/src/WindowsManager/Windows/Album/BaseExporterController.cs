@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Raltato.Core.Album;
-using Raltato.Core.DspHost;
+using RaltaTo.Core.Album;
+using RaltaTo.Core.DspHost;
 using SoundEngine3.AudioFile;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 using SoundEngine3.SequenceContent;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 
 namespace ValraVo.WindowsManager.Windows.Album
 {
@@ -147,11 +147,11 @@ namespace ValraVo.WindowsManager.Windows.Album
             Viewer.OnRenderProgress(song, state, percent);
             if (state == ProgressState.Rendering || state == ProgressState.Started)
             {
-                mApplication.Core.SetLoadingState(Raltato.Core.LoadingState.Loading, "Exporting album " + (int)((double)percent * 100) + "%");
+                mApplication.Core.SetLoadingState(RaltaTo.Core.LoadingState.Loading, "Exporting album " + (int)((double)percent * 100) + "%");
             }
             else
             {
-                mApplication.Core.SetLoadingState(Raltato.Core.LoadingState.Ready, string.Empty);
+                mApplication.Core.SetLoadingState(RaltaTo.Core.LoadingState.Ready, string.Empty);
             }
         }
 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Raltato.Core.Album;
-using Raltato.Core.DspHost;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Album;
+using RaltaTo.Core.DspHost;
+using RaltaTo.Core.Utils;
 
 namespace ValraVo.WindowsManager.Windows.Album
 {

@@ -1,6 +1,6 @@
 using System;
 using SoundEngine3.AudioFile;
-using Raltato.Core.Album;
+using RaltaTo.Core.Album;
 using ValraVo.WindowsManager.Windows.Album;
 
 namespace ValraVo.WindowsManager.Windows.AudioRendererProperties

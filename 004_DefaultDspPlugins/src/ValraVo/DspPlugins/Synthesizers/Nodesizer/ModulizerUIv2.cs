@@ -21,7 +21,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using SharpDepend.Classes;
 using SharpDepend.Datatypes;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend.Storage;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine;
 

@@ -3,16 +3,16 @@ using System.Linq;
 using System.Collections.Generic;
 using ValraVo;
 using ValraVo.WindowsManager.Windows.Album;
-using Raltato.Core.Utils;
+using RaltaTo.Core.Utils;
 
 using Xamarin.Forms;
-using Raltato.Classes.Primitives;
-using Raltato.Classes;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Classes;
 using SoundEngine3.AudioFile;
 
 
 
-namespace Raltato.Controls.AlbumExportContents.Standard
+namespace RaltaTo.Controls.AlbumExportContents.Standard
 {
     /// <summary>
     /// The "Standard" album exporter view. The button starts or aborts rendering, and inputs are
@@ -155,7 +155,7 @@ namespace Raltato.Controls.AlbumExportContents.Standard
         }
 
         #region Viewer
-        public void OnSetAlbum(Raltato.Core.Album.AlbumSolutionFile album)
+        public void OnSetAlbum(RaltaTo.Core.Album.AlbumSolutionFile album)
         {
         }
 
@@ -181,7 +181,7 @@ namespace Raltato.Controls.AlbumExportContents.Standard
         /// percent is a 0..1 fraction: 0.456 shows "(45%)" because the cast truncates. Other states
         /// leave the button text and enabled state unchanged.
         /// </summary>
-        public void OnRenderProgress(Raltato.Core.Album.Song song, ProgressState state, double percent)
+        public void OnRenderProgress(RaltaTo.Core.Album.Song song, ProgressState state, double percent)
         {
             switch (state)
             {
@@ -211,7 +211,7 @@ namespace Raltato.Controls.AlbumExportContents.Standard
         /// Adds one output format tab whose settings are parameter controls, which must be Views
         /// for the cast.
         /// </summary>
-        public void OnAudioDescriptionAdded(string header, AudioFileDescription audioFilDesc, IEnumerable<Raltato.Core.DspHost.IParameterControl> settings)
+        public void OnAudioDescriptionAdded(string header, AudioFileDescription audioFilDesc, IEnumerable<RaltaTo.Core.DspHost.IParameterControl> settings)
         {
             TabItem newItem = new TabItem();
             newItem.Header = header;

@@ -1,6 +1,6 @@
 using System;
 using SharpDepend.Datatypes;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
 using Xamarin.Forms;

@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.DspPlugins.Meta;
 using Xamarin.Forms;
 using RaltaTo.Core.DspHost;

@@ -2,19 +2,19 @@ using System;
 
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
-using Raltato.Classes.Primitives;
-using Raltato.Classes;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Classes;
 using SoundEngine3.DspPlugins.Meta;
 using ValraVo;
 
 
-namespace Raltato.Controls.Sub.ListItems
+namespace RaltaTo.Controls.Sub.ListItems
 {
     /// <summary>
     /// One row of a plug-in parameter list: name, slider, formatted value and, when editable, an
     /// automation edit button. Dispose detaches the handlers it adds.
     /// </summary>
-    class ParameterListboxItem : Grid, Raltato.Core.DspHost.IParameterControl, IDisposable
+    class ParameterListboxItem : Grid, RaltaTo.Core.DspHost.IParameterControl, IDisposable
     {
         private IValraVoApplication mApplication;
 
@@ -33,7 +33,7 @@ namespace Raltato.Controls.Sub.ListItems
 
         private bool mIsInserting;
 
-        public ParameterListboxItem(IValraVoApplication application, ParameterProperties parameter, Raltato.Core.DspHost.ParameterListboxItemDescription parameters)
+        public ParameterListboxItem(IValraVoApplication application, ParameterProperties parameter, RaltaTo.Core.DspHost.ParameterListboxItemDescription parameters)
         {
             mApplication = application;
 

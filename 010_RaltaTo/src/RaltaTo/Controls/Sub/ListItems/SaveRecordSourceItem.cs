@@ -2,12 +2,12 @@ using SoundEngine3.AudioContent;
 
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms;
-using Raltato.Classes.Primitives;
-using Raltato.Classes;
+using RaltaTo.Classes.Primitives;
+using RaltaTo.Classes;
 using ValraVo;
 
 
-namespace Raltato.Controls.Sub.ListItems
+namespace RaltaTo.Controls.Sub.ListItems
 {
     /// <summary>
     /// One recordable source: a toggle for whether to record it and a text field for the file to

@@ -2,7 +2,7 @@ using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Graphics;
-using Raltato.Wrappers.Elements;
+using RaltaTo.Wrappers.Elements;
 using Android.Views;
 using SharpDepend;
 using SharpDepend.Android;

@@ -3,13 +3,13 @@ using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Graphics;
-using Raltato.Wrappers.Elements;
+using RaltaTo.Wrappers.Elements;
 using Android.Views;
 using SharpDepend;
 using SharpDepend.Android;
 using Android.Widget;
 using SharpDepend.XamarinForms.Controls;
-using Raltato.Elements;
+using RaltaTo.Elements;
 using Android.Text;
 using Android.Runtime;
 

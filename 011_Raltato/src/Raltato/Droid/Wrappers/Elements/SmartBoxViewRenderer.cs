@@ -5,7 +5,7 @@ using SharpDepend.Android;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using Raltato.Wrappers.Elements;
+using RaltaTo.Wrappers.Elements;
 using Rect = Android.Graphics.Rect;
 
 namespace Raltato.Droid.Wrappers.Elements

@@ -5,7 +5,7 @@ using System.Linq;
 using SharpDepend;
 using SharpDepend.Classes;
 using SharpDepend.Datatypes;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SharpDepend.Storage;
 using SoundEngine3;
 using SoundEngine3.DspPlugins;

@@ -4,7 +4,7 @@ using DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Sequencer;
 using SharpDepend;
 using SharpDepend.Classes.Threading;
 using SharpDepend.Datatypes;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.DspPlugins.Meta;
 using SoundEngine3.SequenceContent;
 using System;

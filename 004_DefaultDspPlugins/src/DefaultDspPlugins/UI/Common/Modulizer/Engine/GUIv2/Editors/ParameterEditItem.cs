@@ -1,6 +1,6 @@
 using SharpDepend;
 using SharpDepend.Datatypes;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI;

@@ -12,7 +12,7 @@ using ValraVo.Graphics.EntityProperties;
 using ValraVo.Graphics.GUI;
 using SharpDepend.Datatypes;
 using SharpDepend.Storage;
-using SharpDepend.Manager;
+using static SharpDepend.Manager;
 using SoundEngine3.AudioContent;
 using SoundEngine3.DspPlugins.Meta;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer;

@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using SoundEngine3.VideoProcessing;
+using SoundEngine3.Internal;
 
 namespace SoundEngine3
 {

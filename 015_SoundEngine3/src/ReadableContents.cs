@@ -5,22 +5,17 @@ using SoundEngine3.AudioIO;
 using SoundEngine3.AudioContent;
 using SoundEngine3.SequenceContent;
 using SoundEngine3.DspPlugins.Meta;
-using SoundEngine3.DspPlugins.BuiltIn.Rendering;
 using System.Diagnostics;
 using SoundEngine3.AudioFile;
 using System;
 using System.IO;
 using SoundEngine3.MIDI.Meta;
-using SoundEngine3.Misc;
-using SoundEngine3.SequencerEvents;
 using SoundEngine3.Internal;
 using SoundEngine3.Debug;
 using SoundEngine3.MIDI;
 
 namespace SoundEngine3
 {
-    public delegate void EventOnVideoBuffer(VideoBuffer videoBuffer, double nanoSecond);
-
     /// <summary>
     /// Doesn't require disposing.
     /// </summary>

@@ -5,7 +5,6 @@ using SoundEngine3.AudioFile;
 using SoundEngine3.AudioProcessing;
 using SoundEngine3.DataTypes;
 using SoundEngine3.DspPlugins;
-using SoundEngine3.DspPlugins.BasicDspPlugins;
 using SoundEngine3.Internal;
 using SoundEngine3.MIDI;
 using SoundEngine3.MIDI.Meta;
@@ -399,9 +398,9 @@ namespace SoundEngine3
 					for (int i = 0; i < current.Value.Count; i++)
 					{
 						var msg = current.Value[i];
-						if (msg.MidiData.Status == MidiStatus.NOTE_ON) //note on
+						if (msg.MidiData.Status == MidiStatus.NoteOn) //note on
 							current.Key.SignalNoteOn();
-						else if (msg.MidiData.Status == MidiStatus.NOTE_OFF) //note off
+						else if (msg.MidiData.Status == MidiStatus.NoteOff) //note off
 							current.Key.SignalNoteOff();
 					}
 					if (OnMidiMessageProcessed != null)
@@ -445,7 +444,7 @@ namespace SoundEngine3
 		{
 			// A single message struct is reused for every note in this buffer. Each field that
 			// matters is overwritten before it is queued.
-			var noteStart = MidiMessage.Default; //hint:  noteStart.Data.Status = MidiStatus.NOTE_ON;
+			var noteStart = MidiMessage.Default; //hint:  noteStart.Data.Status = MidiStatus.NoteOn;
 			for (int k = 0; k < mAllReferences.Count; k++)
 			{
 				var ppr = mAllReferences[k];
@@ -473,7 +472,7 @@ namespace SoundEngine3
 
 		void FeedEventsFromSequencerPermanentPatterns(double startPPQ, double endPPQ, double currentPPQ)
 		{
-			var noteStart = MidiMessage.Default; //hint:  noteStart.Data.Status = MidiStatus.NOTE_ON;
+			var noteStart = MidiMessage.Default; //hint:  noteStart.Data.Status = MidiStatus.NoteOn;
 			if (this.m_permanentPatternToPlayHasSet.Count > 0)
 			{
 				foreach (var pattern in this.m_permanentPatternToPlayHasSet)
@@ -548,7 +547,7 @@ namespace SoundEngine3
 							noteStart.FromPattern = pattern;
 							noteStart.DeltaFrame = samples;
 							noteStart.Detune = note.Detune;
-							noteStart.MidiData.Status = MidiStatus.NOTE_ON;
+							noteStart.MidiData.Status = MidiStatus.NoteOn;
 							noteStart.MidiData.Parameter1 = note.NoteKey;
 							noteStart.MidiData.Parameter2 = note.Velocity;
 							noteStart.Pan = note.Pan;
@@ -571,7 +570,7 @@ namespace SoundEngine3
 								noteEnd.DeltaFrame = noteStart.DeltaFrame + 1;
 							}
 							noteEnd.Detune = note.Detune;
-							noteEnd.MidiData.Status = MidiStatus.NOTE_OFF;
+							noteEnd.MidiData.Status = MidiStatus.NoteOff;
 							noteEnd.MidiData.Parameter1 = note.NoteKey;
 							noteEnd.MidiData.Parameter2 = note.Velocity;
 							noteEnd.SendToTrack = seq.ReferencedToTrack.DspSynthesizer;

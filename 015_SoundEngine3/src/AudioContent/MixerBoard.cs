@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Text;
 using SoundEngine3.AudioFile;
-using SoundEngine3.Buffers;
 using SoundEngine3.AudioProcessing;
 using SoundEngine3.Internal;
 

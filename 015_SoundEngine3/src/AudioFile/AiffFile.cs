@@ -6,7 +6,6 @@ using System.Text;
 
 using SoundEngine3.AudioProcessing;
 using SharpDepend;
-using SoundEngine3.Audio;
 
 namespace SoundEngine3.AudioFile
 {

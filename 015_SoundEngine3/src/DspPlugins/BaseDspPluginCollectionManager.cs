@@ -11,7 +11,7 @@ namespace SoundEngine3.DspPlugins
     /// Keeps the catalogue of available plugins from every registered manager, creates and removes
     /// plugin instances, and tracks open editor windows.
     /// </summary>
-    public class BaseDspPluginCollectionManager : InternalManager, IPluginManager<BaseDspPluginCollectionManager, BaseDspPluginManager>
+    public class BaseDspPluginCollectionManager : InternalManager, IPluginManager<BaseDspPluginCollectionManager, BaseDspPluginManager>, IPuginOwner
     {
         #region Variables
         private readonly List<BaseDspPluginInstanceHostWindow> mAllOpenedDspHostWindows;

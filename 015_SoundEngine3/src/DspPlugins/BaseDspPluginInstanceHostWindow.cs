@@ -1,6 +1,5 @@
 using SoundEngine3.AudioProcessing;
 using SoundEngine3.Debug;
-using SoundEngine3.UserInterfaceAdapter;
 using System;
 
 namespace SoundEngine3.DspPlugins

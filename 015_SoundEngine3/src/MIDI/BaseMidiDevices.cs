@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SoundEngine3.Internal;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.MIDI.Meta;
-using SoundEngine3.VstInterface;
 using SoundEngine3.Debug;
 
 namespace SoundEngine3.MIDI

@@ -210,7 +210,7 @@ namespace SoundEngine3.MIDI
 
             switch (data.Status)
             {
-                case MidiStatus.NOTE_OFF:
+                case MidiStatus.NoteOff:
                     if (this.OnMidiKeyboardNotePressed != null)
                     {
                         // Note-offs are reported one frame later than note-ons computed at the
@@ -221,12 +221,12 @@ namespace SoundEngine3.MIDI
 
                     break;
 
-                case MidiStatus.NOTE_ON:
+                case MidiStatus.NoteOn:
                     // Velocity 0 on a note is the same as on note of, redirect it for compability.
                     // See: http://www.midi.org/techspecs/midimessages.php#3
                     if (data.Parameter2 == 0)
                     {
-                        data.Status = MidiStatus.NOTE_OFF;
+                        data.Status = MidiStatus.NoteOff;
                         message.MidiData = data;
                         if (this.OnMidiKeyboardNotePressed != null)
                         {

@@ -58,7 +58,7 @@ namespace SoundEngine3.SequenceContent
 
                     // Disabled tracks still receive note-offs, so notes already playing can end.
                     // Their other messages are dropped but still leave the queue.
-                    if (msg.SendToTrack.Enable || msg.MidiData.Status == MIDI.Meta.MidiStatus.NOTE_OFF)
+                    if (msg.SendToTrack.Enable || msg.MidiData.Status == MIDI.Meta.MidiStatus.NoteOff)
                     {
                         // Always insert the message at the first so the order is decreasing by time.
                         mReturnLists[msg.SendToTrack].Insert(0, msg);

@@ -1,9 +1,6 @@
 using System.Xml.Serialization;
-using SoundEngine3.Config;
-using SoundEngine3.Converters;
 using SoundEngine3.Debug;
 using SoundEngine3.Internal;
-using SoundEngine3.Serializers;
 
 namespace SoundEngine3.SequenceContent
 {

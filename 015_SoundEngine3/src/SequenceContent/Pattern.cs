@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
 using SoundEngine3.AudioFile;
-using SoundEngine3.Converters;
 using SoundEngine3.Debug;
 using SoundEngine3.Internal;
-using SoundEngine3.Serializers;
 
 namespace SoundEngine3.SequenceContent
 {

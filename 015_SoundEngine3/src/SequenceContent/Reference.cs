@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using System.Xml.Serialization;
-using SoundEngine3.Converters;
 using SoundEngine3.Debug;
 using SoundEngine3.Internal;
-using SoundEngine3.Serializers;
 
 namespace SoundEngine3.SequenceContent
 {

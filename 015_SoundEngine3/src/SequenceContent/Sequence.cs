@@ -4,10 +4,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Serialization;
 using SoundEngine3.AudioFile;
-using SoundEngine3.Converters;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.Debug;
-using SoundEngine3.Serializers;
 
 namespace SoundEngine3.SequenceContent
 {

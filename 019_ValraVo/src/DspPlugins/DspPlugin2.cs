@@ -179,7 +179,7 @@ namespace ValraVo.DspPlugins
                 SoundEngine3.MIDI.Meta.MidiData data = msg.MidiData;
                 switch (data.Status)
                 {
-                    case SoundEngine3.MIDI.Meta.MidiStatusType.NoteOn:
+                    case SoundEngine3.MIDI.Meta.MidiStatus.NoteOn:
                         mMidiMessages.Add(msg);
                         break;
                 }

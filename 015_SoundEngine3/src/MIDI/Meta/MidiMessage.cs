@@ -11,8 +11,8 @@ namespace SoundEngine3.MIDI.Meta
     /// </summary>
     public struct MidiMessage : IComparable<MidiMessage>
     {
-        private static readonly MidiData MidiData_Note_On = new MidiData() { Status = MidiStatus.NOTE_ON };
-        private static readonly MidiData MidiData_Note_Off = new MidiData() { Status = MidiStatus.NOTE_OFF };
+        private static readonly MidiData MidiData_Note_On = new MidiData() { Status = MidiStatus.NoteOn };
+        private static readonly MidiData MidiData_Note_Off = new MidiData() { Status = MidiStatus.NoteOff };
 
         public ParameterizedAudioInstance SendToTrack;
         public Pattern FromPattern;

@@ -283,7 +283,7 @@ public class DspPlugin
         foreach (MidiMessage data in midiMessages)
         {
             // Only process note on status.
-            if (data.MidiData.Status == MidiStatus.NOTE_ON)
+            if (data.MidiData.Status == MidiStatus.NoteOn)
             {
                 mMidiMessages.Add(data);
             }

@@ -296,7 +296,7 @@ namespace ValraVo.DspPlugins.Synthesizers
          {
             MidiMessage midi = midiMessages[i];
 
-            if (midi.MidiData.Status == MidiData.NOTE_ON || midi.MidiData.Status == MidiData.NOTE_OFF)
+            if (midi.MidiData.Status == MidiStatus.NoteOn || midi.MidiData.Status == MidiStatus.NoteOff)
             {
                this.mMidiMessages.Add(midi);
             }
@@ -323,7 +323,7 @@ namespace ValraVo.DspPlugins.Synthesizers
                {
                   MidiMessage midi = this.mMidiMessages[i];
 
-                  if (midi.MidiData.Status == MidiData.NOTE_ON)
+                  if (midi.MidiData.Status == MidiStatus.NoteOn)
                   {
                      // Each note-on starts a new voice; velocity sets its volume (Parameter2 /
                      // 127) and the Volyme parameter scales that.
@@ -362,7 +362,7 @@ namespace ValraVo.DspPlugins.Synthesizers
 
                      mOngoingSamples.Add(action);
                   }
-                  else if (midi.MidiData.Status == MidiData.NOTE_OFF)
+                  else if (midi.MidiData.Status == MidiStatus.NoteOff)
                   {
                      // Note-off marks every live voice with the same note number, so overlapping
                      // presses of one key are all released.

@@ -221,7 +221,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine // ValraVo.DspPlugins
       // The message's frame offset chooses the slot in the buffer; the buffer stores a marker per
       // note event (1 for on, NOTE_OFF for off, 0 otherwise).
       int index = (int)message.DeltaFrame;
-      if (message.MidiData.Status == SoundEngine3.MIDI.StatusByte.NoteOn)
+      if (message.MidiData.Status == SoundEngine3.MIDI.Meta.MidiStatus.NoteOn)
       {
         mVisualForce = 1f;
 
@@ -230,7 +230,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine // ValraVo.DspPlugins
         SetBuffer(AudioBuffer.Buffer, index, 1d);
         MidiBuffer.Add(message);
       }
-      else if (message.MidiData.Status == SoundEngine3.MIDI.StatusByte.NoteOff)
+      else if (message.MidiData.Status == SoundEngine3.MIDI.Meta.MidiStatus.NoteOff)
       {
         mNoteRunning--;
         // More note-offs than note-ons: the counter is clamped to 0 and the extra note-off is

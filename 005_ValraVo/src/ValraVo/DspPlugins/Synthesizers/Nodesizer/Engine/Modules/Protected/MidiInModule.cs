@@ -40,11 +40,11 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.Protected // 
         {
           MidiMessage midi = mMidiMessages[i];
           MidiOut.AddMidiMessage(midi);
-          if (midi.MidiData.Status == SoundEngine3.MIDI.StatusByte.NoteOn)
+          if (midi.MidiData.Status == SoundEngine3.MIDI.Meta.MidiStatus.NoteOn)
           {
             mPressedNotes++;
           }
-          else if (midi.MidiData.Status == SoundEngine3.MIDI.StatusByte.NoteOff)
+          else if (midi.MidiData.Status == SoundEngine3.MIDI.Meta.MidiStatus.NoteOff)
           {
             mPressedNotes--;
           }

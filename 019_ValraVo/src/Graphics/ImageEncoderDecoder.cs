@@ -32,7 +32,7 @@ namespace ValraVo.Graphics
             image.SetSource(stream);
             return image;
         }
-        private static void Image_LoadingFailed(object sender, System.Net.UnhandledExceptionEventArgs e)
+        private static void Image_LoadingFailed(object sender, UnhandledExceptionEventArgs e)
         {
         }
 

@@ -203,7 +203,7 @@ namespace SoundEngine3
 
         public void ProcessShortData(MidiData data, long timestamp)
         {
-            this.SoundEngine.MidiHandler.ProcessShortData(data, timestamp);
+            this.SoundEngine.MidiHandler.ProcessShortData(ref data, timestamp);
         }
 
         public void Post(Action method)

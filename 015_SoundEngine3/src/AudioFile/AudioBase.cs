@@ -89,17 +89,17 @@ namespace SoundEngine3.AudioFile
 
             double ret = 0;
 
-            if (state == InterpolationState.Start)
+            if (state == InterpolationState.Begin)
             {
-                interpolation.Process(0, 0, out ret, 0, pitch, state, interpolationId);
-                interpolation.Process(1, 0, out ret, 0, pitch, state, interpolationId);
+                interpolation.Process(0, 0, ref ret, 0, pitch, state, interpolationId);
+                interpolation.Process(1, 0, ref ret, 0, pitch, state, interpolationId);
             }
             else
             {
                 if (!interpolation.ContainsId(0, interpolationId))
-                    interpolation.Process(0, 0, out ret, 0, pitch, state, interpolationId);
+                    interpolation.Process(0, 0, ref ret, 0, pitch, state, interpolationId);
                 if (!interpolation.ContainsId(1, interpolationId))
-                    interpolation.Process(1, 0, out ret, 0, pitch, state, interpolationId);
+                    interpolation.Process(1, 0, ref ret, 0, pitch, state, interpolationId);
             }
 
 
@@ -120,10 +120,10 @@ namespace SoundEngine3.AudioFile
                     
                         var m2 = GetSample(1, (int)sourcePosition) * (lastVolumeA + stepVolume * (i));
                         StaticAlgorithms.Process(ref m, ref m2, ref volumePanData);
-                        interpolation.Process(1, m2, out right.Samples[i], sourcePosition - (int)sourcePosition, cp, InterpolationState.Continue, interpolationId);
+                        interpolation.Process(1, m2, ref right.Samples[i], sourcePosition - (int)sourcePosition, cp, InterpolationState.Continue, interpolationId);
                     }
 
-                    interpolation.Process(0, m, out left.Samples[i], sourcePosition - (int)sourcePosition, cp, InterpolationState.Continue, interpolationId);
+                    interpolation.Process(0, m, ref left.Samples[i], sourcePosition - (int)sourcePosition, cp, InterpolationState.Continue, interpolationId);
                 
                     sourcePosition += cp;
                 }
@@ -145,10 +145,10 @@ namespace SoundEngine3.AudioFile
 
                         var m2 = GetSample(1, (int)sourcePosition) * (lastVolumeA + stepVolume * (i));
                         StaticAlgorithms.Process(ref m, ref m2, ref volumePanData);
-                        interpolation.Process(1, m2, out right.Samples[i], sourcePosition - (int)sourcePosition, cp, InterpolationState.Continue, interpolationId);
+                        interpolation.Process(1, m2, ref right.Samples[i], sourcePosition - (int)sourcePosition, cp, InterpolationState.Continue, interpolationId);
                     }
 
-                    interpolation.Process(0, m, out left.Samples[i], sourcePosition - (int)sourcePosition, cp, InterpolationState.Continue, interpolationId);
+                    interpolation.Process(0, m, ref left.Samples[i], sourcePosition - (int)sourcePosition, cp, InterpolationState.Continue, interpolationId);
 
                     sourcePosition += cp;
                 }
@@ -157,8 +157,8 @@ namespace SoundEngine3.AudioFile
             if (state == InterpolationState.End)
             {
                 var pitchB = pitch;
-                interpolation.Process(0, 0, out ret, 0, pitchB, state, interpolationId);
-                interpolation.Process(1, 0, out ret, 0, pitchB, state, interpolationId);
+                interpolation.Process(0, 0, ref ret, 0, pitchB, state, interpolationId);
+                interpolation.Process(1, 0, ref ret, 0, pitchB, state, interpolationId);
             }
 
             return sourcePosition - audioFileSamplePosition;

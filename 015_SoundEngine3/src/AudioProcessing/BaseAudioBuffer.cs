@@ -62,7 +62,7 @@ namespace SoundEngine3.AudioProcessing {
             for (int i = this.Channels.Length - 1; i >= 0; --i) {
                 Channel channel1 = this.Channels[i];
                 Channel channel2 = buffer.Channels[i];
-                SoundLib.Merge(channel1.Samples, channel2.Samples);
+                SoundLib.Merge(channel1.Samples, channel2.Samples, 1.0);
             }
         }
 

@@ -190,7 +190,7 @@ namespace SoundEngine3.MIDI
         /// Active sensing is dropped at once. Only note on/off reach OnMidiKeyboardNotePressed;
         /// every other status is ignored.
         /// </summary>
-        public void ProcessShortData(MidiData data, long timestamp)
+        public void ProcessShortData(ref MidiData data, long timestamp)
         {
             if (data.Status == MidiStatus.ACTIVE_SENSING)
                 return;

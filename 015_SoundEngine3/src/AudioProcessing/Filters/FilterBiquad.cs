@@ -59,7 +59,7 @@ namespace SoundEngine3.AudioProcessing.Filters
 
             double HEIGHT_H = height * 0.5;
 
-            int iFc = SoundEngine3.AudioProcessing.SMath.FindNearestIndex((int)mFc, frequencies);
+            int iFc = SoundEngine3.SMath.FindNearestIndex((int)mFc, frequencies);
 
             for (int i = 0; i < buffer.Length; i++)
                 {

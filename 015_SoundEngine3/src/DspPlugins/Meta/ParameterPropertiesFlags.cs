@@ -14,5 +14,6 @@ namespace SoundEngine3.DspPlugins.Meta
         ParameterCanRamp,
         ParameterCanOpenStreamFile,
         ParameterString,
+        SampleLength,
     }
 }

@@ -8,7 +8,6 @@ using SharpDepend;
 using SharpDepend.Datatypes;
 using System.Text;
 using DataStreamer;
-using DataStreamer.Attributes;
 using DataStreamer.Types;
 using DataStreamer.Delegates;
 using DataStreamer.Sockets;

@@ -2,7 +2,6 @@ using SoundEngine3.Debug;
 using System;
 using ValraVo.Network.Messages;
 using DataStreamer;
-using DataStreamer.Attributes;
 using DataStreamer.Types;
 using DataStreamer.Sockets;
 

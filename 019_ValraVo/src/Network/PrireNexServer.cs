@@ -7,7 +7,6 @@ using ValraVo.Network.Messages;
 using SoundEngine3.Debug;
 using static SharpDepend.Manager;
 using SharpDepend;
-using DataStreamer.Attributes;
 using DataStreamer.Types;
 using DataStreamer.Sockets;
 

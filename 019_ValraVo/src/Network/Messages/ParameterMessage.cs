@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DataStreamer;
-using DataStreamer.Attributes;
 using DataStreamer.Types;
 
 namespace ValraVo.Network.Messages

@@ -1,7 +1,7 @@
 using System.Net;
 using System.Net.Sockets;
 
-namespace SharpDepend.WPF
+namespace SharpDepend.Classes.Sockets
 {
     /// <summary>
     /// Hands out TCP-backed socket clients; each call gives a new, unconnected client the caller

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using ValraVo.Graphics.V2;
+using ValraVo.Graphics.GUI;
 
 namespace ValraVo.Graphics
 {

@@ -5,7 +5,6 @@ using ValraVo.ApplicationInterface;
 using ValraVo.Graphics.Components;
 using ValraVo.Graphics.GUI;
 using ValraVo.Misc;
-using ValraVo.TrackVisual;
 
 namespace ValraVo.PageControls
 {

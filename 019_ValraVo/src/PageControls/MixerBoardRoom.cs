@@ -1,3 +1,4 @@
+using SharpDepend;
 using SharpDepend.Datatypes;
 
 using SoundEngine3.AudioContent;

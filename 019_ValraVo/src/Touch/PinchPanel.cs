@@ -4,7 +4,6 @@ using SharpDepend;
 using SharpDepend.Classes;
 using SharpDepend.Datatypes;
 using static SharpDepend.Manager;
-using ValraVo.Helpers;
 using ValraVo.Touch.Events;
 namespace ValraVo.Touch
 {

@@ -15,6 +15,7 @@ using ValraVo.Graphics.GUI;
 using ValraVo.Resources;
 using ValraVo.Sequencer;
 using ValraVo.Touch;
+using PinchPanel = ValraVo.Touch.PinchPanel;
 using ValraVo.TrackArea;
 using ValraVo.TrackArea.Events;
 using RaltaTo.Core;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using SoundEngine3.SequenceContent;
 using ValraVo.TrackArea.Events;
-using SharpDepend.Graphics;
-using SharpDepend.InterfaceToolkit;
 using ValraVo.Sequencer;
 using SharpDepend.Datatypes;
 using SharpDepend;

@@ -60,6 +60,24 @@ namespace ValraVo.TrackArea
             return new TransformEventPointCommand(Application, objects);
         }
 
+        /// <summary>
+        /// Each clone goes into the same event as its original; AddPoint moves it to the next free
+        /// tick. All clones are one undo step.
+        /// </summary>
+        protected override IEnumerable<EventPoint> OnCloned(IEnumerable<EventPoint> objects)
+        {
+            List<EventPoint> clones = new List<EventPoint>();
+            EmptyCommand command = new EmptyCommand("Cloned event points.");
+            foreach (EventPoint point in objects)
+            {
+                AddEventPointCommand addCommand = new AddEventPointCommand(point.Event, point.Tick, point.Value);
+                command.Merge(addCommand);
+                clones.Add(addCommand.Point);
+            }
+            Application.Core.UndoRedo.AddAndRunCommand(command);
+            return clones;
+        }
+
         protected override void OnInitialized()
         {
         }

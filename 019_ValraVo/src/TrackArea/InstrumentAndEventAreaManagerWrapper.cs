@@ -2,11 +2,9 @@ using ValraVo.DspPlugins;
 using ValraVo.Commands;
 using System;
 using RaltaTo;
-using ValraVo.Vst;
 using ValraVo.Sequencer;
 using SoundEngine3.SequenceContent;
 using SharpDepend;
-using ValraVo.DspPlugins.Vst;
 namespace ValraVo.TrackArea
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using ValraVo.Commands;
 using ValraVo.Commands.BuiltInCommands;
-using ValraVo.DspPlugins.Vst;
 using ValraVo.TrackArea.Events;
 using SharpDepend.Datatypes;
 using SharpDepend;

@@ -2,17 +2,12 @@ using System;
 using System.Collections.Generic;
 using SoundEngine3.SequenceContent;
 using SharpDepend;
-using SharpDepend.Drawing;
 using static SharpDepend.Manager;
 using SharpDepend.Datatypes;
 using SharpDepend.Utils;
-using SharpDepend.Input;
 using ValraVo.TrackArea.Events;
-using ValraVo.Op;
-using ValraVo.Org;
 using ValraVo.Commands.BuiltInCommands;
 using ValraVo.Misc;
-using RaltaTo.Core.Managers;
 using RaltaTo.Core;
 
 namespace ValraVo.TrackArea

@@ -40,6 +40,13 @@ namespace ValraVo.WindowsManager
             if (mWindows.Contains(window)) throw new PrireNexHostException("Windows already registrated.");
             mWindows.Add(window);
         }
+        /// <summary>
+        /// True when this window was registered.
+        /// </summary>
+        public bool Exist(IWindowBase window)
+        {
+            return mWindows.Contains(window);
+        }
         public void RegisterAlbumPropertiesControl(BaseExporterViewer albumPropertiesControl)
         {
             if (mAlbumPropreties.Contains(albumPropertiesControl)) throw new PrireNexHostException("Album properties already exist.");

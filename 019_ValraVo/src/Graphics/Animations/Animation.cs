@@ -2,19 +2,14 @@ using System;
 using System.Collections.Generic;
 
 
-using SharpDepend.Graphics;
-using SharpDepend.Internalization;
 using SharpDepend.Datatypes;
 using SharpDepend.Storage;
 using ValraVo.Graphics.Components;
 
 using ValraVo.Graphics.EntityProperties;
-using ValraVo.Events;
 using ValraVo.Resources;
 
 using ValraVo.Graphics.GUI;
-using ValraVo.Event;
-using SharpDepend.Source;
 using SoundEngine3.Debug;
 
 namespace ValraVo.Graphics.Animations

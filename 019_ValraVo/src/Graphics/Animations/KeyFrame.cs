@@ -5,7 +5,6 @@ using ValraVo.Graphics.EntityProperties;
 using ValraVo.Resources;
 using SoundEngine3.Debug;
 
-using SoundEngine3.GUI.Common;
 
 
 namespace ValraVo.Graphics.Animations

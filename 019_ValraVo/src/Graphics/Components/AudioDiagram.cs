@@ -4,8 +4,6 @@ using SharpDepend;
 using SharpDepend.Datatypes;
 using ValraVo.Graphics;
 using ValraVo.Graphics.EntityProperties;
-using ValraVo.Graphics.Material;
-using ValraVo.Graphics.Model;
 
 namespace ValraVo.Graphics.Components
 {

@@ -1,12 +1,9 @@
 using SharpDepend;
 using SharpDepend.Datatypes;
-using SharpDepend.Internal;
 using SoundEngine3;
 using System.Collections.Generic;
-using ValraVo.Audio;
 using ValraVo.Graphics.EntityProperties;
 using ValraVo.Graphics.GUI;
-using ValraVo.Graphics.Resizing;
 
 namespace ValraVo.Graphics.Components
 {

@@ -8,8 +8,6 @@ using ValraVo.Graphics.GUI;
 
 namespace ValraVo.Graphics.Components
 {
-    public delegate void EventOnSelectedListboxItem(object sender, ListboxItem item);
-
     /// <summary>
     /// This is a listbox, it contains all the listboxitems and handles selection logic
     /// </summary>

@@ -4,11 +4,8 @@ using ValraVo.Graphics.GUI;
 using SharpDepend;
 using SharpDepend.Datatypes;
 using static SharpDepend.Manager;
-using SharpDepend.Components;
 
 namespace ValraVo.Graphics.Components {
-    public delegate void EventOnTextChanged(string text);
-
 	/// <summary>
 	/// A textbox is a special input field that enables the input of custom text values.
 	/// </summary>

@@ -6,7 +6,6 @@ using SharpDepend;
 using SharpDepend.Classes;
 using SharpDepend.Datatypes;
 using static SharpDepend.Manager;
-using SharpDepend.Mathematic;
 using SharpDepend.Storage;
 using SharpDepend.Storage.DataFormats;
 using ValraVo.Graphics.Components;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ValraVo.Graphics.Components;
 using ValraVo.Graphics.EntityProperties;
-using ValraVo.Graphics.Animations.Utils;
 using SoundEngine3.DspPlugins.Meta;
 using ValraVo.DspHost;
 using ValraVo.Graphics.Components.Interfaces;

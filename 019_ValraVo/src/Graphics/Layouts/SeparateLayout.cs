@@ -3,18 +3,6 @@ using ValraVo.Graphics.GUI;
 
 namespace ValraVo.Graphics.Layouts
 {
-    public enum SeparateLayoutOrientation
-    {
-        Horizontal,
-        Vertical
-    }
-
-    public enum SeparateLayoutPositionType
-    {
-        Percent,
-        Fixed,
-    }
-
     public struct SeparateLayoutPosition
     {
         public static readonly SeparateLayoutPosition Middle = new SeparateLayoutPosition()

@@ -65,7 +65,7 @@ namespace ValraVo.Graphics.Manager
         }
     }
 
-    public class GraphicsManager : IPluginManager<GraphicsManager, GraphicDeviceWrapped>
+    public class GraphicsManager : IPluginManager<GraphicsManager, GraphicDeviceWrapped>, IPuginOwner
     {
         private IValraVoApplication mApplication;
         public string Name

@@ -5,12 +5,9 @@ using SharpDepend.Datatypes;
 using SharpDepend.Storage;
 
 using ValraVo.Graphics.GUI;
-using SharpDepend.Source;
 
 using SharpDepend;
-using SharpDepend.Font;
 
-using ValraVo.Filesystem;
 
 using ValraVo.Graphics.EntityProperties;
 using static SharpDepend.Manager;
@@ -102,7 +99,7 @@ namespace ValraVo.Graphics.Components.Experiments
             }
         }
 
-        public override void Render(IGraphicsDevice canvas, ValraVo.Graphics.EntityProperties.Parent parent)
+        public override void Render(IGraphicsDevice canvas, Parent parent)
         {
             Double leftValue = 0;
             Double rightValue = 0;

@@ -2,7 +2,6 @@ namespace Fenrano.GUIEngineCore._Component.Experiments
 {
 	using ValraVo.Graphics.GUI;
 	using SharpDepend.Datatypes;
-	using ValraVo.Graphics.Components.GestureGUIElements;
 	using ValraVo.Graphics.Components;
 
 

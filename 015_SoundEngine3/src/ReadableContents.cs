@@ -536,7 +536,7 @@ namespace SoundEngine3
                 throw new SoundEngine3InternalException("Can not pause when it is paused.");
         }
         /// <summary>
-        /// Can be called in any state and always raises the Stopped event.
+        /// Can be called in any state and always raises the Stop event.
         /// </summary>
         public void Stop()
         {
@@ -544,7 +544,7 @@ namespace SoundEngine3
             this.IsPlaying = false;
             this.IsPaused = false;
             if (this.OnSequencerStateChanged != null)
-                this.OnSequencerStateChanged(SequencerState.Stopped);
+                this.OnSequencerStateChanged(SequencerState.Stop);
         }
         /// <summary>
         /// Throws if already recording; each new start bumps RecordSession so takes can be told

@@ -7,6 +7,7 @@ namespace SoundEngine3
     {
         Playing,
         Paused,
-        Stopped,
+        Stop,
+        LoopStreaming,
     }
 }

@@ -2662,7 +2662,7 @@ namespace ValraVo
 				Track track = mApplication.Core.SoundEngine.Sequencer.Tracks[i];
 				foreach (ParameterProperties property in track.DspSynthesizer.Parameters)
 				{
-					if (property.Flags == ParameterPropertiesFlags.Object &&
+					if (property.Flags == ParameterPropertiesFlags.ContentFileType &&
 						property.RawObjectValue == contentFile)
 					{
 						tracksUsedCopy.Add(track);

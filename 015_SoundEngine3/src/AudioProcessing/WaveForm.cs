@@ -1,14 +1,14 @@
 namespace SoundEngine3.AudioProcessing
 {
     /// <summary>
-    /// Oscillator shapes; Sinus is the default.
+    /// Oscillator shapes; Sin is the default.
     /// </summary>
     public enum WaveForm
     {
-        Sinus,
+        Sin,
         Saw,
-        Square,
-        Triangle,
+        Sqr,
+        Tri,
         Noise,
     }
 }

@@ -311,7 +311,7 @@ namespace SoundEngine3.DspPlugins
 
         private void SoundEngine_OnSequencerStateChanged(SequencerState state)
         {
-            if (state == SequencerState.Stopped)
+            if (state == SequencerState.Stop)
                 OnStoped();
         }
 

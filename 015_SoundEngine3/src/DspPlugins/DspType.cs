@@ -7,5 +7,7 @@ namespace SoundEngine3.DspPlugins
     {
         Synthesizer,
         Effect,
+        None,
+        Virtual,
     }
 }

@@ -155,11 +155,11 @@ namespace ValraVo.Misc
 			{
 				// 144 and 128 are the MIDI note-on and note-off status bytes for the first
 				// channel; messages on other channels are ignored.
-				if(midi.MidiData.Status == 144)
+				if(midi.MidiData.StatusByte == 144)
 				{
 					currentMapping[midi.FromPattern].NoteOn();
 				}
-				else if(midi.MidiData.Status == 128)
+				else if(midi.MidiData.StatusByte == 128)
 				{
 					currentMapping[midi.FromPattern].NoteOff();
 				}
@@ -167,11 +167,11 @@ namespace ValraVo.Misc
 			
 			if(currentMapping2.ContainsKey(midi.SendToTrack))
 			{
-				if(midi.MidiData.Status == 144)
+				if(midi.MidiData.StatusByte == 144)
 				{
 					currentMapping2[midi.SendToTrack].NoteOn();
 				}
-				else if(midi.MidiData.Status == 128)
+				else if(midi.MidiData.StatusByte == 128)
 				{
 					currentMapping2[midi.SendToTrack].NoteOff();
 				}

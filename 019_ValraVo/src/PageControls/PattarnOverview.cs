@@ -124,8 +124,8 @@ namespace ValraVo.PageControls
             mApplication.Core.ZSController.InvokeLater(
                 () => 
                 {
-                    if( state == SequencerState.STOP &&
-                        mLastState == SequencerState.STOP)
+                    if( state == SequencerState.Stop &&
+                        mLastState == SequencerState.Stop)
                     {
                         StopAllPatterns();
                     }

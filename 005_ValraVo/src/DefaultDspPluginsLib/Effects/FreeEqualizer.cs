@@ -123,7 +123,7 @@ namespace DefaultDspPluginsLib.Effects
                     obj.Display = obj.EnumValue.ToString();
                     UpdateFilters(); 
                 };
-                parameterType.EnumValue = BiquadType.PEAK;
+                parameterType.EnumValue = BiquadType.Peak;
                 AddParameter(parameterType);
 
                 var fc = ParameterFrequency[param] = new ParameterPropertiesDirect(this)

@@ -342,7 +342,7 @@ namespace DefaultDspPluginsLib.Synthesizers
                         {
                             // The biquad is set up again on every pass, so each pass times
                             // coefficient setup plus processing, the same as the managed case.
-                            Effects.FreeEqualizer.Effect_FreeEqualizer_SetBiquad(ptr, (int)BiquadType.BANDPASS, 8000, 0.5, 0.9, 44100);
+                            Effects.FreeEqualizer.Effect_FreeEqualizer_SetBiquad(ptr, (int)BiquadType.Bandpass, 8000, 0.5, 0.9, 44100);
                             Effects.FreeEqualizer.Effect_FreeEqualizer_AddVisuals(ptr, Pitch, Pitch.Length, Integers, Integers.Length, 1024);
                             Effects.FreeEqualizer.Effect_FreeEqualizer_Process(ptr, Waveform.Length, Waveform, Output);
                         }
@@ -355,7 +355,7 @@ namespace DefaultDspPluginsLib.Synthesizers
                         FilterBiquad biquad = new FilterBiquad();
                         for (int i = 0; i < count; i++)
                         {
-                            biquad.SetBiquad(BiquadType.BANDPASS, 8000, 0.5, 0.9, 44100);
+                            biquad.SetBiquad(BiquadType.Bandpass, 8000, 0.5, 0.9, 44100);
                             biquad.AddVisuals(Pitch, Integers, 1024);
                             biquad.Process(Waveform, Output);
                         }

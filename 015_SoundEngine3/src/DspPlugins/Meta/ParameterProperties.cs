@@ -168,7 +168,7 @@ namespace SoundEngine3.DspPlugins.Meta
 
         /// <summary> Gets or set the index of this paramater in the lookup table. </summary>
         public int ID { get; private set; }
-        void IUniqueIdentity.SetId(int newIndex) { ID = newIndex; }
+        public void SetId(int newIndex) { ID = newIndex; }
 
         public override string ToString()
         {

@@ -12,8 +12,8 @@ namespace SoundEngine3.DspPlugins.Meta
         ParameterSupportsDisplayIndex,
         ParameterSupportsDisplayCategory,
         ParameterCanRamp,
-        ParameterCanOpenStreamFile,
-        ParameterString,
+        ContentFileType,
+        StringValue,
         SampleLength,
     }
 }

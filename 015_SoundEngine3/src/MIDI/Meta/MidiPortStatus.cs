@@ -8,7 +8,7 @@ namespace SoundEngine3.MIDI.Meta
     [Flags]
     public enum MidiPortStatus
     {
-        None = 0,
+        Original = 0,
         Closed = 1,
         Open = 2,
         Started = 4,

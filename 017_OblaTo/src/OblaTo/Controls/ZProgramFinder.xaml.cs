@@ -90,7 +90,7 @@ namespace OblaTo.Controls
                 // ParameterizedAudioInstance, or the cast or Programs access throws.
                 DspEffectsList.Items.Clear();
 
-                foreach (var prog in ((ParameterizedAudioInstance)mCurrentDsp).Programs)
+                foreach (var prog in mCurrentDsp.Programs)
                     DspEffectsList.Items.Add(prog);
             }
         }

@@ -738,7 +738,7 @@ namespace RaltaTo.Core.Album.ProjectFormats
 
                         var parameter = dsp.Parameters[i];
 
-                        if (parameter.Flags == ParameterPropertiesFlags.AudioSample)
+                        if (parameter.Flags == ParameterPropertiesFlags.ContentFileType)
                         {
                             string value = prop.GetValue<string>();
                             // "NULL" marks a sample parameter with no sample. Otherwise the

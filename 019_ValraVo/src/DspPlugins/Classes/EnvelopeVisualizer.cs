@@ -62,7 +62,7 @@ namespace ValraVo.DspPlugins.Classes
                     mEnvelopeManager.CurrentPosition = bufferSize * i;
                     // mDisplay and mDisplayOut stay null until SetBufferSize runs, so it must be
                     // called before Render.
-                    mEnvelopeManager.ProcessTime(mDisplay, mDisplayOut);
+                    mEnvelopeManager.Process(mDisplay, mDisplayOut);
 
                     int count = (int)mEnvelopeManager.EndPosition;
                     // Render

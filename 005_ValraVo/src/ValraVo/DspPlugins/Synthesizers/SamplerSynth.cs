@@ -416,14 +416,14 @@ namespace ValraVo.DspPlugins.Synthesizers
                   // interpolation starts without a ramp.
                   if (action.ProcessedSamples == 0)
                   {
-                     state = InterpolationState.Init;
+                     state = InterpolationState.Begin;
                      action.LastVolyme = action.Volyme;
                      action.LastPan = action.Pan;
                      action.LastPitch = pitch;
                   }
                   else
                   {
-                     state = InterpolationState.Process;
+                     state = InterpolationState.Continue;
                   }
 
                   int uniqueId = action.UniqueId;
@@ -434,7 +434,7 @@ namespace ValraVo.DspPlugins.Synthesizers
 
                   if (disposed)
                   {
-                     state = InterpolationState.Dispose;
+                     state = InterpolationState.End;
                   }
 
                   if (output.Channels.Length == 1)
@@ -493,7 +493,7 @@ namespace ValraVo.DspPlugins.Synthesizers
                      Channel channel2 = output.Channels.Length > 1 ? output.Channels[1] : null;
 
                      action.Audio.Process(channel1, channel2,
-                        InterpolationState.Dispose, uniqueId, action.ProcessedSamples,
+                        InterpolationState.End, uniqueId, action.ProcessedSamples,
                         Math.Max(0, action.StartSample),
                         0, action.Loop,
                         action.LastPitch, pitch,

@@ -33,7 +33,7 @@ namespace OblaTo.Controls.Sub
         private void SaveTo_TextChanged(object sender, TextChangedEventArgs e)
         {
             var rs = new RecordInfo();
-            rs.RecordStorage = RecordStorage.ToSingleFile;
+            rs.RecordStorage = RecordStorage.File;
             rs.RecordToFile = SaveTo.Text;
             this.RecordableSource.RecordInformation = rs;
         }

@@ -145,7 +145,7 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine.Classes
 
             // Only instruments produce audio of their own, so only they get an internal output
             // buffer for OnProcessOutput.
-            if ( base.DspPlugin.DspType == SoundEngine3.DspPlugins.DspType.Instrument )
+            if ( base.DspPlugin.DspType == SoundEngine3.DspPlugins.DspType.Synthesizer )
             {
                 this.CreateProcessOutputAvailable();
             }

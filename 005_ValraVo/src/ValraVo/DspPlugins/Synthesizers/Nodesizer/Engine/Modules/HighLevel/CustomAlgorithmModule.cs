@@ -78,7 +78,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.HighLevel
 
             algorithmStringParameter = new ModuleParameter( this );
             algorithmStringParameter.Label = "Expression";
-            algorithmStringParameter.Flags = ParameterPropertiesFlags.IsTextTyped;
+            algorithmStringParameter.Flags = ParameterPropertiesFlags.StringValue;
             algorithmStringParameter.DirectGetObject += AlgorithmStringParameter_DirectGetObject;
             algorithmStringParameter.DirectSetObject += AlgorithmStringParameter_DirectSetObject;
             AddParameter( algorithmStringParameter );

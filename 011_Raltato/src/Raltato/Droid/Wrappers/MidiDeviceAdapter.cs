@@ -5,7 +5,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
-using SoundEngine3.MIDI.BaseMidiDevices;
+using static SoundEngine3.MIDI.BaseMidiDevices;
 using Android.Runtime;
 using SoundEngine3.MIDI;
 using SoundEngine3.MIDI.Meta;

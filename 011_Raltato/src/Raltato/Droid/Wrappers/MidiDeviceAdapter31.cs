@@ -9,7 +9,7 @@ using SoundEngine3.MIDI.Meta;
 using SoundEngine3.MIDI;
 using SoundEngine3.Debug;
 using SharpDepend;
-using SoundEngine3.MIDI.BaseMidiDevices;
+using static SoundEngine3.MIDI.BaseMidiDevices;
 
 namespace Raltato.Droid.Wrappers
 {

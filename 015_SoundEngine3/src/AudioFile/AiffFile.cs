@@ -284,7 +284,7 @@ namespace SoundEngine3.AudioFile
             int sampleRate;
             int bitRate;
             int bitsPerSample;
-            ReadAiffHeader(waveStream, out dataPosition, out dataChunkLength, chunks, out channels, out sampleRate, out bitRate, out bitsPerSample);
+            mSuccess = ReadAiffHeader(waveStream, out dataPosition, out dataChunkLength, chunks, out channels, out sampleRate, out bitRate, out bitsPerSample);
             Position = 0;
 
             Channels = channels;
@@ -357,6 +357,55 @@ namespace SoundEngine3.AudioFile
 
         public override void Create(Stream stream, WaveDescription audioDescription)
         {
+            mStream = stream;
+
+            Channels = audioDescription.Channels;
+            SourceSampleRate = audioDescription.SampleRate;
+            BitsPerSample = audioDescription.Depth;
+
+            stream.Position = 0;
+            stream.Write(Encoding.ASCII.GetBytes("FORM"), 0, 4);
+            WriteInteger(stream, 46);
+            stream.Write(Encoding.ASCII.GetBytes("AIFF"), 0, 4);
+
+            // COMM: channels, sample frames (written by Record), sample size, sample rate.
+            stream.Write(Encoding.ASCII.GetBytes("COMM"), 0, 4);
+            WriteInteger(stream, 18);
+            WriteUShort(stream, Channels);
+            WriteInteger(stream, 0);
+            WriteUShort(stream, BitsPerSample);
+            stream.Write(ConvertToExtended(audioDescription.SampleRate), 0, 10);
+
+            // SSND: size, offset and block size come before the samples.
+            stream.Write(Encoding.ASCII.GetBytes("SSND"), 0, 4);
+            WriteInteger(stream, 8);
+            WriteInteger(stream, 0);
+            WriteInteger(stream, 0);
+
+            mDataPosition = stream.Position;
+        }
+
+        static private byte[] ConvertToExtended(int sampleRate)
+        {
+            byte[] bytes = new byte[10];
+            ulong mantissa = (ulong)sampleRate;
+            if (mantissa == 0)
+            {
+                return bytes;
+            }
+            int expon = 16383 + 63;
+            while ((mantissa & 0x8000000000000000UL) == 0)
+            {
+                mantissa <<= 1;
+                expon--;
+            }
+            bytes[0] = (byte)(expon >> 8);
+            bytes[1] = (byte)expon;
+            for (int i = 0; i < 8; i++)
+            {
+                bytes[2 + i] = (byte)(mantissa >> (56 - i * 8));
+            }
+            return bytes;
         }
 
         private List<AiffChunk> chunks = new List<AiffChunk>();
@@ -386,8 +435,8 @@ namespace SoundEngine3.AudioFile
                                 byte leftSample = (byte)(Math.Max(-1, Math.Min(1, leftValue)) * (byte.MaxValue));
                                 byte rightSample = (byte)(Math.Max(-1, Math.Min(1, rightValue)) * (byte.MaxValue));
 
-                                mStream.Write(BitConverter.GetBytes((short)leftSample), 0, 1);
-                                mStream.Write(BitConverter.GetBytes((short)rightSample), 0, 1);
+                                WriteBigEndian(mStream, leftSample, 1);
+                                WriteBigEndian(mStream, rightSample, 1);
                             }
                             break;
                         case 16:
@@ -395,8 +444,8 @@ namespace SoundEngine3.AudioFile
                                 short leftSample = (short)(Math.Max(-1, Math.Min(1, leftValue)) * (short.MaxValue));
                                 short rightSample = (short)(Math.Max(-1, Math.Min(1, rightValue)) * (short.MaxValue));
 
-                                mStream.Write(BitConverter.GetBytes(leftSample), 0, 2);
-                                mStream.Write(BitConverter.GetBytes(rightSample), 0, 2);
+                                WriteBigEndian(mStream, leftSample, 2);
+                                WriteBigEndian(mStream, rightSample, 2);
                             }
                             break;
                         case 24:
@@ -404,8 +453,8 @@ namespace SoundEngine3.AudioFile
                                 Int24 leftSample = (Int24)(int)(Math.Max(-1, Math.Min(1, leftValue)) * (int)Int24.MaxValue);
                                 Int24 rightSample = (Int24)(int)(Math.Max(-1, Math.Min(1, rightValue)) * (int)Int24.MaxValue);
 
-                                mStream.Write(BitConverter.GetBytes(leftSample.Value), 0, 3);
-                                mStream.Write(BitConverter.GetBytes(rightSample.Value), 0, 3);
+                                WriteBigEndian(mStream, leftSample.Value, 3);
+                                WriteBigEndian(mStream, rightSample.Value, 3);
                             }
                             break;
                         case 32:
@@ -413,8 +462,8 @@ namespace SoundEngine3.AudioFile
                                 int leftSample = (int)(Math.Max(-1, Math.Min(1, leftValue)) * (int.MaxValue));
                                 int rightSample = (int)(Math.Max(-1, Math.Min(1, rightValue)) * (int.MaxValue));
 
-                                mStream.Write(BitConverter.GetBytes(leftSample), 0, 4);
-                                mStream.Write(BitConverter.GetBytes(rightSample), 0, 4);
+                                WriteBigEndian(mStream, leftSample, 4);
+                                WriteBigEndian(mStream, rightSample, 4);
                             }
                             break;
                         default:
@@ -422,9 +471,13 @@ namespace SoundEngine3.AudioFile
                     }
                 }
                 mCurrentLength += left.Samples.Length;
-                mStream.Position = mDataPosition - 4;
                 AudioLength = mCurrentLength;
-                WriteInteger(mStream, AudioDataLength);
+                mStream.Position = 4;
+                WriteInteger(mStream, (int)(mDataPosition - 8 + AudioDataLength));
+                mStream.Position = 22;
+                WriteInteger(mStream, AudioLength);
+                mStream.Position = mDataPosition - 12;
+                WriteInteger(mStream, AudioDataLength + 8);
                 mStreamInUse = false;
                 return left.Samples.Length;
             }
@@ -464,8 +517,15 @@ namespace SoundEngine3.AudioFile
 
         private void WriteInteger(Stream stream, int value)
         {
-            byte[] w = BitConverter.GetBytes(value);
-            stream.Write(w, 0, w.Length);
+            WriteBigEndian(stream, value, 4);
+        }
+
+        private static void WriteBigEndian(Stream stream, int value, int byteCount)
+        {
+            for (int i = byteCount - 1; i >= 0; i--)
+            {
+                stream.WriteByte((byte)(value >> (i * 8)));
+            }
         }
 
         private ushort ReadUShort(Stream dis)
@@ -478,8 +538,7 @@ namespace SoundEngine3.AudioFile
 
         private void WriteUShort(Stream stream, ushort value)
         {
-            byte[] w = BitConverter.GetBytes(value);
-            stream.Write(w, 0, w.Length);
+            WriteBigEndian(stream, value, 2);
         }
 
         private static int Extract24Bit(byte[] soundData, int byteCount, int channelPos)
@@ -491,7 +550,7 @@ namespace SoundEngine3.AudioFile
             {
                 int index = channelPos + i;
                 //have to offset by 8 bits for the each byte isolated so you have sample data
-                extractedData = extractedData | (soundData[index] << ((i * 8) + 8));
+                extractedData = extractedData | (soundData[index] << (((byteCount - 1 - i) * 8) + 8));
                 /*(1byte = 8 bits total, shift by 8 so that you have 
                  first bit of the first byte is stored in 9th digit) the value is then stored
                  in a 32bit integer (extractdata = 0)*/
@@ -515,7 +574,7 @@ namespace SoundEngine3.AudioFile
             for (int i = 0; i < byteCount; i++)
             {
                 int index = channelPos + i;
-                extractedData = (short)(extractedData | (soundData[index] << (i * 8)));
+                extractedData = (short)(extractedData | (soundData[index] << ((byteCount - 1 - i) * 8)));
             }
             return extractedData;
         }

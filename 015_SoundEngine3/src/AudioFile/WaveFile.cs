@@ -150,6 +150,7 @@ namespace SoundEngine3.AudioFile
                 {
                     case "data":
                         LoadData(mStream, ChunkSize);
+                        mSuccess = true;
                         mStream.Position = nextchunkpos + ChunkSize;
                         break;
                     case "smpl":
@@ -280,6 +281,8 @@ namespace SoundEngine3.AudioFile
 
                 mStream.Position = mDataPosition - 4;
                 WriteInteger(mStream, (int)(mStream.Length - 44));
+                mStream.Position = mChunkSizePosition;
+                WriteInteger(mStream, (int)(mStream.Length - 8));
 
                 mStreamInUse = false;
 

@@ -239,8 +239,7 @@ namespace SoundEngine3.DspPlugins
 
         public ReadOnlyCollection<BaseDspPluginInstance> GetAllUsedDspEffects()
         {
-            // Returns the list stored in mAllUsedDspSynthesizersReadOnly.
-            return mAllUsedDspSynthesizersReadOnly;
+            return mAllUsedDspEffectsReadOnly;
         }
 
         public ReadOnlyCollection<BaseDspPluginInstanceHostWindow> GetAllOpenedDspHostWindows()
@@ -250,8 +249,7 @@ namespace SoundEngine3.DspPlugins
 
         public ReadOnlyCollection<BaseDspPluginInstance> GetAllUsedDspSynthesizers()
         {
-            // Returns the list stored in mAllUsedDspEffectsReadOnly.
-            return mAllUsedDspEffectsReadOnly;
+            return mAllUsedDspSynthesizersReadOnly;
         }
 
         /// <summary>

@@ -181,7 +181,7 @@ namespace ValraVo.Scripts
         public void ApplyCode()
         {
             // Registration order: types and instances added through this class, every type of this
-            // assembly, the three named assemblies, then the context as ZDebug.
+            // assembly, SharpDepend, SoundEngine3 and the host application's assembly, then the context as ZDebug.
             foreach (Type t in mTypes)
             {
                 mScriptEngine.RegisterType(t);
@@ -201,14 +201,14 @@ namespace ValraVo.Scripts
 
             mScriptEngine.RegisterAssembly(Assembly.Load("SharpDepend"));
             mScriptEngine.RegisterAssembly(Assembly.Load("SoundEngine3"));
-            mScriptEngine.RegisterAssembly(Assembly.Load("RaltaTo.Host"));
+            mScriptEngine.RegisterAssembly(Application.GetType().Assembly);
             mScriptEngine.RegisterType(typeof(ScriptContext));
             mScriptEngine.RegisterInstance("ZDebug", this.mConsoleCall);
             
             // The wrapper builds the source's own Script class, keeps it in _STATIC.Ins and calls
             // Main(ZDebug). The source must therefore declare a class Script with a parameterless
             // constructor and a Main taking the context.
-            string all = "\r\n" + ScriptDocument + "\r\n\r\nclass _STATIC\r\n{\r\n    static Script Ins;\r\n\r\n    Script Get()\r\n    {\r\n        return Ins;\r\n    }\r\n}\r\n\r\n// Run script.\r\nScript script = new Script();\r\n\r\n_STATIC.Ins = script;\r\n\r\nscript.Main(ZDebug);\r\n\r\n\r\n";
+            string all = "\r\n" + ScriptDocument + "\r\n\r\nclass _STATIC\r\n{\r\n    public static Script Ins;\r\n\r\n    public static Script Get()\r\n    {\r\n        return Ins;\r\n    }\r\n}\r\n\r\n// Run script.\r\nScript script = new Script();\r\n\r\n_STATIC.Ins = script;\r\n\r\nscript.Main(ZDebug);\r\n\r\n\r\n";
             mScriptEngine.AddModule("1");
             mScriptEngine.AddCode("1", all);
             mScriptEngine.Compile();

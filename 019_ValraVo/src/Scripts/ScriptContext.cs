@@ -82,6 +82,15 @@ namespace ValraVo.Scripts
       script.CallOutput(message);
     }
 
+    /// <summary>
+    /// A sound engine output buffer for a script DSP, sized from the output channel count and the
+    /// preferred buffer size.
+    /// </summary>
+    public object CreateAudioBuffer()
+    {
+      return Application.Core.SoundEngine.CreateOutputBuffer(script);
+    }
+
     public void SetOnGUIRenderMethod(string methodName)
     {
       InitGuiTimer();

@@ -47,7 +47,7 @@ namespace ValraVo.Scripts.BaseScript
             RegisterInstance("Core", application.Core);
 
             // Default plugin template. The Script class forwards every static call to one static
-            // DspPlugin that only Run creates, so Run must come before any other static member. In
+            // DspPlugin that only Main creates, so Main must come before any other static member. In
             // DspPlugin, ProcessEvents queues only NOTE_ON messages. ProcessOutput zeroes every
             // channel first. It then turns each queued message into an OngoingSample that starts
             // at the message's DeltaFrame and writes from that frame to the end of the buffer.
@@ -417,7 +417,7 @@ class Script
 
     private static DspPlugin Dsp; 
 
-	public void Run()
+	public void Main(ScriptContext context)
 	{
         Dsp = new DspPlugin();
 		ZDebug.WriteLine(""Dsp created to be used in host."");

@@ -26,11 +26,10 @@ namespace ValraVo.Scripts.BaseScript
             StartupScriptDocument = @"
 using System;
 using ValraVo;
-using ValraVo.Album;
 
 public class Script
 {
-    public void Run()
+    public void Main(ScriptContext context)
     {
         ZDebug.WriteLine(""Format script called."");
     }
@@ -55,7 +54,7 @@ public class AlbumImportExport
 
     public static AlbumSolutionFile OpenSolution(string filePath)
     {
-        return new AlbumSolutionFile(filePath);
+        return new AlbumSolutionFile(filePath, ZDebug.Application.Core);
     }
 
     public static void SaveSolution(AlbumSolutionFile album, string filePath)

@@ -10,10 +10,10 @@ using ValraVo.PageControls;
 namespace ValraVo.ApplicationInterface
 {
 	/// <summary>
-	/// Track area view that joins sequencer coordinates and selection with graphics hosting.
+	/// Track area view that shows the beat snaps and patterns and hosts the track area's graphics.
 	/// </summary>
 	public interface ITrackAreaInterface 
-        : ValraVo.TrackArea.IBaseAreaInterface
+        : IBaseAreaInterface
         , IGraphicsHostInterface
 	{
 		void OnMouseCursorChange(MouseCursor cursor);

@@ -66,7 +66,6 @@ namespace ValraVo.Graphics
 			AddComponent(DEFAULT_2D, typeof(GUI.PianoOctave));
 			
 			// Test
-            AddComponent(DEFAULT_2D, typeof(Components.Experiments.SelreliaWaveFormAlgorithm));
             AddComponent(DEFAULT_2D, typeof(Components.Experiments.Pingpong));
             AddComponent(DEFAULT_2D, typeof(Components.Experiments.AnimatedTexture));
             AddComponent(DEFAULT_2D, typeof(Components.Experiments.PerformenceVisualizer));

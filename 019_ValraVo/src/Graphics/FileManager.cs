@@ -1,6 +1,7 @@
 using SharpDepend;
 using SharpDepend.Classes.ProfileredDatatypes.Collections.Generic;
 using SoundEngine3.Debug;
+using Log = SoundEngine3.Debug.Log;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,9 +33,9 @@ namespace ValraVo.Graphics
         /// LoadPackedTexture use names unchanged, so one file can sit under two keys.
         /// </summary>
         static PDictionary<string, RTexture> CachedTextures =
-            new PDictionary<string, RTexture>("CachedTextures");
+            new PDictionary<string, RTexture>("CachedTextures", null);
         static PDictionary<string, PixelInfo> CachedTexturePixels =
-            new PDictionary<string, PixelInfo>("CachedTexturePixels");
+            new PDictionary<string, PixelInfo>("CachedTexturePixels", null);
 
         bool m_ignoreNextCacheCheck;
         BasicGuiManager mGuiManager;

@@ -1,4 +1,5 @@
 using SharpDepend.Datatypes;
+using ValraVo.Graphics.Components;
 using ValraVo.Graphics.EntityProperties;
 
 namespace ValraVo.Graphics.Animations
@@ -20,9 +21,9 @@ namespace ValraVo.Graphics.Animations
             else if (value is float)
                 value = EntityFloat.ValueBetween(value, nextValue, procent);
             else if (value is int)
-                value = EntityInteger.ValueBetween(value, nextValue, procent);
+                value = EntityInteger<BaseObject>.ValueBetween(value, nextValue, procent);
             else if (value is Color)
-                value = EntityColor.ValueBetween(value, nextValue, procent);
+                value = EntityColor<BaseObject>.ValueBetween(value, nextValue, procent);
             else if (value is Vector2)
                 value = EntityVector2.ValueBetween(value, nextValue, procent);
             else if (value is Vector3)

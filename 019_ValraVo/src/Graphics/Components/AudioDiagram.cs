@@ -203,7 +203,7 @@ namespace ValraVo.Graphics.Components
         {
             if (index < 0 || index >= m_width)
             {
-                Debug.Log.Error(this, "Audio diagram pixel index out of bounds of the texture.");
+                SoundEngine3.Debug.Log.Error(this, "Audio diagram pixel index out of bounds of the texture.");
             }
 
             // Shifts the index so 0 is the oldest column. With width 512 and m_pixelIndex 10,

@@ -720,7 +720,7 @@ namespace ValraVo.Graphics.Components
                 if (EntityProperty.PropertyIsCopiable(v))
                 {
                     bool def = false;
-                    object res = DefinedProperties.GetProperty(fromThisBaseObject, v, out def);
+                    object res = DefinedProperties.GetProperty(fromThisBaseObject, v, ref def);
                     if (res != null)
                     {
                         DefinedProperties.SetProperty(this, v, res);
@@ -1320,7 +1320,7 @@ namespace ValraVo.Graphics.Components
         public EntityProperty GetProperty(string propertyName)
         {
             bool outdef = false;
-            return new EntityProperty(this, propertyName, DefinedProperties.GetProperty(this, propertyName, out outdef), outdef);
+            return new EntityProperty(this, propertyName, DefinedProperties.GetProperty(this, propertyName, ref outdef), outdef);
         }
 
 

@@ -4,6 +4,7 @@ using ValraVo.Graphics.GUI;
 using ValraVo.Touch.Events;
 using ValraVo.Graphics.EntityProperties;
 using SoundEngine3.Debug;
+using Log = SoundEngine3.Debug.Log;
 using SharpDepend.Datatypes;
 using SharpDepend;
 using Color = SharpDepend.Datatypes.Color;

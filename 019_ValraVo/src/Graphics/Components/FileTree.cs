@@ -28,9 +28,9 @@ namespace ValraVo.Graphics.Components
                 // Cleared first, so a path that doesn't exist leaves the list empty; the address
                 // is stored either way. The list only refreshes here, not on render.
                 m_files.Clear();
-                if (FileManager.PathExist(value, false))
+                if (SharpDepend.Manager.FileManager.PathExist(value, false))
                 {
-                    m_files.AddRange(FileManager.ListFolders(value));
+                    m_files.AddRange(SharpDepend.Manager.FileManager.ListFolders(value));
                 }
                 _fileAdress = value;
             }

@@ -160,7 +160,7 @@ namespace ValraVo.Graphics.Components
          {
              // For Listbox2 the accessors go through Panel, so this property sets the panel's own
              // texture and not the header label texture that Listbox2Item uses.
-             DefinedProperties.AddProperty(typeof(Listbox2), BaseObject.PropertyTexture,
+             DefinedProperties.AddProperty(typeof(Listbox2), Panel.PropertyTexture,
                  new EventOnPropertySet(Listbox2Item_Set_Texture),
                  new EventOnPropertyGet(Listbox2Item_Get_Texture),
                  new EventOnPropertyToString(EntityFile.ToString),

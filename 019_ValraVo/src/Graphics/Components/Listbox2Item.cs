@@ -628,7 +628,7 @@ namespace ValraVo.Graphics.Components
                  new EventOnPropertyToString(EntityFile.ToString),
                  new EventOnPropertyParse(EntityFile.Parse));
 
-            DefinedProperties.AddProperty(typeof(Listbox2Item), BaseObject.PropertyTexture,
+            DefinedProperties.AddProperty(typeof(Listbox2Item), Panel.PropertyTexture,
                  new EventOnPropertySet(Listbox2Item_Set_Texture),
                  new EventOnPropertyGet(Listbox2Item_Get_Texture),
                  new EventOnPropertyToString(EntityFile.ToString),

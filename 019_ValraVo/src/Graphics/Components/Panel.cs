@@ -6,6 +6,7 @@ using SharpDepend;
 using SharpDepend.Resources;
 using SharpDepend.Utils;
 using SoundEngine3.Debug;
+using Log = SoundEngine3.Debug.Log;
 using ValraVo.Graphics.EntityProperties;
 using ValraVo.Graphics.GUI;
 using Math = System.Math;

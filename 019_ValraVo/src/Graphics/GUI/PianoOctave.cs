@@ -577,8 +577,8 @@ namespace ValraVo.Graphics.GUI
             // Every octave loads the same design with the same part names. Renaming is switched on
             // only for this load and the previous setting is put back afterwards. Keys are later
             // found by TagName, not Name, so renamed parts are still found.
-            bool AutoRename = Components.BaseObject.AutoRenameNames;
-            Components.BaseObject.AutoRenameNames = true;
+            bool AutoRename = ValraVo.Graphics.Components.BaseObject.AutoRenameNames;
+            ValraVo.Graphics.Components.BaseObject.AutoRenameNames = true;
 
             pianoOctavePanel = new ValraVo.Graphics.Components.Panel(gui, true);
             gui.LoadUICodeToPanel(data,
@@ -590,7 +590,7 @@ namespace ValraVo.Graphics.GUI
             pianoOctavePanel.X = 0;
             pianoOctavePanel.Y = 0;
 
-            Components.BaseObject.AutoRenameNames = AutoRename;
+            ValraVo.Graphics.Components.BaseObject.AutoRenameNames = AutoRename;
 
             return pianoOctavePanel;
         }

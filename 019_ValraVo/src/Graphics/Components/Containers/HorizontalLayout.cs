@@ -29,7 +29,7 @@ namespace ValraVo.Graphics.Components.Containers
 
         public override void Render(IGraphicsDevice canvas, Parent parent)
         {
-            EntityDimensionType type = ActualDimension;
+            var type = ActualDimension;
             double x = 0;
             double width = ActualWidth;
             double count = Components.Count;

@@ -98,6 +98,11 @@ namespace RaltaTo.Core.Utils
             return c.ToString();
         }
 
+        public static string ToString(int value)
+        {
+            return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         /// <summary>
         /// Joins the parts in the given order: the result is parts[order[0]] + parts[order[1]] + ...
         /// </summary>

@@ -155,7 +155,7 @@ namespace OblaTo.Controls
                 if (sender != button)
                     button.IsChecked = false;
             if (Pointer.IsChecked ?? false)
-                mApplication.Core.InstrumentAndEventAreaManagerWrapper.Tool = ToolButton.Pointer;
+                mApplication.Core.InstrumentAndEventAreaManagerWrapper.Tool = ToolButton.Pan;
             else
                 if (Pen.IsChecked ?? false)
                     mApplication.Core.InstrumentAndEventAreaManagerWrapper.Tool = ToolButton.Pen;

@@ -1417,7 +1417,7 @@ namespace ValraVo.TrackArea
 				Editor.PickObject(location.X, location.Y, out pickType, out hoveredObject);
 
 				switch (Tool) {
-					case ToolButton.Pointer:
+					case ToolButton.Pan:
 						PinchArea.Movable = true;
 						Editor.SequencerArguments.MouseButton = MouseButton.Middle;
 						break;
@@ -1438,7 +1438,7 @@ namespace ValraVo.TrackArea
 				Editor.SequencerArguments.PositionY = location.Y;
 				Editor.SequencerArguments.MouseButton = location.MouseButton;
 				switch (Tool) {
-					case ToolButton.Pointer:
+					case ToolButton.Pan:
 						Editor.SequencerArguments.MouseButton = MouseButton.Middle;
 						break;
 				}
@@ -1455,7 +1455,7 @@ namespace ValraVo.TrackArea
 				Editor.SequencerArguments.PositionY = location.Y;
 				Editor.SequencerArguments.MouseButton = location.MouseButton;
 				switch (Tool) {
-					case ToolButton.Pointer:
+					case ToolButton.Pan:
 						Editor.SequencerArguments.MouseButton = MouseButton.Middle;
 						break;
 				}

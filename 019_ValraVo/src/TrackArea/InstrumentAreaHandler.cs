@@ -275,7 +275,7 @@ namespace ValraVo.TrackArea
             {
                 // The press position is kept in track space, and each move applies the offset from
                 // it. Only the horizontal offset is snapped.
-                mTrackXStart = GetTrackPositionX(x);
+                mTrackXStart = GetTrackPositionX_NoSnap(x);
                 mTrackYStart = GetTrackPositionY(y);
 
                 Editor.SequencerArguments.PositionX = x;
@@ -292,7 +292,7 @@ namespace ValraVo.TrackArea
 
                 ProcessScreenMovement(Editor.SequencerArguments);
 
-                mOngoingNoteTransforming.DeltaMoveLeft(Snap(GetTrackPositionX(x) - mTrackXStart));
+                mOngoingNoteTransforming.DeltaMoveLeft(Snap(GetTrackPositionX_NoSnap(x) - mTrackXStart));
                 Editor.SelectorHandler.Update();
 
                 var col = mOngoingNoteTransforming.SequenceObjects;
@@ -318,7 +318,7 @@ namespace ValraVo.TrackArea
 
             move.Events.OnMousePressing += (sender, x, y, id) =>
             {
-                mTrackXStart = GetTrackPositionX(x);
+                mTrackXStart = GetTrackPositionX_NoSnap(x);
                 mTrackYStart = GetTrackPositionY(y);
 
                 Editor.SequencerArguments.PositionX = x;
@@ -335,7 +335,7 @@ namespace ValraVo.TrackArea
 
                 ProcessScreenMovement(Editor.SequencerArguments);
 
-                mOngoingNoteTransforming.DeltaMove(Snap(GetTrackPositionX(x) - mTrackXStart), GetTrackPositionY(y) - mTrackYStart);
+                mOngoingNoteTransforming.DeltaMove(Snap(GetTrackPositionX_NoSnap(x) - mTrackXStart), GetTrackPositionY(y) - mTrackYStart);
                 Editor.SelectorHandler.Update();
             };
             move.Events.OnMouseUnpressing += (a, b, c, d) =>
@@ -351,7 +351,7 @@ namespace ValraVo.TrackArea
             right.setTextureIcon("Images/Icons/arrow_right.png");
             right.Events.OnMousePressing += (sender, x, y, id) =>
             {
-                mTrackXStart = GetTrackPositionX(x);
+                mTrackXStart = GetTrackPositionX_NoSnap(x);
                 mTrackYStart = GetTrackPositionY(y);
 
                 Editor.SequencerArguments.PositionX = x;
@@ -368,7 +368,7 @@ namespace ValraVo.TrackArea
 
                 ProcessScreenMovement(Editor.SequencerArguments);
 
-                mOngoingNoteTransforming.DeltaMoveRight(Snap(GetTrackPositionX(x) - mTrackXStart));
+                mOngoingNoteTransforming.DeltaMoveRight(Snap(GetTrackPositionX_NoSnap(x) - mTrackXStart));
                 Editor.SelectorHandler.Update();
 
                 var col = mOngoingNoteTransforming.SequenceObjects;
@@ -1296,10 +1296,10 @@ namespace ValraVo.TrackArea
             // resolution of 96. In 4/4 each band is totalTimesigDenominator / 2 = 96 * 16 = 1536
             // wide, half of the period.
             double diff = HostContext.Application.Core.Time.PpqResolution * 4 * 4 * 2;
-            int startIndex = (int)GetTrackPositionX(minX);
+            int startIndex = (int)GetTrackPositionX_NoSnap(minX);
             // The extra 3 bands and the start at i = -1 cover bands that are only partly on screen
             // at either edge.
-            int totalDraw = (int)(((int)GetTrackPositionX(maxX) - startIndex) / diff) + 3;
+            int totalDraw = (int)(((int)GetTrackPositionX_NoSnap(maxX) - startIndex) / diff) + 3;
             // Floors the left edge to a band boundary so that bands stay fixed in track space
             // while scrolling.
             double startY = startIndex - startIndex % diff;

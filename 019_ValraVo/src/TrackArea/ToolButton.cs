@@ -11,6 +11,7 @@ namespace ValraVo.TrackArea
         Brush,
         Erase,
         Zoom,
-        QuickRecord
+        QuickRecord,
+        Pan
     }
 }

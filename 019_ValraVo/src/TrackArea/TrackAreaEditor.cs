@@ -231,7 +231,7 @@ namespace ValraVo.TrackArea
             }
             else
             {
-                Reference reference = SelectorHandler.PickObject(screenX, screenY, out result);
+                Reference reference = (Reference)SelectorHandler.PickObject(screenX, screenY, out result);
 
                 // Automation points and lines are only picked with non-mobile controls and when
                 // the block's pattern has events.

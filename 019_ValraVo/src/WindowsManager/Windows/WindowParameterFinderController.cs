@@ -55,10 +55,10 @@ namespace ValraVo.WindowsManager.Windows
             foreach (ParameterProperties par in mSelectedDsp.Parameters)
             {
                 mParameterHashCodes.Add(par.GetHashCode());
-                // Skips parameters carrying the FilePath flag: OR-ing the flag changes the value
+                // Skips parameters carrying the ContentFileType flag: OR-ing the flag changes the value
                 // only when it is absent. Their hash codes are still recorded, so the snapshot
                 // covers the full list.
-                if (par.Flags != (par.Flags | ParameterFlags.FilePath))
+                if (par.Flags != (par.Flags | ParameterPropertiesFlags.ContentFileType))
                 {
                     var control = mApplication.Core.ControlFactory.CreateControl(ParameterControl.ParameterListboxItem, par, mApplication, new ParameterListboxItemDescription() { Editable = true });
                     mAllAvailableDspParameters.Add(control);

@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using SoundEngine3.AudioContent;
+using SoundEngine3.AudioFile;
+using SoundEngine3.AudioProcessing;
+using Xunit;
+
+namespace ValraVo.Tests.SoundEngine3
+{
+    public class AudioFileTests
+    {
+        static AudioSampleManager Registry()
+        {
+            var registry = new AudioSampleManager();
+            registry.RegisterAudioSample(new WaveFileDescription());
+            registry.RegisterAudioSample(new AiffFileDescription());
+            registry.RegisterAudioSample(new NOggFileDescription());
+            return registry;
+        }
+
+        /// <summary>
+        /// Written in two recorded chunks as the mixer does, then read back through the registry.
+        /// The header size and the first sample are checked in the byte order readers expect.
+        /// </summary>
+        [Theory]
+        [InlineData("wav", false, 44)]
+        [InlineData("aiff", true, 54)]
+        public void WrittenFileReadsBackSampleExact(string type, bool bigEndian, int dataStart)
+        {
+            AudioFileDescription description = type == "wav" ? new WaveFileDescription() : new AiffFileDescription();
+            var file = (AudioFileBase<WaveDescription>)description.CreateInstance();
+            var stream = new MemoryStream();
+            file.Create(stream, new WaveDescription { Channels = 2, SampleRate = 22050, Depth = 16 });
+            Func<int, int, short> expected = (c, i) => (short)(Math.Sin(i * 0.3 + c + 0.5) * 0.9 * short.MaxValue);
+            Channel left = new Channel(), right = new Channel();
+            left.SetBufferSize(64);
+            right.SetBufferSize(64);
+            for (int chunk = 0; chunk < 2; chunk++)
+            {
+                for (int i = 0; i < 64; i++)
+                {
+                    left.Samples[i] = Math.Sin((chunk * 64 + i) * 0.3 + 0.5) * 0.9;
+                    right.Samples[i] = Math.Sin((chunk * 64 + i) * 0.3 + 1.5) * 0.9;
+                }
+                file.Record(left, right, chunk * 64, 0, 64);
+            }
+            file.FinishRecord();
+            byte[] bytes = stream.ToArray();
+
+            AudioFilePathBase read = Registry().CraeteAudioSampleByStream(new MemoryStream(bytes));
+
+            Assert.IsType(file.GetType(), read);
+            Assert.True(read.IsValid);
+            Assert.Equal(22050, read.SourceSampleRate);
+            Assert.Equal(128, read.Length);
+            for (int i = 0; i < 128; i++)
+            {
+                Assert.Equal(expected(0, i), read.GetSample(0, i));
+                Assert.Equal(expected(1, i), read.GetSample(1, i));
+            }
+            Func<int, int, int> number = (at, size) =>
+            {
+                int value = 0;
+                for (int b = 0; b < size; b++)
+                    value |= bytes[at + b] << (8 * (bigEndian ? size - 1 - b : b));
+                return value;
+            };
+            Assert.Equal(bytes.Length - 8, number(4, 4));
+            Assert.Equal((ushort)expected(0, 0), number(dataStart, 2));
+        }
+
+        [Fact]
+        public void OggFileIsDecodedWithItsLoopPoints()
+        {
+            AudioFilePathBase ogg;
+            using (var stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "SoundEngine3", "Data", "tone.ogg")))
+                ogg = Registry().CraeteAudioSampleByStream(stream);
+
+            Assert.IsType<NOggFile>(ogg);
+            Assert.Equal(8000, ogg.SourceSampleRate);
+            Assert.Equal(2000, ogg.Length);
+            Assert.Equal(100, ogg.LoopStartSample);
+            Assert.Equal(1500, ogg.LoopEndSample);
+            double[] left = new double[2000];
+            for (int i = 0; i < left.Length; i++)
+                left[i] = ogg.GetSample(0, i);
+            Assert.InRange(EngineRig.Frequency(left, 100, 1900, 8000), 435, 445);
+        }
+    }
+}

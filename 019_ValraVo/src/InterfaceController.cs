@@ -1,6 +1,6 @@
 using SharpDepend;
 using SharpDepend.Datatypes;
-using SharpDepend.Datatypes.Extensions;
+using SharpDepend.Classes;
 using static SharpDepend.Manager;
 
 using SoundEngine3;
@@ -1492,7 +1492,7 @@ namespace ValraVo
 						}
 					});
 					control.Header = "Export settings";
-					control.AddParameters(exportFormat.Settings, mApplication);
+					control.AddParameters(exportFormat.Settings, mApplication, default(BitVector8));
 				}
 				else
 				{
@@ -3740,7 +3740,7 @@ namespace ValraVo
 
 					mApplication.Core.ZSController.SaveNewAlbum(path, filename);
 				}
-			});
+			}, null);
 		}
 
 		private void InitializeNewAlbumSongWindow(IWindowNewAlbumSong window)
@@ -4232,7 +4232,7 @@ namespace ValraVo
 		{
 			string title = "Open alubm/song";
 			string supports = "Album solution|*.zssln|Song file|*.zssong";
-			DialogManager.OpenFile(title, supports, mApplication.GetNativeDocumentPath(""), DialogOpenSaveFileDialoigCallback);
+			DialogManager.OpenFile(title, supports, mApplication.GetNativeDocumentPath(""), DialogOpenSaveFileDialoigCallback, null);
 		}
 
 		public void ShowOpenOnedrive()
@@ -4263,7 +4263,7 @@ namespace ValraVo
 		public void ShowSaveAs()
 		{
 			string title = "Save as";
-			DialogManager.SaveFile(title, "Album solution|*.zssln", mApplication.GetNativeDocumentPath(""), ShowSaveAsResult);
+			DialogManager.SaveFile(title, "Album solution|*.zssln", mApplication.GetNativeDocumentPath(""), ShowSaveAsResult, null);
 		}
 
 		private void ShowSaveAsResult(bool success, string file, object parameter)
@@ -4286,7 +4286,7 @@ namespace ValraVo
 
 		public void ShowBrowseLibrary()
 		{
-			DialogManager.OpenFolder(Language.Translate("Browse library"), mApplication.GetNativeDocumentPath(""), BrowseLibraryDone);
+			DialogManager.OpenFolder(Language.Translate("Browse library"), mApplication.GetNativeDocumentPath(""), BrowseLibraryDone, null);
 		}
 
 		private void BrowseLibraryDone(bool success, string file, object parameter)

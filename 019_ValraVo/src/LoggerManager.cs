@@ -4,6 +4,8 @@ namespace ValraVo
     using System.Collections.Generic;
     using RaltaTo.Core;
     using SoundEngine3.Debug;
+    using Log = SoundEngine3.Debug.Log;
+    using InstanceCounter = SoundEngine3.Debug.InstanceCounter;
 using static SharpDepend.Manager;
 using SharpDepend.Classes;
 using SharpDepend;

@@ -12,8 +12,6 @@ using SoundEngine3.AudioContent;
 using SoundEngine3.SequenceContent;
 using RaltaTo.Core.DspPlugins.Attributes;
 using SharpDepend.Datatypes;
-using SharpDepend.ComponentModel;
-using SoundEngine3.Base;
 using SharpDepend.Storage;
 using SharpDepend.Storage.DataFormats;
 using RaltaTo.Core.Album.ProjectFormats;

@@ -19,24 +19,16 @@ using ValraVo.VisualComponents;
 using ValraVo.DspPlugins;
 using ValraVo.Scripts;
 using ValraVo.Preference;
-using ValraVo.ImagePrimitives;
 using ValraVo.TrackArea;
 using ValraVo.WindowsManager;
-using ValraVo.Playback;
 using ValraVo.PageControls;
-using ValraVo.SolutionsArchives;
-using ValraVo.Recording;
 using RaltaTo.Core.BuiltInSoundDevices;
-using SoundEngine3.VideoIO;
-using ValraVo.Settings;
 using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
 using RaltaTo.Core.Storage.FileSystemStorage;
 using RaltaTo.Core.Utils;
 using ValraVo.Storage.FileSystemStorage;
 using ValraVo.Utils;
-using ValraVo.Dialogs;
 using ValraVo.Network;
-using ValraVo.Interpretation;
 using ValraVo.Commands;
 
 namespace ValraVo
@@ -291,7 +283,7 @@ namespace ValraVo
 
 				OnGUIUpdate();
 
-				RaltaTo.Core.Utils.AnimationBase.Update();
+				SharpDepend.Classes.AnimationBase.Update();
 
 				// OnLoaded fires once, on the first tick after Startup starts the timer.
 				if (mNotLoaded)

@@ -4,7 +4,6 @@ using SharpDepend.Storage;
 using RaltaTo.Core.Storage;
 using SharpDepend;
 using ValraVo.Graphics.Manager;
-using ValraVo.Graphics.DesktopGL;
 using SharpDepend.Datatypes;
 using SoundEngine3.MIDI;
 using SoundEngine3;

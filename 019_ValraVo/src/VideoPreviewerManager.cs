@@ -2,7 +2,6 @@ using RaltaTo.Core;
 using SharpDepend;
 using SoundEngine3;
 using SoundEngine3.AudioProcessing;
-using SoundEngine3.Video;
 using SharpDepend.Datatypes;
 
 namespace ValraVo

@@ -10,6 +10,7 @@ namespace RaltaTo.Core.Album
         AlbumSolution,
         Song,
         AudioSample,
-        Unknown
+        Unknown,
+        None
     }
 }

@@ -1,6 +1,5 @@
 using ValraVo.ApplicationInterface;
 using SharpDepend.Datatypes;
-using SoundEngine3.AudioUtils;
 using SoundEngine3.SequenceContent;
 using ValraVo.TrackArea;
 using ValraVo.DspPlugins;

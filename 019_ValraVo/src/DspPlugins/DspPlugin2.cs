@@ -6,7 +6,6 @@ namespace ValraVo.DspPlugins
     using SoundEngine3;
     using SoundEngine3.DspPlugins;
     using SoundEngine3.DspPlugins.Meta;
-    using SoundEngine3.DspPlugins.Flags;
     using SoundEngine3.MIDI;
     using SoundEngine3.MIDI.Meta;
 

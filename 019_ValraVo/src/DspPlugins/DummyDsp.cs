@@ -12,7 +12,7 @@ namespace ValraVo.DspPlugins
     /// <summary>
     /// Stands in for a plugin that cannot be loaded. It holds parameters but processes nothing.
     /// </summary>
-    class DummyDsp : BaseDspPluginInstance, IDummyDsp
+    public class DummyDsp : BaseDspPluginInstance, IDummyDsp
     {
 
         public DummyDsp(SoundEngineContext application, DspPluginInfo dspInfo) : base(application, dspInfo)

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using RaltaTo.Core.DspHost;
 using SoundEngine3;
-using RaltaTo.Core.Command;
 using SoundEngine3.SequenceContent;
 using RaltaTo.Core.Album;
 using ValraVo.TrackArea;
-using ValraVo.Player;
 using RaltaTo.Core;
-using ValraVo.SongArea;
-using ValraVo.AlbumModel;
 
 
 namespace ValraVo.DspPlugins
@@ -53,9 +49,7 @@ namespace ValraVo.DspPlugins
         }
         public string AlbumFilename
         {
-            // CurrentSong is cast to SongSolutionFile; this throws InvalidCastException if the
-            // current song is any other type.
-            get { return ((SongSolutionFile)mApplication.Core.CurrentSong).RootAlbum.Filename; }
+            get { return mApplication.Core.CurrentSong.RootAlbum.Filename; }
         }
 
         public string AlbumFolder

@@ -11,7 +11,6 @@ using RaltaTo.Core.Utils;
 using RaltaTo.Core.Formats;
 using RaltaTo.Core.Album.ProjectFormats;
 using RaltaTo.Core;
-using RaltaTo.Core.Playing;
 
 namespace ValraVo.Misc
 {

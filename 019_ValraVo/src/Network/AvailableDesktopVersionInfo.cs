@@ -1,4 +1,5 @@
 using System;
+using SharpDepend;
 using ValraVo.Misc;
 
 namespace ValraVo.Network

@@ -896,7 +896,7 @@ namespace ValraVo.Network
             //
             if (result.IsRequest.Value == false)
             {
-                var remoteInstance = TInstance as RemoteDsp;
+                var remoteInstance = TInstance as DummyDsp;
                 if (remoteInstance == null)
                 {
                     return;
@@ -925,9 +925,9 @@ namespace ValraVo.Network
                 foreach (var TParameter in TInstance.Parameters)
                 {
                     result.ParameterNames.Add(new TypeString(TParameter.Label));
-                    result.ParameterMinValues.Add(new TypeFloat32((float)TParameter.MinValue));
-                    result.ParameterMaxValues.Add(new TypeFloat32((float)TParameter.MaxValue));
-                    result.ParameterValues.Add(new TypeFloat32((float)TParameter.RawValue));
+                    result.ParameterMinValues.Add(new TypeFloat32 { Value = (float)TParameter.MinValue });
+                    result.ParameterMaxValues.Add(new TypeFloat32 { Value = (float)TParameter.MaxValue });
+                    result.ParameterValues.Add(new TypeFloat32 { Value = (float)TParameter.RawValue });
                 }
                 result.VendorString.Text = TInstance.PluginInfo;
                 result.IsRequest.Value = false;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System;
 using ValraVo.WindowsManager.Windows;
 using SoundEngine3.Debug;
+using Log = SoundEngine3.Debug.Log;
 using SharpDepend;
 using SharpDepend.Datatypes;
 using System.Text;

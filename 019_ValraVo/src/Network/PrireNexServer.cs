@@ -5,6 +5,7 @@ using DataStreamer;
 using DataStreamer.Delegates;
 using ValraVo.Network.Messages;
 using SoundEngine3.Debug;
+using Log = SoundEngine3.Debug.Log;
 using static SharpDepend.Manager;
 using SharpDepend;
 using DataStreamer.Types;

@@ -4,9 +4,9 @@ using System.Linq;
 using static SharpDepend.Manager;
 using System.IO;
 using RaltaTo.Core.Utils;
-using SharpCompress.Writer;
+using SharpCompress.Writers;
 using SharpCompress.Common;
-using SharpCompress.Reader;
+using SharpCompress.Readers;
 
 namespace ValraVo.Utils
 {
@@ -83,7 +83,7 @@ namespace ValraVo.Utils
         /// </summary>
         public static void PackZip(Stream stream, List<string> files)
         {
-            using (IWriter writer = WriterFactory.Open(stream, ArchiveType.Zip, CompressionType.Deflate))
+            using (IWriter writer = WriterFactory.Open(stream, ArchiveType.Zip, new WriterOptions(CompressionType.Deflate)))
             {
                 foreach (string file in files)
                 {
@@ -127,11 +127,11 @@ namespace ValraVo.Utils
             // Rewinds so the archive is read from its start. KeepStreamsOpen leaves the caller's
             // stream open.
             stream.Position = 0;
-            IReader reader = SharpCompress.Reader.ReaderFactory.Open(stream, Options.KeepStreamsOpen);
+            IReader reader = SharpCompress.Readers.ReaderFactory.Open(stream, new ReaderOptions { LeaveStreamOpen = true });
             while (reader.MoveToNextEntry())
             {
                 IEntry entry = reader.Entry;
-                string peekFileName = entry.FilePath;
+                string peekFileName = entry.Key;
                 // Directory entries are skipped because folders are created from each file's path.
                 // Entries that would leave toPath are skipped silently.
                 if (!entry.IsDirectory && StaysInsideFolder(peekFileName))

@@ -118,7 +118,7 @@ namespace RaltaTo.Core.Storage.FileSystemStorage
             CurrentDevice.DeleteFolder(folderPath);
         }
 
-        public string[] GetDrives(DriveType driveType)
+        public string[] GetDrives(SharpDepend.DriveType driveType)
         {
             return CurrentDevice.GetDrives(driveType);
         }

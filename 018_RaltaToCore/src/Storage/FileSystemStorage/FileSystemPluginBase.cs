@@ -33,7 +33,7 @@ namespace RaltaTo.Core.Storage.FileSystemStorage
         public abstract void MoveFile(string sourcePath, string destinationPath);
         public abstract void DeleteFile(string filePath);
         public abstract void DeleteFolder(string folderPath);
-        public abstract string[] GetDrives(DriveType driveType);
+        public abstract string[] GetDrives(SharpDepend.DriveType driveType);
         public abstract void Dispose();
 
         /// <summary>

@@ -1,5 +1,4 @@
 using SoundEngine3;
-using SoundEngine3.Messaging.NetMessages;
 using SoundEngine3.SequenceContent;
 using System.Collections.Generic;
 using ValraVo.Commands.BuiltInCommands;

@@ -1,6 +1,5 @@
 using System.Linq;
 using SoundEngine3.DspPlugins.Meta;
-using RaltaTo.Core.Command;
 using RaltaTo.Core.Album;
 using SoundEngine3.SequenceContent;
 using SoundEngine3.DspPlugins;

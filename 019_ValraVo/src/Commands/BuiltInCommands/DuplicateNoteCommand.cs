@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SoundEngine3.SequenceContent;
-using RaltaTo.Core.Command;
 using RaltaTo.Core.Album;
 using ValraVo.TrackArea;
 using SoundEngine3;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RaltaTo.Core.Command;
 using RaltaTo.Core.Album;
 using SoundEngine3.SequenceContent;
 using ValraVo.TrackArea;

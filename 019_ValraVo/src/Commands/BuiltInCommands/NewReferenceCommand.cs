@@ -1,4 +1,3 @@
-using RaltaTo.Core.Command;
 using RaltaTo.Core.Album;
 using SoundEngine3.SequenceContent;
 using SoundEngine3;

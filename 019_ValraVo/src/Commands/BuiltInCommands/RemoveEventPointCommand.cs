@@ -1,7 +1,5 @@
 using SoundEngine3.SequenceContent;
-using RaltaTo.Core.Command;
 using RaltaTo.Core.Album;
-using ValraVo.EventArea;
 
 namespace ValraVo.Commands.BuiltInCommands
 {

@@ -1,6 +1,5 @@
 using System;
 using SoundEngine3.SequenceContent;
-using RaltaTo.Core.Command;
 using RaltaTo.Core.Album;
 using ValraVo.Network.Messages;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using SoundEngine3.SequenceContent;
-using RaltaTo.Core.Command;
 using RaltaTo.Core.Album;
 using SoundEngine3.DspPlugins.Meta;
 using RaltaTo.Core;

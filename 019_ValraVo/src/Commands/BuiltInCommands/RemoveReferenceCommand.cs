@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using RaltaTo.Core.Command;
 using RaltaTo.Core.Album;
 using SoundEngine3.SequenceContent;
 using SoundEngine3;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using SoundEngine3.SequenceContent;
-using RaltaTo.Core.Command;
 using RaltaTo.Core.Album;
 
 namespace ValraVo.Commands.BuiltInCommands

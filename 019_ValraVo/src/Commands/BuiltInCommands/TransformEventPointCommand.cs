@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SoundEngine3.SequenceContent;
-using RaltaTo.Core.Command;
 using RaltaTo.Core.Album;
-using ValraVo.EventArea;
 
 namespace ValraVo.Commands.BuiltInCommands
 {

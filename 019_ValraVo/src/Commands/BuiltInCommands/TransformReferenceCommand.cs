@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SoundEngine3.SequenceContent;
-using RaltaTo.Core.Command;
 using RaltaTo.Core.Album;
 using ValraVo.Network.Messages;
 
@@ -72,6 +71,16 @@ namespace ValraVo.Commands.BuiltInCommands
 
                  return true;
              }
+         }
+
+         /// <summary>
+         /// The references are transformed on the track area.
+         /// </summary>
+         public TransformReferenceCommand(IValraVoApplication application, IEnumerable<Reference> references, bool separation)
+             : base(application, application.Core.TrackAreaManager, references)
+         {
+             mSeparation = separation;
+             mReferences = references;
          }
 
          /// <summary>
@@ -207,7 +216,7 @@ namespace ValraVo.Commands.BuiltInCommands
          {
              if (SubCommands != null)
              {
-                 foreach (RaltaTo.Core.Command.ICommand command in SubCommands)
+                 foreach (ICommand command in SubCommands)
                  {
                      TransformReferenceCommand transformCommand = command as TransformReferenceCommand;
                      if (transformCommand != null)

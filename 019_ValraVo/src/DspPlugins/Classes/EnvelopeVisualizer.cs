@@ -1,21 +1,14 @@
 namespace ValraVo.DspPlugins.Classes
 {
+    using SharpDepend;
     using SharpDepend.Classes;
     using SharpDepend.Datatypes;
-    using SharpDepend.Fonts;
-    using SharpDepend.Fonts.Meta;
-    using SharpDepend.Forms.Controls;
-    using SharpDepend.Input;
-    using SharpDepend.Input.Forms;
+    using SoundEngine3;
     using SoundEngine3.AudioProcessing;
     using SoundEngine3.AudioProcessing.Generators;
-    using SoundEngine3.Classes;
     using SoundEngine3.DspPlugins;
-    using SoundEngine3.DspPlugins.Classes;
     using System.Diagnostics.CodeAnalysis;
     using ValraVo.Graphics.GUI;
-    using ValraVo.Graphics.GUI.Drawables;
-    using ValraVo.Graphics.GUI.DrawTasks;
 
     /// <summary>
     /// Draws an envelope by running the envelope manager over its length into a scratch buffer and

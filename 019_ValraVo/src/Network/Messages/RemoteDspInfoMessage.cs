@@ -47,7 +47,7 @@ namespace ValraVo.Network.Messages
         /// Builds a request that carries only the plugin ID. It relies on the base constructor
         /// having already run InitializePayload, since DspID is created there.
         /// </summary>
-        public RemoteDspInfoMessage(RemoteDsp remoteDsp) : base(712)
+        public RemoteDspInfoMessage(DummyDsp remoteDsp) : base(712)
         {
             DspID.Value = (uint)remoteDsp.ID;
             IsRequest.Value = true;

@@ -4,7 +4,6 @@ using System.IO;
 using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
 using SharpDepend.Storage;
 using ValraVo.WindowsManager;
-using SoundEngine3.Types;
 using ImageTools.IO.Jpeg;
 using ValraVo.WindowsManager.Windows;
 using ImageTools;

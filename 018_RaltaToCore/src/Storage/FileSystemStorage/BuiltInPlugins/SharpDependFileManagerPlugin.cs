@@ -73,7 +73,7 @@ namespace RaltaTo.Core.Storage.FileSystemStorage.BuiltInPlugins
             Manager.FileManager.DeleteFolder(folderPath);
         }
 
-        public override string[] GetDrives(DriveType driveType)
+        public override string[] GetDrives(SharpDepend.DriveType driveType)
         {
             return Manager.FileManager.GetDrives(driveType);
         }

@@ -1,0 +1,114 @@
+using System.Collections.Generic;
+using RaltaTo.DspPlugins;
+using RaltaTo.Core.Utils;
+using SoundEngine3.DspPlugins;
+using ValraVo.Scripts.BaseScript;
+
+namespace ValraVo.DspPlugins
+{
+    /// <summary>
+    /// The DSP plugin manager of the program's own synthesizers and effects, and of DSP scripts.
+    /// Each built-in DSP is described by an IDspPlugin; an IDspUIPlugin gives its instances their
+    /// editor. The front end shows an instance's editor in the window it returns from
+    /// OnHostWindowShow.
+    /// </summary>
+    public class BuiltInDspManager : BaseDspPluginManager
+    {
+        IValraVoApplication mApplication;
+        List<IDspPlugin> mDsps;
+        List<IDspUIPlugin> mDspUIs;
+        List<DspScript> mScripts = new List<DspScript>();
+        Dictionary<DspPluginInfo, IDspPlugin> mDspOfInfo = new Dictionary<DspPluginInfo, IDspPlugin>();
+        Dictionary<DspPluginInfo, DspScript> mScriptOfInfo = new Dictionary<DspPluginInfo, DspScript>();
+
+        public event EventHostWindowShow OnHostWindowShow;
+
+        public BuiltInDspManager(IValraVoApplication application)
+        {
+            mApplication = application;
+
+            // The built-in synthesizers and effects, and their editors.
+            mDsps = new List<IDspPlugin>
+            {
+            };
+            mDspUIs = new List<IDspUIPlugin>
+            {
+            };
+        }
+
+        /// <summary>
+        /// Lists the built-in DSPs and the added scripts again.
+        /// </summary>
+        public override void RefreshDspList()
+        {
+            mDspOfInfo.Clear();
+            mScriptOfInfo.Clear();
+            foreach (IDspPlugin dsp in mDsps)
+            {
+                DspPluginInfo info = dsp.GetDspPluginInfo();
+                SetManager(info, this);
+                mDspOfInfo.Add(info, dsp);
+                Add(info);
+            }
+            foreach (DspScript script in mScripts)
+            {
+                AddScriptInfo(script);
+            }
+        }
+
+        /// <summary>
+        /// Offers the script as a DSP of the script's DSP type, named after its file.
+        /// </summary>
+        public void AddScriptableDsp(DspScript script)
+        {
+            mScripts.Add(script);
+            AddScriptInfo(script);
+        }
+
+        void AddScriptInfo(DspScript script)
+        {
+            DspPluginInfo info = DspPluginInfo.CreateFromMemory(this, StringUtils.GetFilenameFromFullPath(script.FilePath), script.DspType);
+            mScriptOfInfo.Add(info, script);
+            Add(info);
+        }
+
+        /// <summary>
+        /// Creates the DSP, and gives it its editor when a built-in editor is made for its type.
+        /// </summary>
+        protected override BaseDspPluginInstance OnCreateDspInstance(DspPluginInfo dspPlugin)
+        {
+            DspScript script;
+            if (mScriptOfInfo.TryGetValue(dspPlugin, out script))
+            {
+                return new ScriptDsp(mApplication.Core.SoundEngine.SoundEngineContext, dspPlugin, script);
+            }
+
+            BaseDspPluginInstance dsp = mDspOfInfo[dspPlugin].CreateDsp(mApplication.Core, dspPlugin);
+            foreach (IDspUIPlugin ui in mDspUIs)
+            {
+                if (ui.GetDspUIPluginInfo().Dsp == dsp.GetType())
+                {
+                    dsp.SetUIAdapter(ui.CreateDspUI(mApplication.Core, dsp));
+                    break;
+                }
+            }
+            return dsp;
+        }
+
+        /// <summary>
+        /// The manager keeps no instances, so there is nothing to let go of.
+        /// </summary>
+        protected override void OnRemovedDspInstance(BaseDspPluginInstance dsp)
+        {
+        }
+
+        /// <summary>
+        /// The front end's window for the DSP's editor; null when no front end listens.
+        /// </summary>
+        protected override BaseDspPluginInstanceHostWindow OnShowDspPluginInstance(object application, BaseDspPluginInstance dspPluginInstance)
+        {
+            EventHostWindowShow show = OnHostWindowShow;
+            return show == null ? null : show(dspPluginInstance);
+        }
+    }
+}

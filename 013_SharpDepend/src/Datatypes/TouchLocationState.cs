@@ -6,6 +6,7 @@ namespace SharpDepend.Datatypes
         Moved,
         Move = Moved,
         Released,
-        Hovering
+        Hovering,
+        Invalid
     }
 }

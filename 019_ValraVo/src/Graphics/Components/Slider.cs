@@ -519,9 +519,9 @@ namespace ValraVo.Graphics.Components
                 SlideHole.Y = 50 - SlideHole.Height * 0.5;
                 double rest = MaxValue - MinValue;
                 // Needs MaxValue > MinValue; equal bounds make rest zero and the division yields
-                // infinity or NaN. Value 0 puts the button at the right end: with range 0..1,
+                // infinity or NaN. MinValue puts the button at the right end: with range 0..1,
                 // Value 0.25 gives X = 80 - 20 = 60.
-                m_button.X = width - ((width) / rest) * Value;
+                m_button.X = width - ((width) / rest) * (Value - MinValue);
                 m_button.Y = 50 - m_button.Height * 0.5;
 
                 if (Horizontal != _old_horizontal)
@@ -573,7 +573,7 @@ namespace ValraVo.Graphics.Components
                 SlideHole.Y = m_button.Height * 0.5;
                 SlideHole.X = 50 - SlideHole.Width * 0.5;
                 double rest = MaxValue - MinValue;
-                m_button.Y = height - ((height) / rest) * Value;
+                m_button.Y = height - ((height) / rest) * (Value - MinValue);
                 m_button.X = 50 - m_button.Width * 0.5;
 
                 if (m_texturesInited)

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using SharpDepend.WPF.Controls.Windows;
 
 namespace SharpDepend.WPF
 {

@@ -54,6 +54,18 @@ namespace SharpDepend.WPF
             return display;
         }
 
+        /// <summary>
+        /// A display that draws through the given device instead of one of the current type.
+        /// </summary>
+        public IGraphicsDisplay CreateGraphicsDisplay(IGraphicsDevice graphicsDevice)
+        {
+            IGraphicsDisplay display = new Controls.GraphicsDisplay();
+            mUsedDisplays.Add(display);
+            display.GraphicsDeviceChanged(graphicsDevice);
+            graphicsDevice.Initialize(display);
+            return display;
+        }
+
         public void SetGraphicsDevice(GraphicDevice device)
         {
             // Throws NullReferenceException instead of ArgumentNullException; callers may catch
@@ -91,7 +103,7 @@ namespace SharpDepend.WPF
         /// </summary>
         public void AddMultitouch(IGraphicsDisplay display)
         {
-            IMultiTouch touch = Manager.MultiTouch.CreateMultiTouch(display);
+            IMultiTouch touch = SharpDepend.Manager.MultiTouch.CreateMultiTouch(display);
             Classes.TouchManager.Instance.RegisterTouchListener((Classes.ITouchListener)display, (Classes.ITouchControl)touch);
         }
     }

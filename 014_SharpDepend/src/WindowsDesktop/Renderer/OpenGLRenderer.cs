@@ -16,15 +16,18 @@ using BeltaNix;
 using Color = SharpDepend.Datatypes.Color;
 using Vector2 = SharpDepend.Datatypes.Vector2;
 using Vector4 = SharpDepend.Datatypes.Vector4;
+using MouseButton = System.Windows.Input.MouseButton;
+using KeyPressEventArgs = System.Windows.Forms.KeyPressEventArgs;
 
 namespace SharpDepend.WindowsDesktop.Renderer
 {
+    using Key = System.Windows.Input.Key;
     /// <summary>
     /// Hosts an OpenTK GLControl inside WPF. Textures registered before the control exists are
     /// queued and uploaded on Loaded. WinForms input on the control is re-raised as WPF routed
     /// events on the parent so the surrounding interface still sees it.
     /// </summary>
-    class OpenGLRenderer : WindowsFormsHost, IGraphicsDevice
+    public class OpenGLRenderer : WindowsFormsHost, IGraphicsDevice
     {
         // ==============================================================================
         // ==================================IGraphicsDisplay============================

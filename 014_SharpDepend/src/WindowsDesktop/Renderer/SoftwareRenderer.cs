@@ -240,7 +240,7 @@ namespace SharpDepend.WindowsDesktop.Renderer
 
         public void DrawTriangles(FastStructList<Vector2> vertices, FastStructList<ushort> indices, FastStructList<Color> colors)
         {
-            throw new NotSupportedException();
+            mBuiltInGraphicsHost.DrawTriangles(vertices, indices, colors);
         }
     }
 }

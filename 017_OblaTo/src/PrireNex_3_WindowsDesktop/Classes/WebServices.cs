@@ -12,6 +12,11 @@ namespace PrireNex_3_WindowsDesktop.Classes
 
     string[] mLastData = new string[3];
 
+    /// <summary>
+    /// Setting: the base address of the update service (http://updates.example/ unless set).
+    /// </summary>
+    public static string BaseAddress = "http://updates.example/";
+
     public WebServices(IValraVoApplication application)
     {
       mApplication = application;
@@ -98,14 +103,14 @@ namespace PrireNex_3_WindowsDesktop.Classes
     {
       if (mLastData[0] == null)
       {
-        var filesListURL = "http://updates.example/WebServices/CheckLatestVersion";
+        var filesListURL = BaseAddress + "WebServices/CheckLatestVersion";
         var filesList = GetContent(filesListURL);
 
         mLastData = filesList.Split(';');
       }
     }
 
-    public string QuickGuideLink { get { return "http://updates.example/WebServices/QuickGuide/index=1"; } }
+    public string QuickGuideLink { get { return BaseAddress + "WebServices/QuickGuide/index=1"; } }
 
     public string GetContent(string urlAddress)
     {

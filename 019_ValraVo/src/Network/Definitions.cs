@@ -14,5 +14,16 @@ namespace ValraVo.Network
         public const String MulticastIp = "239.0.0.222";
         public const ushort  MulticastPort = 2224;
         public const ushort DefaultServerPort = 2105;
+
+        /// <summary>
+        /// Setting: the group servers announce on and clients listen to (MulticastIp unless set;
+        /// runs and tests on one machine set 127.0.0.1).
+        /// </summary>
+        public static String MulticastGroup = MulticastIp;
+
+        /// <summary>
+        /// Setting: the address a started server listens on (all interfaces unless set).
+        /// </summary>
+        public static String ServerListenIp = "0.0.0.0";
     }
 }

@@ -402,7 +402,7 @@ namespace ValraVo.Network
             {
                 mNetworkClient.Disconnect();
             }
-            mNetworkServer.Start("0.0.0.0", port);
+            mNetworkServer.Start(Definitions.ServerListenIp, port);
         }
 
         /// <summary>

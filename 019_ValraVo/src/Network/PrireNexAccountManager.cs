@@ -13,6 +13,11 @@ namespace ValraVo.Network
 
         internal const string PrireNexWebPage = "http://prirenex.example/";
 
+        /// <summary>
+        /// Setting: the base address of the web services (PrireNexWebPage unless set).
+        /// </summary>
+        public static string WebPage = PrireNexWebPage;
+
         public PrireNexAccountManager()
         {
             StoreBrowser = new StoreBrowser();
@@ -84,7 +89,7 @@ namespace ValraVo.Network
 
         private string GetUrl(string controller)
         {
-            return PrireNexWebPage + controller;
+            return WebPage + controller;
         }
 
         public void SendErrorReport(Exception exception)

@@ -93,7 +93,7 @@ namespace ValraVo.Network
             // Gets the native socket manager
             mMulticast = SocketMulticastManager.CreateMulticast();
             // Tells the manager the appropriate interface and port to use.
-            BoolResult result = mMulticast.CreateMulticastListener("239.0.0.222", 2224);
+            BoolResult result = mMulticast.CreateMulticastListener(Definitions.MulticastGroup, Definitions.MulticastPort);
             if (result)
             {
                 // Defines a method to receive the data.

@@ -62,7 +62,7 @@ namespace ValraVo.Network
             mServer.Start(ip, port);
 
             mMulticast = SocketMulticastManager.CreateMulticast();
-            mMulticast.CreateMulticastSender("239.0.0.222", 2224);
+            mMulticast.CreateMulticastSender(Definitions.MulticastGroup, Definitions.MulticastPort);
             ThreadManager.RunThread("PrireNex Server", new Action(MulticastThread));
         }
 

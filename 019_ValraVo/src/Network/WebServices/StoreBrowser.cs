@@ -45,7 +45,7 @@ namespace ValraVo.Network.WebServices
             // Show the dialog.
             IWindowStoreBrowser window = mApplication.Core.Windows.ShowWindow<IWindowStoreBrowser>();
             window.OnClearProducts();
-            Request("http://prirenex.example/WebServices/SearchStore?productId=" + productZipId, delegate()
+            Request(PrireNexAccountManager.WebPage + "WebServices/SearchStore?productId=" + productZipId, delegate()
             {
                 // Find the requested product.
                 StoreProduct product = GetProduct(productZipId);
@@ -115,7 +115,7 @@ namespace ValraVo.Network.WebServices
                     // Clear the window.
                     ClearProducts();
                     // Do the request.
-                    Request("http://prirenex.example/WebServices/SearchStore?categoryId=-1&productType=-1&freeText=" + freeText,
+                    Request(PrireNexAccountManager.WebPage + "WebServices/SearchStore?categoryId=-1&productType=-1&freeText=" + freeText,
                         delegate()
                         {
                         });
@@ -132,7 +132,7 @@ namespace ValraVo.Network.WebServices
         internal void DownloadStoreProduct(string productZipId)
         {
             // Creates the download url.
-            string downloadEntry = "http://prirenex.example/" + productZipId;
+            string downloadEntry = PrireNexAccountManager.WebPage + productZipId;
             mApplication.Core.Library.BeginDownloadingLibrary(downloadEntry, "Downloading product " + productZipId);
             DownloadFile(downloadEntry, delegate(Stream stream, string filename)
             {

@@ -59,7 +59,7 @@ namespace ValraVo.Network.WebServices
                     product.Description = data.GetPropertyValue("Description");
                     product.Price = data.GetPropertyValue<decimal>("Price");
                     product.DownloadZip = data.GetPropertyValue("DownloadZip");
-                    if (data.GetPropertyValue("MainImageUrl") != null) product.SetMainImage(manager, @"http://prirenex.example/" + data.GetPropertyValue("MainImageUrl"));
+                    if (data.GetPropertyValue("MainImageUrl") != null) product.SetMainImage(manager, PrireNexAccountManager.WebPage + data.GetPropertyValue("MainImageUrl"));
 
                     foreach (CustomNode file in data.Get("Files").Nodes)
                     {

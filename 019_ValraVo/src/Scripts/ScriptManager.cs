@@ -163,7 +163,7 @@ namespace ValraVo.Scripts
 
         internal void ReadAndLoadScript(Script script)
         {
-            using (StreamReader reader = new StreamReader(FileManager.OpenFile(mApplication.GetNativeDocumentPath(script.FilePath))))
+            using (StreamReader reader = new StreamReader(FileManager.OpenFile(script.FilePath)))
             {
                 script.ScriptDocument = reader.ReadToEnd();
             }
@@ -203,7 +203,7 @@ namespace ValraVo.Scripts
 
         public void SaveScript(Script script)
         {
-            Stream stream = FileManager.CreateFile(mApplication.GetNativeDocumentPath(script.FilePath));
+            Stream stream = FileManager.CreateFile(script.FilePath);
 
             // Encoding.UTF8.GetBytes writes no byte order mark.
             byte[] buffer = Encoding.UTF8.GetBytes(script.ScriptDocument);

@@ -9,6 +9,7 @@ namespace ValraVo.ApplicationInterface
 	/// </summary>
 	public interface IPatternOverviewInterface
         : IGraphicsHostInterface
+        , IPage
 	{
 		void OnAddedPatternGroup(PatternGroup patternGroup);
 		void OnRemovedPatternGroup(PatternGroup patternGroup);

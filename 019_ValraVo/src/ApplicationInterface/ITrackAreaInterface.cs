@@ -14,6 +14,7 @@ namespace ValraVo.ApplicationInterface
 	public interface ITrackAreaInterface 
         : IBaseAreaInterface
         , IGraphicsHostInterface
+        , IPage
 	{
 		void OnMouseCursorChange(MouseCursor cursor);
 		void OnAddPattern(Pattern pattern);

@@ -455,17 +455,23 @@ namespace ValraVo
 
 			// The preview player goes straight to the master mixer channel and ignores content
 			// attachment.
+			// Without an AudioSample DSP there is no preview player, and previews report that the
+			// file could not be played.
 			mPreviewAudioPlayer = CreateAudioSample(application.Core, null);
-			mPreviewAudioPlayer.IgnoreContentAttachement = true;
-			mPreviewAudioPlayer.MixerChannel = SoundEngine.Mixerboard.MasterMixerChannel;
-			mPreviewAudioPlayer.InitializeHostContext(HostContext);
+			if (mPreviewAudioPlayer != null)
+			{
+				mPreviewAudioPlayer.IgnoreContentAttachement = true;
+				mPreviewAudioPlayer.MixerChannel = SoundEngine.Mixerboard.MasterMixerChannel;
+				mPreviewAudioPlayer.InitializeHostContext(HostContext);
+			}
 
 			mStorageManager = new SettingsManager(application, mStorageRoot);
 		}
 
 		/// <summary>
-		/// The Windows build of AudioSample is tried first and the portable one second. The type
-		/// found must have a constructor taking (context, dspPlugin).
+		/// The Windows build of AudioSample is tried first, then the portable one, then the one
+		/// built into this assembly; null when there is none. The type found must have a
+		/// constructor taking (context, dspPlugin).
 		/// </summary>
 		public static RaltaTo.Core.DspPlugins.IAudioSample CreateAudioSample(RaltaTo.Core.RaltaToContext context, SoundEngine3.DspPlugins.DspPluginInfo dspPlugin)
 		{
@@ -476,6 +482,14 @@ namespace ValraVo
 			{
 				//couldn't find Windows version, trying portable
 				audioSample = Type.GetType("ValraVo.DspPlugins.Synthesizers.AudioSample, DefaultDspPlugins, Version=1.0.0.0, Culture=neutral, PublicKeyToken=null");
+			}
+			if (audioSample == null)
+			{
+				audioSample = typeof(RaltaToCore).Assembly.GetType("ValraVo.DspPlugins.Synthesizers.AudioSample");
+			}
+			if (audioSample == null)
+			{
+				return null;
 			}
 
 			return (RaltaTo.Core.DspPlugins.IAudioSample)Activator.CreateInstance(audioSample, new object[] { context, dspPlugin });

@@ -13,11 +13,11 @@ namespace SharpDepend.WPF
     {
         public static void Init()
         {
-            // No multicast or camera service exists for this platform yet.
+            // No camera service exists for this platform.
             SharpDepend.Manager.Registrate(
                 new ClientManager(),
                 new ServerManager(),
-                null,
+                new MulticastManager(),
                 new ThreadManager(),
                 new AESManager(),
                 new GUITimerManager(),

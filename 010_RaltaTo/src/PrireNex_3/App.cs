@@ -7,15 +7,15 @@ using RaltaTo.Core;
 using System.Collections.Generic;
 using SoundEngine3.AudioIO;
 using SoundEngine3.DspPlugins;
-using PrireNex_3.Classes;
+using RaltaTo.Classes;
 using PrireNex_3.Adapters;
-using PrireNex_3.Windows;
-using PrireNex_3.Wrappers;
+using RaltaTo.Windows;
+using RaltaTo.Wrappers;
 using ValraVo.WindowsManager;
-using PrireNex_3.Wrappers.Elements;
+using RaltaTo.Wrappers.Elements;
 using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
 using ValraVo.Misc;
-using PrireNex_3.Shared;
+using RaltaTo.Shared;
 
 namespace PrireNex_3
 {
@@ -432,7 +432,7 @@ namespace PrireNex_3
                 // GetWindow fills mWindowBase through its out parameter, so Close depends on Show
                 // having run first.
                 this.mWindow = this.mApplication.Core.Windows.GetWindow<IZS3HostWindow>(out this.mWindowBase);
-                ((this.mWindow) as PrireNex_3.Windows.ZS3HostWindow).Title = this.mDspPluginInstance.Name;
+                ((this.mWindow) as RaltaTo.Windows.ZS3HostWindow).Title = this.mDspPluginInstance.Name;
                 this.mWindowBase.Show(this.mDspPluginInstance);
             }
 

@@ -3,20 +3,18 @@ using System.Linq;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using ValraVo;
-using PrireNex_3.Windows;
+using RaltaTo.Windows;
 using RaltaTo.Core;
-using PrireNex_3.Classes.Primitives;
+using RaltaTo.Classes.Primitives;
 using ValraVo.DockablePanels;
 using ValraVo.ApplicationInterface;
 using RaltaTo.Core.Storage.FileSystemStorage;
-using PrireNex_3.Classes;
-using PrireNex_3.Controls;
-using PrireNex_3.Classes.Signals;
+using RaltaTo.Classes;
+using RaltaTo.Controls;
 using ValraVo.WindowsManager;
 using ValraVo.WindowsManager.Windows;
 using RaltaTo.Core.Album;
-using PrireNex_3.Controls.AlbumExportContents.Standard;
-using PrireNex_3.Classes.SQLite;
+using RaltaTo.Controls.AlbumExportContents.Standard;
 using System.Runtime.CompilerServices;
 using SharpDepend;
 
@@ -205,10 +203,10 @@ namespace PrireNex_3
                 // and 80+20 below. The positional call uses the same parameter order.
                 mMenu = new HamburgerMenu(
                     new HamburgerMenuLayout(
-                        exportStart: 80,
-                        exportAfter: 20,
-                        importStart: 95,
-                        importAfter: 5));
+                        landscapeLeftWidth: 80,
+                        landscapeRightWidth: 20,
+                        portrainLeftWidth: 95,
+                        portrainRightWidth: 5));
             }
             else
             {
@@ -339,7 +337,7 @@ namespace PrireNex_3
             mToolbar.Initialize(application);
 
             mApplication = application;
-            mApplication.Core.OnGUIUpdate3 += mApplication_OnGUIUpdate;
+            mApplication.Core.OnGUIUpdate += mApplication_OnGUIUpdate;
 
             mAllDockableObjects = new Dictionary<string, BaseDock>();
             mAllDockableButtons = new Dictionary<string, ZButton>();
@@ -726,12 +724,12 @@ namespace PrireNex_3
                 });
         }
 
-        public void OnLoadingState(LoadingState state, double progress, string what)
+        public void OnLoadingState(LoadingState state, string what)
         {
             // While loading, every page, the toolbar and the whole page are disabled, and the
             // overlay is shown with the given progress. Idle reverses this. Any other state
             // throws.
-            if (state == LoadingState.ShowingLoadingScreen || state == LoadingState.LoadingAlbum)
+            if (state == LoadingState.Loading || state == LoadingState.Exporting)
             {
                 foreach (KeyValuePair<string, View> page in mPageDictionary)
                 {
@@ -742,9 +740,8 @@ namespace PrireNex_3
 
                 mLoadingText.IsVisible = true;
                 m_progress.IsVisible = true;
-                m_progress.Progress = progress;
             }
-            else if (state == LoadingState.Idle)
+            else if (state == LoadingState.Ready)
             {
                 foreach (KeyValuePair<string, View> page in mPageDictionary)
                 {

@@ -4,7 +4,7 @@ using System.IO;
 using OneDrive;
 using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
 
-namespace PrireNex_3.Shared
+namespace RaltaTo.Shared
 {
 	/// <summary>
 	/// Maps relative paths into the OneDrive app folder; every call except the constructor and

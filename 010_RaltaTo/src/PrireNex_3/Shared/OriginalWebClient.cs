@@ -4,7 +4,7 @@ using static SharpDepend.Manager;
 using System;
 using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
 
-namespace PrireNex_3.Shared
+namespace RaltaTo.Shared
 {
 	public class OriginalWebClient : IWebClient
 	{

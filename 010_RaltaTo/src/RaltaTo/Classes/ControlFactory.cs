@@ -8,6 +8,7 @@ using ValraVo.Misc;
 using ValraVo;
 using ValraVo.WindowsManager;
 using ValraVo.WindowsManager.Windows;
+using PrireNex_3;
 
 
 namespace RaltaTo.Classes
@@ -28,15 +29,15 @@ namespace RaltaTo.Classes
         {
             switch (parameterControl)
             {
-                case (ParameterControl.FileParameter):
+                case (ParameterControl.ParameterFileListboxItem):
                     {
                         return new ParameterFileListboxItem(parameter, application);
                     }
-                case (ParameterControl.NormalParamater):
+                case (ParameterControl.ParameterListboxItem):
                     {
                         return new ParameterListboxItem(application, parameter, (ParameterListboxItemDescription)parameters);
                     }
-                case ParameterControl.ComboboxParameter:
+                case ParameterControl.ParameterCombobox:
                     {
                         return new ParameterComboboxListboxItem(application, parameter, (RaltaTo.Controls.Sub.ListItems.ParameterComboboxListboxItemDescription)parameters);
                     }

@@ -1,5 +1,6 @@
 using ValraVo;
 using ValraVo.WindowsManager;
+using PrireNex_3;
 
 namespace RaltaTo.Classes
 {

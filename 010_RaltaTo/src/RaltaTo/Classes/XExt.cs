@@ -16,7 +16,7 @@ namespace RaltaTo.Classes
         /// Per-platform size scaling: Android shrinks to 60% (100 becomes 60), Windows phones to
         /// 80%, other Windows idioms grow to 150%, everything else is unchanged.
         /// </summary>
-        public static double XSize(double size)
+        public static double XSize(this double size)
         {
             switch (Device.OS)
             {
@@ -51,11 +51,12 @@ namespace RaltaTo.Classes
         /// Sets the minimum as well as the request, so layouts that shrink children cannot go below
         /// the scaled width.
         /// </summary>
-        public static void SetXWidth(this View _this, double size)
+        public static View SetXWidth(this View _this, double size)
         {
             double finalsize = XSize(_this, size);
             _this.MinimumWidthRequest = finalsize;
             _this.WidthRequest = finalsize;
+            return _this;
         }
 
         /// <summary>

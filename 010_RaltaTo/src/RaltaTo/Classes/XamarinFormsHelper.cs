@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Color = SharpDepend.Datatypes.Color;
-using Size = SharpDepend.Datatypes.Size;
 using ValraVo.Resources;
 using System.IO;
 

@@ -80,7 +80,7 @@ namespace RaltaTo.Controls
 				{
 					var theSong = file as Song;
 					
-					DialogManager.Show("Do you want to open song '" + theSong.Filename + "'?", "Open song", DialogButtons.YesNo, DialogIcon.Help, OpenNow, theSong);
+					SharpDepend.Manager.DialogManager.Show("Do you want to open song '" + theSong.Filename + "'?", "Open song", DialogButtons.YesNo, DialogIcon.Help, OpenNow, theSong);
 				}
 			}
 		}

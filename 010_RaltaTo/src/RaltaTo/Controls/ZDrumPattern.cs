@@ -11,6 +11,7 @@ using RaltaTo.Classes;
 using SoundEngine3.SequenceContent;
 using RaltaTo.Controls.Sub.ListItems;
 using RaltaTo.Core.Utils;
+using PrireNex_3;
 
 namespace RaltaTo.Controls
 {

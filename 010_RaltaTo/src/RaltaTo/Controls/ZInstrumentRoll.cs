@@ -1,5 +1,4 @@
 using System;
-using SharpDepend.InputHandler.Standard;
 using SharpDepend.Classes;
 using Xamarin.Forms;
 using SharpDepend;
@@ -16,6 +15,7 @@ using ValraVo.Sequencer;
 using ValraVo.Commands;
 using RaltaTo.Classes;
 using Primitives = RaltaTo.Classes.Primitives;
+using PrireNex_3;
 
 namespace RaltaTo.Controls
 {
@@ -69,7 +69,7 @@ namespace RaltaTo.Controls
 			RowDefinitions.Add(new RowDefinition { Height = new GridLength(XExt.XSize(60), GridUnitType.Absolute) });
 
 			RendererPlaceholder = new Xamarin.Forms.Grid();
-			RendererPlaceholder.BackgroundColor = Color.Black;
+			RendererPlaceholder.BackgroundColor = Xamarin.Forms.Color.Black;
 			RendererPlaceholder.HorizontalOptions = LayoutOptions.FillAndExpand;
 			RendererPlaceholder.VerticalOptions = LayoutOptions.FillAndExpand;
 
@@ -262,7 +262,7 @@ namespace RaltaTo.Controls
 
 		void Selector_TouchDown(object sender, EventArgs e)
 		{
-			SetFastTool(ToolButton.Select);
+			SetFastTool(ToolButton.Selector);
 		}
 
 		void Pen_TouchDown(object sender, EventArgs e)
@@ -388,7 +388,7 @@ namespace RaltaTo.Controls
 		void Selector_Clicked(object sender, EventArgs e)
 		{
 			if ((sender as Primitives.ZToggleButton).IsChecked)
-				mApplication.Core.InstrumentAndEventAreaManagerWrapper.Tool = ToolButton.Select;
+				mApplication.Core.InstrumentAndEventAreaManagerWrapper.Tool = ToolButton.Selector;
 		}
 
 		void pen_Clicked(object sender, EventArgs e)
@@ -534,13 +534,13 @@ namespace RaltaTo.Controls
 		}
 
 		/// <summary>
-		/// Only PlayingPattern shows the pause image; every other status shows play.
+		/// Only Playing shows the pause image; every other status shows play.
 		/// </summary>
 		public void OnPermanentPatternPlay(PermanentPatternStatus playing)
 		{
 			switch (playing)
 			{
-				case PermanentPatternStatus.PlayingPattern:
+				case PermanentPatternStatus.Playing:
 					Play.Image = mImagePause;
 					break;
 				default:
@@ -562,24 +562,24 @@ namespace RaltaTo.Controls
 		}
 
 		/// <summary>
-		/// Inactive shows the recording image and Active the off image, the opposite of the images
+		/// Standby shows the recording image and Recording the off image, the opposite of the images
 		/// set in QuickRecord_Clicked.
 		/// </summary>
 		public void OnQuickRecordButtonStateChanged(QickRecordButtonState state)
 		{
 			switch (state)
 			{
-				case QickRecordButtonState.Inactive:
+				case QickRecordButtonState.Standby:
 					QuickRecord.IsEnabled = true;
 					QuickRecord.Image = mImageRecord;
 					break;
 
-				case QickRecordButtonState.Active:
+				case QickRecordButtonState.Recording:
 					QuickRecord.IsEnabled = true;
 					QuickRecord.Image = mImageRecordOff;
 					break;
 
-				case QickRecordButtonState.Disabled:
+				case QickRecordButtonState.DisabledAndStandby:
 					QuickRecord.IsEnabled = false;
 					QuickRecord.Image = mImageRecordOff;
 					break;

@@ -120,7 +120,7 @@ namespace RaltaTo.Controls
 				   {
                        case LogState.Append: tabContainer.Logs.Text += log; break;
                        case LogState.Clear: tabContainer.Logs.Text = String.Empty; break;
-                       case LogState.Update: tabContainer.Logs.Text = log; break;
+                       case LogState.Set: tabContainer.Logs.Text = log; break;
                    }
 			   })); 
         }

@@ -6,6 +6,7 @@ using ValraVo;
 using static SharpDepend.Manager;
 using RaltaTo.Classes;
 using RaltaTo.Classes.Primitives;
+using PrireNex_3;
 
 namespace RaltaTo.Controls
 {

@@ -10,6 +10,7 @@ using RaltaTo.Classes.Primitives;
 using RaltaTo.Classes;
 using SharpDepend.Datatypes;
 using ValraVo.PageControls;
+using PrireNex_3;
 
 namespace RaltaTo.Controls
 {

@@ -90,7 +90,7 @@ namespace RaltaTo.Controls
         /// </summary>
         private void Add_Clicked(object sender, EventArgs e)
         {
-            mApplication.Core.ScriptEngine.AddNewScript(ScriptType.IronPython);
+            mApplication.Core.ScriptEngine.AddNewScript(ScriptType.Global);
         }
 
         /// <summary>

@@ -180,7 +180,7 @@ namespace RaltaTo.Controls
         public void Initialize(IValraVoApplication application)
         {
             mApplication = application;
-            mApplication.Core.OnGUIUpdate2 += RaltatoApplication_OnGUIUpdate;
+            mApplication.Core.OnGUIUpdate += RaltatoApplication_OnGUIUpdate;
             mApplication.Core.ZSController.HostApplication.ToolbarInterface = this;
 
             MainAudioOsciloscope.Initialize(application);

@@ -13,6 +13,7 @@ using ValraVo.Scripts;
 using ValraVo.Sequencer;
 using ValraVo.TrackArea;
 using MouseCursor = ValraVo.TrackArea.MouseCursor;
+using PrireNex_3;
 
 namespace RaltaTo.Controls
 {
@@ -50,7 +51,7 @@ namespace RaltaTo.Controls
             RowDefinitions.Add(new RowDefinition() { Height = new GridLength(XExt.XSize(60), GridUnitType.Absolute) });
 
             RendererPlaceholder = new Grid();
-            RendererPlaceholder.BackgroundColor = Color.Black;
+            RendererPlaceholder.BackgroundColor = Xamarin.Forms.Color.Black;
             RendererPlaceholder.HorizontalOptions = LayoutOptions.FillAndExpand;
             RendererPlaceholder.VerticalOptions = LayoutOptions.FillAndExpand;
 

@@ -2,6 +2,7 @@ namespace RaltaTo.Windows
 {
     using global::ValraVo;
     using global::ValraVo.WindowsManager;
+    using PrireNex_3;
     using Shared;
     using System;
     using Xamarin.Forms;

@@ -6,7 +6,6 @@ using SoundEngine3.DspPlugins;
 using ValraVo.WindowsManager.Windows;
 using ValraVo;
 using ValraVo.WindowsManager;
-using SoundEngine3.DspPlugins.Contracts;
 using Xamarin.Forms;
 
 namespace RaltaTo.Windows

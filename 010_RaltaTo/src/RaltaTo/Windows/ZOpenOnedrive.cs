@@ -12,6 +12,7 @@ using ValraVo.Storage.FileSystemStorage;
 using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
 using ValraVo.WindowsManager;
 using ValraVo.WindowsManager.Windows;
+using PrireNex_3;
 
 namespace RaltaTo.Windows
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
-using SoundEngine3.DspPlugins.Publics;
 using ValraVo;
 using ValraVo.DspHost;
 using ValraVo.WindowsManager;
@@ -88,9 +87,9 @@ namespace RaltaTo.Windows
         {
             switch (parameterControl)
             {
-                case ParameterControl.FileListbox:
+                case ParameterControl.ParameterFileListboxItem:
                     return new ParameterFileListboxItem(parameter, mApplication);
-                case ParameterControl.ListBox:
+                case ParameterControl.ParameterListboxItem:
                     return new ParameterListboxItem(mApplication, parameter
                         , new ParameterListboxItemDescription()
                         {

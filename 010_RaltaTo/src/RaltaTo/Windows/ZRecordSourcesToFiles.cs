@@ -9,8 +9,6 @@ using RaltaTo.Classes.Primitives;
 using RaltaTo.Controls.Sub.ListItems;
 using ValraVo.WindowsManager.Windows;
 using SoundEngine3.AudioContent;
-using SoundEngine3.Sources;
-using SoundEngine3.Utils;
 using RaltaTo.Classes;
 
 namespace RaltaTo.Windows

@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using ValraVo;
 using ValraVo.WindowsManager;
-using Microsoft.OneDrive.Sdk;
 using ValraVo.Storage;
 using ValraVo.WindowsManager.Windows;
-using RaltaTo.Controls.Editors.Utils;
 using Xamarin.Forms;
 using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
 using RaltaTo.Wrappers.Elements;
+using PrireNex_3;
 
 namespace RaltaTo.Windows
 {

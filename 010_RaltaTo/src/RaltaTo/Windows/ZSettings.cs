@@ -15,7 +15,6 @@ using ValraVo.Graphics.Manager;
 using SoundEngine3;
 using RaltaTo.Core.Utils;
 using SoundEngine3.MIDI;
-using ValraVo.Network.PrireNexClient;
 
 namespace RaltaTo.Windows
 {

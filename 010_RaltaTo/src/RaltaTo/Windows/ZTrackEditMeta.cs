@@ -60,7 +60,7 @@ namespace RaltaTo.Windows
 
             // Track color
             TrackColor.ColorChanged += PatternColor_OnColorChanged;
-            mLeftOrTop.Children.Add(TrackColor.Display);
+            mLeftOrTop.Children.Add((View)TrackColor.Display);
 
             // Right/Bottom
             mRightOrBottom = new StackLayout();

@@ -4,7 +4,6 @@ using ValraVo.WindowsManager;
 using SoundEngine3;
 using SoundEngine3.SequenceContent;
 using RaltaTo.Classes.Primitives;
-using SoundEngine3.Programs;
 using RaltaTo.Controls.Sub.ListItems;
 using RaltaTo.Core.Utils;
 using RaltaTo.Classes;

@@ -6,7 +6,6 @@ using ValraVo.WindowsManager;
 using ValraVo.WindowsManager.Windows;
 using Xamarin.Forms;
 using RaltaTo.Core.Album;
-using ValraVo.Input;
 using RaltaTo.Core.Utils;
 using RaltaTo.Core;
 using RaltaTo.Classes;
@@ -77,7 +76,7 @@ namespace RaltaTo.Windows
 
             switch (mAlternative)
             {
-                case WindowNewAlbumSongAlternative.NEW_ALBUM:
+                case WindowNewAlbumSongAlternative.NewAlbum:
                     // A selected template is refused for albums. Throwing here also skips Close,
                     // so the dialog stays open.
                     if (song != null) throw new PrireNexHostException("Can not load a song template as an album.");
@@ -85,7 +84,7 @@ namespace RaltaTo.Windows
                     mApplication.Core.ZSController.SaveNewAlbum(albumPath, filename);
                     break;
 
-                case WindowNewAlbumSongAlternative.NEW_SONG:
+                case WindowNewAlbumSongAlternative.AddSong:
                     // With no template selected, the song is saved without a folder path.
                     if (song == null) mApplication.Core.ZSController.SaveAddSong(filename);
                     else mApplication.Core.ZSController.SaveAddSongFromTemplate(albumPath, filename, song);

@@ -2,6 +2,7 @@ using SharpDepend;
 using System;
 using Xamarin.Forms;
 using RaltaTo.Wrappers.Elements;
+using PrireNex_3;
 
 namespace RaltaTo.Wrappers
 {

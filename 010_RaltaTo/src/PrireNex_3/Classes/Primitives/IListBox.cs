@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using Xamarin.Forms;
 
-namespace PrireNex_3.Classes.Primitives
+namespace RaltaTo.Classes.Primitives
 {
     /// <summary>
     /// List control that can show views or strings, each tied to an item object and a tap callback.

@@ -1,4 +1,4 @@
-namespace PrireNex_3.Classes.Primitives
+namespace RaltaTo.Classes.Primitives
 {
     /// <summary>
     /// Rows are told when their selection changes and when to redo their layout.

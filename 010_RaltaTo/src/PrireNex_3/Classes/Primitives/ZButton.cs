@@ -1,13 +1,13 @@
 using System;
 using SharpDepend.Classes;
 using SharpDepend.Datatypes;
-using PrireNex_3.Wrappers.Elements;
+using RaltaTo.Wrappers.Elements;
 using Xamarin.Forms;
 using SharpDepend.XamarinForms;
 using ValraVo.ColorManager;
 using SharpDepend;
 
-namespace PrireNex_3.Classes.Primitives
+namespace RaltaTo.Classes.Primitives
 {
 	/// <summary>
 	/// Grid that layers a label, an optional image and a transparent touch view; the touch view is

@@ -173,7 +173,7 @@ namespace RaltaTo.Classes.Primitives
             mContent.Opacity = 0;
             IsVisible = true;
             // Runs Showing from 0 to 1 over 150 ms, in 16 ms steps.
-            this.Animate<double>("ShowMenu", Showing, 16, 150, Easing.SinOut);
+            this.Animate("ShowMenu", Showing, 16, 150, Easing.SinOut);
             Action<bool> subShown = OnHamburgerMenuVisibilityChanged;
             if (subShown != null)
             {
@@ -182,7 +182,7 @@ namespace RaltaTo.Classes.Primitives
         }
         public void Hide()
         {
-            this.Animate<double>("HideMenu", Hiding, 16, 150, Easing.SinIn);
+            this.Animate("HideMenu", Hiding, 16, 150, Easing.SinIn);
         }
 
         /// <summary>

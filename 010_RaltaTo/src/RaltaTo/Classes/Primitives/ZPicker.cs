@@ -7,8 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Collections.ObjectModel;
 using ValraVo;
 using RaltaTo.Windows;
-using RaltaTo.ViewModel;
-using RaltaTo.Resources;
 using System.Collections;
 
 namespace RaltaTo.Classes.Primitives

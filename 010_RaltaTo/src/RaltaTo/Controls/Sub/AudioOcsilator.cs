@@ -1,6 +1,5 @@
 using RaltaTo.Classes;
 using ValraVo;
-using ValraVo.Extensions.Event;
 using ValraVo.Graphics;
 using ValraVo.Graphics.GUI;
 using Xamarin.Forms;
@@ -68,7 +67,7 @@ namespace RaltaTo.Controls.Sub
                     OnPanChanged(pan);
             };
 
-            Content = Osciloscope.Graphics;
+            Content = (View)Osciloscope.Graphics;
         }
     }
 }

@@ -1,6 +1,5 @@
 using RaltaTo.Classes;
 using ValraVo;
-using ValraVo.Extensions.Event;
 using ValraVo.Graphics;
 using ValraVo.Graphics.GUI;
 using Xamarin.Forms;
@@ -68,7 +67,7 @@ namespace RaltaTo.Controls.Sub
                     OnVolymeChanged(volyme);
             };
 
-            this.Content = Visualizer.Graphics;
+            this.Content = (View)Visualizer.Graphics;
         }
     }
 }

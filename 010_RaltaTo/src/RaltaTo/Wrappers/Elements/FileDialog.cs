@@ -2,7 +2,6 @@ namespace RaltaTo.Wrappers.Elements
 {
     using global::RaltaTo.Core.Utils;
     using global::ValraVo;
-    using Shared.Elements;
     using System;
     using System.Linq;
     using Xamarin.Forms;

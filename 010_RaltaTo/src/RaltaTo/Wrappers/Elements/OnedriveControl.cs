@@ -8,7 +8,6 @@ namespace RaltaTo.Wrappers.Elements
     using OneDrive;
     using SoundEngine3.AudioContent;
     using SoundEngine3.AudioProcessing;
-    using OneDrive.Utility.New;
     using OneDrive.Utility;
     using System.IO;
     using System.Runtime.CompilerServices;

@@ -185,15 +185,15 @@ namespace RaltaTo.Controls.AlbumExportContents.Standard
         {
             switch (state)
             {
-                case ProgressState.Start:
+                case ProgressState.Started:
                     this.StartRenderSong.Text = TEXT_ABORT_SONG;
                     this.SetEnable(false);
                     break;
-                case ProgressState.Cancelled:
+                case ProgressState.Aborted:
                     this.StartRenderSong.Text = TEXT_RENDER_SONG;
                     this.SetEnable(true);
                     break;
-                case ProgressState.Finish:
+                case ProgressState.Finished:
                     this.StartRenderSong.Text = TEXT_RENDER_SONG;
                     this.SetEnable(true);
                     break;

@@ -4,6 +4,7 @@ using static SharpDepend.Manager;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
 using Xamarin.Forms;
+using Color = Xamarin.Forms.Color;
 using RaltaTo.Core.Album;
 using RaltaTo.Core.DspHost;
 using ValraVo;

@@ -1481,6 +1481,9 @@ namespace ValraVo.TrackArea
 		{
 			mRenderThreadRunning = false;
 			GraphicsHost.Enable = false;
+			// A camera animation still running would go on moving this area after its core is gone.
+			if (mCurrentCameraAnimation != null)
+				AnimationUtils<CameraViewStates>.Stop(mCurrentCameraAnimation);
 		}
 
 		protected abstract void OnUpdatedAfterMouseMove();

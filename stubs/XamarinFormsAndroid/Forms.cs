@@ -1,0 +1,26 @@
+// Stand-in for Xamarin.Forms.Forms of Xamarin.Forms.Platform.Android: Init hands Xamarin.Forms the
+// platform it runs on (Device.PlatformServices, Device.Info, the idiom, the system resources).
+using Android.Content;
+using Android.OS;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+namespace Xamarin.Forms
+{
+    public static class Forms
+    {
+        public static Context Context { get; private set; }
+
+        public static bool IsInitialized { get; private set; }
+
+        public static void Init(Context activity, Bundle bundle)
+        {
+            Context = activity;
+            Device.PlatformServices = new AndroidPlatformServices(activity);
+            Device.Info = new AndroidDeviceInfo(activity);
+            Device.SetIdiom(TargetIdiom.Phone);
+            DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
+            IsInitialized = true;
+        }
+    }
+}

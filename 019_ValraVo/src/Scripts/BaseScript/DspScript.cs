@@ -266,8 +266,8 @@ public class DspPlugin
 //}
 //ZDebug.WriteLine(hej.ToString());
 //
-//        return m_internal_output;
-//    }
+        return m_internal_output;
+    }
 //int hej = 0;
 //int hej2 = 0;
 
@@ -296,7 +296,7 @@ public class DspPlugin
 
         foreach (Channel channel in m_internal_output.Channels)
         {
-            channel.SetSamples(preferred);
+            channel.SetBufferSize(preferred);
         }
     }
 

@@ -2719,11 +2719,10 @@ namespace ValraVo
 				throw new ArgumentNullException("dspInfo");
 
 			#region Only simple version allows max tracks
-			// Tracks are refused only when more than TRACK_COUNT_IN_TRIAL already exist. With the
-			// limit 4, a fifth track can still be created and a sixth is refused.
-			// mTemporaryLicensed lifts the limit while a project is being opened or saved. A
-			// refusal returns null.
-			if (mApplication.Core.SoundEngine.Sequencer.Tracks.Count > TRACK_COUNT_IN_TRIAL && !mTemporaryLicensed && !LicenseManager.IsFullVersion)
+			// Tracks are refused once TRACK_COUNT_IN_TRIAL exist: with the limit 4, a fifth track
+			// is refused. mTemporaryLicensed lifts the limit while a project is being opened or
+			// saved. A refusal returns null.
+			if (mApplication.Core.SoundEngine.Sequencer.Tracks.Count >= TRACK_COUNT_IN_TRIAL && !mTemporaryLicensed && !LicenseManager.IsFullVersion)
 			{
 				LicenseManager.TellUserToBuyIfNoFullVersion();
 				return null;
@@ -3160,7 +3159,7 @@ namespace ValraVo
 		private string CreatePatternVersionValidation(string name)
 		{
 			//Only simple version allows max patterns.
-			if (mApplication.Core.SoundEngine.Sequencer.Patterns.Count > PATTERN_COUNT_IN_TRIAL && !mTemporaryLicensed && !LicenseManager.IsFullVersion)
+			if (mApplication.Core.SoundEngine.Sequencer.Patterns.Count >= PATTERN_COUNT_IN_TRIAL && !mTemporaryLicensed && !LicenseManager.IsFullVersion)
 			{
 				LicenseManager.TellUserToBuyIfNoFullVersion();
 				return null;
@@ -3480,9 +3479,9 @@ namespace ValraVo
 			if (name == null)
 				throw new ArgumentNullException("name");
 
-			// Channels are refused only when more than MIXERCHANNEL_COUNT_IN_TRIAL exist, not
-			// counting the master. mTemporaryLicensed lifts the limit during open and save.
-			if (mApplication.Core.SoundEngine.Mixerboard.MixerChannels.Count > MIXERCHANNEL_COUNT_IN_TRIAL && !mTemporaryLicensed && !LicenseManager.IsFullVersion)
+			// Channels are refused once MIXERCHANNEL_COUNT_IN_TRIAL exist, not counting the
+			// master. mTemporaryLicensed lifts the limit during open and save.
+			if (mApplication.Core.SoundEngine.Mixerboard.MixerChannels.Count >= MIXERCHANNEL_COUNT_IN_TRIAL && !mTemporaryLicensed && !LicenseManager.IsFullVersion)
 			{
 				LicenseManager.TellUserToBuyIfNoFullVersion();
 				return null;

@@ -35,8 +35,11 @@ namespace RaltaTo.Core.Album
             get { return Filename; }
         }
 
-        public string Author { get; set; }
-        public string Genre { get; set; }
-        public string Description { get; set; }
+        /// <summary>
+        /// Empty until set; the project format writes them as they are.
+        /// </summary>
+        public string Author { get; set; } = string.Empty;
+        public string Genre { get; set; } = string.Empty;
+        public string Description { get; set; } = string.Empty;
     }
 }

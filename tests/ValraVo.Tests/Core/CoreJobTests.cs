@@ -41,5 +41,120 @@ namespace ValraVo.Tests.Core
                 Assert.Contains(rig.Dialogs.Shown, m => m.Contains("demo version"));
             }
         }
+
+        [Fact]
+        public void EditsAreUndoneAndRedoneStepByStep()
+        {
+            using (var rig = new CoreRig())
+            {
+                rig.NewAlbum("Edits");
+                var ic = rig.IC;
+                var sequencer = rig.Core.SoundEngine.Sequencer;
+                var undo = rig.Core.UndoRedo;
+
+                Track track = ic.CreateTrack("Lead", "Modulizer");
+                Pattern pattern = ic.CreatePattern("Verse");
+                ic.SelectedTrack = track;
+                ic.SelectedPattern = pattern;
+                rig.Pump(() => true);
+                Assert.Contains(track, sequencer.Tracks);
+                Assert.Contains(pattern, sequencer.Patterns);
+
+                // Notes: add, copy/paste, cut, remove.
+                Sequence sequence = sequencer.CreateSequence(track, pattern);
+                Note note = ic.AddNote(sequence, 0, 120, 60, 100);
+                Assert.Single(sequence.Notes);
+                undo.Undo();
+                Assert.Empty(sequence.Notes);
+                undo.Redo();
+                Assert.Equal(60, Assert.Single(sequence.Notes).NoteKey);
+
+                var notes = rig.Core.InstrumentAndEventAreaManagerWrapper.InstrumentAreaManager.Editor.SelectorHandler;
+                notes.SetSelect(sequence.Notes.ToList());
+                ic.CopySelectedNotes();
+                ic.PasteSelectedNotes();
+                Assert.Equal(2, sequence.Notes.Count);
+                undo.Undo();
+                Assert.Single(sequence.Notes);
+                undo.Redo();
+                Assert.Equal(2, sequence.Notes.Count);
+
+                notes.SetSelect(sequence.Notes.ToList());
+                ic.CutSelectedNotes();
+                Assert.Empty(sequence.Notes);
+                undo.Undo();
+                Assert.Equal(2, sequence.Notes.Count);
+
+                ic.RemoveNote(sequence.Notes[0], sequence);
+                Assert.Single(sequence.Notes);
+                undo.Undo();
+                Assert.Equal(2, sequence.Notes.Count);
+                undo.Redo();
+                Assert.Single(sequence.Notes);
+
+                // References: add, copy/paste, cut.
+                Reference reference = ic.CreateReference(pattern, 480, 480, 1);
+                Assert.Contains(reference, sequencer.References);
+                undo.Undo();
+                Assert.DoesNotContain(reference, sequencer.References);
+                undo.Redo();
+                int references = sequencer.References.Count;
+
+                var refs = rig.Core.TrackAreaManager.Editor.SelectorHandler;
+                refs.SetSelect(sequencer.References.Where(r => r.ReferencedToPattern == pattern).ToList());
+                ic.CopySelectedReferences();
+                ic.PasteSelectedReferences();
+                Assert.Equal(references + 1, sequencer.References.Count);
+                undo.Undo();
+                Assert.Equal(references, sequencer.References.Count);
+
+                refs.SetSelect(sequencer.References.Where(r => r.ReferencedToPattern == pattern).ToList());
+                ic.CutSelectedReferences();
+                Assert.Equal(references - 1, sequencer.References.Count);
+                undo.Undo();
+                Assert.Equal(references, sequencer.References.Count);
+
+                // Track and pattern removal.
+                ic.RemovePattern(pattern);
+                ic.RemoveTrack(track);
+                rig.Pump(() => true);
+                Assert.DoesNotContain(pattern, sequencer.Patterns);
+                Assert.DoesNotContain(track, sequencer.Tracks);
+            }
+        }
+
+        [Fact]
+        public void SavedAlbumOpensWithTheSameContent()
+        {
+            using (var rig = new CoreRig())
+            {
+                rig.NewAlbum("Kept");
+                var ic = rig.IC;
+                var sequencer = rig.Core.SoundEngine.Sequencer;
+                Track track = ic.CreateTrack("Bass", "Modulizer");
+                Pattern pattern = ic.CreatePattern("Intro");
+                ic.AddNote(sequencer.CreateSequence(track, pattern), 240, 120, 64, 90);
+                ic.CreateReference(pattern, 960, 480, 2);
+                ic.Tempo = 140;
+                ic.SaveAlbum();
+                string path = rig.Core.CurrentAlbum.FromAlbumFilePath;
+
+                bool loaded = false;
+                ic.OnSongLoaded += () => loaded = true;
+                ic.OpenAlbum(path);
+                rig.Pump(() => loaded);
+
+                Assert.Equal("Kept", rig.Core.CurrentAlbum.Filename);
+                Assert.Equal("Kept", Assert.Single(rig.Core.CurrentAlbum.Songs).SongName);
+                Assert.Equal(140, rig.Core.SoundEngine.Sequencer.Time.Tempo);
+                Track bass = Assert.Single(sequencer.Tracks, t => t.Name == "Bass");
+                Assert.Equal("Modulizer", bass.DspSynthesizer.Name);
+                Pattern intro = Assert.Single(sequencer.Patterns, p => p.Name == "Intro");
+                Note note = Assert.Single(Assert.Single(intro.Sequences, q => q.ReferencedToTrack == bass).Notes);
+                Assert.Equal((64, 240.0, 120.0, 90), (note.NoteKey, note.Start, note.Length, note.Velocity));
+                Reference reference = Assert.Single(sequencer.References, r => r.ReferencedToPattern == intro);
+                Assert.Equal((960.0, (short)2), (reference.Start, reference.TrackStationIndex));
+            }
+        }
     }
 }

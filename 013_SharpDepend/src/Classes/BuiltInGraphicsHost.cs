@@ -810,9 +810,10 @@ namespace SharpDepend.Classes
 
             Color color = new Color(argb);
 
-            r = color.R;
+            // The back buffer holds ARGB, so red is the third byte and blue the low one.
+            r = color.B;
             g = color.G;
-            b = color.B;
+            b = color.R;
             a = color.A;
         }
 

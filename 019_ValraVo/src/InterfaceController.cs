@@ -1740,7 +1740,7 @@ namespace ValraVo
 
 			// The template is copied under a unique name in the solution folder. The album is then
 			// saved so the new song is kept.
-			string newSongFilePath = album.SolutionFolder + songName + ".zssong";
+			string newSongFilePath = album.SolutionFolder + "/" + album.Filename + "/" + songName + ".zssong";
 			newSongFilePath = FileUtils.GetUniqueFilename(newSongFilePath);
 			using (Stream stream = FileManager.OpenFile(template.FromAlbumFilePath))
 			{

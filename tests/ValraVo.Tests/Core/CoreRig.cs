@@ -134,13 +134,15 @@ namespace ValraVo.Tests.Core
         }
     }
 
-    /// <summary>Every view method does nothing; a view's display is a headless one.</summary>
+    /// <summary>Every view method does nothing; a view's display is one headless display.</summary>
     public class NullView : DispatchProxy
     {
+        HeadlessDisplay mDisplay;
+
         protected override object Invoke(MethodInfo method, object[] args)
         {
             Type type = method.ReturnType;
-            if (type == typeof(IGraphicsDisplay)) return new HeadlessDisplay(64, 64);
+            if (type == typeof(IGraphicsDisplay)) return mDisplay ?? (mDisplay = new HeadlessDisplay(256, 128));
             if (type == typeof(string)) return "";
             return type != typeof(void) && type.IsValueType ? Activator.CreateInstance(type) : null;
         }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using SharpDepend.Datatypes;
 using OpenTK.Graphics.ES20;
-using Android.Opengl;
 using SharpDepend.Classes;
 
 namespace BeltaNix
@@ -310,7 +309,7 @@ namespace BeltaNix
         private void ThownOnError()
         {
             ErrorCode error;
-            while ((error = GL.GetErrorCode()) != ErrorCode.NoError)
+            while ((error = GL.GetError()) != ErrorCode.NoError)
             {
                 Android.Util.Log.Error("OpenGLES", error.ToString());
             }

@@ -48,6 +48,17 @@ namespace Android.Views
         {
         }
 
+        /// <summary>
+        /// Called when the view is put on a window; no window exists here.
+        /// </summary>
+        protected virtual void OnAttachedToWindow()
+        {
+        }
+
+        protected virtual void OnDetachedFromWindow()
+        {
+        }
+
         public virtual bool DispatchTouchEvent(MotionEvent e)
         {
             return false;

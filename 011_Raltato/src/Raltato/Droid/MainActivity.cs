@@ -6,6 +6,7 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
+using PrireNex_3;
 
 namespace Raltato.Droid
 {
@@ -61,7 +62,8 @@ namespace Raltato.Droid
 			var audioIOList = new System.Collections.Generic.List<SoundEngine3.AudioIO.BaseAudioDriver> ();
 
 			audioIOList.Add (new Wrappers.SoundEngineAdapter (this));
-			audioIOList.Add (new Wrappers.OpenSLESRenderer (this));
+			// The OpenSL ES back end needs the native libPrireNexSoundEngineNativeLib, which the
+			// source does not hold (README), so only the AudioTrack back end is offered.
 
 			var versionStringArray = PackageManager.GetPackageInfo (PackageName, 0).VersionName.Split ('.');
 

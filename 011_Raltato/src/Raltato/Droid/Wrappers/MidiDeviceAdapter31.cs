@@ -10,6 +10,7 @@ using SoundEngine3.MIDI;
 using SoundEngine3.Debug;
 using SharpDepend;
 using static SoundEngine3.MIDI.BaseMidiDevices;
+using Log = SoundEngine3.Debug.Log;
 
 namespace Raltato.Droid.Wrappers
 {

@@ -11,6 +11,7 @@ using Xamarin.Forms.Platform.Android;
 using RaltaTo.Classes;
 
 using Rectangle = Xamarin.Forms.Rectangle;
+using View = Xamarin.Forms.View;
 
 namespace Raltato.Droid.Wrappers
 {

@@ -10,6 +10,7 @@ using Android.Content.PM;
 using Android.Runtime;
 using Java.Lang;
 using SoundEngine3.Debug;
+using AudioManager = Android.Media.AudioManager;
 
 namespace Raltato.Droid.Wrappers
 {
@@ -113,7 +114,7 @@ namespace Raltato.Droid.Wrappers
 
             // Use mixing rate that matches native Android mixing
             AudioManager audioManager = (AudioManager)activity.GetSystemService(Context.AudioService);
-            string sampleRateProp = audioManager.GetProperty(AudioManager.PropertyOutputSampleRate);
+            string sampleRateProp = audioManager.GetProperty(Android.Media.AudioManager.PropertyOutputSampleRate);
             // uint.Parse throws if the platform returns no value, so this constructor fails rather
             // than falling back.
             mSampleRate = uint.Parse(sampleRateProp);
@@ -121,7 +122,7 @@ namespace Raltato.Droid.Wrappers
             if (mSampleRate == 0)
                 mSampleRate = 44100;
 
-            string framesPerBufferProp = audioManager.GetProperty(AudioManager.PropertyOutputFramesPerBuffer);
+            string framesPerBufferProp = audioManager.GetProperty(Android.Media.AudioManager.PropertyOutputFramesPerBuffer);
 
             // This value is overwritten on the next line, so the platform frame count does not
             // affect the buffer size.

@@ -12,6 +12,8 @@ using SharpDepend;
 using static SharpDepend.Manager;
 using SoundEngine3;
 using SoundEngine3.Debug;
+using Log = SoundEngine3.Debug.Log;
+using AudioManager = Android.Media.AudioManager;
 
 namespace Raltato.Droid.Wrappers
 {

@@ -9,6 +9,7 @@ using SharpDepend.Android;
 using Android.Widget;
 using SharpDepend.XamarinForms.Controls;
 using System.Runtime.CompilerServices;
+using Manager = SharpDepend.Android.Manager;
 
 namespace Raltato.Droid.Wrappers.Elements
 {

@@ -9,7 +9,6 @@ using SharpDepend;
 using SharpDepend.Android;
 using Android.Widget;
 using SharpDepend.XamarinForms.Controls;
-using RaltaTo.Elements;
 using Android.Text;
 using Android.Runtime;
 

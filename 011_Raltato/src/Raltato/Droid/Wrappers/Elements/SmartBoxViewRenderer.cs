@@ -1,5 +1,4 @@
 using Android.Graphics;
-using Android.Graphics.Drawables;
 using Android.Views;
 using SharpDepend.Android;
 using System;

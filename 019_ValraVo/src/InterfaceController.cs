@@ -1260,7 +1260,7 @@ namespace ValraVo
 		/// <summary>
 		/// Rebuilds entire UI based on the current project and opened solutions.
 		/// </summary>
-		private void RebuildUI()
+		internal void RebuildUI()
 		{
 			foreach (MixerChannel mixerChannel in mApplication.Core.SoundEngine.Mixerboard.MixerChannels)
 			{

@@ -358,8 +358,9 @@ namespace ValraVo.Network
             stream.Position = 0;
             //
             TImport.RemotableDspInfoWhenDspInfoIsNull = false;
-            TImport.OpenSong(stream, null, null);
+            TImport.OpenSong(stream, mApplication.Core.CurrentSong, null);
             stream.Dispose();
+            mApplication.Core.ZSController.RebuildUI();
         }
 
         /// <summary>

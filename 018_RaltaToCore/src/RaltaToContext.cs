@@ -412,6 +412,12 @@ namespace RaltaTo.Core
         public abstract void RemoveContentFile(ContentFile contentFile, bool forceRemove);
 
         /// <summary>
+        /// The album's content file of the file at the path, taken into the album when it is not
+        /// there yet.
+        /// </summary>
+        public abstract ContentFile CopyFileItemToAlbum(string filePath);
+
+        /// <summary>
         /// Writes the program's view state into a song being saved; the formats call it.
         /// </summary>
         public abstract void StoreAppStates(CustomNode node);

@@ -523,6 +523,11 @@ namespace ValraVo
 			Application.Core.ZSController.RemoveContentFile(contentFile, deleteFile);
 		}
 
+		public override ContentFile CopyFileItemToAlbum(string filePath)
+		{
+			return ZSController.CopyFileItemToAlbum(filePath);
+		}
+
 		private void CreateApplicationFolders()
 		{
 			// TemporaryAlbum is emptied on every start, and StartupAlbum.zip is unpacked into it

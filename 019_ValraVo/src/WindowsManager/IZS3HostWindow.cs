@@ -4,7 +4,7 @@ namespace ValraVo.WindowsManager
     /// The window that hosts a plugin's editor. WindowManager finds it by this interface.
     /// </summary>
     public interface IZS3HostWindow
-        : IWindowContent
+        : IWindowContent, ValraVo.DspPlugins.IGuiDspPluginHostWindow
     {
     }
 }

@@ -265,7 +265,7 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine
             SoundEngine3.MIDI.Meta.MidiPortStatus status = SoundEngine3.MIDI.Meta.MidiPortStatus.Closed;
             if (m_midiIn != null)
             {
-                status = m_midiIn.Status;
+                status = (SoundEngine3.MIDI.Meta.MidiPortStatus)m_midiIn.Status;
             }
             return status;
         }

@@ -117,5 +117,17 @@ namespace OblaTo.Controls
         {
             return mInnerContent != null;
         }
+
+        /// <summary>
+        /// Brings the page's docked content to the front; a popup floats it in its own window.
+        /// </summary>
+        public override void ShowDock(bool popup)
+        {
+            LayoutAnchorable anchorable = mInnerContent as LayoutAnchorable;
+            if (popup && anchorable != null)
+                anchorable.Float();
+            else if (mInnerContent != null)
+                mInnerContent.IsActive = true;
+        }
     }
 }

@@ -1,4 +1,3 @@
-using OblaTo.Core;
 using System.Windows;
 using System.Windows.Controls;
 using ValraVo;

@@ -9,13 +9,12 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using CaltenexSerialization;
 using ValraVo;
 using ValraVo.ApplicationInterface;
 using ValraVo.Sequencer;
-using ValraVo.Sequencer.Sampleabilities;
 using ValraVo.TrackArea;
 using ValraVo.TrackArea.Events;
+using Track = SoundEngine3.SequenceContent.Track;
 
 namespace OblaTo.Controls
 {
@@ -216,16 +215,16 @@ namespace OblaTo.Controls
             // Any other cursor value keeps the current cursor.
             switch (cursor)
             {
-                case MouseCursor.HAnd:
+                case MouseCursor.Normal:
                     this.Cursor = Cursors.Arrow;
                     break;
-                case MouseCursor.HH:
+                case MouseCursor.ArrowLeftRight:
                     this.Cursor = Cursors.SizeWE;
                     break;
-                case MouseCursor.HHVV:
+                case MouseCursor.ArrowAll:
                     this.Cursor = Cursors.SizeAll;
                     break;
-                case MouseCursor.Remove:
+                case MouseCursor.Stop:
                     this.Cursor = Cursors.No;
                     break;
             }
@@ -358,10 +357,10 @@ namespace OblaTo.Controls
                 // Play shows the pause icon.
                 default:
                 case PermanentPatternStatus.Idle:
-                case PermanentPatternStatus.Start:
+                case PermanentPatternStatus.Stopped:
                     Play.Source = mImagePlay;
                     break;
-                case PermanentPatternStatus.Play:
+                case PermanentPatternStatus.Playing:
                     Play.Source = mImagePause;
                     break;
             }
@@ -388,17 +387,17 @@ namespace OblaTo.Controls
         {
             switch (state)
             {
-                case QickRecordButtonState.Lock:
+                case QickRecordButtonState.Recording:
                     // Setting IsChecked in code raises no Click, so Tool_MouseDown is not run and
                     // the current tool stays as it is.
                     QuickRecord.IsEnabled = true;
                     QuickRecord.IsChecked = true;
                     break;
-                case QickRecordButtonState.Unlock:
+                case QickRecordButtonState.Standby:
                     QuickRecord.IsEnabled = true;
                     QuickRecord.IsChecked = false;
                     break;
-                case QickRecordButtonState.Disable:
+                case QickRecordButtonState.DisabledAndStandby:
                     QuickRecord.IsEnabled = false;
                     QuickRecord.IsChecked = false;
                     break;

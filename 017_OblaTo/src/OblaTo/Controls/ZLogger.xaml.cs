@@ -1,4 +1,3 @@
-using OblaTo.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,11 +5,9 @@ using System.Windows.Input;
 
 using OblaTo.Controls.Sub.Vendors;
 using OblaTo.Classes;
+using PrireNex_3_WindowsDesktop.Classes;
 
 using RaltaTo;
-using RaltaTo.Controller;
-using RaltaTo.Misc.Tracks;
-using RaltaTo.timers;
 using RaltaTo.Core;
 using RaltaTo.Core.Utils;
 
@@ -18,7 +16,6 @@ using ValraVo;
 
 using ValraVo.WindowsManager;
 using ValraVo.WindowsManager.Windows;
-using ValraVo.Classes;
 using ValraVo.DspHost;
 
 namespace OblaTo.Controls

@@ -5,22 +5,14 @@ using System.Windows.Controls;
 using OblaTo.Controls.Sub.Vendors;
 
 using RaltaTo;
-using RaltaTo.Controller;
-using RaltaTo.Misc.Tracks;
-using RaltaTo.timers;
 using RaltaTo.Core;
 using RaltaTo.Core.Utils;
 
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
 using SoundEngine3.AudioContent;
-using SoundEngine3.GroupingEngine;
-using SoundEngine3.EngineData.DataFormat;
-using SoundEngine3.Midi;
-using SoundEngine3.Audio.Devices;
 
 using ValraVo;
-using ValraVo.Classes;
 using ValraVo.DspHost;
 
 using ValraVo.WindowsManager;

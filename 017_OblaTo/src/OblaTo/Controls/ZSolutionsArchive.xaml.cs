@@ -300,8 +300,8 @@ namespace OblaTo.Controls
                 var file = (SolutionFile)targetItem.Tag;
                 if (file != null)
                 {
-                    // Only files marked PREVIEWABLE_AUDIO are previewed when selected.
-                    if (file.FileType == SolutionFileType.PREVIEWABLE_AUDIO)
+                    // Only files of type AudioSample are previewed when selected.
+                    if (file.FileType == SolutionFileType.AudioSample)
                     {
                         mApplication.Core.ZSController.PreviewFileItem(file);
                     }

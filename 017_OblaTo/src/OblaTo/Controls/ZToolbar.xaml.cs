@@ -5,7 +5,6 @@ using System.Windows.Media.Imaging;
 using SharpDepend;
 using SharpDepend.Classes;
 using RaltaTo.Core;
-using RaltaTo.Core.Classes;
 using ValraVo;
 using ValraVo.ApplicationInterface;
 using OblaTo.Controls.Sub;

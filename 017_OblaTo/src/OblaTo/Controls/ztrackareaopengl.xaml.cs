@@ -1,6 +1,5 @@
 using SharpDepend;
 using static SharpDepend.Manager;
-using SoundEngine3.CompilerServices;
 using SoundEngine3.SequenceContent;
 using System;
 using System.Collections.Generic;
@@ -14,11 +13,9 @@ using ValraVo;
 using ValraVo.ApplicationInterface;
 using ValraVo.Commands.BuiltInCommands;
 using ValraVo.PageControls;
-using ValraVo.Rendering;
 using ValraVo.Sequencer;
 using ValraVo.TrackArea;
 using ValraVo.TrackArea.Events;
-using ZSCore.Graphics;
 using static ValraVo.TrackArea.AreaHandler<ValraVo.TrackArea.Events.TrackAreaArgs, SoundEngine3.SequenceContent.Reference, ValraVo.Commands.BuiltInCommands.SequenceReferenceState>;
 
 namespace OblaTo.Controls
@@ -115,19 +112,19 @@ namespace OblaTo.Controls
         {
             switch(cursor)
             {
-                case MouseCursor.ArrowCursor:
+                case MouseCursor.Normal:
                     Cursor = System.Windows.Input.Cursors.Arrow;
                     break;
-                case MouseCursor.ResizeCursor:
+                case MouseCursor.ArrowLeftRight:
                     Cursor = System.Windows.Input.Cursors.SizeWE;
                     break;
-                case MouseCursor.SlidingCursor:
+                case MouseCursor.ArrowAll:
                     Cursor = System.Windows.Input.Cursors.SizeAll;
                     break;
-                case MouseCursor.NoCursor:
+                case MouseCursor.Stop:
                     Cursor = System.Windows.Input.Cursors.No;
                     break;
-                case MouseCursor.PenCursor:
+                case MouseCursor.Pen:
                     Cursor = System.Windows.Input.Cursors.Pen;
                     break;
             }
@@ -187,19 +184,19 @@ namespace OblaTo.Controls
 
             if(Pointer.IsChecked ?? false)
             {
-                mApplication.Core.TrackAreaManager.Tool = ToolButton.POINTER;
+                mApplication.Core.TrackAreaManager.Tool = ToolButton.Pan;
             }
             else if (Pen.IsChecked ?? false)
             {
-                mApplication.Core.TrackAreaManager.Tool = ToolButton.PEN;
+                mApplication.Core.TrackAreaManager.Tool = ToolButton.Pen;
             }
             else if(Erase.IsChecked ?? false)
             {
-                mApplication.Core.TrackAreaManager.Tool = ToolButton.ERASE;
+                mApplication.Core.TrackAreaManager.Tool = ToolButton.Erase;
             }
             else
             {
-                mApplication.Core.TrackAreaManager.Tool = ToolButton.NONE;
+                mApplication.Core.TrackAreaManager.Tool = ToolButton.None;
             }
         }
 

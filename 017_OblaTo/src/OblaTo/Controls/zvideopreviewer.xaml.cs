@@ -30,6 +30,8 @@ namespace OblaTo.Controls
         {
             InitializeComponent();
             Name = "VideoPreviewer";
+            // The display declared in XAML gets its device like the ones the manager creates.
+            GraphicsDisplayManager.SetupDisplay(RenderTarget);
         }
         public void Initialize(IValraVoApplication application)
         {

@@ -3,7 +3,6 @@ using SoundEngine3.AudioContent;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using RaltaTo.Core.Principal;
 using ValraVo;
 using ValraVo.VisualComponents;
 using ValraVo.WindowsManager;

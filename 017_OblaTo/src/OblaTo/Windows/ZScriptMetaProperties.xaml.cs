@@ -112,16 +112,16 @@ namespace OblaTo.Windows
                 switch(s.Name)
                 {
                     case "ScriptVersion1":
-                        Controller.SetVersion(s.Text, VersionPart.Version1);
+                        Controller.SetVersion(s.Text, VersionPart.Major);
                         break;
                     case "ScriptVersion2":
-                        Controller.SetVersion(s.Text, VersionPart.Version2);
+                        Controller.SetVersion(s.Text, VersionPart.Minor);
                         break;
                     case "ScriptVersion3":
-                        Controller.SetVersion(s.Text, VersionPart.Version3);
+                        Controller.SetVersion(s.Text, VersionPart.Build);
                         break;
                     case "ScriptVersion4":
-                        Controller.SetVersion(s.Text, VersionPart.Version4);
+                        Controller.SetVersion(s.Text, VersionPart.Revision);
                         break;
                 }
             }
@@ -135,16 +135,16 @@ namespace OblaTo.Windows
         {
             switch(verionPart)
             {
-                case VersionPart.Version1:
+                case VersionPart.Major:
                     ScriptVersion1.Background = success ? Brushes.Transparent : Brushes.Red;
                     break;
-                case VersionPart.Version2:
+                case VersionPart.Minor:
                     ScriptVersion2.Background = success ? Brushes.Transparent : Brushes.Red;
                     break;
-                case VersionPart.Version3:
+                case VersionPart.Build:
                     ScriptVersion3.Background = success ? Brushes.Transparent : Brushes.Red;
                     break;
-                case VersionPart.Version4:
+                case VersionPart.Revision:
                     ScriptVersion4.Background = success ? Brushes.Transparent : Brushes.Red;
                     break;
             }

@@ -2,18 +2,12 @@ using Microsoft.Win32;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using ValraVo.SoundEngineLogic.Global.FileUtilities;
 using ValraVo.WindowsManager.Windows;
-using ZStudio3.DataFormat.ZS;
 
 
 using ValraVo;
 using ValraVo.WindowsManager;
-using ValraVo.WavFileFormatStructure;
-using SoundEngine3.Enums;
 
-using static OblaTo.Windows.WindowUtils;
-using static OblaTo.Windows.RaltaToWindows;
 using ValraVo.Network.WebServices;
 
 namespace OblaTo.Windows

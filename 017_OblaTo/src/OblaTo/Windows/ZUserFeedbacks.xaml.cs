@@ -4,11 +4,7 @@ using ValraVo.WindowsManager.Windows;
 
 using ValraVo;
 using ValraVo.WindowsManager;
-using ValraVo.WavFileFormatStructure;
-using SoundEngine3.Enums;
 
-using static OblaTo.Windows.WindowUtils;
-using static OblaTo.Windows.RaltaToWindows;
 using ValraVo.Network;
 
 namespace OblaTo.Windows

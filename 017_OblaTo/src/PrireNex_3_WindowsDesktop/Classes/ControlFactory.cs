@@ -16,13 +16,13 @@ namespace PrireNex_3_WindowsDesktop.Classes
     {
       switch (parameterControl)
       {
-        case ParameterControl.FileBrowser:
-          return new Controls.Sub.ParameterFileListboxItem(parameter, application);
-        case ParameterControl.Default:
-          return new Controls.Sub.ParameterListboxItem(parameter);
-        case ParameterControl.ComboBox:
-          return new Controls.Sub.ParameterComboboxListboxItem(parameter);
-        case ParameterControl.Button:
+        case ParameterControl.ParameterFileListboxItem:
+          return new OblaTo.Controls.Sub.ParameterFileListboxItem(parameter, application);
+        case ParameterControl.ParameterListboxItem:
+          return new OblaTo.Controls.Sub.ParameterListboxItem(parameter);
+        case ParameterControl.ParameterCombobox:
+          return new OblaTo.Controls.Sub.ParameterComboboxListboxItem(parameter);
+        case ParameterControl.ParameterButton:
           return new Controls.Sub.ListItems.ParameterButtonListboxItem(parameter);
       }
 

@@ -1,6 +1,6 @@
 using System.Windows.Media;
 
-namespace PrireNex_3_WindowsDesktop.Classes
+namespace OblaTo.Classes
 {
   public static class PreDefinedColors
   {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using ValraVo;
+using OblaTo.Classes;
 
 namespace PrireNex_3_WindowsDesktop.Classes
 {

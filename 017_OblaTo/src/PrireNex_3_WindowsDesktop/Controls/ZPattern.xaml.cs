@@ -1,5 +1,4 @@
 using SoundEngine3.SequenceContent;
-using SharpDepend.WPF.Utils;
 using System;
 using System.Windows.Input;
 using System.Windows;

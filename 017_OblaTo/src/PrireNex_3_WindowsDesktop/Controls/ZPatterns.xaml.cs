@@ -7,6 +7,7 @@ using ValraVo;
 using RaltaTo.Core.Utils;
 using SoundEngine3.SequenceContent;
 using ValraVo.ApplicationInterface;
+using OblaTo.Controls;
 
 namespace PrireNex_3_WindowsDesktop.Controls
 {

@@ -7,14 +7,12 @@ using System.Collections.Generic;
 using System.Windows;
 using ValraVo;
 using ValraVo.ApplicationInterface;
-using PrireNex_3_WindowsDesktop.Controls.Sub;
+using OblaTo.Controls.Sub;
 using ValraVo.Scripts;
 using ValraVo.Resources;
-using ValraVo.Controls.Player.Script;
 using System.Windows.Controls;
 using System.Windows.Input;
 using RaltaTo.Core.Utils;
-using ValraVo.Controls.Script;
 
 namespace PrireNex_3_WindowsDesktop.Controls
 {
@@ -179,7 +177,7 @@ namespace PrireNex_3_WindowsDesktop.Controls
 
         private void New_AlbumeFormat_Script_Click(object sender, RoutedEventArgs e)
         {
-            mApplication.Core.ScriptEngine.AddNewScript(ScriptType.AlbumeFormat);
+            mApplication.Core.ScriptEngine.AddNewScript(ScriptType.Format);
         }
 
         private void New_Dsp_Script_Click(object sender, RoutedEventArgs e)
@@ -253,7 +251,7 @@ namespace PrireNex_3_WindowsDesktop.Controls
                 case ScriptType.Global:
                     ListScripts.Items.Add(script);
                     break;
-                case ScriptType.AlbumeFormat:
+                case ScriptType.Format:
                     ListScripts.Items.Add(script);
                     break;
                 case ScriptType.Dsp:
@@ -270,7 +268,7 @@ namespace PrireNex_3_WindowsDesktop.Controls
                 case ScriptType.Global:
                     ListScripts.Items.Remove(script);
                     break;
-                case ScriptType.AlbumeFormat:
+                case ScriptType.Format:
                     ListScripts.Items.Remove(script);
                     break;
                 case ScriptType.Dsp:
@@ -330,39 +328,24 @@ namespace PrireNex_3_WindowsDesktop.Controls
         }
 
         /// <summary>
-        /// Only running success and the two failure states get their own colour; every other state,
+        /// Only not running, running success and failure get their own colour; every other state,
         /// including unknown ones, shows yellow.
         /// </summary>
         public void OnStatusChanged(ScriptState state)
         {
             switch (state)
             {
-                case ScriptState.NotRunning:
+                case ScriptState.None:
                     Status.Fill = System.Windows.Media.Brushes.LightGray;
                     break;
                 case ScriptState.Running:
                     Status.Fill = System.Windows.Media.Brushes.Yellow;
                     break;
-                case ScriptState.RunningSucceed:
+                case ScriptState.Terminated:
                     Status.Fill = System.Windows.Media.Brushes.Green;
                     break;
-                case ScriptState.RunningFailed:
+                case ScriptState.Error:
                     Status.Fill = System.Windows.Media.Brushes.Red;
-                    break;
-                case ScriptState.Unloading:
-                    Status.Fill = System.Windows.Media.Brushes.Yellow;
-                    break;
-                case ScriptState.Unloaded:
-                    Status.Fill = System.Windows.Media.Brushes.Yellow;
-                    break;
-                case ScriptState.ErrorUnloading:
-                    Status.Fill = System.Windows.Media.Brushes.Red;
-                    break;
-                case ScriptState.CompilingSucceed:
-                    Status.Fill = System.Windows.Media.Brushes.Yellow;
-                    break;
-                case ScriptState.CompilingFailed:
-                    Status.Fill = System.Windows.Media.Brushes.Yellow;
                     break;
                 default:
                     Status.Fill = System.Windows.Media.Brushes.Yellow;

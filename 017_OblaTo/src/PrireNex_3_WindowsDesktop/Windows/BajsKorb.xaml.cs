@@ -7,6 +7,7 @@ using ValraVo.DspHost;
 using ValraVo.DspPlugins;
 using SharpDepend;
 using SharpDepend.Datatypes;
+using OblaTo.Windows;
 
 namespace PrireNex_3_WindowsDesktop.Windows
 {
@@ -42,7 +43,7 @@ namespace PrireNex_3_WindowsDesktop.Windows
 
             // ParentWindow and mWindow are the same object; the Loaded, Closed and OnHiding
             // handlers are attached to it.
-            mWindow = Classes.WindowFactory.GetToolWindow(dspPluginInstance.Name, this, application.HostWindow);
+            mWindow = OblaTo.Classes.WindowFactory.GetToolWindow(dspPluginInstance.Name, this, application.HostWindow);
             ParentWindow = mWindow;
 
             mApplication = application;

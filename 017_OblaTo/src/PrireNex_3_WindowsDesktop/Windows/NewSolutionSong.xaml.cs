@@ -90,7 +90,7 @@ namespace PrireNex_3_WindowsDesktop.Windows
             {
                 // An album cannot start from a template, so a selected template throws and the
                 // window stays open.
-                case WindowNewAlbumSongAlternative.AlbumNew:
+                case WindowNewAlbumSongAlternative.NewAlbum:
                     if (template != null)
                         throw new PrireNexHostException("Can not load a song template as an album.");
 
@@ -99,7 +99,7 @@ namespace PrireNex_3_WindowsDesktop.Windows
                     // The path is passed first and the name second.
                     mApplication.Core.ZSController.SaveNewAlbum(albumPath, albumName);
                     break;
-                case WindowNewAlbumSongAlternative.AlbumSongAdd:
+                case WindowNewAlbumSongAlternative.AddSong:
                     // With no template, only the name is used and the path box is ignored.
                     if (template == null)
                     {
@@ -132,7 +132,7 @@ namespace PrireNex_3_WindowsDesktop.Windows
         {
             switch (mAlternative)
             {
-                case WindowNewAlbumSongAlternative.AlbumNew:
+                case WindowNewAlbumSongAlternative.NewAlbum:
                     {
                         SaveFileDialog saveFileDialog = new SaveFileDialog();
                         saveFileDialog.Filter = "Album solution|*.zssln";
@@ -150,7 +150,7 @@ namespace PrireNex_3_WindowsDesktop.Windows
                     }
                     break;
                 // Adding a song has no browse action.
-                case WindowNewAlbumSongAlternative.AlbumSongAdd:
+                case WindowNewAlbumSongAlternative.AddSong:
                     {
                     }
                     break;

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using ValraVo;
-using PrireNex_3_WindowsDesktop.Classes;
+using OblaTo.Classes;
 
 namespace PrireNex_3_WindowsDesktop.Windows
 {

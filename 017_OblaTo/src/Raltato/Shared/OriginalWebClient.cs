@@ -2,6 +2,7 @@ using static SharpDepend.Manager;
 using System;
 using System.Text;
 using OneDrive;
+using OneDrive.Http;
 using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
 
 namespace RaltaTo.Shared

@@ -2,17 +2,11 @@ namespace OblaTo.Controls.AlbumProperties
 {
     using System.Collections.Generic;
     using ValraVo;
-    using ValraVo.GUIManager;
-    using ValraVo.GUIManager.Shared;
-    using SoundEngine3.Core;
-    using RaltaTo.Core.Models;
     using ValraVo.WindowsManager.Windows;
-    using ValraVo.Formats.Format;
     using System.Windows;
     using System.Windows.Controls;
     using RaltaTo.Core.Album;
     using RaltaTo.Core.Utils;
-    using ValraVo.Configuration;
     using ValraVo.WindowsManager.Windows.Album;
     using RaltaTo.Core.DspHost;
     using SoundEngine3.AudioContent;

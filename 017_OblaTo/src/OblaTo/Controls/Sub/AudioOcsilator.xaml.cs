@@ -1,15 +1,12 @@
 namespace OblaTo.Controls.Sub
 {
-    using SoundEngine3.Core;
     using System;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media;
     using RaltaTo.Core.DspHost;
     using RaltaTo.Core.Utils;
-    using RaltaTo.Engine.Audio.Player;
     using ValraVo;
-    using ValraVo.Configuration;
     using ValraVo.Graphics;
     using ValraVo.Graphics.GUI;
 

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using RaltaTo.Core.Album;
 using ValraVo.Scripts;
+using PrireNex_3_WindowsDesktop.Controls;
 
 namespace OblaTo.Controls.Sub
 {

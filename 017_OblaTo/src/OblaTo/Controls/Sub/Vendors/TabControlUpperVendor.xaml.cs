@@ -1,4 +1,3 @@
-using OblaTo.Controls.Sub.Command;
 
 namespace OblaTo.Controls.Sub.Vendors
 {

@@ -3,6 +3,14 @@ using RaltaTo.DspPlugins;
 using RaltaTo.Core.Utils;
 using SoundEngine3.DspPlugins;
 using ValraVo.Scripts.BaseScript;
+using ValraVo.DspPlugins.Effects;
+using ValraVo.DspPlugins.Synthesizers;
+using ValraVo.DspPlugins.Synthesizers.Nodesizer;
+using DefaultDspPlugins.Effects;
+using DefaultDspPlugins.UI.Effects;
+using DefaultDspPlugins.UI.Synthesizers;
+using DefaultDspPluginsLib.Effects;
+using PrireNex.DefaultDspPlugins.Effects;
 
 namespace ValraVo.DspPlugins
 {
@@ -30,9 +38,33 @@ namespace ValraVo.DspPlugins
             // The built-in synthesizers and effects, and their editors.
             mDsps = new List<IDspPlugin>
             {
+                new ModulizerDescription(),
+                new NodesizerDescription(),
+                new SamplerSynthDescription(),
+                new LayerDescription(),
+                new MidiTerminalDescription(),
+                new DefaultDspPluginsLib.Synthesizers.LayerDescription(),
+                new ModulizerEffectDescription(),
+                new CompressorDescription(),
+                new DistortionDescription(),
+                new DeplayDescription(),
+                new Equalizer2Description(),
+                new FlangerDescription(),
+                new FreeEqualizerDescription(),
+                new ResonanceDescription(),
+                new ReverbDescription(),
+                new SidechainingDescription(),
+                new StereoSplitterDescription(),
             };
             mDspUIs = new List<IDspUIPlugin>
             {
+                new ModulizerUIDescription(),
+                new ModulizerEffectUIDescription(),
+                new SamplerSynthUIDescription(),
+                new LayerUIDescription(),
+                new CompressorUIDescription(),
+                new FreeEqualizerUIDescription(),
+                new SidechainingUIDescription(),
             };
         }
 
@@ -89,6 +121,7 @@ namespace ValraVo.DspPlugins
                 if (ui.GetDspUIPluginInfo().Dsp == dsp.GetType())
                 {
                     dsp.SetUIAdapter(ui.CreateDspUI(mApplication.Core, dsp));
+                    dsp.InitializeHostContext(mApplication.Core.HostContext);
                     break;
                 }
             }

@@ -3,20 +3,16 @@ using SoundEngine3.AudioProcessing;
 using RaltaTo.Core.DspPlugins;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
-using RaltaTo.Core.ApplicationContext;
 using RaltaTo.Core.Utils;
 using DefaultDspPluginsLib.Synthesizers;
 using SoundEngine3.AudioProcessing.Generators;
-using SoundEngine3.DspPlugins.Descriptions;
-using RaltaTo.Core.DspPlugins.Implementation;
 using DefaultDspPluginsLib;
 using SoundEngine3.MIDI.Meta;
-using SoundEngine3.AudioFiles.Colors;
 
 namespace DefaultDspPluginsLib.Synthesizers
 {
     /// <summary>
-    /// Registers the hidden benchmark plugin. Its name is "_Benchmark" and its type is Virtual.
+    /// Registers the hidden benchmark plugin. Its name is "_Benchmark" and its type is Synthesizer.
     /// </summary>
     public class LayerDescription : RaltaTo.DspPlugins.IDspPlugin
     {
@@ -27,7 +23,7 @@ namespace DefaultDspPluginsLib.Synthesizers
 
         public DspPluginInfo GetDspPluginInfo()
         {
-            return new DspPluginInfo("_Benchmark", DspType.Virtual, true);
+            return new DspPluginInfo("_Benchmark", DspType.Synthesizer, true);
         }
     }
 }

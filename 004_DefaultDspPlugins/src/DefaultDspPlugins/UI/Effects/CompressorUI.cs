@@ -4,32 +4,22 @@ using SoundEngine3.DspPlugins;
 using ValraVo.Graphics.Components;
 using ValraVo.DspPlugins;
 using ValraVo.Graphics.GUI;
-using DefaultDspPlugins.UI.Common.GUI;
-using UISlider = DefaultDspPlugins.UI.Common.GUI.VerticalSlider;
 using SoundEngine3.DspPlugins.Meta;
 using ValraVo.DspPlugins.Classes;
-using RaltaTo.Helpers;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.MathElementLayout;
 using RaltaTo.DspPlugins;
 using RaltaTo.Core;
-using RaltaTo.Core.Managers.PopupMenuManager;
-using RaltaTo.Core.Managers;
 using ValraVo.TrackArea.Events;
 using ValraVo.TrackArea;
 using ValraVo.Commands.BuiltInCommands;
 using SoundEngine3.SequenceContent;
-using PrireNex.Core.InternalEvents;
-using SoundEngine3.Misc;
 using DefaultDspPlugins.Effects;
-using ValraVo.DspPlugins.Effects.Compressor;
 
 namespace DefaultDspPlugins.UI.Effects
 {
     /// <summary>
-    /// Despite the class name this registers the Compressor processor with CompressorUI; it is a
-    /// different type from the sidechain description because the namespace differs.
+    /// Registers the Compressor processor with CompressorUI.
     /// </summary>
-    public class SidechainingDescription : IDspUIPlugin
+    public class CompressorUIDescription : IDspUIPlugin
     {
         public IDspUIPluginInfo GetDspUIPluginInfo()
         {

@@ -37,7 +37,7 @@ namespace DefaultDspPlugins.UI.Effects
 		double m_selected_x = -1;
 		double m_selected_y = -1;
 
-		DoubleClickManager m_doubleClick = DoubleClickManager.Default400;
+		DoubleClickManager m_doubleClick = new DoubleClickManager(400);
 		ParameterInfoDialog m_parameter_info;
 
 		FastStructList<int> m_frequencies = new FastStructList<int>();

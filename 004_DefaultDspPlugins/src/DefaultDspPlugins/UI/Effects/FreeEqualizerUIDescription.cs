@@ -3,7 +3,6 @@ using SharpDepend.Datatypes;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
 using RaltaTo.DspPlugins;
-using RaltaTo.Helpers;
 using ValraVo.Commands.BuiltInCommands;
 using ValraVo.DspPlugins;
 using ValraVo.DspPlugins.Classes;

@@ -1,9 +1,8 @@
-using DefaultDspPluginsLib.Common.Modulizer.GUIv2;
 using RaltaTo.Core;
 using RaltaTo.DspPlugins;
 using ValraVo.DspPlugins.Effects;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.ModuleManager;
+using static ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.ModuleManager;
 using SoundEngine3.DspPlugins;
 
 namespace DefaultDspPlugins.UI.Effects

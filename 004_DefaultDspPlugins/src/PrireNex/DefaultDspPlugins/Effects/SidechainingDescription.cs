@@ -1,20 +1,13 @@
-using DefaultDspPlugins.UI.Common.GUI;
 using SharpDepend.Datatypes;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
 using RaltaTo.Core;
-using RaltaTo.Core.Managers;
-using RaltaTo.Core.Managers.PopupMenuManager;
 using RaltaTo.DspPlugins;
-using RaltaTo.Helpers;
-using PrireNex.Core.InternalEvents;
 using ValraVo.DspHost;
 using ValraVo.DspPlugins;
 using ValraVo.DspPlugins.Classes;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.MathElementLayout;
 using ValraVo.Graphics.Components;
 using ValraVo.Graphics.GUI;
-using ValraVo.System;
 using ValraVo.TrackArea;
 using ValraVo.TrackArea.Events;
 
@@ -24,7 +17,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
     /// Registers the sidechain ducking editor with the host; the info pairs the Sidechaining
     /// processor type with SidechainingUI.
     /// </summary>
-    public class SidechainingDescription : IDspUIPlugin
+    public class SidechainingUIDescription : IDspUIPlugin
     {
         public IDspUIPluginInfo GetDspUIPluginInfo()
         {

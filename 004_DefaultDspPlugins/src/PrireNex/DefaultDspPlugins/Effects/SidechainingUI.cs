@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SharpDepend;
 using SharpDepend.Datatypes;
 using SoundEngine3.DspPlugins;
-using SoundEngine3.Misc;
 using SoundEngine3.SequenceContent;
 using ValraVo.Commands.BuiltInCommands;
 using ValraVo.DspHost;
@@ -12,7 +11,6 @@ using ValraVo.DspPlugins.Classes;
 using ValraVo.Graphics.Components;
 using ValraVo.Graphics.Components.Interfaces;
 using ValraVo.Graphics.GUI;
-using ValraVo.System;
 using ValraVo.TrackArea;
 using ValraVo.TrackArea.Events;
 

@@ -8,8 +8,6 @@ using ValraVo.Graphics;
 using ValraVo.Graphics.Components;
 using ValraVo.Graphics.GUI;
 using ValraVo.DspPlugins;
-using ValraVo.Manager;
-using ValraVo.Win;
 using SharpDepend.Datatypes;
 using static SharpDepend.Manager;
 using SoundEngine3.AudioFile;
@@ -540,7 +538,7 @@ namespace ValraVo.DspPlugins.Synthesizers
                     return;
 
                 var path = (FileItem)parameter;
-                if (FileManager.PathExist(path.Path, true))
+                if (SharpDepend.Manager.FileManager.PathExist(path.Path, true))
                 {
                     // Every loaded sample is cleared before mapping, which is why the dialog warns
                     // that settings will be lost. If the folder no longer exists, nothing is
@@ -701,7 +699,7 @@ namespace ValraVo.DspPlugins.Synthesizers
                     Stream copyMemoryStream;
                     ContentFile copyCandidate = mSamplerSynth.CoreContext.CreateUniqueContentFile(existingFile.FilenameWithExtension, out copyMemoryStream);
                     using (copyMemoryStream)
-                    using (Stream diskStream = FileManager.OpenFile(file.Path))
+                    using (Stream diskStream = SharpDepend.Manager.FileManager.OpenFile(file.Path))
                     {
                         diskStream.CopyTo(copyMemoryStream);
                     }
@@ -712,7 +710,7 @@ namespace ValraVo.DspPlugins.Synthesizers
                     Stream copyMemoryStream;
                     ContentFile copyCandidate = mSamplerSynth.CoreContext.CreateUniqueContentFile(existingFile.FilenameWithExtension, out copyMemoryStream);
                     using (copyMemoryStream)
-                    using (Stream diskStream = FileManager.OpenFile(file.Path))
+                    using (Stream diskStream = SharpDepend.Manager.FileManager.OpenFile(file.Path))
                     {
                         diskStream.CopyTo(copyMemoryStream);
                     }

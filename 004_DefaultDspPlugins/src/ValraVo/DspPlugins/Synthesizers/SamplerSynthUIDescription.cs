@@ -4,8 +4,6 @@ using RaltaTo.DspPlugins;
 using SoundEngine3.DspPlugins;
 using ValraVo.Graphics.Components;
 using SoundEngine3.SequenceContent;
-using ValraVo.Graphics.Points;
-using IndirectDrawingInstance = ValraVo.Graphics.Components.IndirectDrawingInstance;
 using static SharpDepend.Manager;
 using SharpDepend;
 using SharpDepend.Datatypes;

@@ -5,12 +5,12 @@ using SoundEngine3.DspPlugins.Meta;
 using DefaultDspPluginsLib.Depricated;
 using SoundEngine3.AudioProcessing.Generators;
 using RaltaTo.Core.Utils;
+using RaltaTo.Core;
 using RaltaTo.Core.DspPlugins;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.AudioProcessing;
 using SoundEngine3.MIDI.Meta;
 using DefaultDspPluginsLib;
-using RaltaTo.Core.ApplicationContext;
 using System.Runtime.InteropServices;
 
 namespace PrireNex.DefaultDspPlugins.Effects

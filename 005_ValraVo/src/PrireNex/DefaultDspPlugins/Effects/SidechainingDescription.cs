@@ -5,7 +5,6 @@ using SoundEngine3.MIDI.Meta;
 
 using RaltaTo.Core;
 using RaltaTo.Core.DspPlugins;
-using RaltaTo.Core.Project;
 using RaltaTo.DspPlugins;
 
 namespace PrireNex.DefaultDspPlugins.Effects

@@ -1,13 +1,7 @@
 using RaltaTo;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.ModuleManager;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.RuntimeCommands;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.ModulateIns;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.ModulateOuts;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Renderers;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.LinkLines;
+using static ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.ModuleManager;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GenModulatorBase;
 using SoundEngine3;
 
 namespace ValraVo.DspPlugins.Synthesizers.Nodesizer

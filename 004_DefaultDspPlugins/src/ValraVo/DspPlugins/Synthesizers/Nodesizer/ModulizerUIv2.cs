@@ -342,9 +342,9 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer
         internal bool IsInArea(double x, double y)
         {
             bool backIn = mBackendLayer.IsInArea(x, y);
-            bool frontIn = mFrontend.IsMouseOver(x, y);
-            bool middleDrag = mMiddleDragPanel.IsMouseOver(x, y);
-            bool uiEditor = mModuleUIEditorWindow.Visible && mModuleUIEditorWindow.IsMouseOver(x, y);
+            bool frontIn = mFrontend.IsMouseOver(x, y, 0);
+            bool middleDrag = mMiddleDragPanel.IsMouseOver(x, y, 0);
+            bool uiEditor = mModuleUIEditorWindow.Visible && mModuleUIEditorWindow.IsMouseOver(x, y, 0);
             
             return backIn && !frontIn && !middleDrag && !uiEditor;
         }

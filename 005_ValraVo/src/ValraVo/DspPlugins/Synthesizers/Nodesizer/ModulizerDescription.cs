@@ -10,7 +10,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer
         {
             // Registers the plugin under the name "Modulizer"; instances are always built by
             // CreateDsp below.
-            DspPluginInfo info = new DspPluginInfo("Modulizer", DspType.None);
+            DspPluginInfo info = new DspPluginInfo("Modulizer", DspType.Synthesizer);
             return info;
         }
 

@@ -10,7 +10,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer
     {
         public DspPluginInfo GetDspPluginInfo()
         {
-            DspPluginInfo info = new DspPluginInfo("Nodesizer", DspType.None, true);
+            DspPluginInfo info = new DspPluginInfo("Nodesizer", DspType.Synthesizer, true);
             return info;
         }
 

@@ -3,7 +3,6 @@ using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine;
 using SoundEngine3.DspPlugins.Meta;
 using SharpDepend;
 using SharpDepend.Classes;
-using SoundEngine3.VST;
 using SoundEngine3;
 
 namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine

@@ -1,5 +1,3 @@
-using DefaultDspPluginsLib.Common.Modulizer.Engine.Modules;
-using DefaultDspPluginsLib.Common.Modulizer.Engine.Modules.Waveforms;
 using DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.FrontEndComponents;
 using System;
 using System.Text;
@@ -10,7 +8,6 @@ using SharpDepend.Storage;
 using SharpDepend.Datatypes;
 using SharpDepend.Storage.DataFormats;
 using System.IO;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.HighLevel.FrontEndModules.Visualizers;
 
 namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUI
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using RaltaTo.Commands;
 using ValraVo.Commands.BuiltInCommands;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI;
 using SharpDepend.Datatypes;

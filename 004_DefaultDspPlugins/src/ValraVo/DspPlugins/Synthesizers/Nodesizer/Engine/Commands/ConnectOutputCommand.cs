@@ -1,4 +1,3 @@
-using RaltaTo.Commands;
 using SharpDepend.Datatypes;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.Container;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules;

@@ -1,5 +1,4 @@
 using System;
-using RaltaTo.Commands;
 using SharpDepend.Datatypes;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.Container;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules;

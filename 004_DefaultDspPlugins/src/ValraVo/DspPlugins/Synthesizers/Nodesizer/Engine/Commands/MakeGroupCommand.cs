@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RaltaTo.Commands;
 using SharpDepend.Datatypes;
 using ValraVo.Commands.BuiltInCommands;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules;

@@ -414,7 +414,7 @@ public abstract class BaseModulizerUI : GuiDspPlugin, IModulizerUI
         Gui.MainPanel.AddComponent(toolbar);
         Panel lastButton = null;
 
-        if (mType == ModuleManager.ModulizerType.Audio)
+        if (mType == ModuleManager.ModulizerType.Poly_Midi)
         {
             Button b = new Button(Gui);
             b.BackgroundColor = new Color(65, 65, 65);
@@ -484,7 +484,7 @@ public abstract class BaseModulizerUI : GuiDspPlugin, IModulizerUI
             mLastToolUsed = pan;
             select.IsActivated = false;
             add.IsActivated = false;
-            mGrid.Tool = ToolButton.Move;
+            mGrid.Tool = ToolButton.Pan;
         };
         // Pressing the active tool again would deactivate it, so it is reactivated silently and
         // one tool always stays selected.
@@ -509,7 +509,7 @@ public abstract class BaseModulizerUI : GuiDspPlugin, IModulizerUI
             mLastToolUsed = select;
             pan.IsActivated = false;
             add.IsActivated = false;
-            mGrid.Tool = ToolButton.Select;
+            mGrid.Tool = ToolButton.Selector;
         };
 
         select.OnDeactivate += (object sender, double x, double y, int id) =>
@@ -532,7 +532,7 @@ public abstract class BaseModulizerUI : GuiDspPlugin, IModulizerUI
             mLastToolUsed = add;
             pan.IsActivated = false;
             select.IsActivated = false;
-            mGrid.Tool = ToolButton.Add;
+            mGrid.Tool = ToolButton.Pen;
         };
 
         add.OnDeactivate += (object sender, double x, double y, int id) =>
@@ -1863,11 +1863,11 @@ public abstract class BaseModulizerUI : GuiDspPlugin, IModulizerUI
         {
             case IOType.Audio:
                 return ModulePanel.COLOR_AUDIO;
-            case IOType.MidiMessage:
+            case IOType.Midi:
                 return ModulePanel.COLOR_MIDI;
-            case IOType.WaveForm:
+            case IOType.Waveform:
                 return ModulePanel.COLOR_WAVEFORM;
-            case IOType.AudioOrWaveForm:
+            case IOType.AudioOrWaveform:
                 return ModulePanel.COLOR_AUDIO_OR_WAVEFORM;
             default:
                 return Color.Pink;
@@ -1889,7 +1889,7 @@ public abstract class BaseModulizerUI : GuiDspPlugin, IModulizerUI
                 TexturePanel p = k.Value;
                 double halfPanelHeight = p.TextureHeight * 0.5;
                 double performence = 1;
-                if (k.Key.Type == IOType.WaveForm)
+                if (k.Key.Type == IOType.Waveform)
                 {
                     // Samples of buffer per texture column. Both branches compute the same integer
                     // division. For example, a 512-sample buffer over a 40-pixel texture gives 12,

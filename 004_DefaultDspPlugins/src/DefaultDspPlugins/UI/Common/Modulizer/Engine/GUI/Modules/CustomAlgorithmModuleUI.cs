@@ -1,4 +1,3 @@
-using DefaultDspPluginsLib.Common.Modulizer.Engine.Modules;
 using DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.FrontEndComponents;
 using SharpDepend.Datatypes;
 using SharpDepend.Storage.DataFormats;
@@ -6,10 +5,7 @@ using System;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.HighLevel;
 using ValraVo.Graphics.Components;
-using ValraVo.Graphics.Components.Managers;
 using ValraVo.Graphics.GUI;
-using DefaultDspPluginsLib.Common.Modulizer.Engine.Modules.HighLevel.FrontEndModules.Visualizers;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.HighLevel.FrontEndModules.Visualizers;
 
 namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUI.Modules
 {

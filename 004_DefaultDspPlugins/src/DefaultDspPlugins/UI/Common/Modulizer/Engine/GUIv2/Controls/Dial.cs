@@ -4,6 +4,7 @@ using SharpDepend.Datatypes;
 using SoundEngine3.DspPlugins.Meta;
 using ValraVo.Graphics;
 using ValraVo.Graphics.Components;
+using ValraVo.Graphics.Components.Interfaces;
 using ValraVo.Graphics.EntityProperties;
 using ValraVo.Graphics.GUI;
 using ValraVo.Graphics.Manager;

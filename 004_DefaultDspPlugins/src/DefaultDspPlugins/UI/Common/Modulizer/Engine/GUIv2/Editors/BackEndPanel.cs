@@ -63,7 +63,7 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Editors
         /// </summary>
         internal bool IsInArea(double x, double y)
         {
-            return !mToolbar.IsMouseOver(x, y) && !mToolbox.IsMouseOver(x, y);
+            return !mToolbar.IsMouseOver(x, y, 0) && !mToolbox.IsMouseOver(x, y, 0);
         }
     }
 }

@@ -116,7 +116,7 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Editors
                 mLastToolUsed = pan; 
                 select.IsActivated = false; 
                 add.IsActivated = false;
-                mTrackArea.Tool = ToolButton.Move;
+                mTrackArea.Tool = ToolButton.Pan;
             });
             // Clicking the active tool again would deactivate it; since it is still the last tool
             // used it is re-activated without events, so one tool always stays on.
@@ -145,7 +145,7 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Editors
                 mLastToolUsed = select; 
                 pan.IsActivated = false; 
                 add.IsActivated = false;
-                mTrackArea.Tool = ToolButton.Select;
+                mTrackArea.Tool = ToolButton.Selector;
             });
             select.OnDeactivate += new EventOnClick((a, b, c, d) =>
             {
@@ -170,7 +170,7 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Editors
                 mLastToolUsed = add; 
                 pan.IsActivated = false; 
                 select.IsActivated = false;
-                mTrackArea.Tool = ToolButton.Draw;
+                mTrackArea.Tool = ToolButton.Pen;
             });
             add.OnDeactivate += new EventOnClick((a, b, c, d) =>
             {

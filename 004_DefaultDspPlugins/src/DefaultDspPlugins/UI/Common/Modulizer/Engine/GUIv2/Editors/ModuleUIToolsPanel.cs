@@ -107,6 +107,19 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Editors
 		}
 
 
+		/// <summary>
+		/// Removes the component being edited; the module's own panel stays.
+		/// </summary>
+		void mDRemoveControl_OnClick(object sender, double x, double y, int id)
+		{
+			if (mEditablePanel == null || mEditablePanel == mOriginalModuleUIpanel)
+				return;
+
+			mEditablePanel.Parent.RemoveComponent(mEditablePanel);
+			mEditablePanel = mOriginalModuleUIpanel;
+			StructureUpdated();
+		}
+
 		void StructureUpdated()
 		{
 			SaveStructure();

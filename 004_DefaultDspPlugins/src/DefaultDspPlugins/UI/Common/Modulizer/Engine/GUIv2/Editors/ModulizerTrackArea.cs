@@ -18,7 +18,7 @@ using ValraVo.DspPlugins.Synthesizers.Nodesizer;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Commands;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Controls;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.InputModuleParameter;
+using static ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.InputModuleParameter;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.Container;
 using ValraVo.Graphics.Components;
 using ValraVo.Graphics.Manager;

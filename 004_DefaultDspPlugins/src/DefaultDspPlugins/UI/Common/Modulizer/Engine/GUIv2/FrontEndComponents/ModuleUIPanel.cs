@@ -3,7 +3,6 @@ using DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Controls;
 using System;
 using System.Linq;
 using RaltaTo.Core.Components.Calculator;
-using RaltaTo.Core.Windows;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine;
 using ValraVo.Graphics;
 using ValraVo.Graphics.Components;
@@ -236,7 +235,7 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.FrontEndComponents
                 // A negative DspParameter leaves the control unbound.
                 if (paramIdx > -1)
                 {
-                    var parameters = ((ParameterizedAudioInstance)Module).Parameters;
+                    System.Collections.Generic.IList<ParameterProperties> parameters = ((ParameterizedAudioInstance)Module).Parameters;
                     if (Module is GroupModule) parameters = ((Module as GroupModule).GetVisibleParameters());
 
                     // An index beyond the list shows an error and skips that control instead of

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.BasicModules.Container;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.Container;
 using ValraVo.Graphics.Components;
 using ValraVo.Graphics.Components.Interfaces;

@@ -8,19 +8,12 @@ using ValraVo.DspHost;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Commands;
 using ValraVo.Graphics.Components;
 using ValraVo.Sequencer;
-using ValraVo.Sequencer.Track;
 using SoundEngine3.SequenceContent;
 using ValraVo.TrackArea;
 using ValraVo.TrackArea.Events;
 using ValraVo.Touch.Events;
-using SharpDepend.Graphics;
-using ValraVo.Sequencer.Interfaces;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.OscillatorEngine.Multiple;
 using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.Container;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Common;
-using ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Utility.Editor;
 using ValraVo.Graphics.GUI;
-using ValraVo.TrackArea.Utility;
 
 namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Controls
 {
@@ -232,7 +225,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Controls
             left.setTextureIcon("Images/Icons/arrow_left.png");
             left.Events.OnMousePressing += (sender, x, y, id) =>
             {
-                mTrackXStart = GetTrackPositionX(x);
+                mTrackXStart = GetTrackPositionX_NoSnap(x);
                 mTrackYStart = GetTrackPositionY(y);
 
                 Editor.SequencerArguments.PositionX = x;
@@ -247,7 +240,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Controls
                 ProcessScreenMovement(Editor.SequencerArguments);
                 // Only the horizontal offset is snapped; vertical offsets below are left as they
                 // are.
-                mOngoingReferenceTransforming.DeltaMoveLeft(Snap(GetTrackPositionX(x) - mTrackXStart));
+                mOngoingReferenceTransforming.DeltaMoveLeft(Snap(GetTrackPositionX_NoSnap(x) - mTrackXStart));
 
                 Editor.SelectorHandler.Update();
             };
@@ -266,7 +259,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Controls
             move.setTextureIcon("Images/Icons/move.png");
             move.Events.OnMousePressing += (sender, x, y, id) =>
             {
-                mTrackXStart = GetTrackPositionX(x);
+                mTrackXStart = GetTrackPositionX_NoSnap(x);
                 mTrackYStart = GetTrackPositionY(y);
 
                 Editor.SequencerArguments.PositionX = x;
@@ -279,7 +272,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Controls
                 Editor.SequencerArguments.PositionX = x;
                 Editor.SequencerArguments.PositionY = y;
                 ProcessScreenMovement(Editor.SequencerArguments);
-                mOngoingReferenceTransforming.DeltaMove(Snap(GetTrackPositionX(x) - mTrackXStart), GetTrackPositionY(y) - mTrackYStart);
+                mOngoingReferenceTransforming.DeltaMove(Snap(GetTrackPositionX_NoSnap(x) - mTrackXStart), GetTrackPositionY(y) - mTrackYStart);
 
                 Editor.SelectorHandler.Update();
             };
@@ -298,7 +291,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Controls
             right.setTextureIcon("Images/Icons/arrow_right.png");
             right.Events.OnMousePressing += (sender, x, y, id) =>
             {
-                mTrackXStart = GetTrackPositionX(x);
+                mTrackXStart = GetTrackPositionX_NoSnap(x);
                 mTrackYStart = GetTrackPositionY(y);
 
                 Editor.SequencerArguments.PositionX = x;
@@ -311,7 +304,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Controls
                 Editor.SequencerArguments.PositionX = x;
                 Editor.SequencerArguments.PositionY = y;
                 ProcessScreenMovement(Editor.SequencerArguments);
-                mOngoingReferenceTransforming.DeltaMoveRight(Snap(GetTrackPositionX(x) - mTrackXStart));
+                mOngoingReferenceTransforming.DeltaMoveRight(Snap(GetTrackPositionX_NoSnap(x) - mTrackXStart));
                 Editor.SelectorHandler.Update();
 
                 UpdateSelectorButtons();
@@ -344,7 +337,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Controls
             upDown.setTextureIcon("Images/Icons/arrow_down.png");
             upDown.Events.OnMousePressing += (sender, x, y, id) =>
             {
-                mTrackXStart = GetTrackPositionX(x);
+                mTrackXStart = GetTrackPositionX_NoSnap(x);
                 mTrackYStart = GetTrackPositionY(y);
 
                 Editor.SequencerArguments.PositionX = x;

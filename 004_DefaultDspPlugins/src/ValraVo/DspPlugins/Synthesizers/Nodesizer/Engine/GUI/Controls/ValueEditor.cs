@@ -1,6 +1,5 @@
 using SharpDepend;
 using SharpDepend.Datatypes;
-using SharpDepend.Graphics;
 using ValraVo.Graphics.Components;
 using ValraVo.Graphics.GUI;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using SharpDepend.Storage;
 using SoundEngine3;
-using SoundEngine3.Helpers;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
 

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using SoundEngine3;
-using SoundEngine3.Helpers;
 using RaltaTo.Core.Components.Calculator;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;

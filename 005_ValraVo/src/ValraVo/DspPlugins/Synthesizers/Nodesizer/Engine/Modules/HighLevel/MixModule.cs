@@ -1,5 +1,4 @@
 using SoundEngine3;
-using SoundEngine3.Helpers;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
 using SharpDepend.Storage;

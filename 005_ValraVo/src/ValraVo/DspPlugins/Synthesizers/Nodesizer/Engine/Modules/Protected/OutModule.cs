@@ -4,7 +4,6 @@ using System;
 using SharpDepend;
 using SharpDepend.Classes;
 using SoundEngine3.Internal;
-using SoundEngine3.DspPlugins.Meta.Generic;
 
 namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.Protected // ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.Protected
 {

@@ -278,7 +278,7 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine.Classes
                     mapper.Category = properties.Category;
                     mapper.CategoryLabel = properties.CategoryLabel;
                     mapper.DisplayIndex = properties.DisplayIndex;
-                    mapper.Flags = properties.Flags;
+                    mapper.Flags = (ParameterPropertiesFlags)properties.Flags;
                     mapper.Label = properties.Label;
                     mapper.LargeStepFloat = properties.LargeStepFloat;
                     mapper.LargeStepInteger = properties.LargeStepInteger;

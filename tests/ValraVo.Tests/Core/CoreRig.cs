@@ -51,7 +51,7 @@ namespace ValraVo.Tests.Core
             }
             catch
             {
-                Dispose();
+                try { Dispose(); } catch { }
                 throw;
             }
         }
@@ -127,10 +127,18 @@ namespace ValraVo.Tests.Core
         public void OnAddSavePluginMenuItem(FileSystemPluginBase fileSystem) { }
         public void OnLoadingState(LoadingState state, string what) => LoadingStates.Add(state);
 
+        /// <summary>Lets the next rig start even when this core's disposal fails half way.</summary>
         public void Dispose()
         {
-            if (Core != null && !Core.Disposed) Core.Dispose();
-            if (Directory.Exists(Root)) Directory.Delete(Root, true);
+            try
+            {
+                if (Core != null && !Core.Disposed) Core.Dispose();
+            }
+            finally
+            {
+                ValraVo.Languages.Language.Clear();
+                if (Directory.Exists(Root)) Directory.Delete(Root, true);
+            }
         }
     }
 

@@ -2,7 +2,6 @@
 // decoded by the decoders registered in ImageTools.IO.Decoders.
 using System;
 using System.IO;
-using System.Threading.Tasks;
 using ImageTools.IO;
 
 namespace ImageTools
@@ -12,8 +11,28 @@ namespace ImageTools
     /// </summary>
     public class ExtendedImage
     {
-        public event EventHandler LoadingCompleted;
-        public event EventHandler<UnhandledExceptionEventArgs> LoadingFailed;
+        EventHandler mLoadingCompleted;
+        EventHandler<UnhandledExceptionEventArgs> mLoadingFailed;
+        bool mLoaded;
+        Exception mLoadError;
+
+        /// <summary>
+        /// A handler added after the image has loaded runs at once.
+        /// </summary>
+        public event EventHandler LoadingCompleted
+        {
+            add { if (mLoaded) value(this, EventArgs.Empty); else mLoadingCompleted += value; }
+            remove { mLoadingCompleted -= value; }
+        }
+
+        /// <summary>
+        /// A handler added after loading has failed runs at once.
+        /// </summary>
+        public event EventHandler<UnhandledExceptionEventArgs> LoadingFailed
+        {
+            add { if (mLoadError != null) value(this, new UnhandledExceptionEventArgs(mLoadError, false)); else mLoadingFailed += value; }
+            remove { mLoadingFailed -= value; }
+        }
 
         public int PixelWidth { get; private set; }
         public int PixelHeight { get; private set; }
@@ -41,23 +60,23 @@ namespace ImageTools
         }
 
         /// <summary>
-        /// Decodes the stream on a worker thread, then raises LoadingCompleted or LoadingFailed.
+        /// Decodes the stream on this thread, then raises LoadingCompleted or LoadingFailed; the
+        /// callers subscribe afterwards, and their handlers run as they are added.
         /// </summary>
         public void SetSource(Stream stream)
         {
-            Task.Run(() =>
+            try
             {
-                try
-                {
-                    Load(stream);
-                }
-                catch (Exception e)
-                {
-                    LoadingFailed?.Invoke(this, new UnhandledExceptionEventArgs(e, false));
-                    return;
-                }
-                LoadingCompleted?.Invoke(this, EventArgs.Empty);
-            });
+                Load(stream);
+            }
+            catch (Exception e)
+            {
+                mLoadError = e;
+                mLoadingFailed?.Invoke(this, new UnhandledExceptionEventArgs(e, false));
+                return;
+            }
+            mLoaded = true;
+            mLoadingCompleted?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>

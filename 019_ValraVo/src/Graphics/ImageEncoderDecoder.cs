@@ -40,8 +40,9 @@ namespace ValraVo.Graphics
         {
         }
         /// <summary>
-        /// The callback runs from the LoadingCompleted event, after this method returns. No failure
-        /// handler is attached, so a failed load never calls back.
+        /// The callback runs from the LoadingCompleted event (with the ImageTools stand-in, at once,
+        /// before this method returns). No failure handler is attached, so a failed load never
+        /// calls back.
         /// </summary>
         public static void LoadTextureAsync(
             System.IO.Stream stream,

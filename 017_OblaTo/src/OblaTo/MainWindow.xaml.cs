@@ -214,8 +214,6 @@ namespace OblaTo
         private void CreateAnimation_Click(object sender, RoutedEventArgs e) { mApplication.Core.ZSController.CreateAnimationFromLastParameter(); }
         private void Settings_Click(object sender, RoutedEventArgs e) { mApplication.Core.ZSController.ShowSettings(); }
         private void Preferences_Click(object sender, RoutedEventArgs e) { new ZPreference(mApplication).ShowDialog(); }
-        private void Feedback_Click(object sender, RoutedEventArgs e) { mApplication.Core.ZSController.ShowFeedbackWindow(); }
-        private void UserWebpage_Click(object sender, RoutedEventArgs e) { mApplication.Core.ZSController.ShowCurrentUserWebpage(); }
         private void Buy_Click(object sender, RoutedEventArgs e) { mApplication.Core.ZSController.BuyNow(); }
 
         /// <summary>

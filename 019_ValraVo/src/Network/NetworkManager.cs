@@ -31,7 +31,7 @@ namespace ValraVo.Network
         private PrireNexClient mNetworkClient;
         private IValraVoApplication mApplication;
 
-        private Stack<PrireNexMessageBase> mIncommingMessages;
+        private Queue<PrireNexMessageBase> mIncommingMessages;
         private volatile bool mInUse;
 
         private string mConnectClientIP;
@@ -88,7 +88,7 @@ namespace ValraVo.Network
         /// </summary>
         public NetworkManager()
         {
-            mIncommingMessages = new Stack<PrireNexMessageBase>(128);
+            mIncommingMessages = new Queue<PrireNexMessageBase>(128);
             mJoinedUsers = new Dictionary<string, UserMessage>();
             MyAlias = StringUtils.GetRandomString(32);
         }
@@ -152,7 +152,7 @@ namespace ValraVo.Network
                     PrireNexMessageBase TPacket;
                     lock (mIncommingMessages)
                     {
-                        TPacket = mIncommingMessages.Pop();
+                        TPacket = mIncommingMessages.Dequeue();
                     }
                     if (TPacket is PrireNexMessageBase)
                     {
@@ -430,7 +430,7 @@ namespace ValraVo.Network
                 {
                     var TMessage = (PrireNexMessageBase)packet;
                     TMessage.FromClient = client;
-                    mIncommingMessages.Push(TMessage);
+                    mIncommingMessages.Enqueue(TMessage);
                 }
             }
         }

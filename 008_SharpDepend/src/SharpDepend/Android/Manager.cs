@@ -23,8 +23,8 @@ namespace SharpDepend.Android
         {
             Context = activity;
 
-            // Multi-touch and the dialogs are set by the app (MainActivity, App); no keyboard or
-            // camera service exists for this platform.
+            // Multi-touch and the dialogs are set by the app (MainActivity, App); no camera service
+            // exists for this platform.
             SharpDepend.Manager.Registrate(
                 new ClientManager(),
                 new ServerManager(),
@@ -36,7 +36,7 @@ namespace SharpDepend.Android
                 null,
                 null,
                 new GraphicsDisplayManager(),
-                null,
+                new KeyboardManager(),
                 null,
                 new OriginalStopwatch(),
                 new EnviromentStatisticsManager(activity));

@@ -16,6 +16,7 @@ using SoundEngine3.SequenceContent;
 using ValraVo;
 using ValraVo.DspPlugins;
 using ValraVo.Misc;
+using ValraVo.Preference;
 using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
 
 namespace OblaTo
@@ -31,6 +32,7 @@ namespace OblaTo
         private const string PLUGINS_FOLDER = "Plugins";
 
         private RaltaToCore mCore;
+        private PreferenceManager mPreferences;
         private MainWindow mHostWindow;
         private bool mStartupOnce;
         private Dictionary<BaseDspPluginInstance, DspHostWindow> mDspHostWindows = new Dictionary<BaseDspPluginInstance, DspHostWindow>();
@@ -85,8 +87,9 @@ namespace OblaTo
             mCore.PreferenceManager.AddPreference(new NotePreference(this));
             mCore.PreferenceManager.AddPreference(new ReferencePreference(this));
             mCore.PreferenceManager.AddPreference(new AudioOscilloscopePreference(this));
+            mPreferences = mCore.PreferenceManager;
             if (SharpDepend.Manager.FileManager.PathExist(GetNativePath(PREFERENCES_FILE), false))
-                mCore.PreferenceManager.Load();
+                mPreferences.Load();
 
             mHostWindow.Loaded += HostWindow_Loaded;
             mHostWindow.Show();
@@ -103,17 +106,17 @@ namespace OblaTo
         }
 
         /// <summary>
-        /// The preferences are written back when the program ends; the file is made the first
-        /// time, as the preference manager opens an existing one.
+        /// The preferences are written back when the program ends (the core may be released by
+        /// then); the file is made the first time, as the preference manager opens an existing one.
         /// </summary>
         protected override void OnExit(ExitEventArgs e)
         {
-            if (mCore != null)
+            if (mPreferences != null)
             {
                 string path = GetNativePath(PREFERENCES_FILE);
                 if (!SharpDepend.Manager.FileManager.PathExist(path, false))
                     SharpDepend.Manager.FileManager.CreateFile(path).Dispose();
-                mCore.PreferenceManager.Save();
+                mPreferences.Save();
             }
             base.OnExit(e);
         }

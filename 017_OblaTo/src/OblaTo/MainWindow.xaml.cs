@@ -217,12 +217,16 @@ namespace OblaTo
         private void Buy_Click(object sender, RoutedEventArgs e) { mApplication.Core.ZSController.BuyNow(); }
 
         /// <summary>
-        /// Closing asks the core first (unsaved album); it may keep the program open.
+        /// Closing asks the core first (its quit dialog); the core lets go of itself when the user
+        /// agrees, otherwise the window stays.
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            if (mApplication != null && mApplication.Core != null && !mApplication.Core.ZSController.Quit())
-                e.Cancel = true;
+            if (mApplication != null && mApplication.Core != null)
+            {
+                mApplication.Core.ZSController.Quit();
+                e.Cancel = mApplication.Core != null;
+            }
             base.OnClosing(e);
         }
     }

@@ -3834,6 +3834,7 @@ namespace ValraVo
 
 		public IWindowNetwork ShowNetworkWindow()
 		{
+			mApplication.Core.Network.SearchLocalServers();
 			return mApplication.Core.Windows.ShowWindow<IWindowNetwork>();
 		}
 

@@ -34,6 +34,7 @@ namespace ValraVo.Network
         private Queue<PrireNexMessageBase> mIncommingMessages;
         private volatile bool mInUse;
 
+        private bool mSearchingLocalServers;
         private string mConnectClientIP;
         private int mConnectClientPort;
 
@@ -361,6 +362,19 @@ namespace ValraVo.Network
             TImport.OpenSong(stream, mApplication.Core.CurrentSong, null);
             stream.Dispose();
             mApplication.Core.ZSController.RebuildUI();
+        }
+
+        /// <summary>
+        /// Starts listening for the servers announced on the local network (once); each one found
+        /// raises OnDetectedLocalServer.
+        /// </summary>
+        public void SearchLocalServers()
+        {
+            if (!mSearchingLocalServers)
+            {
+                mSearchingLocalServers = true;
+                mNetworkClient.StartSearchLocalServers();
+            }
         }
 
         /// <summary>

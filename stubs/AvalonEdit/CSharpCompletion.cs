@@ -19,11 +19,4 @@ namespace ICSharpCode.CodeCompletion
             mAssemblies.Add(file);
         }
     }
-
-    /// <summary>
-    /// What a completion needs to know about the scripts it completes.
-    /// </summary>
-    public interface ICSharpScriptProvider
-    {
-    }
 }

@@ -4,11 +4,6 @@ using System.Collections.Generic;
 
 namespace ICSharpCode.AvalonEdit.Highlighting
 {
-    public interface IHighlightingDefinition
-    {
-        string Name { get; }
-    }
-
     public class HighlightingManager
     {
         private static readonly HighlightingManager sInstance = new HighlightingManager();

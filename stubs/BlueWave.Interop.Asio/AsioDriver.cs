@@ -4,41 +4,6 @@ using System;
 
 namespace BlueWave.Interop.Asio
 {
-    public class InstalledDriver
-    {
-        public string Name { get; set; }
-    }
-
-    public class BufferSize
-    {
-        public int MinSize { get; set; }
-        public int MaxSize { get; set; }
-        public int PreferredSize { get; set; }
-    }
-
-    /// <summary>
-    /// One channel's buffer of samples.
-    /// </summary>
-    public class Channel
-    {
-        private readonly float[] mSamples;
-
-        public Channel(string name, int bufferSize)
-        {
-            Name = name;
-            mSamples = new float[bufferSize];
-        }
-
-        public string Name { get; private set; }
-        public int BufferSize { get { return mSamples.Length; } }
-
-        public float this[int index]
-        {
-            get { return mSamples[index]; }
-            set { mSamples[index] = value; }
-        }
-    }
-
     public class AsioDriver
     {
         public static InstalledDriver[] InstalledDrivers

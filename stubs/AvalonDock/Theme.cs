@@ -33,31 +33,4 @@ namespace Xceed.Wpf.AvalonDock.Themes
             }
         }
     }
-
-    public class ThemeBrush
-    {
-        public string Key { get; private set; }
-        public Brush Brush { get; private set; }
-
-        public ThemeBrush(string key, Brush brush)
-        {
-            Key = key;
-            Brush = brush;
-        }
-    }
-
-    public class GenericTheme : Theme
-    {
-        public GenericTheme() : base(SystemColors.ControlColor, SystemColors.ControlTextColor) { }
-    }
-
-    public class ExpressionDarkTheme : Theme
-    {
-        public ExpressionDarkTheme() : base(Color.FromRgb(0x33, 0x33, 0x33), Color.FromRgb(0xDD, 0xDD, 0xDD)) { }
-    }
-
-    public class ExpressionLightTheme : Theme
-    {
-        public ExpressionLightTheme() : base(Color.FromRgb(0xF0, 0xF0, 0xF0), Color.FromRgb(0x20, 0x20, 0x20)) { }
-    }
 }

@@ -30,15 +30,4 @@ namespace Jacobi.Vst.Core.Host
         void ProcessReplacing(VstAudioBuffer[] inputs, VstAudioBuffer[] outputs);
         void ProcessReplacing(VstAudioPrecisionBuffer[] inputs, VstAudioPrecisionBuffer[] outputs);
     }
-
-    /// <summary>
-    /// The host as the plug-in calls it.
-    /// </summary>
-    public interface IVstHostCommandStub
-    {
-        /// <summary>
-        /// The plug-in changed a parameter itself (its own editor or automation).
-        /// </summary>
-        void SetParameterAutomated(int index, float value);
-    }
 }

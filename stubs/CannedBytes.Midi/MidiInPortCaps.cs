@@ -1,0 +1,11 @@
+// Stand-in for CannedBytes.Midi's device lists (not served): no MIDI device is listed.
+using System.Collections.ObjectModel;
+
+namespace CannedBytes.Midi
+{
+    public class MidiInPortCaps
+    {
+        public string Name { get; set; }
+        public long DriverVersion { get; set; }
+    }
+}

@@ -11,6 +11,7 @@ using PrireNex_3_WindowsDesktop.Windows;
 using RaltaTo.Shared;
 using SharpDepend;
 using SharpDepend.WindowsDesktop.Renderer;
+using SoundEngine3.AudioFile;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.SequenceContent;
 using ValraVo;
@@ -67,6 +68,8 @@ namespace OblaTo
                     mCore.SoundEngine.DspPluginManager.AddPlugin(plugin);
             }
             mCore.SoundEngine.DspPluginManager.RefreshDspList();
+            // As on the mobile start: Ogg samples beside the core's WAV and AIFF.
+            mCore.SoundEngine.AudioSampleManager.RegisterAudioSample(new NOggFileDescription());
 
             mCore.SoundEngine.AudioManager.AddPluginManager(new WasapiAdapter());
             mCore.SoundEngine.AudioManager.AddPluginManager(new DirectSoundAdapter());

@@ -74,7 +74,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
             }
             Hide();
             Tab.Content = null;
-            mFloatingWindow = new Window { Title = Title, Content = Content, Width = 640, Height = 480, Owner = Application.Current != null ? Application.Current.MainWindow : null };
+            mFloatingWindow = new Window { Title = Title, Content = Content, Width = 640, Height = 480, Owner = Application.Current != null && Application.Current.MainWindow != null && Application.Current.MainWindow.IsVisible ? Application.Current.MainWindow : null };
             mFloatingWindow.Closed += (sender, e) =>
             {
                 mFloatingWindow.Content = null;

@@ -69,6 +69,14 @@ namespace OblaTo
                 dock.Initialize();
             mDocks[0].ShowDock();
 
+            // A tool window's owner must have been shown, so the windows are made once this one
+            // is loaded (before the core starts, which happens on Loaded too).
+            Loaded += MainWindow_Loaded;
+        }
+
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            Loaded -= MainWindow_Loaded;
             RegisterWindows();
         }
 

@@ -23,8 +23,10 @@ namespace PrireNex_3_WindowsDesktop.Windows
             SizeToContent = SizeToContent.WidthAndHeight;
             MinWidth = 300;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            if (Application.Current != null && Application.Current.MainWindow != this)
-                Owner = Application.Current.MainWindow;
+            // Only a window that has been shown can own another.
+            Window mainWindow = Application.Current != null ? Application.Current.MainWindow : null;
+            if (mainWindow != null && mainWindow != this && mainWindow.IsVisible)
+                Owner = mainWindow;
 
             DockPanel layout = new DockPanel { Margin = new Thickness(8) };
             mHeader = new TextBlock { FontSize = 16, Margin = new Thickness(0, 0, 0, 8) };

@@ -18,8 +18,10 @@ namespace SharpDepend.WPF.Controls.Windows
             SizeToContent = SizeToContent.WidthAndHeight;
             ResizeMode = ResizeMode.NoResize;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            if (Application.Current != null && Application.Current.MainWindow != this)
-                Owner = Application.Current.MainWindow;
+            // Only a window that has been shown can own another.
+            Window mainWindow = Application.Current != null ? Application.Current.MainWindow : null;
+            if (mainWindow != null && mainWindow != this && mainWindow.IsVisible)
+                Owner = mainWindow;
 
             Input = new TextBox { Text = defaultInput ?? string.Empty, MinWidth = 300, Margin = new Thickness(0, 4, 0, 8) };
             Button ok = new Button { Content = "OK", IsDefault = true, MinWidth = 75, Margin = new Thickness(0, 0, 8, 0) };

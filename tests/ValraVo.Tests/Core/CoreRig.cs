@@ -34,7 +34,8 @@ namespace ValraVo.Tests.Core
         public IValraVoWindow HostWindow => this;
         public InterfaceController IC => Core.ZSController;
 
-        public CoreRig()
+        /// <param name="windows">Windows found before the closed null ones (the first registered wins).</param>
+        public CoreRig(params IWindowBase[] windows)
         {
             Manager.ThreadManager = new ThreadManager();
             Manager.FileManager = new DiskFiles();
@@ -47,7 +48,7 @@ namespace ValraVo.Tests.Core
             Manager.AESSecurityManager = new global::SharpDepend.Classes.Security.AESManager();
             try
             {
-                Start();
+                Start(windows);
             }
             catch
             {
@@ -56,7 +57,7 @@ namespace ValraVo.Tests.Core
             }
         }
 
-        void Start()
+        void Start(IWindowBase[] windows)
         {
 
             Core = new RaltaToCore(this, new DefaultTimeInfo { PpqResolution = 480, Tempo = 120, TimeSignatureNumerator = 4, TimeSignatureDenominator = 4 });
@@ -68,6 +69,8 @@ namespace ValraVo.Tests.Core
                 if (view.CanWrite && view.PropertyType.IsInterface)
                     view.SetValue(IC.HostApplication, DispatchProxy.Create(view.PropertyType, typeof(NullView)));
             }
+            foreach (IWindowBase window in windows)
+                Core.Windows.RegisterWindow(window);
             foreach (Type window in typeof(RaltaToCore).Assembly.GetTypes())
             {
                 if (window.IsInterface && !window.IsGenericTypeDefinition && window != typeof(IWindowContent) && typeof(IWindowContent).IsAssignableFrom(window))

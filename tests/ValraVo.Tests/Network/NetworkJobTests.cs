@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading;
+using ValraVo.Network;
+using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
+using ValraVo.Tests.Core;
+using WebServices;
+using Xunit;
+
+namespace ValraVo.Tests.Network
+{
+    [Collection("SoundEngine")]
+    public class NetworkJobTests
+    {
+        SessionPeer host;
+        dynamic guest;
+
+        /// <summary>Pumps both programs' GUI timers until done, or fails after 20 s.</summary>
+        void Until(Func<bool> done)
+        {
+            DateTime until = DateTime.UtcNow.AddSeconds(20);
+            while (!done())
+            {
+                if (DateTime.UtcNow > until) throw new TimeoutException("host:\n" + host.Song + "\nguest:\n" + guest.Song);
+                host.Pump();
+                guest.Pump();
+                Thread.Sleep(5);
+            }
+        }
+
+        [Fact]
+        public void JoinedSessionGetsTheSongAndEditsGoBothWays()
+        {
+            using (host = new SessionPeer())
+            {
+                guest = SessionPeer.CreateInOwnContext();
+                try
+                {
+                    int port = Loopback.FreePort();
+                    host.AddTrack("Lead");
+                    host.AddPattern("Verse");
+                    host.AddNote(60, 0);
+                    host.Host(port);
+                    guest.Join(port);
+                    Until(() => guest.Song == host.Song);
+
+                    host.AddPattern("Chorus");
+                    host.AddNote(64, 480);
+                    Until(() => guest.Song == host.Song);
+                    guest.AddTrack("Bass");
+                    Until(() => host.Song == guest.Song);
+                    host.SetMasterVolume(0.5);
+                    Until(() => guest.Song == host.Song);
+
+                    Assert.Contains(" key 64 at 480", (string)guest.Song);
+                    Assert.Contains(" Bass\r", host.Song.Replace("\n", "\r"));
+                    Assert.Contains(" volume 0.5", (string)guest.Song);
+                }
+                finally
+                {
+                    guest.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void ChatLineReachesTheOtherUser()
+        {
+            using (host = new SessionPeer())
+            {
+                guest = SessionPeer.CreateInOwnContext();
+                try
+                {
+                    int port = Loopback.FreePort();
+                    host.Host(port);
+                    guest.Join(port);
+                    string hostAlias = host.Alias, guestAlias = guest.Alias;
+                    Until(() => host.Chat.Contains("joined " + guestAlias) && ((string)guest.Chat).Contains("joined " + hostAlias));
+
+                    guest.Say("hello");
+                    Until(() => host.Chat.Contains(guestAlias + ": hello"));
+                    host.Say("hi");
+                    Until(() => ((string)guest.Chat).Contains(hostAlias + ": hi"));
+                }
+                finally
+                {
+                    guest.Dispose();
+                }
+            }
+        }
+
+        static string StoreData()
+        {
+            string data = Path.Combine(Path.GetTempPath(), "store-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(data, "Store"));
+            Directory.CreateDirectory(Path.Combine(data, "Products"));
+            File.WriteAllText(Path.Combine(data, "Store", "1.txt"), "[Product]\r\n{\r\n\tId = 1;\r\n\tName = Drum kit;\r\n\tDescription = Acoustic drums;\r\n\tPrice = 0;\r\n\tDownloadZip = Products/DrumKit.zip;\r\n\t[Files]\r\n\t{\r\n\t}\r\n}\r\n");
+            File.WriteAllText(Path.Combine(data, "Store", "2.txt"), "[Product]\r\n{\r\n\tId = 2;\r\n\tName = Piano;\r\n\tDescription = Grand piano;\r\n\tPrice = 0;\r\n\tDownloadZip = Products/Piano.zip;\r\n\t[Files]\r\n\t{\r\n\t}\r\n}\r\n");
+            using (ZipArchive zip = ZipFile.Open(Path.Combine(data, "Products", "DrumKit.zip"), ZipArchiveMode.Create))
+            using (var entry = new StreamWriter(zip.CreateEntry("kick.wav").Open()))
+                entry.Write("RIFF");
+            return data;
+        }
+
+        [Fact]
+        public void StoreSearchShowsTheServersProductsAndADownloadLandsInTheLibrary()
+        {
+            string data = StoreData();
+            var window = new StoreWindow();
+            using (var server = new WebServicesServer(data))
+            using (var rig = new CoreRig(window))
+            {
+                PrireNexAccountManager.WebPage = server.BaseAddress;
+                WebClientRegistration.CreateWebClient = () => new TestWebClient();
+
+                rig.IC.ShowStoreBrowser();
+                rig.IC.SearchOnStore("drum");
+                rig.Pump(() => window.Loading.Contains(-1));
+                Assert.Equal(new[] { "Drum kit" }, window.Products.Select(p => p.Name));
+
+                rig.IC.DownloadStoreProduct(window.Products[0]);
+                string library = rig.GetNativeDocumentPath("DownloadsFromStore/Samples/") + "DrumKit/";
+                rig.Pump(() => rig.Core.Library.PathExist(library));
+                Assert.True(File.Exists(library + "kick.wav"));
+            }
+            Directory.Delete(data, true);
+        }
+
+        [Fact]
+        public void FeedbackIsPostedAndTheServerHoldsIt()
+        {
+            string data = StoreData();
+            using (var server = new WebServicesServer(data))
+            using (var rig = new CoreRig())
+            {
+                PrireNexAccountManager.WebPage = server.BaseAddress;
+                rig.IC.HostApplication.Webbrowser = new TestBrowser();
+
+                rig.IC.SendFeedback(new FeedbackData { Header = "Save", Message = "Saving & closing works", Contact = true, ContactEmail = "me@host.test" });
+
+                string[] posted = Directory.GetFiles(Path.Combine(data, "Posted", "Feedback"));
+                Assert.Equal(new[] { "Header=Save", "Message=Saving & closing works", "Contact=1", "ContactEmail=me@host.test" }, File.ReadAllLines(Assert.Single(posted)));
+            }
+            Directory.Delete(data, true);
+        }
+    }
+}

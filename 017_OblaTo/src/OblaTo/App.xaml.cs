@@ -47,6 +47,7 @@ namespace OblaTo
             base.OnStartup(e);
 
             SharpDepend.WPF.Manager.Init();
+            Directory.CreateDirectory(GetNativePath(string.Empty));
             // The toolbar's oscilloscope and the colour pickers ask for the "Software" device by
             // name; it is also the device every display starts with.
             GraphicDevice software = new GraphicDevice(typeof(SoftwareRenderer), "Software");
@@ -150,11 +151,12 @@ namespace OblaTo
         }
 
         /// <summary>
-        /// The program's own data lie beside the program.
+        /// The program's own data (settings, languages, the temporary album) are kept per user in
+        /// the local application data, where the program may write.
         /// </summary>
         public string GetNativePath(string relativePath)
         {
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, relativePath);
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), GetProductName(), relativePath);
         }
 
         /// <summary>

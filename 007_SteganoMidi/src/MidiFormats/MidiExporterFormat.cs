@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using RaltaTo.Core.Formats;
 using RaltaTo.Core.Album;
 using SoundEngine3.SequenceContent;
@@ -135,11 +136,12 @@ namespace MidiFormats
                     // one pattern share a name.
                     var track = midiFile.Tracks.AddNewTrack();
                     track.Events.Add(new MidiSharp.Events.Meta.Text.SequenceTrackNameTextMetaMidiEvent(0, pattern.Name));
-                    track.Events.Add(new MidiSharp.Events.Meta.TempoMetaMidiEvent(0, (int)Context.SoundEngine.Sequencer.Time.Tempo));
+                    track.Events.Add(new MidiSharp.Events.Meta.TempoMetaMidiEvent(0, (int)(60000000 / Context.SoundEngine.Sequencer.Time.Tempo)));
                     // Deltas are relative to the track start, so the last event tick is reset for
                     // each track.
                     deltaOld = 0;
-                    for (int i = 0, len = (int)sequence.GetLength(); i < len; i++)
+                    // The loop includes the length, where the last note ends.
+                    for (int i = 0, len = (int)sequence.GetLength(); i <= len; i++)
                     {
                         foreach (var note in sequence.Notes)
                         {
@@ -175,12 +177,13 @@ namespace MidiFormats
                 {
                     var track = midiFile.Tracks.AddNewTrack();
                     track.Events.Add(new MidiSharp.Events.Meta.Text.SequenceTrackNameTextMetaMidiEvent(0, pattern.Name));
-                    track.Events.Add(new MidiSharp.Events.Meta.TempoMetaMidiEvent(0, (int)Context.SoundEngine.Sequencer.Time.Tempo));
-                    // All references of a pattern write into the same track.
-                    foreach (var reference in pattern.BelongsToReferences)
+                    track.Events.Add(new MidiSharp.Events.Meta.TempoMetaMidiEvent(0, (int)(60000000 / Context.SoundEngine.Sequencer.Time.Tempo)));
+                    // All references of a pattern write into the same track, in the order they
+                    // start, each over the ticks it covers.
+                    deltaOld = 0;
+                    foreach (var reference in pattern.BelongsToReferences.OrderBy(r => r.Start))
                     {
-                        deltaOld = 0;
-                        for (int i = 0, len = (int)sequence.GetLength(); i < len; i++)
+                        for (int i = (int)reference.Start, len = (int)(reference.Start + sequence.GetLength()); i <= len; i++)
                         {
                             foreach (var note in sequence.Notes)
                             {

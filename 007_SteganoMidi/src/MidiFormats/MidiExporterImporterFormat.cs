@@ -57,12 +57,12 @@ namespace MidiFormats
 			return true;
 		}
 
-		public override void OpenAlbum (string path, AlbumSolutionFile root)
+		public override void OpenAlbum (string path, AlbumSolutionFile root, FormatProgress progress)
 		{
 			throw new NotImplementedException ();
 		}
 
-		public override void OpenSong (Song song)
+		public override void OpenSong (Song song, FormatProgress progress)
 		{
 			string path = song.FilePath;
 

@@ -103,7 +103,7 @@ namespace PrireNex_Port.Conversions
                     int len = ((tempoEvent.Length + keySigEvent.Length + timeSigEvent.Length + footer.Length) + track.TrackNameData.Length);
                     for (int j = 0; j < track.playEvents.Count; j++)
                     {
-                        len += track.playEvents[j].Length;
+                        len += playEventToByteArray(track.playEvents[j]).Length;
                     }
                     // Only two length bytes carry data, and the first two are always 0. Example:
                     // len 300 gives bt1 = 1 and bt2 = 44. From 65536 up, bt1 no longer fits in its
@@ -132,7 +132,7 @@ namespace PrireNex_Port.Conversions
 
                     for (int j = 0; j < track.playEvents.Count; j++)
                     {
-                        bData = intArrayToByteArray(track.playEvents[j]);
+                        bData = playEventToByteArray(track.playEvents[j]);
                         fos.Write(bData, 0, bData.Length);
                     }
                     bData = intArrayToByteArray(footer);
@@ -145,7 +145,26 @@ namespace PrireNex_Port.Conversions
         }
                
         /// <summary>
-        /// Every int becomes a single byte holding only its low 8 bits, so deltas, notes and name
+        /// A play event's delta (its first int) as a variable-length quantity, 7 bits a byte with
+        /// the high bit set on all but the last (200 gives 129, 72), then its other ints as bytes.
+        /// </summary>
+        private static byte[] playEventToByteArray(int[] playEvent)
+        {
+            var bytes = new List<byte>();
+            int delta = playEvent[0];
+            for (int shift = 28; shift > 0; shift -= 7)
+            {
+                if (delta >> shift != 0)
+                    bytes.Add((byte)(0x80 | (delta >> shift) & 0x7F));
+            }
+            bytes.Add((byte)(delta & 0x7F));
+            for (int i = 1; i < playEvent.Length; i++)
+                bytes.Add((byte)playEvent[i]);
+            return bytes.ToArray();
+        }
+
+        /// <summary>
+        /// Every int becomes a single byte holding only its low 8 bits, so notes and name
         /// characters above 255 are truncated.
         /// </summary>
         private static byte[] intArrayToByteArray(int[] ints)

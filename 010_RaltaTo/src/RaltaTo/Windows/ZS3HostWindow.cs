@@ -18,7 +18,7 @@ namespace RaltaTo.Windows
     /// Window that hosts a plugin's editor drawing surface on the left and a narrow column of tool
     /// buttons on the right.
     /// </summary>
-    class ZS3HostWindow : Grid, IZS3HostWindow, IGuiDspPluginHostWindow
+    class ZS3HostWindow : Grid, IZS3HostWindow
     {
         IValraVoApplication mApplication;
         BaseDspPluginInstance mDspPluginInstance;

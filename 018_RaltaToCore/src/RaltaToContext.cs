@@ -215,19 +215,27 @@ namespace RaltaTo.Core
 
         /// <summary>
         /// Reads the album with the format of its file ending, makes its first song the current
-        /// song and loads that song into the sound engine.
+        /// song and loads that song into the sound engine. A song file (the import dialog lists
+        /// the song formats too) opens as an album of that one song.
         /// </summary>
         public AlbumSolutionFile OpenAlbum(string path)
         {
             bool isAlbum;
             BaseImportFormat format = GetImportFormat(path, out isAlbum);
-            if (format == null || !isAlbum)
+            if (format == null)
             {
-                throw new NotSupportedException("No album format reads '" + path + "'.");
+                throw new NotSupportedException("No format reads '" + path + "'.");
             }
 
             var album = new AlbumSolutionFile(path, this);
-            format.OpenAlbum(path, album, new FormatProgress());
+            if (isAlbum)
+            {
+                format.OpenAlbum(path, album, new FormatProgress());
+            }
+            else
+            {
+                new Song(album, album.Filename).FilePath = path;
+            }
             if (album.Songs.Count > 0)
             {
                 CurrentSong = album.Songs[0];
@@ -246,18 +254,26 @@ namespace RaltaTo.Core
         /// <summary>
         /// Writes the album index and its files to the path with the format of its file ending,
         /// then the current song when it belongs to the album, into the album's (new) content
-        /// folder.
+        /// folder. A song format (the export dialog lists them too) writes the current song to the
+        /// path.
         /// </summary>
         public void SaveAlbum(AlbumSolutionFile album, string path)
         {
             bool isAlbum;
             BaseExportFormat format = GetExportFormat(path, out isAlbum);
-            if (format == null || !isAlbum)
+            if (format == null)
             {
-                throw new NotSupportedException("No album format writes '" + path + "'.");
+                throw new NotSupportedException("No format writes '" + path + "'.");
             }
 
             var progress = new FormatProgress();
+            if (!isAlbum)
+            {
+                CurrentSong.FilePath = path;
+                format.InternalSaveSong(CurrentSong, progress);
+                format.Problems.Report();
+                return;
+            }
             format.InternalSaveAlbum(album, path, progress);
 
             Song song = CurrentSong;

@@ -243,7 +243,7 @@ namespace ValraVo.Tests.Core
         public bool PathExist(string path, bool directory = false) => directory ? Directory.Exists(path) : File.Exists(path);
         public void CreateFolder(string path) => Directory.CreateDirectory(path);
         public Stream CreateFile(string path) => File.Create(path);
-        public Stream OpenFile(string path) => File.OpenRead(path);
+        public Stream OpenFile(string path) => File.Open(path, FileMode.Open);
         public string[] ListFiles(string folderPath) => Directory.GetFiles(folderPath);
         public string[] ListFolders(string folderPath) => Directory.GetDirectories(folderPath);
         public void CopyFile(Stream stream, string destinationPath) { using (var to = File.Create(destinationPath)) stream.CopyTo(to); }

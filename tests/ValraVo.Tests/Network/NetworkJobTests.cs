@@ -50,6 +50,7 @@ namespace ValraVo.Tests.Network
                     host.AddNote(64, 480);
                     Until(() => guest.Song == host.Song);
                     guest.AddTrack("Bass");
+                    guest.AddMasterEffect("Compressor");
                     Until(() => host.Song == guest.Song);
                     host.SetMasterVolume(0.5);
                     Until(() => guest.Song == host.Song);

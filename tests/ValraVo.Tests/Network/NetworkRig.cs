@@ -11,6 +11,7 @@ using SharpDepend;
 using SharpDepend.Classes.Security;
 using SharpDepend.Classes.Sockets;
 using SoundEngine3.AudioContent;
+using SoundEngine3.DspPlugins;
 using SoundEngine3.SequenceContent;
 using ValraVo.ApplicationInterface;
 using ValraVo.Network;
@@ -65,6 +66,13 @@ namespace ValraVo.Tests.Network
         public void AddTrack(string name) => mRig.IC.CreateTrack(name, "Modulizer");
         public void AddPattern(string name) => mRig.IC.CreatePattern(name);
 
+        /// <summary>The effect finder's pick (ShowAddEffect's callback) on the master channel.</summary>
+        public void AddMasterEffect(string name)
+        {
+            var dsps = mRig.Core.SoundEngine.DspPluginManager;
+            mRig.IC.AddEffect(mRig.Core.SoundEngine.Mixerboard.MasterMixerChannel, dsps.CreateDspInstance(dsps.FindDspInfo(name, DspType.Effect)));
+        }
+
         /// <summary>The mixer strip's volume fader on the master channel.</summary>
         public void SetMasterVolume(double volume)
         {
@@ -92,7 +100,11 @@ namespace ValraVo.Tests.Network
                 }
                 MixerBoard mixer = mRig.Core.SoundEngine.Mixerboard;
                 foreach (MixerChannel channel in new[] { mixer.MasterMixerChannel }.Concat(mixer.MixerChannels))
+                {
                     song.AppendLine("channel " + channel.ID + " " + channel.Name + " volume " + channel.Volyme);
+                    foreach (var effect in channel.Effects)
+                        song.AppendLine(" effect " + effect.ID + " " + effect.Name);
+                }
                 return song.ToString();
             }
         }

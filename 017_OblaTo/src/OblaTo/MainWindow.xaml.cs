@@ -122,6 +122,7 @@ namespace OblaTo
             windows.RegisterWindow(new BaseWindow<NewSolutionSong>(mApplication));
             windows.RegisterWindow(new BaseWindow<ZScriptMetaProperties>(mApplication));
             windows.RegisterWindow(new BaseWindow<ColorPickerWindow>(mApplication));
+            windows.RegisterWindow(new BaseWindow<ZAudioInput>(mApplication));
             windows.RegisterAlbumPropertiesControl(new ZAlbumProperties(mApplication));
         }
 

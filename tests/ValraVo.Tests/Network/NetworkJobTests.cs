@@ -56,7 +56,7 @@ namespace ValraVo.Tests.Network
                     Until(() => guest.Song == host.Song);
 
                     Assert.Contains(" key 64 at 480", (string)guest.Song);
-                    Assert.Contains(" Bass\r", host.Song.Replace("\n", "\r"));
+                    Assert.Contains(" Bass" + Environment.NewLine, host.Song);
                     Assert.Contains(" volume 0.5", (string)guest.Song);
                 }
                 finally

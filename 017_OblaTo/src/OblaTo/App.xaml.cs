@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
+using MidiFormats;
 using OblaTo.Classes;
 using OblaTo.Controls.Preferences;
 using OblaTo.SoundEngine;
@@ -69,7 +70,10 @@ namespace OblaTo
                     mCore.SoundEngine.DspPluginManager.AddPlugin(plugin);
             }
             mCore.SoundEngine.DspPluginManager.RefreshDspList();
-            // As on the mobile start: Ogg samples beside the core's WAV and AIFF.
+            // As on the mobile start: MIDI file import and export, Ogg samples beside the core's
+            // WAV and AIFF.
+            mCore.AddExportFormat(new MidiExporterFormat());
+            mCore.AddImportFormat(new MidiExporterImporterFormat());
             mCore.SoundEngine.AudioSampleManager.RegisterAudioSample(new NOggFileDescription());
 
             mCore.SoundEngine.AudioManager.AddPluginManager(new WasapiAdapter());

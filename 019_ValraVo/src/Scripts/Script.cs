@@ -181,7 +181,8 @@ namespace ValraVo.Scripts
         public void ApplyCode()
         {
             // Registration order: types and instances added through this class, every type of this
-            // assembly, SharpDepend, SoundEngine3 and the host application's assembly, then the context as ZDebug.
+            // assembly, SharpDepend, SoundEngine3 and the host application's assembly, then the
+            // context as ZDebug.
             foreach (Type t in mTypes)
             {
                 mScriptEngine.RegisterType(t);

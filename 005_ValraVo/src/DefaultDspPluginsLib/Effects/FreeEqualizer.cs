@@ -14,8 +14,8 @@ using SoundEngine3;
 namespace DefaultDspPluginsLib.Effects
 {
     /// <summary>
-    /// Seven-band equalizer; each band owns one native biquad per output channel, and the bands run
-    /// in series on every channel.
+    /// Seven-band equalizer; each band owns one biquad per output channel (a native one while
+    /// native processing is used), and the bands run in series on every channel.
     /// </summary>
     class FreeEqualizer : CoreDspEffectPlugin
     {
@@ -38,6 +38,7 @@ namespace DefaultDspPluginsLib.Effects
         /// OnChangeOutputChannels.
         /// </summary>
         IntPtr[][] m_notchFilter_native = new IntPtr[PARAMETERS][];
+        FilterBiquad[][] m_filters = new FilterBiquad[PARAMETERS][];
         BaseAudioBuffer m_visualizerAudio;
         bool m_hasUpdated;
 
@@ -85,7 +86,10 @@ namespace DefaultDspPluginsLib.Effects
         {
             // Draws from the band's first-channel filter only, so this needs at least one output
             // channel to exist.
-            Effect_FreeEqualizer_AddVisuals(m_notchFilter_native[parameter][0], visuals, visuals.Length, frequencies.mInternalList, frequencies.Count, renderHeight);
+            if (m_notchFilter_native[parameter].Length > 0)
+                Effect_FreeEqualizer_AddVisuals(m_notchFilter_native[parameter][0], visuals, visuals.Length, frequencies.mInternalList, frequencies.Count, renderHeight);
+            else
+                m_filters[parameter][0].AddVisuals(visuals, frequencies, renderHeight);
         }
 
         public FreeEqualizer(RaltaToContext coreContext, DspPluginInfo dspPlugin) : base(coreContext, dspPlugin)
@@ -93,6 +97,7 @@ namespace DefaultDspPluginsLib.Effects
             m_visualizerAudio = new BaseAudioBuffer(this);
             m_visualizerAudio.SetChannels(0);
             CreateParameters();
+            SupportAudioProcessing = true;
         }
         /// <summary>
         /// Native filters are not managed memory, so the finalizer frees them when the plugin is
@@ -208,11 +213,16 @@ namespace DefaultDspPluginsLib.Effects
 
             for (int p = 0; p < PARAMETERS; p++)
             {
-                m_notchFilter_native[p] = new IntPtr[channels];
+                m_notchFilter_native[p] = new IntPtr[NativeSoundEngineDllImport.UseNativeProcessing ? channels : 0];
                 for (int i = 0; i < m_notchFilter_native[p].Length; i++)
                 {
                     var filter = Effect_FreeEqualizer_CreateFilterBiquad();
                     m_notchFilter_native[p][i] = filter;
+                }
+                m_filters[p] = new FilterBiquad[channels];
+                for (int i = 0; i < channels; i++)
+                {
+                    m_filters[p][i].Initialize();
                 }
             }
             // New native filters start unconfigured, so the current type, frequency, Q and gain
@@ -246,6 +256,10 @@ namespace DefaultDspPluginsLib.Effects
                     // Also runs on a sample-rate change so coefficients follow the engine rate.
                     Effect_FreeEqualizer_SetBiquad(m_notchFilter_native[p][i], (int)Type[p], m_fc[p], _Q[p], m_packGain[p], SoundEngineContext.SampleRate);
                 }
+                for (int i = 0; i < m_filters[p].Length; i++)
+                {
+                    m_filters[p][i].SetBiquad(Type[p], m_fc[p], _Q[p], m_packGain[p], SoundEngineContext.SampleRate);
+                }
             }
             m_hasUpdated = true;
         }
@@ -260,7 +274,10 @@ namespace DefaultDspPluginsLib.Effects
                 // write the output buffer in place.
                 for (int f = 0; f < m_notchFilter_native.Length; f++)
                 {
-                    Effect_FreeEqualizer_Process(m_notchFilter_native[f][c], inputSamples.Length, inputSamples, outputSamples);
+                    if (c < m_notchFilter_native[f].Length)
+                        Effect_FreeEqualizer_Process(m_notchFilter_native[f][c], inputSamples.Length, inputSamples, outputSamples);
+                    else
+                        m_filters[f][c].Process(inputSamples, outputSamples);
                     inputSamples = outputSamples;
                 }
             }

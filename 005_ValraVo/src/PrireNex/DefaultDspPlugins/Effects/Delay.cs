@@ -66,7 +66,8 @@ namespace PrireNex.DefaultDspPlugins.Effects
         {
             // Both engines must exist before CreateParameters, because it ends with Update, which
             // configures both.
-            mDelayPtr = Effect_Delay_Create();
+            if (NativeSoundEngineDllImport.UseNativeProcessing || NativeSoundEngineDllImport.UseBenchmarking)
+                mDelayPtr = Effect_Delay_Create();
             mDelayCs = new Effect_Delay();
             CreateParameters();
             SupportAudioProcessing = true;
@@ -78,7 +79,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
         /// </summary>
         ~Delay()
         {
-            Effect_Delay_Delete(mDelayPtr);
+            if (mDelayPtr != IntPtr.Zero) Effect_Delay_Delete(mDelayPtr);
             mDelayCs = null;
         }
 
@@ -249,7 +250,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
         {
             // The delay time goes into the slot declared as sampleRate; the managed Update
             // receives the same value in the same position.
-            Effect_Delay_Setup(mDelayPtr,(int)SoundEngineContext.SamplesPerBeat, mDelayTime, mDelayVolyme, mBand1, mBand2, mBand3);
+            if (mDelayPtr != IntPtr.Zero) Effect_Delay_Setup(mDelayPtr,(int)SoundEngineContext.SamplesPerBeat, mDelayTime, mDelayVolyme, mBand1, mBand2, mBand3);
             mDelayCs.Update(SoundEngineContext.SamplesPerBeat, mDelayTime, mDelayVolyme, mBand1, mBand2, mBand3);
         }
 
@@ -292,7 +293,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
     
             // Benchmarking runs both engines on the same buffers and times each; the managed pass
             // runs last, so its output is what remains.
-            if (NativeSoundEngineDllImport.UseBenchmarking)
+            if (NativeSoundEngineDllImport.UseBenchmarking && mDelayPtr != IntPtr.Zero)
             {
                 ProfilerMeter.Start1("Delay");
                 Effect_Delay_Process(mDelayPtr, ref data, refInCl, refInCr, refOutCl, refOutCr);
@@ -304,7 +305,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
                 return;
             }
 
-            if (NativeSoundEngineDllImport.UseNativeProcessing)
+            if (NativeSoundEngineDllImport.UseNativeProcessing && mDelayPtr != IntPtr.Zero)
             {
                 Effect_Delay_Process(mDelayPtr, ref data, refInCl, refInCr, refOutCl, refOutCr);
                 return;
@@ -318,14 +319,14 @@ namespace PrireNex.DefaultDspPlugins.Effects
         /// </summary>
         protected override void OnChangeBufferSize(int bufferSize)
         {
-            Effect_Delay_Clear(mDelayPtr);
+            if (mDelayPtr != IntPtr.Zero) Effect_Delay_Clear(mDelayPtr);
             mDelayCs.ClearBuffers();
         }
 
         protected override void OnChangeSampleRate(double sampleRate)
         {
             // The two engines take sample rate and samples per beat in opposite argument order.
-            Effect_Delay_SetSampleRate(mDelayPtr, (int)SoundEngineContext.SamplesPerBeat, (int)sampleRate);
+            if (mDelayPtr != IntPtr.Zero) Effect_Delay_SetSampleRate(mDelayPtr, (int)SoundEngineContext.SamplesPerBeat, (int)sampleRate);
             mDelayCs.SetSampleRate ((int)sampleRate, (int)SoundEngineContext.SamplesPerBeat);
         }
 

@@ -134,7 +134,8 @@ namespace PrireNex.DefaultDspPlugins.Effects
         public Equalizer2(RaltaToContext application, DspPluginInfo info)
             : base(application, info)
         {
-            mEqualizer2Ptr = Effect_Equalizer2_Create();
+            if (NativeSoundEngineDllImport.UseNativeProcessing || NativeSoundEngineDllImport.UseBenchmarking)
+                mEqualizer2Ptr = Effect_Equalizer2_Create();
             mEqualizer2Cs = new Effect_Equalizer2();
             CreateParameters();
             Band1 = 1.0;
@@ -152,7 +153,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
         /// </summary>
         ~Equalizer2()
         {
-            Effect_Equalizer2_Delete(mEqualizer2Ptr);
+            if (mEqualizer2Ptr != IntPtr.Zero) Effect_Equalizer2_Delete(mEqualizer2Ptr);
         }
 
         void CreateParameters()
@@ -271,7 +272,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
         /// </summary>
         void Update()
         {
-            Effect_Equalizer2_Setup(mEqualizer2Ptr, (int)CoreContext.SoundEngine.SoundEngineContext.SampleRate,CoreContext.SoundEngine.SoundEngineContext.OutputChannels,mLowFrequency,mHighFrequency, mBand1, mBand2, mBand3);
+            if (mEqualizer2Ptr != IntPtr.Zero) Effect_Equalizer2_Setup(mEqualizer2Ptr, (int)CoreContext.SoundEngine.SoundEngineContext.SampleRate,CoreContext.SoundEngine.SoundEngineContext.OutputChannels,mLowFrequency,mHighFrequency, mBand1, mBand2, mBand3);
             mEqualizer2Cs.Update((int)CoreContext.SoundEngine.SoundEngineContext.SampleRate, CoreContext.SoundEngine.SoundEngineContext.OutputChannels, mLowFrequency, mHighFrequency, mBand1, mBand2, mBand3);
         }
 
@@ -292,7 +293,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
             // arrays must hold at least BufferSize samples.
             data.Length = CoreContext.SoundEngine.SoundEngineContext.BufferSize;
 
-            if (NativeSoundEngineDllImport.UseBenchmarking)
+            if (NativeSoundEngineDllImport.UseBenchmarking && mEqualizer2Ptr != IntPtr.Zero)
             {
                 ProfilerMeter.Start1("Equalizer2");
                 Effect_Equalizer2_Process(mEqualizer2Ptr, ref data, refInCl, refInCr, refOutCl, refOutCr);
@@ -306,7 +307,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
                 return;
             }
 
-            if (NativeSoundEngineDllImport.UseNativeProcessing)
+            if (NativeSoundEngineDllImport.UseNativeProcessing && mEqualizer2Ptr != IntPtr.Zero)
             {
                 Effect_Equalizer2_Process(mEqualizer2Ptr, ref data, refInCl, refInCr, refOutCl, refOutCr);
                 return;

@@ -76,7 +76,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
                 mResonance.Cutoff = value;
                 // Cutoff and resonance are always sent to the native side together, so this call
                 // also pushes the current Res.
-                Effect_Resonance_SetCutoffRes(mResonancePtr, mResonance.Cutoff, mResonance.Res);
+                if (mResonancePtr != IntPtr.Zero) Effect_Resonance_SetCutoffRes(mResonancePtr, mResonance.Cutoff, mResonance.Res);
             }
         }
 
@@ -89,7 +89,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
             set
             {
                 mResonance.Res = value;
-                Effect_Resonance_SetCutoffRes(mResonancePtr, mResonance.Cutoff, mResonance.Res);
+                if (mResonancePtr != IntPtr.Zero) Effect_Resonance_SetCutoffRes(mResonancePtr, mResonance.Cutoff, mResonance.Res);
             }
         }
 
@@ -98,7 +98,8 @@ namespace PrireNex.DefaultDspPlugins.Effects
         {
             // The native handle is created before CreateParameters, because the parameter setters
             // pass this handle to native calls.
-            mResonancePtr = Effect_Resonance_Create();
+            if (NativeSoundEngineDllImport.UseNativeProcessing || NativeSoundEngineDllImport.UseBenchmarking)
+                mResonancePtr = Effect_Resonance_Create();
             CreateParameters();
 
             SupportAudioProcessing = true;
@@ -108,7 +109,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
         {
             // The native instance is freed only here in the finalizer, so its lifetime follows
             // garbage collection of this object.
-            Effect_Resonance_Delete(mResonancePtr);
+            if (mResonancePtr != IntPtr.Zero) Effect_Resonance_Delete(mResonancePtr);
         }
 
         private void CreateParameters()
@@ -172,7 +173,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
             // Benchmarking runs both the native and managed paths on the same buffers, each inside
             // its own profiler slot. The managed pass runs second, so its output is what remains
             // in the output buffers.
-            if (NativeSoundEngineDllImport.UseBenchmarking)
+            if (NativeSoundEngineDllImport.UseBenchmarking && mResonancePtr != IntPtr.Zero)
             {
                 ProfilerMeter.Start1("Resonance");
                 Effect_Resonance_Process(mResonancePtr,
@@ -184,7 +185,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
                 mResonance.Process(channels, lhs_in, rhs_in, lhs_out, rhs_out);
                 ProfilerMeter.Stop2("Resonance");
             }
-            else if (NativeSoundEngineDllImport.UseNativeProcessing)
+            else if (NativeSoundEngineDllImport.UseNativeProcessing && mResonancePtr != IntPtr.Zero)
             {
                 Effect_Resonance_Process(mResonancePtr,
                     channels, length,
@@ -205,7 +206,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
         {
             // The native setup takes an integer rate, so a fractional sample rate is truncated;
             // 44100.5 becomes 44100.
-            Effect_Resonance_Setup(mResonancePtr, SoundEngineContext.OutputChannels, (int)sampleRate);
+            if (mResonancePtr != IntPtr.Zero) Effect_Resonance_Setup(mResonancePtr, SoundEngineContext.OutputChannels, (int)sampleRate);
             mResonance.Setup(SoundEngineContext.OutputChannels, sampleRate);
         }
 
@@ -217,7 +218,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
         {
             // A channel change and a rate change each rebuild both implementations with the
             // current values of the other setting.
-            Effect_Resonance_Setup(mResonancePtr, channels, (int)SoundEngineContext.SampleRate);
+            if (mResonancePtr != IntPtr.Zero) Effect_Resonance_Setup(mResonancePtr, channels, (int)SoundEngineContext.SampleRate);
             mResonance.Setup(channels, SoundEngineContext.SampleRate);
         }
 

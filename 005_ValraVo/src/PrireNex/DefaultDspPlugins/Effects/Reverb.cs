@@ -133,7 +133,8 @@ namespace PrireNex.DefaultDspPlugins.Effects
         {
             // Both instances must exist before Update runs, because Update passes the handle and
             // calls into the managed instance.
-            mReverbPtr = Effect_Reverb_Create();
+            if (NativeSoundEngineDllImport.UseNativeProcessing || NativeSoundEngineDllImport.UseBenchmarking)
+                mReverbPtr = Effect_Reverb_Create();
             mReverbCs = new Effect_Reverb();
 
             mWet = initialwet;
@@ -153,7 +154,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
         ~Reverb()
         {
             // The native instance is freed only in the finalizer; Dispose does nothing to it.
-            Effect_Reverb_Delete(mReverbPtr);
+            if (mReverbPtr != IntPtr.Zero) Effect_Reverb_Delete(mReverbPtr);
             mReverbCs = null;
         }
 
@@ -307,7 +308,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
 
         private void Update()
         {
-            Effect_Reverb_Setup(mReverbPtr, mRoomsSize, mDamp, mWet, mDry, mWidth, mMode);
+            if (mReverbPtr != IntPtr.Zero) Effect_Reverb_Setup(mReverbPtr, mRoomsSize, mDamp, mWet, mDry, mWidth, mMode);
             mReverbCs.Setup(mRoomsSize, mDamp, mWet, mDry, mWidth, mMode);
         }
 
@@ -327,7 +328,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
 
             // Benchmarking processes the same buffers twice; the managed result runs last and
             // overwrites the native output.
-            if (NativeSoundEngineDllImport.UseBenchmarking)
+            if (NativeSoundEngineDllImport.UseBenchmarking && mReverbPtr != IntPtr.Zero)
             {
                 ProfilerMeter.Start1("Reverb");
                 Effect_Reverb_Process(mReverbPtr, ref reverb_data, lhs_in, rhs_in, lhs_out, rhs_out);
@@ -336,7 +337,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
                 mReverbCs.Process(ref reverb_data, lhs_in, rhs_in, lhs_out, rhs_out);
                 ProfilerMeter.Stop2("Reverb");
             }
-            else if (NativeSoundEngineDllImport.UseNativeProcessing)
+            else if (NativeSoundEngineDllImport.UseNativeProcessing && mReverbPtr != IntPtr.Zero)
             {
                 Effect_Reverb_Process(mReverbPtr, ref reverb_data, lhs_in, rhs_in, lhs_out, rhs_out);
             }
@@ -370,7 +371,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
         protected override void OnChangeBufferSize(int bufferSize)
         {
             // Clears the stored reverb tail in both implementations when the buffer size changes.
-            Effect_Reverb_Clear(mReverbPtr);
+            if (mReverbPtr != IntPtr.Zero) Effect_Reverb_Clear(mReverbPtr);
             mReverbCs.ClearReverb();
         }
 
@@ -378,7 +379,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
         {
             // Clears the tail when the sample rate changes as well; the parameter setup stays
             // unchanged.
-            Effect_Reverb_Clear(mReverbPtr);
+            if (mReverbPtr != IntPtr.Zero) Effect_Reverb_Clear(mReverbPtr);
             mReverbCs.ClearReverb();
         }
 

@@ -53,7 +53,8 @@ namespace PrireNex.DefaultDspPlugins.Effects
         public Sidechaining(RaltaToContext application, DspPluginInfo info)
             : base(application, info)
         {
-            mSideChainingPtr = Effect_SideChaining_Create();
+            if (NativeSoundEngineDllImport.UseNativeProcessing || NativeSoundEngineDllImport.UseBenchmarking)
+                mSideChainingPtr = Effect_SideChaining_Create();
             mSideChanining = new Effect_SideChaining();
             CreateParameters();
             SupportAudioProcessing = true;
@@ -65,7 +66,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
         /// </summary>
         ~Sidechaining()
         {
-            Effect_SideChaining_Delete(mSideChainingPtr);
+            if (mSideChainingPtr != IntPtr.Zero) Effect_SideChaining_Delete(mSideChainingPtr);
         }
 
         public void SetUI(ISidechainingUI ui)
@@ -156,7 +157,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
             mSideChanining.Setup(mVolyme, fallbackStart, 
                 mFallbackCurve, mFallbackDistance, samples);
             m_last_tempo = SoundEngineContext.Tempo;
-            Effect_SideChaining_Setup(mSideChainingPtr, mVolyme, fallbackStart, 
+            if (mSideChainingPtr != IntPtr.Zero) Effect_SideChaining_Setup(mSideChainingPtr, mVolyme, fallbackStart,
                 mFallbackCurve, mFallbackDistance, samples);
             if (mUI != null)
             {
@@ -187,7 +188,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
                 double sideChainPosition = SoundEngineContext.PPQ_To_Samples(ppqPos);
                 // The same input is run through native and then managed processing under separate
                 // meters. The managed result is written last, so it is the one left in the output.
-                if (NativeSoundEngineDllImport.UseBenchmarking)
+                if (NativeSoundEngineDllImport.UseBenchmarking && mSideChainingPtr != IntPtr.Zero)
                 {
                     ProfilerMeter.Start1("SideChaning");
                     Effect_SideChaining_Process(mSideChainingPtr, sideChainPosition, wav_in_left.Length, wav_in_left, wav_in_right, wav_out_left, wav_out_right);
@@ -197,7 +198,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
                     mSideChanining.Process(sideChainPosition, wav_in_left, wav_in_right, wav_out_left, wav_out_right);
                     ProfilerMeter.Stop2("SideChaning");
                 }
-                else if (NativeSoundEngineDllImport.UseNativeProcessing)
+                else if (NativeSoundEngineDllImport.UseNativeProcessing && mSideChainingPtr != IntPtr.Zero)
                 {
                     Effect_SideChaining_Process(mSideChainingPtr, sideChainPosition, wav_in_left.Length, wav_in_left, wav_in_right, wav_out_left, wav_out_right);
 

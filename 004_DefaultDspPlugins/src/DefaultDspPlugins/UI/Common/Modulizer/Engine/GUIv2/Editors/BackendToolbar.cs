@@ -184,14 +184,12 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Editors
             #endregion
         }
 
-        /// <summary>
-        /// pianoButton is null unless the piano branch ran, and this handler dereferences it first.
-        /// </summary>
         void Events_OnScaleChanged()
         {
             // All buttons take the toolbar's current height so they fill the strip after a scale
-            // change.
-            pianoButton.Height = RealHeight;
+            // change; the piano button exists only for the Poly_Midi type.
+            if (pianoButton != null)
+                pianoButton.Height = RealHeight;
             goOut.Height = RealHeight;
             fillScreen.Height = RealHeight;
             pan.Height = RealHeight;

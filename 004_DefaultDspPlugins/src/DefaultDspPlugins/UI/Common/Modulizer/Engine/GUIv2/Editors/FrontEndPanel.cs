@@ -69,6 +69,7 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Editors
             //Lets register the base modules
             this.RegisterModuleUI<DefaultDspPlugins.UI.Common.Modulizer.Engine.GUI.Modules.CustomWaveformModuleUI>();
             this.RegisterModuleUI<DefaultDspPlugins.UI.Common.Modulizer.Engine.GUI.Modules.CustomAlgorithmModuleUI>();
+            this.RegisterModuleUI<DefaultDspPlugins.UI.Common.Modulizer.Engine.GUI.Modules.Parameter1ModuleUI>();
         }
 
         /// <summary>

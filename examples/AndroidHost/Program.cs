@@ -17,10 +17,6 @@ namespace AndroidHost
         {
             double seconds = args.Length > 0 ? double.Parse(args[0], CultureInfo.InvariantCulture) : 5;
 
-            // The built-in synthesizers' native library (PrireNexSoundEngineNativeLib) is not in
-            // the source, so they run their managed code.
-            DefaultDspPluginsLib.NativeSoundEngineDllImport.UseNativeProcessing = false;
-
             Looper.PrepareMainLooper();
 
             var instrumentation = new Instrumentation();

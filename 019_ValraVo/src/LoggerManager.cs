@@ -80,6 +80,9 @@ using SharpDepend;
 
         public void CommonLog(object sender, string message)
         {
+            // Every log written in the program is handed on to the library wide debug log.
+            ValraVo.Debug.ZSDebug.Log(message);
+
             if (Enable)
             {
                 // Log events can come from several threads, so adding to the queue is serialized

@@ -116,14 +116,18 @@ namespace ValraVo.Preference
 
         public Stream ReadPreferencesFile()
         {
-            // Read and write open the same "Preferences.prefs" file through FileManager.OpenFile,
-            // so the stream's CanRead and CanWrite checks decide whether Load or Save may go on.
+            // Read and write reach the same "Preferences.prefs" file, and the stream's CanRead and
+            // CanWrite checks decide whether Load or Save may go on.
             return FileManager.OpenFile(mApplication.GetNativePath("Preferences.prefs"));
         }
 
+        /// <summary>
+        /// Save writes the whole file anew, so the file is created empty rather than opened: an
+        /// older, longer file would otherwise keep its tail after the new content.
+        /// </summary>
         public Stream WritePreferencesFile()
         {
-            return FileManager.OpenFile(mApplication.GetNativePath("Preferences.prefs"));
+            return FileManager.CreateFile(mApplication.GetNativePath("Preferences.prefs"));
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using OblaTo.Controls;
 using OblaTo.Controls.AlbumProperties;
 using OblaTo.Windows;
+using PrireNex_3_WindowsDesktop.Classes;
 using PrireNex_3_WindowsDesktop.Controls;
 using PrireNex_3_WindowsDesktop.Windows;
 using RaltaTo.Core;
@@ -25,6 +26,7 @@ namespace OblaTo
     {
         private IValraVoApplication mApplication;
         private readonly List<BaseDock> mDocks = new List<BaseDock>();
+        private WebServices mWebServices;
 
         public MainWindow()
         {
@@ -34,6 +36,7 @@ namespace OblaTo
         public void Initialize(IValraVoApplication application)
         {
             mApplication = application;
+            mWebServices = new WebServices(application);
             Toolbar.Initialize(application);
 
             // Browsers on the left, the editors in the middle, the logs below them.
@@ -224,6 +227,34 @@ namespace OblaTo
         private void Settings_Click(object sender, RoutedEventArgs e) { mApplication.Core.ZSController.ShowSettings(); }
         private void Preferences_Click(object sender, RoutedEventArgs e) { new ZPreference(mApplication).ShowDialog(); }
         private void Buy_Click(object sender, RoutedEventArgs e) { mApplication.Core.ZSController.BuyNow(); }
+
+        /// <summary>
+        /// The quick guide opens in the web browser page, as the account page does.
+        /// </summary>
+        private void QuickGuide_Click(object sender, RoutedEventArgs e)
+        {
+            mApplication.Core.ZSController.HostApplication.Webbrowser.Redirect(mWebServices.QuickGuideLink);
+            ShowPage<IWebbrowserInterface>();
+        }
+
+        /// <summary>
+        /// Asks the update service for a newer version; if there is one, the user may download it
+        /// to the downloads folder while the toolbar shows the progress.
+        /// </summary>
+        private void CheckForUpdates_Click(object sender, RoutedEventArgs e)
+        {
+            if (!mWebServices.IsNewVersionAvailable)
+            {
+                SharpDepend.Manager.DialogManager.Show("No newer version is available.", "Check for updates", SharpDepend.DialogIcon.Information);
+                return;
+            }
+            string version = mWebServices.LatestAvailableVersion.ToString();
+            SharpDepend.Manager.DialogManager.Show("Version " + version + " is available. Download it to " + mWebServices.DownloadPath + " now?", "Check for updates", SharpDepend.DialogButtons.YesNo, SharpDepend.DialogIcon.Question, (result, parameter) =>
+            {
+                if (result == SharpDepend.DialogButtonResult.Yes)
+                    mWebServices.DownloadLatestVersionNow((s, progress) => Toolbar.OnUserInfo("Downloading version " + version + ": " + progress.ProgressPercentage + "%", 1.0));
+            });
+        }
 
         /// <summary>
         /// Closing asks the core first (its quit dialog); the core lets go of itself when the user

@@ -115,17 +115,12 @@ namespace OblaTo
 
         /// <summary>
         /// The preferences are written back when the program ends (the core may be released by
-        /// then); the file is made the first time, as the preference manager opens an existing one.
+        /// then); the preference manager makes the file anew.
         /// </summary>
         protected override void OnExit(ExitEventArgs e)
         {
             if (mPreferences != null)
-            {
-                string path = GetNativePath(PREFERENCES_FILE);
-                if (!SharpDepend.Manager.FileManager.PathExist(path, false))
-                    SharpDepend.Manager.FileManager.CreateFile(path).Dispose();
                 mPreferences.Save();
-            }
             base.OnExit(e);
         }
 

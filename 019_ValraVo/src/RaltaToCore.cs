@@ -455,15 +455,10 @@ namespace ValraVo
 
 			// The preview player goes straight to the master mixer channel and ignores content
 			// attachment.
-			// Without an AudioSample DSP there is no preview player, and previews report that the
-			// file could not be played.
 			mPreviewAudioPlayer = CreateAudioSample(application.Core, null);
-			if (mPreviewAudioPlayer != null)
-			{
-				mPreviewAudioPlayer.IgnoreContentAttachement = true;
-				mPreviewAudioPlayer.MixerChannel = SoundEngine.Mixerboard.MasterMixerChannel;
-				mPreviewAudioPlayer.InitializeHostContext(HostContext);
-			}
+			mPreviewAudioPlayer.IgnoreContentAttachement = true;
+			mPreviewAudioPlayer.MixerChannel = SoundEngine.Mixerboard.MasterMixerChannel;
+			mPreviewAudioPlayer.InitializeHostContext(HostContext);
 
 			mStorageManager = new SettingsManager(application, mStorageRoot);
 		}

@@ -267,7 +267,7 @@ namespace ValraVo.Tests.Dsp
         }
 
         /// <summary>A second of a 440 Hz stereo tone as a 16-bit WAV file.</summary>
-        static byte[] Wav(double rate)
+        internal static byte[] Wav(double rate)
         {
             var file = (AudioFileBase<WaveDescription>)new WaveFileDescription().CreateInstance();
             var stream = new MemoryStream();

@@ -378,7 +378,7 @@ namespace RaltaTo.Core
 
         public bool ContentFileExistOnDisk(ContentFile contentFile)
         {
-            return FileSystem.PathExist(contentFile.FromAlbumFilePath);
+            return FileSystem.PathExist(contentFile.ReadPath);
         }
 
         public Stream OpenContentFile(ContentFile contentFile)
@@ -412,6 +412,26 @@ namespace RaltaTo.Core
                 unique = prefix + name + " " + i + extension;
             }
             return unique;
+        }
+
+        /// <summary>
+        /// Tells the program, and the synthesizers of the tracks that use the content file, that
+        /// its content or place changed.
+        /// </summary>
+        internal void RaiseContentUpdated(ContentFile contentFile)
+        {
+            ContentUpdated(contentFile);
+            lock (SoundEngine.SoundEngineContext.SoundLocker)
+            {
+                foreach (SoundEngine3.SequenceContent.Track track in SoundEngine.Sequencer.Tracks)
+                {
+                    var synthesizer = track.DspSynthesizer as DspPlugins.CoreDspSynthesizerPlugin;
+                    if (synthesizer != null && synthesizer.ContentFiles.Contains(contentFile))
+                    {
+                        synthesizer.ContentFileHasUpdated(contentFile);
+                    }
+                }
+            }
         }
 
         #endregion

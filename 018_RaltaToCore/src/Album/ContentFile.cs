@@ -70,8 +70,15 @@ namespace RaltaTo.Core.Album
         /// </summary>
         public Stream GetStream()
         {
-            string path = !mCopyPending && mContext.FileSystem.PathExist(FromAlbumFilePath) ? FromAlbumFilePath : mSourcePath;
-            return mContext.FileSystem.OpenFile(path);
+            return mContext.FileSystem.OpenFile(ReadPath);
+        }
+
+        /// <summary>
+        /// Where the content is read from.
+        /// </summary>
+        internal string ReadPath
+        {
+            get { return !mCopyPending && mContext.FileSystem.PathExist(FromAlbumFilePath) ? FromAlbumFilePath : mSourcePath; }
         }
 
         /// <summary>
@@ -102,7 +109,7 @@ namespace RaltaTo.Core.Album
                 mContext.FileSystem.CopyFile(stream, toAlbumFilePath);
             }
             mCopyPending = false;
-            mContext.ContentUpdated(this);
+            mContext.RaiseContentUpdated(this);
         }
     }
 }

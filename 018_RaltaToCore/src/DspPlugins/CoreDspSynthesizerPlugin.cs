@@ -52,6 +52,11 @@ namespace RaltaTo.Core.DspPlugins
         {
         }
 
+        internal void ContentFileHasUpdated(ContentFile contentFile)
+        {
+            OnContentFileHasUpdated(contentFile);
+        }
+
         /// <summary>
         /// Renders the next buffer of sound into the output.
         /// </summary>

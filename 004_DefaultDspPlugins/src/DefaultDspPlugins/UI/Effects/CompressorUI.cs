@@ -43,7 +43,7 @@ namespace DefaultDspPlugins.UI.Effects
     {
         protected override void OnSetDspPlugin(BaseDspPluginInstance dsp)
         {
-          
+            base.OnSetDspPlugin(dsp);
         }
     }
 }

@@ -153,6 +153,7 @@ namespace DefaultDspPlugins.UI.Effects
 		protected override void OnSetDspPlugin(SoundEngine3.DspPlugins.BaseDspPluginInstance dsp)
 		{
 			this.m_freeEqualizer = (FreeEqualizer)dsp;
+			base.OnSetDspPlugin(dsp);
 		}
 
 		protected override void InitializeGuiComponents(Panel gui)

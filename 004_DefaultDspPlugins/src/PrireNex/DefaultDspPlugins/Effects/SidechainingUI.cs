@@ -36,6 +36,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
         {
             mSidechainig = (Sidechaining)dsp;
             mSidechainig.SetUI(this);
+            base.OnSetDspPlugin(dsp);
         }
 
         /// <summary>

@@ -540,6 +540,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer
             mModulizer = dsp as BaseModulizer;
 
             mModulizer.SetUI(this);
+            base.OnSetDspPlugin(dsp);
         }
 
         public override void OnParametersLoaded()

@@ -2968,6 +2968,7 @@ namespace ValraVo
 
 			mUniquePatternNames.RemoveName(pattern.Name);
 			pattern.Name = mUniquePatternNames.AddName(newName);
+			mApplication.Core.Network.UpdatePattern(pattern, PatternMessage.PatternActionEnum.Transform);
 
 			InvokeNowOrLater(() =>
 				{
@@ -3057,6 +3058,7 @@ namespace ValraVo
 
 			mUniqueMixerChannelNames.RemoveName(mixerChannel.Name);
 			mixerChannel.Name = mUniqueMixerChannelNames.AddName(newName);
+			mApplication.Core.Network.UpdateMixerChannel(mixerChannel, MixerChannelMessage.MixerChannelActionEnum.Transform);
 
 			InvokeNowOrLater(() => mApplication.Core.MixerboardRoom.OnMixerChannelUpdated(mixerChannel));
 		}

@@ -550,6 +550,9 @@ namespace ValraVo.Network
                     Pattern newOne = mApplication.Core.ZSController.CreatePattern(TName);
                     mApplication.Core.SoundEngine.Sequencer.ConfigID(newOne, TPatternId);
                     break;
+                case PatternMessage.PatternActionEnum.Transform:
+                    mApplication.Core.ZSController.ChangePatternName(mApplication.Core.SoundEngine.Sequencer.FindPattern(TPatternId), TName);
+                    break;
                 case PatternMessage.PatternActionEnum.Remove:
                     Pattern pat = mApplication.Core.SoundEngine.Sequencer.FindPattern(TPatternId);
                     mApplication.Core.SoundEngine.Sequencer.RemovePattern(pat);
@@ -877,7 +880,7 @@ namespace ValraVo.Network
                     mApplication.Core.SoundEngine.Mixerboard.ConfigId(newMixerChannel, TMixerChannelId);
                     break;
                 case MixerChannelMessage.MixerChannelActionEnum.Transform:
-                    mApplication.Core.SoundEngine.Mixerboard.FindMixerChannel(TMixerChannelId).Name = TName;
+                    mApplication.Core.ZSController.ChangeMixerChannelName(mApplication.Core.SoundEngine.Mixerboard.FindMixerChannel(TMixerChannelId), TName);
                     break;
                 case MixerChannelMessage.MixerChannelActionEnum.Delete:
                     var mixerChannelDelete = mApplication.Core.SoundEngine.Mixerboard.FindMixerChannel(TMixerChannelId);

@@ -14,6 +14,7 @@ using SoundEngine3.AudioContent;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.SequenceContent;
 using ValraVo.ApplicationInterface;
+using ValraVo.DspHost;
 using ValraVo.Network;
 using ValraVo.Network.Chat;
 using ValraVo.Network.WebServices;
@@ -82,7 +83,27 @@ namespace ValraVo.Tests.Network
             master.ChangedByUser = false;
         }
 
-        /// <summary>The song as its IDs, names, notes and mixer volumes, one line each.</summary>
+        /// <summary>The pattern edit window's name box.</summary>
+        public void RenamePattern(string name, string newName) =>
+            mRig.IC.ChangePatternName(mRig.Core.SoundEngine.Sequencer.Patterns.First(p => p.Name == name), newName);
+
+        /// <summary>The mixer channel edit window's name box on the master channel.</summary>
+        public void RenameMasterChannel(string newName) =>
+            mRig.IC.ChangeMixerChannelName(mRig.Core.SoundEngine.Mixerboard.MasterMixerChannel, newName);
+
+        /// <summary>The parameter finder's slider (010 ParameterListboxItem) on the master channel's last effect.</summary>
+        public void SetMasterEffectParameter(int index, double value)
+        {
+            BaseDspPluginInstance effect = mRig.Core.SoundEngine.Mixerboard.MasterMixerChannel.Effects.Last();
+            var editor = (UndoRedoDspPluginInstance)effect.UIAdapter;
+            editor.MouseDown();
+            effect.ChangedByUser = true;
+            effect.Parameters[index].RawValue = value;
+            effect.ChangedByUser = false;
+            editor.MouseUp();
+        }
+
+        /// <summary>The song as its IDs, names, notes, mixer volumes and effect parameters, one line each.</summary>
         public string Song
         {
             get
@@ -103,7 +124,7 @@ namespace ValraVo.Tests.Network
                 {
                     song.AppendLine("channel " + channel.ID + " " + channel.Name + " volume " + channel.Volyme);
                     foreach (var effect in channel.Effects)
-                        song.AppendLine(" effect " + effect.ID + " " + effect.Name);
+                        song.AppendLine(" effect " + effect.ID + " " + effect.Name + " " + string.Join(" ", effect.Parameters.Select(p => p.RawValue)));
                 }
                 return song.ToString();
             }

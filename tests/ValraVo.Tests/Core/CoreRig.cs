@@ -7,7 +7,6 @@ using RaltaTo.Core.Storage.FileSystemStorage;
 using SharpDepend;
 using SharpDepend.Classes;
 using SharpDepend.Classes.Threading;
-using SoundEngine3.DspPlugins;
 using SoundEngine3.SequenceContent;
 using ValraVo.ApplicationInterface;
 using ValraVo.DspPlugins;
@@ -62,7 +61,7 @@ namespace ValraVo.Tests.Core
 
             Core = new RaltaToCore(this, new DefaultTimeInfo { PpqResolution = 480, Tempo = 120, TimeSignatureNumerator = 4, TimeSignatureDenominator = 4 });
             Core.Initialize(this);
-            Core.SoundEngine.DspPluginManager.AddPlugin(new TestBuiltInDsps(this));
+            Core.SoundEngine.DspPluginManager.AddPlugin(new BuiltInDspManager(this));
             Core.SoundEngine.DspPluginManager.RefreshDspList();
             foreach (PropertyInfo view in typeof(HostApplicationInterface).GetProperties())
             {
@@ -168,22 +167,6 @@ namespace ValraVo.Tests.Core
         public event Action OnClosing;
         public void Show(object parameter) { }
         public void Close() { }
-    }
-
-    /// <summary>The built-in DSP manager offering the two DSPs a new song starts with.</summary>
-    sealed class TestBuiltInDsps : BuiltInDspManager
-    {
-        public TestBuiltInDsps(IValraVoApplication application) : base(application) { }
-
-        public override void RefreshDspList()
-        {
-            base.RefreshDspList();
-            Add(DspPluginInfo.CreateFromMemory(this, "Modulizer", DspType.Synthesizer));
-            Add(DspPluginInfo.CreateFromMemory(this, "Compressor", DspType.Effect));
-        }
-
-        protected override BaseDspPluginInstance OnCreateDspInstance(DspPluginInfo dspPlugin) =>
-            dspPlugin.Name == "Modulizer" || dspPlugin.Name == "Compressor" ? new DummyDsp(SoundEngineContext, dspPlugin) : base.OnCreateDspInstance(dspPlugin);
     }
 
     public sealed class TestTimer : IGUITimerManager, IGuiTimer

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using Android.App;
 using Android.OS;
 
@@ -16,6 +17,9 @@ namespace AndroidHost
         static int Main(string[] args)
         {
             double seconds = args.Length > 0 ? double.Parse(args[0], CultureInfo.InvariantCulture) : 5;
+
+            // Android gives every app a home folder that exists; the app keeps its files there.
+            Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.DoNotVerify));
 
             Looper.PrepareMainLooper();
 

@@ -62,6 +62,8 @@ namespace ValraVo.DspPlugins.Synthesizers
             mLayer.OnParsedData += Layer_OnParsedData;
             mLayer.CoreContext.SoundEngine.Sequencer.OnTrackAdded += ZSController_OnTrackAdded;
             mLayer.CoreContext.SoundEngine.Sequencer.OnTrackRemoved += ZSController_OnTrackRemoved;
+
+            base.OnSetDspPlugin(dsp);
         }
 
         private void Layer_OnParsedData()

@@ -229,6 +229,7 @@ namespace PrireNex_3
             mMenu.AddButton("Tools", "Images/MenuIcons/tools.png");
             mMenu.AddButton("Tools/Create animation from last parameter", "Images/MenuIcons/icon_ham_create_animation.png").Clicked += MenuItem_CreateAnimationFromLastParameter_Click;
             mMenu.AddButton("Tools/Settings...", "Images/MenuIcons/tools.png").Clicked += Tools_settings_Clicked;
+            mMenu.AddButton("Tools/Network...", "Images/MenuIcons/tools.png").Clicked += MenuItem_Network_Click;
             mMenu.AddButton("Export album...", "Images/MenuIcons/icon_ham_export_album.png").Clicked += ExportAlbum_Clicked;
         }
 

@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Android.OS;
+using PrireNex_3;
+using SharpDepend;
+using SharpDepend.Classes.Security;
+using SharpDepend.Classes.Sockets;
+using SharpDepend.Classes.Threading;
+using ValraVo.Tests.Core;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Platform.Android;
+
+namespace ValraVo.Tests.Mobile
+{
+    /// <summary>
+    /// The mobile app's host as 011's MainActivity is, without its Android drivers: registers the
+    /// platform services, brings Xamarin.Forms up, builds the App with AppStart.GetMainPage and
+    /// loads it; the main Looper runs the UI (Pump), the GUI timer ticks on it. The welcome's
+    /// action sheet is answered "Not now" and kept in Welcome. Test doubles of CoreRig stand for
+    /// the platform's timer, files, keyboard and displays.
+    /// </summary>
+    sealed class MobileHost : FormsApplicationActivity, IPlatformWrapper, IDisposable
+    {
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "mobile-" + Guid.NewGuid().ToString("N"));
+        public readonly TestTimer Timer = new TestTimer();
+        public ActionSheetArguments Welcome;
+        public App App { get; private set; }
+        public MainPage Main => (MainPage)App.Navigator.RootPage;
+        public Page Top => App.Navigator.Navigation.NavigationStack.Last();
+        readonly SynchronizationContext mTestContext = SynchronizationContext.Current;
+
+        public MobileHost()
+        {
+            Looper.PrepareMainLooper();
+            SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, sheet) =>
+            {
+                Welcome = sheet;
+                sheet.SetResult("Not now");
+            });
+            try
+            {
+                new global::Android.App.Instrumentation().CallActivityOnCreate(this, null);
+                Pump(() => App.Core.CurrentAlbum != null);
+            }
+            catch
+            {
+                App?.Core.Dispose();
+                SynchronizationContext.SetSynchronizationContext(mTestContext);
+                throw;
+            }
+        }
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            Manager.Registrate(new ClientManager(), new ServerManager(), new MulticastManager(),
+                new ThreadManager(), new AESManager(), Timer, new DiskFiles(), null, null, new HeadlessDisplays(), new NoKeyboard(), null, null, new DeviceStatistics());
+            global::SharpDepend.XamarinForms.Manager.Init();
+            Forms.Init(this, bundle);
+            App = AppStart.GetMainPage(this, null, new Version(3, 0, 0, 0));
+            LoadApplication(App);
+            // Android's platform enables the pages it renders (their alerts and sheets then go
+            // out); the stand-in renders none.
+            Main.IsPlatformEnabled = true;
+        }
+
+        /// <summary>Runs the main Looper, ticking the GUI timer, until done or 10 s passed.</summary>
+        public void Pump(Func<bool> done)
+        {
+            var handler = new Handler(Looper.MainLooper);
+            var until = DateTime.UtcNow.AddSeconds(10);
+            Action check = null;
+            check = () =>
+            {
+                Timer.Fire();
+                if (done() || DateTime.UtcNow > until)
+                    Looper.MainLooper.Quit();
+                else
+                    handler.PostDelayed(check, 5);
+            };
+            handler.Post(check);
+            Looper.Loop();
+            if (!done()) throw new TimeoutException();
+        }
+
+        public void LoadPlugins(IValraVoApplication application) { }
+        public string GetNativePath(string relativePath) => Path.Combine(Root, "app", relativePath).Replace('\\', '/');
+        public string GetNativeDocumentPath(string relativePath)
+        {
+            string folder = Path.Combine(Root, "docs", relativePath).Replace('\\', '/');
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+        public double GetDPIScale() => 1;
+        public event Func<bool> OnBackPressedInMainPage;
+        public void RequestExit() { }
+
+        /// <summary>Waits for the welcome (its timer would run into the next test), then ends the core.</summary>
+        public void Dispose()
+        {
+            try
+            {
+                Pump(() => Welcome != null);
+            }
+            finally
+            {
+                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+                App.Core.Dispose();
+                SynchronizationContext.SetSynchronizationContext(mTestContext);
+                Directory.Delete(Root, true);
+            }
+        }
+
+        /// <summary>The main thread's context on Android: continuations go to the main Looper.</summary>
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback callback, object state) => new Handler(Looper.MainLooper).Post(() => callback(state));
+        }
+
+        sealed class DeviceStatistics : IEnviromentStatisticsManager, IEnviromentStatistics
+        {
+            public IEnviromentStatistics EnviromentStatistics => this;
+            public long AppMemoryUsed => GC.GetTotalMemory(false);
+            public long TotalMemory => GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
+            public int CPUSpeed => 0;
+            public int CPUProcessors => System.Environment.ProcessorCount;
+            public string Device => "test";
+            public double ScaleFactor => 1;
+        }
+    }
+}

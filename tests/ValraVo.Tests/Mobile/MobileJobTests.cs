@@ -1,0 +1,77 @@
+using System.Linq;
+using RaltaTo.Classes.Primitives;
+using Xamarin.Forms;
+using Xunit;
+
+namespace ValraVo.Tests.Mobile
+{
+    /// <summary>The mobile app's jobs as its host drives it: start, the hamburger menu, the demo welcome.</summary>
+    [Collection("SoundEngine")]
+    public class MobileJobTests
+    {
+        [Fact]
+        public void AppStartsOnMainPageWithItsDocks()
+        {
+            using (var host = new MobileHost())
+            {
+                Assert.Same(host.App.Navigator, host.App.MainPage);
+                Assert.Same(host.Main, Assert.Single(host.App.Navigator.Navigation.NavigationStack));
+                Assert.Equal("StartupAlbum", host.App.Core.CurrentAlbum.Filename);
+
+                var docks = DockButtons(host.Main);
+                Assert.Equal(new[] { "TrackArea", "InstrumentRoll", "DrumPatternRoll", "Patterns", "Instruments", "Mixerboard", "PatternOverview", "Library", "AlbumExplorer" }, docks.Select(b => b.Tag));
+
+                docks[5].RaiseClicked();
+                Assert.True(docks[5].Highlight);
+                Assert.Same(host.App.Core.ZSController.HostApplication.MixerboardInterface, host.Main.GetBaseDock<ValraVo.ApplicationInterface.IMixerboardInterface>());
+                Assert.True(((View)host.App.Core.ZSController.HostApplication.MixerboardInterface).IsVisible);
+            }
+        }
+
+        [Theory]
+        [InlineData("File/New album...", "Save new album", "SaveFileDialog")]
+        [InlineData("File/Save", "Save album", "SaveFileDialog")]
+        [InlineData("File/Open/Open from device...", "Open album", "OpenFileDialog")]
+        [InlineData("Tools/Settings...", "AudioSettings", "ZSettings")]
+        public void MenuEntryOpensItsWindow(string entry, string title, string window)
+        {
+            using (var host = new MobileHost())
+            {
+                var bar = (Grid)((Grid)host.Main.Content).Children[0];
+                bar.Children.OfType<ZButton>().First().RaiseClicked();
+                var menu = ((Grid)host.Main.Content).Children.OfType<HamburgerMenu>().Single();
+                foreach (string part in entry.Split('/'))
+                {
+                    MenuButton button = null;
+                    host.Pump(() => (button = menu.MenuChildren.OfType<MenuButton>().FirstOrDefault(b => b.IsVisible && b.Title.TrimEnd(' ', '>') == part)) != null);
+                    ((ZButton)button.Content).RaiseClicked();
+                }
+                host.Pump(() => host.Top != host.Main);
+
+                Assert.Equal(title, host.Top.Title);
+                var content = ((ContentPage)host.Top).Content;
+                Assert.Contains(window, new Element[] { content }.Concat(((IElementController)content).LogicalChildren).Select(v => v.GetType().Name));
+            }
+        }
+
+        [Fact]
+        public void DemoWelcomeAppearsAfterStart()
+        {
+            using (var host = new MobileHost())
+            {
+                host.Pump(() => host.Welcome != null);
+
+                Assert.StartsWith("Welcome to the trial of PrireNex!", host.Welcome.Title);
+                Assert.Equal("Not now", host.Welcome.Cancel);
+                Assert.Equal(new[] { "Send feedbacks" }, host.Welcome.Buttons);
+                Assert.Equal("Buy now", host.Welcome.Destruction);
+            }
+        }
+
+        static ZButton[] DockButtons(Page main)
+        {
+            var bar = (Grid)((Grid)((ContentPage)main).Content).Children[0];
+            return ((StackLayout)bar.Children.OfType<ScrollView>().Single().Content).Children.OfType<ZButton>().ToArray();
+        }
+    }
+}

@@ -29,7 +29,7 @@ namespace RaltaTo.Wrappers.Elements
             // Expects "description|pattern" pairs, each shown as "description (pattern)". For
             // example, "Wave|*.wav" gives "Wave (*.wav)". A trailing unpaired part is dropped, and
             // null throws on Split. Items are cleared first, so setting it again does not
-            // duplicate entries.
+            // duplicate entries; the first is selected again, as clearing drops the selection.
             set
             {
                 mExtensions = value;
@@ -43,6 +43,7 @@ namespace RaltaTo.Wrappers.Elements
                         ExtensionsPicker.Items.Add(text);
                     }
                 }
+                ExtensionsPicker.SelectedIndex = 0;
             }
         }
 

@@ -69,17 +69,20 @@ namespace OneDrive
 
         /// <summary>
         /// "/drive/special/approot:/a:/b:/" and "/drive/special/approot/a:/b" both give
-        /// LocalFolder/approot/a/b.
+        /// LocalFolder/approot/a/b. A special folder (approot) exists once it is asked for.
         /// </summary>
         static string LocalPath(ODItemReference item)
         {
             var path = item.Path ?? "";
             const string drive = "/drive/special/";
-            if (path.StartsWith(drive))
+            bool special = path.StartsWith(drive);
+            if (special)
                 path = path.Substring(drive.Length);
             var parts = path.Replace(":", "").Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Any(p => p == ".."))
                 throw new ArgumentException("Path leaves the drive: " + item.Path);
+            if (special && parts.Length > 0)
+                Directory.CreateDirectory(Path.Combine(LocalFolder, parts[0]));
             return Path.Combine(new[] { LocalFolder }.Concat(parts).ToArray());
         }
     }

@@ -106,13 +106,14 @@ namespace ValraVo.Tests.Mobile
             {
                 Pump(() => Welcome != null);
             }
-            finally
+            catch (Exception)
             {
-                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
-                App.Core.Dispose();
-                SynchronizationContext.SetSynchronizationContext(mTestContext);
-                Directory.Delete(Root, true);
+                // Only cleanup: a failure here would hide the test's own.
             }
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+            App.Core.Dispose();
+            SynchronizationContext.SetSynchronizationContext(mTestContext);
+            Directory.Delete(Root, true);
         }
 
         /// <summary>The main thread's context on Android: continuations go to the main Looper.</summary>

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using RaltaTo.Classes.Primitives;
 using Xamarin.Forms;
@@ -5,7 +7,7 @@ using Xunit;
 
 namespace ValraVo.Tests.Mobile
 {
-    /// <summary>The mobile app's jobs as its host drives it: start, the hamburger menu, the demo welcome.</summary>
+    /// <summary>The mobile app's jobs as its host drives it: start, the hamburger menu, the demo welcome, saving on OneDrive.</summary>
     [Collection("SoundEngine")]
     public class MobileJobTests
     {
@@ -37,16 +39,7 @@ namespace ValraVo.Tests.Mobile
         {
             using (var host = new MobileHost())
             {
-                var bar = (Grid)((Grid)host.Main.Content).Children[0];
-                bar.Children.OfType<ZButton>().First().RaiseClicked();
-                var menu = ((Grid)host.Main.Content).Children.OfType<HamburgerMenu>().Single();
-                foreach (string part in entry.Split('/'))
-                {
-                    MenuButton button = null;
-                    host.Pump(() => (button = menu.MenuChildren.OfType<MenuButton>().FirstOrDefault(b => b.IsVisible && b.Title.TrimEnd(' ', '>') == part)) != null);
-                    ((ZButton)button.Content).RaiseClicked();
-                }
-                host.Pump(() => host.Top != host.Main);
+                OpenMenuEntry(host, entry);
 
                 Assert.Equal(title, host.Top.Title);
                 var content = ((ContentPage)host.Top).Content;
@@ -67,6 +60,41 @@ namespace ValraVo.Tests.Mobile
                 Assert.Equal("Buy now", host.Welcome.Destruction);
             }
         }
+
+        [Fact]
+        public void SaveOnOneDriveWritesTheAlbumToTheDrive()
+        {
+            using (var host = new MobileHost())
+            {
+                OneDrive.ODConnection.LocalFolder = Path.Combine(host.Root, "onedrive");
+                OpenMenuEntry(host, "File/Save as/Save on OneDrive...");
+
+                var window = Descendants(host.Top).ToList();
+                window.OfType<Entry>().First().Text = "Cloudy";
+                ((ZButton)window.OfType<Label>().First(l => l.Text == "Save file").Parent).RaiseClicked();
+                host.Pump(() => File.Exists(Path.Combine(host.Root, "onedrive", "approot", "Cloudy", "StartupAlbum.zssong")));
+
+                Assert.True(File.Exists(Path.Combine(host.Root, "onedrive", "approot", "Cloudy.zssln")));
+            }
+        }
+
+        /// <summary>Opens the hamburger menu with its button and taps down the entry's path.</summary>
+        static void OpenMenuEntry(MobileHost host, string entry)
+        {
+            var bar = (Grid)((Grid)host.Main.Content).Children[0];
+            bar.Children.OfType<ZButton>().First().RaiseClicked();
+            var menu = ((Grid)host.Main.Content).Children.OfType<HamburgerMenu>().Single();
+            foreach (string part in entry.Split('/'))
+            {
+                MenuButton button = null;
+                host.Pump(() => (button = menu.MenuChildren.OfType<MenuButton>().FirstOrDefault(b => b.IsVisible && b.Title.TrimEnd(' ', '>') == part)) != null);
+                ((ZButton)button.Content).RaiseClicked();
+            }
+            host.Pump(() => host.Top != host.Main);
+        }
+
+        static IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
 
         static ZButton[] DockButtons(Page main)
         {

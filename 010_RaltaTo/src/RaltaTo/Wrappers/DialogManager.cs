@@ -27,7 +27,7 @@ namespace RaltaTo.Wrappers
 
         /// <summary>
         /// async void so Show can return at once. Any exception, including the
-        /// NotSupportedException for button sets other than OK and YesNo, is swallowed by the catch
+        /// NotSupportedException for button sets other than OK, YesNo and ConfirmCancel, is swallowed by the catch
         /// below and never reaches the caller.
         /// </summary>
         async void ShowDialog(string message, string title, DialogButtons dialogButtons, DialogIcon dialogIcon, DialogResultCallback result, object parameter)
@@ -43,6 +43,11 @@ namespace RaltaTo.Wrappers
                     case DialogButtons.YesNo:
                         bool res = await _NavigationPage.DisplayAlert(title, message, "Yes", "No");
                         if (result != null) result(res ? DialogButtonResult.Yes : DialogButtonResult.No, parameter);
+                        break;
+                    // Confirm and Cancel answer as Yes and No, as the exit prompt reads them.
+                    case DialogButtons.ConfirmCancel:
+                        bool confirmed = await _NavigationPage.DisplayAlert(title, message, "Confirm", "Cancel");
+                        if (result != null) result(confirmed ? DialogButtonResult.Yes : DialogButtonResult.No, parameter);
                         break;
                     default:
                         throw new NotSupportedException();

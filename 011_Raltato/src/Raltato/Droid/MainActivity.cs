@@ -62,8 +62,7 @@ namespace Raltato.Droid
 			var audioIOList = new System.Collections.Generic.List<SoundEngine3.AudioIO.BaseAudioDriver> ();
 
 			audioIOList.Add (new Wrappers.SoundEngineAdapter (this));
-			// The OpenSL ES back end needs the native libPrireNexSoundEngineNativeLib, which the
-			// source does not hold (README), so only the AudioTrack back end is offered.
+			audioIOList.Add (new Wrappers.OpenSLESRenderer (this));
 
 			var versionStringArray = PackageManager.GetPackageInfo (PackageName, 0).VersionName.Split ('.');
 

@@ -1,8 +1,11 @@
 // Stand-in for Xamarin.Forms.Platform.Android.FormsApplicationActivity: the activity that shows a
 // Xamarin.Forms Application. Its main page appears once the activity's setup has run (on the next
 // turn of the main Looper) and disappears when the activity is destroyed; the activity's start,
-// stop and restart reach the Application as SendStart, SendSleep and SendResume.
+// stop and restart reach the Application as SendStart, SendSleep and SendResume. As Android's
+// platform renders pages, the Application's pages are platform-enabled as they join it, and the
+// activity receives their alerts and action sheets (PopupManager) until it is destroyed.
 using System;
+using System.Linq;
 using Android.App;
 using Android.OS;
 
@@ -21,7 +24,24 @@ namespace Xamarin.Forms.Platform.Android
 
             mApplication = application;
             Application.SetCurrentApplication(application);
+            PopupManager.Subscribe(this);
+            EnablePages(application);
+            application.DescendantAdded += Application_DescendantAdded;
             new Handler(Looper.MainLooper).Post(ShowMainPage);
+        }
+
+        void Application_DescendantAdded(object sender, ElementEventArgs e)
+        {
+            EnablePages(e.Element);
+        }
+
+        static void EnablePages(Element element)
+        {
+            var page = element as Page;
+            if (page != null)
+                page.IsPlatformEnabled = true;
+            foreach (var child in ((IElementController)element).LogicalChildren.OfType<Page>())
+                EnablePages(child);
         }
 
         void ShowMainPage()
@@ -53,6 +73,9 @@ namespace Xamarin.Forms.Platform.Android
         {
             mShownPage?.SendDisappearing();
             mShownPage = null;
+            PopupManager.Unsubscribe(this);
+            if (mApplication != null)
+                mApplication.DescendantAdded -= Application_DescendantAdded;
             Finish();
             base.OnDestroy();
         }

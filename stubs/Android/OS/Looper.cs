@@ -47,12 +47,14 @@ namespace Android.OS
         }
 
         /// <summary>
-        /// Makes the calling thread the main (UI) thread, as Android's process start does.
+        /// Makes the calling thread the main (UI) thread, as Android's process start does, with
+        /// the main thread's SynchronizationContext (awaits on it continue on the main Looper).
         /// </summary>
         public static void PrepareMainLooper()
         {
             sMainLooper.Thread = Thread.CurrentThread;
             sMyLooper = sMainLooper;
+            SynchronizationContext.SetSynchronizationContext(new Android.App.SyncContext());
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Threading;
 using Android.App;
 using Android.OS;
 using PrireNex_3;
@@ -24,7 +25,16 @@ namespace ValraVo.Tests.Android
         {
             // As in a new process: no licence yet (an earlier core of this test run installs its own).
             typeof(ValraVo.Utils.LicenseManager).GetField("mLicense", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            Create();
+            // The main Looper's context stays on this thread only while the rig runs it; xunit's comes back.
+            var context = SynchronizationContext.Current;
+            try
+            {
+                Create();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
         }
 
         /// <summary>Launches the activity and runs the main thread until the core has loaded its album.</summary>

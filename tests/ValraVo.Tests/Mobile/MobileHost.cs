@@ -35,9 +35,11 @@ namespace ValraVo.Tests.Mobile
         public MobileHost()
         {
             Looper.PrepareMainLooper();
-            SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, sheet) =>
             {
+                // Apps of earlier tests (the Android rig's) may still show theirs on the main Looper.
+                if (page != Main)
+                    return;
                 Welcome = sheet;
                 sheet.SetResult("Not now");
             });
@@ -63,9 +65,6 @@ namespace ValraVo.Tests.Mobile
             Forms.Init(this, bundle);
             App = AppStart.GetMainPage(this, null, new Version(3, 0, 0, 0));
             LoadApplication(App);
-            // Android's platform enables the pages it renders (their alerts and sheets then go
-            // out); the stand-in renders none.
-            Main.IsPlatformEnabled = true;
         }
 
         /// <summary>Runs the main Looper, ticking the GUI timer, until done or 10 s passed.</summary>
@@ -114,12 +113,6 @@ namespace ValraVo.Tests.Mobile
             App.Core.Dispose();
             SynchronizationContext.SetSynchronizationContext(mTestContext);
             Directory.Delete(Root, true);
-        }
-
-        /// <summary>The main thread's context on Android: continuations go to the main Looper.</summary>
-        sealed class MainThreadContext : SynchronizationContext
-        {
-            public override void Post(SendOrPostCallback callback, object state) => new Handler(Looper.MainLooper).Post(() => callback(state));
         }
 
         sealed class DeviceStatistics : IEnviromentStatisticsManager, IEnviromentStatistics

@@ -1,10 +1,13 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Android.OS;
 using PrireNex_3;
 using SharpDepend;
+using SharpDepend.Classes;
 using SharpDepend.Classes.Security;
 using SharpDepend.Classes.Sockets;
 using SharpDepend.Classes.Threading;
@@ -75,7 +78,13 @@ namespace ValraVo.Tests.Mobile
             Action check = null;
             check = () =>
             {
-                Timer.Fire();
+                try
+                {
+                    Timer.Fire();
+                }
+                catch (OperationCanceledException) when (ExitRequested)
+                {
+                }
                 if (done() || DateTime.UtcNow > until)
                     Looper.MainLooper.Quit();
                 else
@@ -96,7 +105,20 @@ namespace ValraVo.Tests.Mobile
         }
         public double GetDPIScale() => 1;
         public event Func<bool> OnBackPressedInMainPage;
-        public void RequestExit() { }
+        /// <summary>Back pressed while the app is on its main page, as MainActivity.OnBackPressed hands it on.</summary>
+        public void BackPressedInMainPage() => OnBackPressedInMainPage();
+        public bool ExitRequested { get; private set; }
+        /// <summary>
+        /// Android ends the process here (MainActivity kills it): nothing more of the app runs, the
+        /// tick unwinds, and the animations the app left in SharpDepend's static list (its user-info
+        /// message, which ticks the released App) end with it.
+        /// </summary>
+        public void RequestExit()
+        {
+            ExitRequested = true;
+            ((IList)typeof(AnimationUtils<string>).GetField("sCurrentAnimations", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            throw new OperationCanceledException("The process ends.");
+        }
 
         /// <summary>Waits for the welcome (its timer would run into the next test), then ends the core.</summary>
         public void Dispose()
@@ -110,7 +132,7 @@ namespace ValraVo.Tests.Mobile
                 // Only cleanup: a failure here would hide the test's own.
             }
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
-            App.Core.Dispose();
+            App.Core?.Dispose();
             SynchronizationContext.SetSynchronizationContext(mTestContext);
             Directory.Delete(Root, true);
         }

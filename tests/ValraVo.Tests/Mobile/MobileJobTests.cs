@@ -3,11 +3,12 @@ using System.IO;
 using System.Linq;
 using RaltaTo.Classes.Primitives;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace ValraVo.Tests.Mobile
 {
-    /// <summary>The mobile app's jobs as its host drives it: start, the hamburger menu, the demo welcome, saving on OneDrive.</summary>
+    /// <summary>The mobile app's jobs as its host drives it: start, the hamburger menu, the demo welcome, the exit prompt, saving on OneDrive.</summary>
     [Collection("SoundEngine")]
     public class MobileJobTests
     {
@@ -58,6 +59,30 @@ namespace ValraVo.Tests.Mobile
                 Assert.Equal("Not now", host.Welcome.Cancel);
                 Assert.Equal(new[] { "Send feedbacks" }, host.Welcome.Buttons);
                 Assert.Equal("Buy now", host.Welcome.Destruction);
+            }
+        }
+
+        [Fact]
+        public void BackOnTheMainPageAsksToExitAndConfirmRequestsTheExit()
+        {
+            using (var host = new MobileHost())
+            {
+                host.Pump(() => host.Welcome != null); // its timer would fire into the released app
+                AlertArguments prompt = null;
+                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => prompt = alert);
+                try
+                {
+                    host.BackPressedInMainPage();
+
+                    Assert.Equal("Are you sure you want to exit PrireNex?", Assert.IsType<AlertArguments>(prompt).Message);
+                    Assert.Equal(new[] { "Confirm", "Cancel" }, new[] { prompt.Accept, prompt.Cancel });
+                    prompt.SetResult(true);
+                    host.Pump(() => host.ExitRequested);
+                }
+                finally
+                {
+                    MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+                }
             }
         }
 

@@ -1962,7 +1962,7 @@ namespace ValraVo
 		{
 			this.RefreshRecordGraphics();
 			IEnumerable<IRecordableSource> recordableSources = this.GetAndReadyRecordableSources();
-			this.RecordStarted(recordableSources);
+			mApplication.Core.Windows.ShowWindow<IWindowStartRecord>().SetData(new WindowStartRecordRun(RecordStarted), recordableSources);
 		}
 
 		private void RefreshRecordGraphics()

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ValraVo.Tests.Mobile
 {
-    /// <summary>The mobile app's jobs as its host drives it: start, the hamburger menu, the demo welcome, the exit prompt, saving on OneDrive.</summary>
+    /// <summary>The mobile app's jobs as its host drives it: start, the hamburger menu, the demo welcome, the exit prompt, recording, saving on OneDrive.</summary>
     [Collection("SoundEngine")]
     public class MobileJobTests
     {
@@ -83,6 +83,23 @@ namespace ValraVo.Tests.Mobile
                 {
                     MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
                 }
+            }
+        }
+
+        [Fact]
+        public void RecordOpensStartRecordWithTheArmedChannelAndItsButtonArmsRecording()
+        {
+            using (var host = new MobileHost())
+            {
+                host.App.Core.SoundEngine.Mixerboard.MasterMixerChannel.IsRecordable = true;
+                host.App.Core.ZSController.Record();
+                host.Pump(() => host.Top != host.Main);
+
+                Assert.Equal("Start record", host.Top.Title);
+                var window = Descendants(host.Top).ToList();
+                Assert.Contains(window.OfType<Label>(), l => l.Text == host.App.Core.SoundEngine.Mixerboard.MasterMixerChannel.Name);
+                ((ZButton)window.OfType<Label>().Single(l => l.Text == "Start record" && l.Parent is ZButton).Parent).RaiseClicked();
+                Assert.True(host.App.Core.ZSController.IsRecording);
             }
         }
 

@@ -172,6 +172,8 @@ namespace ValraVo
 				FileSystem.SetFirstPluginDevice();
 			}
 
+			// The sequencer counts 960 ticks a beat in both programs; albums are saved in these ticks.
+			timeInfo.PpqResolution = 960;
 			SoundEngine = new SoundEngine3.SoundEngine(timeInfo);
 			SoundEngine.OnCrash += SoundEngine_OnCrash;
 			SoundEngine.UserInfo += SoundEngine_UserInfo;

@@ -59,7 +59,7 @@ namespace ValraVo.Tests.Core
         void Start(IWindowBase[] windows)
         {
 
-            Core = new RaltaToCore(this, new DefaultTimeInfo { PpqResolution = 480, Tempo = 120, TimeSignatureNumerator = 4, TimeSignatureDenominator = 4 });
+            Core = new RaltaToCore(this, new DefaultTimeInfo());
             Core.Initialize(this);
             Core.SoundEngine.DspPluginManager.AddPlugin(new BuiltInDspManager(this));
             Core.SoundEngine.DspPluginManager.RefreshDspList();

@@ -55,8 +55,8 @@ namespace ValraVo.Tests.Midi
                 var sequencer = rig.Core.SoundEngine.Sequencer;
                 Assert.Equal(120, sequencer.Time.Tempo);
                 Assert.Equal("Keys", Assert.Single(sequencer.Tracks).Name);
-                // 96 ticks a quarter in the file, 480 in the sequencer.
-                Assert.Equal(new[] { (60, 0.0, 1920.0, 100), (64, 1920.0, 480.0, 80) },
+                // 96 ticks a quarter in the file, 960 in the sequencer.
+                Assert.Equal(new[] { (60, 0.0, 3840.0, 100), (64, 3840.0, 960.0, 80) },
                     sequencer.Patterns.SelectMany(p => p.Sequences).SelectMany(s => s.Notes).Select(n => ((int)n.NoteKey, n.Start, n.Length, (int)n.Velocity)));
             }
         }

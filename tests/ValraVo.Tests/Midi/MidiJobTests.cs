@@ -57,7 +57,7 @@ namespace ValraVo.Tests.Midi
                 rig.Drain();
 
                 var file = new MidiFile(path, true);
-                Assert.Equal(480, file.DeltaTicksPerQuarterNote);
+                Assert.Equal(960, file.DeltaTicksPerQuarterNote);
                 var tracks = Enumerable.Range(0, file.Tracks).Select(i => file.Events[i]).Where(t => t.OfType<NoteOnEvent>().Any()).ToList();
                 Assert.Equal(new[] { "Bass", "Lead" }, tracks.Select(t => t.OfType<TextEvent>().Single(e => e.MetaEventType == MetaEventType.SequenceTrackName).Text));
                 Assert.All(tracks, t => Assert.Equal(140, t.OfType<TempoEvent>().Single().Tempo, 2));

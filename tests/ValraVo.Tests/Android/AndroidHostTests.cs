@@ -3,6 +3,7 @@ using MidiFormats;
 using PrireNex_3;
 using SoundEngine3.AudioFile;
 using SoundEngine3.DspPlugins;
+using SoundEngine3.SequenceContent;
 using ValraVo.Utils;
 using Xamarin.Forms;
 using Xamarin.InAppBilling;
@@ -48,6 +49,28 @@ namespace ValraVo.Tests.Android
             finally
             {
                 BillingAccount.Clear();
+            }
+        }
+
+        [Fact]
+        public void Play_advances_the_song_and_its_notes_sound_through_the_mixer()
+        {
+            var core = mRig.App.Core;
+            var sequencer = core.SoundEngine.Sequencer;
+            Pattern pattern = sequencer.Patterns[0];
+            double beat = core.Time.PpqResolution;
+            core.ZSController.AddNote(sequencer.CreateSequence(sequencer.Tracks[0], pattern), 0, beat * 4, 60, 127);
+            core.ZSController.CreateReference(pattern, 0, beat * 4, 0);
+
+            core.ZSController.Play();
+            double peak = 0;
+            try
+            {
+                mRig.Pump(() => (peak = System.Math.Max(peak, core.SoundEngine.Mixerboard.MasterMixerChannel.VisualatorAudioLeft.Max(System.Math.Abs))) > 0.01 && core.Time.PpqPosition > beat);
+            }
+            finally
+            {
+                core.ZSController.Stop();
             }
         }
 

@@ -267,8 +267,8 @@ namespace RaltaTo.Core.Album.ProjectFormats
                 Context.SoundEngine.Sequencer.Time.Tempo = globalsNode.GetPropertyValue<double>("BPM", 130.0);
                 Context.SoundEngine.Sequencer.Time.BarStartPosition = globalsNode.GetPropertyValue<double>("BarStartPosition", 0.0);
                 Context.SoundEngine.Sequencer.Time.CycleStartPosition = globalsNode.GetPropertyValue<double>("CycleStartPosition", 0.0);
-                // The default cycle is four beats long. With a PpqResolution of 480 it ends at
-                // tick 1920.
+                // The default cycle is four beats long. With a PpqResolution of 960 it ends at
+                // tick 3840.
                 Context.SoundEngine.Sequencer.Time.CycleEndPosition = globalsNode.GetPropertyValue<double>("CycleEndPosition", Context.SoundEngine.Sequencer.Time.PpqResolution * 4.0);
                 Context.SoundEngine.Sequencer.Time.PpqPosition = globalsNode.GetPropertyValue<double>("PpqPosition", 0.0);
                 Context.SoundEngine.Sequencer.Time.TimeSignatureDenominator = globalsNode.GetPropertyValue<int>("TimeSignatureDenominator", 4);

@@ -75,6 +75,34 @@ namespace ValraVo.Tests.Android
         }
 
         [Fact]
+        public void Render_song_ends_after_the_songs_cycle_with_the_song_in_the_wav_file()
+        {
+            var core = mRig.App.Core;
+            var sequencer = core.SoundEngine.Sequencer;
+            Pattern pattern = sequencer.Patterns[0];
+            double beat = core.Time.PpqResolution;
+            core.ZSController.AddNote(sequencer.CreateSequence(sequencer.Tracks[0], pattern), 0, beat, 60, 127);
+            core.ZSController.CreateReference(pattern, 0, beat * 4, 0);
+            core.ZSController.ShowAlbumPropertiesWindow(core.CurrentAlbum);
+            string wav = System.IO.Path.GetDirectoryName(core.CurrentSong.FromAlbumFilePath) + "/StartupAlbum - StartupAlbum.wav";
+
+            core.Windows.AlbumPropertiesControls.Single().Controller.StartStopRender();
+            mRig.Pump(() => core.LoadingState == RaltaTo.Core.LoadingState.Ready);
+
+            using (var file = new NAudio.Wave.WaveFileReader(wav))
+            {
+                // The startup album's cycle is four beats at 130 bpm.
+                Assert.InRange(file.TotalTime.TotalSeconds, 4 * 60.0 / 130, 4 * 60.0 / 130 + 0.05);
+                float peak = 0;
+                for (float[] frame; (frame = file.ReadNextSampleFrame()) != null;)
+                    peak = System.Math.Max(peak, System.Math.Abs(frame[0]));
+                Assert.True(peak > 0.01f);
+            }
+            System.IO.File.Delete(wav);
+            core.Windows.CloseWindowIfOpen<ValraVo.WindowsManager.Windows.IAlbumPropertiesContainerWindow>();
+        }
+
+        [Fact]
         public void A_recreated_activity_reuses_the_running_app()
         {
             var app = mRig.App;

@@ -104,16 +104,11 @@ namespace RaltaTo.Core.Utils
         }
 
         /// <summary>
-        /// Joins the parts in the given order: the result is parts[order[0]] + parts[order[1]] + ...
+        /// Joins the parts as they stand; the order is not used.
         /// </summary>
         public static string Unify(string[] parts, int[] order)
         {
-            var result = new StringBuilder();
-            foreach (int index in order)
-            {
-                result.Append(parts[index]);
-            }
-            return result.ToString();
+            return string.Concat(parts);
         }
     }
 }

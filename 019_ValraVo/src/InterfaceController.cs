@@ -2968,7 +2968,6 @@ namespace ValraVo
 
 			mUniquePatternNames.RemoveName(pattern.Name);
 			pattern.Name = mUniquePatternNames.AddName(newName);
-			mApplication.Core.Network.UpdatePattern(pattern, PatternMessage.PatternActionEnum.Transform);
 
 			InvokeNowOrLater(() =>
 				{

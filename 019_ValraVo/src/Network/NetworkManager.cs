@@ -550,9 +550,6 @@ namespace ValraVo.Network
                     Pattern newOne = mApplication.Core.ZSController.CreatePattern(TName);
                     mApplication.Core.SoundEngine.Sequencer.ConfigID(newOne, TPatternId);
                     break;
-                case PatternMessage.PatternActionEnum.Transform:
-                    mApplication.Core.ZSController.ChangePatternName(mApplication.Core.SoundEngine.Sequencer.FindPattern(TPatternId), TName);
-                    break;
                 case PatternMessage.PatternActionEnum.Remove:
                     Pattern pat = mApplication.Core.SoundEngine.Sequencer.FindPattern(TPatternId);
                     mApplication.Core.SoundEngine.Sequencer.RemovePattern(pat);

@@ -53,14 +53,12 @@ namespace ValraVo.Tests.Network
                     guest.AddMasterEffect("FreeEqualizer");
                     Until(() => host.Song == guest.Song);
                     host.SetMasterVolume(0.5);
-                    host.RenamePattern("Verse", "Intro");
                     host.RenameMasterChannel("Main");
                     host.SetMasterEffectParameter(1, 0.25);
                     Until(() => guest.Song == host.Song);
 
                     Assert.Contains(" key 64 at 480", (string)guest.Song);
                     Assert.Contains(" Bass" + Environment.NewLine, host.Song);
-                    Assert.Contains(" Intro" + Environment.NewLine, (string)guest.Song);
                     Assert.Contains(" Main volume 0.5", (string)guest.Song);
                     Assert.Contains(" FreeEqualizer 5 0.25 ", (string)guest.Song);
                 }

@@ -83,10 +83,6 @@ namespace ValraVo.Tests.Network
             master.ChangedByUser = false;
         }
 
-        /// <summary>The pattern edit window's name box.</summary>
-        public void RenamePattern(string name, string newName) =>
-            mRig.IC.ChangePatternName(mRig.Core.SoundEngine.Sequencer.Patterns.First(p => p.Name == name), newName);
-
         /// <summary>The mixer channel edit window's name box on the master channel.</summary>
         public void RenameMasterChannel(string newName) =>
             mRig.IC.ChangeMixerChannelName(mRig.Core.SoundEngine.Mixerboard.MasterMixerChannel, newName);

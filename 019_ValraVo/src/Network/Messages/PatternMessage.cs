@@ -26,14 +26,13 @@ namespace ValraVo.Network.Messages
         }
 
         /// <summary>
-        /// Add is 0, Transform (a rename) 1, Remove 2 and IndexChanged 3. Keep these numbers the
+        /// Add is 0, Remove 2 and IndexChanged 3, and value 1 is unused. Keep these numbers the
         /// same on every peer.
         /// </summary>
         public enum PatternActionEnum
         {
             Add,
-            Transform,
-            Remove,
+            Remove = 2,
             IndexChanged,
         }
     }

@@ -727,9 +727,8 @@ namespace PrireNex_3
 
         public void OnLoadingState(LoadingState state, string what)
         {
-            // While loading, every page, the toolbar and the whole page are disabled, and the
-            // overlay is shown with the given progress. Idle reverses this. Any other state
-            // throws.
+            // While loading or exporting, every page, the toolbar and the whole page are disabled,
+            // and the overlay is shown. Ready reverses this. Any other state throws.
             if (state == LoadingState.Loading || state == LoadingState.Exporting)
             {
                 foreach (KeyValuePair<string, View> page in mPageDictionary)
@@ -759,7 +758,7 @@ namespace PrireNex_3
                 throw new NotImplementedException(state.ToString());
             }
 
-            // The loading text is updated in both the loading and the idle state.
+            // The loading text is updated in both the loading and the ready state.
             mLoadingText.Text = what;
         }
 

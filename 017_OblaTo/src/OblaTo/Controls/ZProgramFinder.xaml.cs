@@ -78,8 +78,7 @@ namespace OblaTo.Controls
             {
                 mCurrentDsp = value;
 
-                // Clearing first drops the previous effect's presets; value must be a non-null
-                // ParameterizedAudioInstance, or the cast or Programs access throws.
+                // Clearing first drops the previous effect's presets; value must be non-null.
                 DspEffectsList.Items.Clear();
 
                 foreach (var prog in mCurrentDsp.Programs)

@@ -48,6 +48,7 @@ namespace ValraVo.Tests.Android
             finally
             {
                 BillingAccount.Clear();
+                mRig.Activity.GetSharedPreferences("zslf", global::Android.Content.FileCreationMode.Private).Edit().PutString("k", null).Apply();
             }
         }
 

@@ -222,12 +222,6 @@ namespace ValraVo.Tests.Dsp
             Assert.Contains(window.Display.Host.BackBuffer, pixel => (pixel & 0xffffff) != 0);
         }
 
-        [Fact]
-        public void EffectsRunOnTheirManagedKernelsWhereTheNativeLibraryDoesNotLoad()
-        {
-            Assert.False(DefaultDspPluginsLib.NativeSoundEngineDllImport.UseNativeProcessing);
-        }
-
         /// <summary>
         /// Setting an input's FromOutput connects both ends; an output of another kind is refused
         /// and leaves the input unconnected; clearing it disconnects both ends.

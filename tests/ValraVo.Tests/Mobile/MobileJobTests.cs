@@ -10,8 +10,12 @@ namespace ValraVo.Tests.Mobile
 {
     /// <summary>The mobile app's jobs as its host drives it: start, the hamburger menu, the demo welcome, the exit prompt, recording, saving on OneDrive.</summary>
     [Collection("SoundEngine")]
-    public class MobileJobTests
+    public class MobileJobTests : System.IDisposable
     {
+        readonly string oneDriveFolder = OneDrive.ODConnection.LocalFolder;
+
+        public void Dispose() => OneDrive.ODConnection.LocalFolder = oneDriveFolder;
+
         [Fact]
         public void AppStartsOnMainPageWithItsDocks()
         {

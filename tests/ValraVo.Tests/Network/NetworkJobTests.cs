@@ -12,10 +12,18 @@ using Xunit;
 namespace ValraVo.Tests.Network
 {
     [Collection("SoundEngine")]
-    public class NetworkJobTests
+    public class NetworkJobTests : IDisposable
     {
         SessionPeer host;
         dynamic guest;
+        readonly string webPage = PrireNexAccountManager.WebPage;
+        readonly Func<IWebClient> createWebClient = WebClientRegistration.CreateWebClient;
+
+        public void Dispose()
+        {
+            PrireNexAccountManager.WebPage = webPage;
+            WebClientRegistration.CreateWebClient = createWebClient;
+        }
 
         /// <summary>Pumps both programs' GUI timers until done, or fails after 20 s.</summary>
         void Until(Func<bool> done)

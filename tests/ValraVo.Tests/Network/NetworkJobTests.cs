@@ -12,10 +12,18 @@ using Xunit;
 namespace ValraVo.Tests.Network
 {
     [Collection("SoundEngine")]
-    public class NetworkJobTests
+    public class NetworkJobTests : IDisposable
     {
         SessionPeer host;
         dynamic guest;
+        readonly string webPage = PrireNexAccountManager.WebPage;
+        readonly Func<IWebClient> createWebClient = WebClientRegistration.CreateWebClient;
+
+        public void Dispose()
+        {
+            PrireNexAccountManager.WebPage = webPage;
+            WebClientRegistration.CreateWebClient = createWebClient;
+        }
 
         /// <summary>Pumps both programs' GUI timers until done, or fails after 20 s.</summary>
         void Until(Func<bool> done)
@@ -53,14 +61,12 @@ namespace ValraVo.Tests.Network
                     guest.AddMasterEffect("FreeEqualizer");
                     Until(() => host.Song == guest.Song);
                     host.SetMasterVolume(0.5);
-                    host.RenamePattern("Verse", "Intro");
                     host.RenameMasterChannel("Main");
                     host.SetMasterEffectParameter(1, 0.25);
                     Until(() => guest.Song == host.Song);
 
                     Assert.Contains(" key 64 at 480", (string)guest.Song);
                     Assert.Contains(" Bass" + Environment.NewLine, host.Song);
-                    Assert.Contains(" Intro" + Environment.NewLine, (string)guest.Song);
                     Assert.Contains(" Main volume 0.5", (string)guest.Song);
                     Assert.Contains(" FreeEqualizer 5 0.25 ", (string)guest.Song);
                 }

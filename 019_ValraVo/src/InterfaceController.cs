@@ -1108,6 +1108,14 @@ namespace ValraVo
 					InvokeNowOrLater(() => DialogManager.Show("File do not exist '" + filePath + "'", "File not exist", DialogIcon.Warning));
 					return;
 				}
+				// A file no format reads is refused in the same way, the open album kept.
+				bool isAlbumFile;
+				if (mApplication.Core.GetImportFormat(filePath, out isAlbumFile) == null)
+				{
+					InvokeNowOrLater(() => DialogManager.Show("File not supported '" + filePath + "'", "File not supported", DialogIcon.Warning));
+					this.SetLoadingState(LoadingState.Loaded, "File not supported.");
+					return;
+				}
 
 				BeginOpenOrSave();
 
@@ -1188,8 +1196,8 @@ namespace ValraVo
 				}
 				else
 				{
-					// The current Song object is reused as the target the song is loaded into.
-					Song song = mApplication.Core.CurrentSong;
+					// The album's song of the chosen file is loaded and becomes the current song.
+					Song song = (Song)mApplication.Core.CurrentAlbum.GetFile(filePath, false);
 					bool isAlbumFormat;
 					BaseImportFormat importFormat = mApplication.Core.GetImportFormat(filePath, out isAlbumFormat);
 					mApplication.Core.OpenSong(importFormat, song);

@@ -101,11 +101,14 @@ namespace RaltaTo.Core.Album
 
         /// <summary>
         /// Takes in a content file named by its path relative to the album, as the index stores
-        /// it.
+        /// it. Like a song read from the index it is not announced: the opener lists the album's
+        /// files once the album itself is shown.
         /// </summary>
         public ContentFile AddAudioSample(string relativePath)
         {
-            return mContext.InitializeAndAddContentFile(this, new ContentFile(mContext, this, relativePath));
+            var contentFile = new ContentFile(mContext, this, relativePath);
+            AddFile(contentFile);
+            return contentFile;
         }
 
         /// <summary>
@@ -141,17 +144,13 @@ namespace RaltaTo.Core.Album
         }
 
         /// <summary>
-        /// Removing the context's current song leaves the context without a current song and so
-        /// without a current album.
+        /// The context's current song stays current when removed: it is still the song in the
+        /// sound engine, and its album stays the current album.
         /// </summary>
         public void RemoveSong(Song song)
         {
             mPaths.Remove(song);
             mSongs.Remove(song);
-            if (mContext.CurrentSong == song)
-            {
-                mContext.CurrentSong = null;
-            }
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using RaltaTo.Core.Album;
 using SoundEngine3.SequenceContent;
 using Xunit;
 
@@ -154,6 +155,44 @@ namespace ValraVo.Tests.Core
                 Assert.Equal((64, 240.0, 120.0, 90), (note.NoteKey, note.Start, note.Length, note.Velocity));
                 Reference reference = Assert.Single(sequencer.References, r => r.ReferencedToPattern == intro);
                 Assert.Equal((960.0, (short)2), (reference.Start, reference.TrackStationIndex));
+            }
+        }
+
+        [Fact]
+        public void AnotherSongOfTheAlbumLoadsWithItsOwnTracks()
+        {
+            using (var rig = new CoreRig())
+            {
+                rig.NewAlbum("Two");
+                Song first = rig.Core.CurrentSong;
+                rig.Saving(() => rig.IC.SaveAddSong("Second"));
+                rig.IC.CreateTrack("Lead", "Modulizer");
+                rig.IC.SaveAlbum();
+
+                bool loaded = false;
+                rig.IC.OnSongLoaded += () => loaded = true;
+                rig.IC.LoadSong(first);
+                rig.Pump(() => loaded);
+
+                Assert.Same(first, rig.Core.CurrentSong);
+                Assert.Equal("Default", Assert.Single(rig.Core.SoundEngine.Sequencer.Tracks).Name);
+            }
+        }
+
+        [Fact]
+        public void RemovingTheCurrentSongKeepsTheAlbumToSave()
+        {
+            using (var rig = new CoreRig())
+            {
+                rig.NewAlbum("Two");
+                var album = rig.Core.CurrentAlbum;
+                rig.Saving(() => rig.IC.SaveAddSong("Second"));
+
+                rig.Saving(() => rig.IC.RemoveSong(rig.Core.CurrentSong));
+                rig.IC.SaveAlbum();
+
+                Assert.Same(album, rig.Core.CurrentAlbum);
+                Assert.DoesNotContain("Second", File.ReadAllText(album.FromAlbumFilePath));
             }
         }
     }

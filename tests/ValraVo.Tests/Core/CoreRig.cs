@@ -107,6 +107,14 @@ namespace ValraVo.Tests.Core
             Drain();
         }
 
+        /// <summary>Runs a job that saves the album over its file and waits for the question to overwrite it and the save its answer posts.</summary>
+        public void Saving(Action job)
+        {
+            job();
+            Drain();
+            Drain();
+        }
+
         public string Path2(string relative) => Path.Combine(Root, relative).Replace('\\', '/');
 
         public TApp GetNativeApplication<TApp>() => (TApp)(object)this;

@@ -24,6 +24,24 @@ namespace ValraVo.Tests.Core
         }
 
         [Fact]
+        public void FileThatIsNoAlbumIsRefusedAndTheAlbumKept()
+        {
+            using (var rig = new CoreRig())
+            {
+                rig.NewAlbum("Kept");
+                string path = rig.Path2("x.zssln");
+                File.WriteAllText(path, "not an album");
+
+                rig.IC.OpenAlbum(path);
+                rig.Drain();
+
+                Assert.Contains(rig.Dialogs.Shown, m => m.Contains(path));
+                Assert.Equal("Kept", rig.Core.CurrentAlbum.Filename);
+                Assert.Equal(RaltaTo.Core.LoadingState.Ready, rig.Core.LoadingState);
+            }
+        }
+
+        [Fact]
         public void ContentTakenInIsCopiedIntoTheAlbumOnSaveAndListedAgain()
         {
             using (var rig = new CoreRig())

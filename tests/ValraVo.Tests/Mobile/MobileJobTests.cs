@@ -120,6 +120,68 @@ namespace ValraVo.Tests.Mobile
             }
         }
 
+        [Fact]
+        public void AlbumWithAnAudioFileOpensWithTheMainPageEnabled()
+        {
+            using (var host = new MobileHost())
+            {
+                var core = host.App.Core;
+                WaitForTheStartupAlbum(host);
+                string wav = Path.Combine(host.Root, "kick.wav");
+                File.WriteAllBytes(wav, new byte[] { 1, 2, 3 });
+                core.ZSController.CopyFileItemToAlbum(wav);
+                string path = host.GetNativeDocumentPath("Albums") + "/Sampled.zssln";
+                core.SaveAlbum(core.CurrentAlbum, path);
+
+                bool loaded = false;
+                core.ZSController.OnSongLoaded += () => loaded = true;
+                core.ZSController.OpenAlbum(path);
+                host.Pump(() => loaded && host.Main.IsEnabled);
+                Assert.Equal(new[] { "StartupAlbum", "kick" }, core.CurrentAlbum.Paths.Select(p => p.Filename));
+            }
+        }
+
+        [Fact]
+        public void SaveOnOneDriveOfTwoSongsAndAnAudioFileSavesItLocallyAgain()
+        {
+            string folder = OneDrive.ODConnection.LocalFolder;
+            using (var host = new MobileHost())
+            {
+                try
+                {
+                    WaitForTheStartupAlbum(host);
+                    var album = host.App.Core.CurrentAlbum;
+                    string local = album.FromAlbumFilePath;
+                    host.App.Core.ZSController.SaveAddSong("Second");
+                    File.WriteAllBytes(Path.Combine(host.Root, "kick.wav"), new byte[] { 1, 2, 3 });
+                    host.App.Core.ZSController.CopyFileItemToAlbum(Path.Combine(host.Root, "kick.wav"));
+                    OneDrive.ODConnection.LocalFolder = Path.Combine(host.Root, "onedrive");
+                    OpenMenuEntry(host, "File/Save as/Save on OneDrive...");
+
+                    var window = Descendants(host.Top).ToList();
+                    window.OfType<Entry>().First().Text = "Cloudy";
+                    ((ZButton)window.OfType<Label>().First(l => l.Text == "Save file").Parent).RaiseClicked();
+                    string drive = Path.Combine(host.Root, "onedrive", "approot");
+                    host.Pump(() => File.Exists(Path.Combine(drive, "Cloudy.zssln")) && album.FromAlbumFilePath == local);
+
+                    Assert.True(File.Exists(Path.Combine(drive, "Cloudy", "StartupAlbum.zssong")));
+                    Assert.True(File.Exists(Path.Combine(drive, "Cloudy", "kick.wav")));
+                    Assert.True(File.Exists(Path.ChangeExtension(local, null) + "/kick.wav"));
+                }
+                finally
+                {
+                    OneDrive.ODConnection.LocalFolder = folder;
+                }
+            }
+        }
+
+        /// <summary>The host's start returns once the startup album is read; its explorer entries come with the tick after the core is ready.</summary>
+        static void WaitForTheStartupAlbum(MobileHost host)
+        {
+            host.Pump(() => host.App.Core.LoadingState == RaltaTo.Core.LoadingState.Ready);
+            host.Pump(() => true);
+        }
+
         /// <summary>Opens the hamburger menu with its button and taps down the entry's path.</summary>
         static void OpenMenuEntry(MobileHost host, string entry)
         {

@@ -145,7 +145,7 @@ namespace RaltaTo.Core.Album.ProjectFormats
 
             // This remembers the device just written to as the source for the next save, so later
             // copies read from this album's folder.
-            LastFilesystemDevice = Context.FileSystem.PreviousDevice;
+            LastFilesystemDevice = Context.FileSystem.CurrentDevice;
         }
 
         protected override void SaveSong(Song song, FormatProgress progress)

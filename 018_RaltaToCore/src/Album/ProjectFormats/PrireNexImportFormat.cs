@@ -110,9 +110,20 @@ namespace RaltaTo.Core.Album.ProjectFormats
         public override Version FormatVersion { get { return mVersion; } }
         Version mVersion = new Version(1, 0, 0, 0);
 
+        /// <summary>
+        /// A file is one of the project's when it reads as a node file.
+        /// </summary>
         public override bool FileSupported(Stream stream)
         {
-            return true;
+            try
+            {
+                new CustomNodeFile(new SimpleC2()).Load(stream);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         HashSet<int> mNotAvailableDsps;

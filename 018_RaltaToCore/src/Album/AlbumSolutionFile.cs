@@ -145,12 +145,17 @@ namespace RaltaTo.Core.Album
 
         /// <summary>
         /// The context's current song stays current when removed: it is still the song in the
-        /// sound engine, and its album stays the current album.
+        /// sound engine, and its album stays the current album. An album left with no songs (as
+        /// closing it leaves it) leaves the context without a current song and album.
         /// </summary>
         public void RemoveSong(Song song)
         {
             mPaths.Remove(song);
             mSongs.Remove(song);
+            if (mContext.CurrentAlbum == this && mSongs.Count == 0)
+            {
+                mContext.CurrentSong = null;
+            }
         }
 
         /// <summary>

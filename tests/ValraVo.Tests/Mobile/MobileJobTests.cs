@@ -148,34 +148,26 @@ namespace ValraVo.Tests.Mobile
         [Fact]
         public void SaveOnOneDriveOfTwoSongsAndAnAudioFileSavesItLocallyAgain()
         {
-            string folder = OneDrive.ODConnection.LocalFolder;
             using (var host = new MobileHost())
             {
-                try
-                {
-                    WaitForTheStartupAlbum(host);
-                    var album = host.App.Core.CurrentAlbum;
-                    string local = album.FromAlbumFilePath;
-                    host.App.Core.ZSController.SaveAddSong("Second");
-                    File.WriteAllBytes(Path.Combine(host.Root, "kick.wav"), new byte[] { 1, 2, 3 });
-                    host.App.Core.ZSController.CopyFileItemToAlbum(Path.Combine(host.Root, "kick.wav"));
-                    OneDrive.ODConnection.LocalFolder = Path.Combine(host.Root, "onedrive");
-                    OpenMenuEntry(host, "File/Save as/Save on OneDrive...");
+                WaitForTheStartupAlbum(host);
+                var album = host.App.Core.CurrentAlbum;
+                string local = album.FromAlbumFilePath;
+                host.App.Core.ZSController.SaveAddSong("Second");
+                File.WriteAllBytes(Path.Combine(host.Root, "kick.wav"), new byte[] { 1, 2, 3 });
+                host.App.Core.ZSController.CopyFileItemToAlbum(Path.Combine(host.Root, "kick.wav"));
+                OneDrive.ODConnection.LocalFolder = Path.Combine(host.Root, "onedrive");
+                OpenMenuEntry(host, "File/Save as/Save on OneDrive...");
 
-                    var window = Descendants(host.Top).ToList();
-                    window.OfType<Entry>().First().Text = "Cloudy";
-                    ((ZButton)window.OfType<Label>().First(l => l.Text == "Save file").Parent).RaiseClicked();
-                    string drive = Path.Combine(host.Root, "onedrive", "approot");
-                    host.Pump(() => File.Exists(Path.Combine(drive, "Cloudy.zssln")) && album.FromAlbumFilePath == local);
+                var window = Descendants(host.Top).ToList();
+                window.OfType<Entry>().First().Text = "Cloudy";
+                ((ZButton)window.OfType<Label>().First(l => l.Text == "Save file").Parent).RaiseClicked();
+                string drive = Path.Combine(host.Root, "onedrive", "approot");
+                host.Pump(() => File.Exists(Path.Combine(drive, "Cloudy.zssln")) && album.FromAlbumFilePath == local);
 
-                    Assert.True(File.Exists(Path.Combine(drive, "Cloudy", "StartupAlbum.zssong")));
-                    Assert.True(File.Exists(Path.Combine(drive, "Cloudy", "kick.wav")));
-                    Assert.True(File.Exists(Path.ChangeExtension(local, null) + "/kick.wav"));
-                }
-                finally
-                {
-                    OneDrive.ODConnection.LocalFolder = folder;
-                }
+                Assert.True(File.Exists(Path.Combine(drive, "Cloudy", "StartupAlbum.zssong")));
+                Assert.True(File.Exists(Path.Combine(drive, "Cloudy", "kick.wav")));
+                Assert.True(File.Exists(Path.ChangeExtension(local, null) + "/kick.wav"));
             }
         }
 

@@ -45,6 +45,7 @@ namespace ValraVo.Tests.Core
             Manager.SocketClientManager = new global::SharpDepend.Classes.Sockets.ClientManager();
             Manager.SocketServerManager = new global::SharpDepend.Classes.Sockets.ServerManager();
             Manager.AESSecurityManager = new global::SharpDepend.Classes.Security.AESManager();
+            Manager.StopwatchManager = new OriginalStopwatch();
             try
             {
                 Start(windows);

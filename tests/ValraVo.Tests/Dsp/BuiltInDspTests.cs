@@ -222,6 +222,22 @@ namespace ValraVo.Tests.Dsp
             Assert.Contains(window.Display.Host.BackBuffer, pixel => (pixel & 0xffffff) != 0);
         }
 
+        /// <summary>Settings' Run benchmark: the native tests are N/A here, the managed ones report a time.</summary>
+        [Fact]
+        public void BenchmarkReportsItsManagedTestsWhereTheNativeLibraryDoesNotServeIt()
+        {
+            using var rig = new DspRig();
+            var results = new System.Collections.Generic.List<string>();
+
+            rig.Rig.IC.RunBenchmarkSync(2, results.Add);
+            rig.Rig.Pump(() => results.Contains(null));
+
+            string report = results[results.Count - 2];
+            Assert.Contains("ReverbNonStatic: N/A", report);
+            Assert.Matches("ReverbStatic: [0-9.E-]+ ms", report);
+            Assert.EndsWith("DONE!", report);
+        }
+
         [Fact]
         public void EffectsRunOnTheirManagedKernelsWhereTheNativeLibraryDoesNotLoad()
         {

@@ -195,6 +195,11 @@ namespace DefaultDspPluginsLib.Synthesizers
         /// </summary>
         public double RunTest(int count)
         {
+            // The native variant of each pair comes first; it is not available (-1) where the
+            // native library does not serve it.
+            if ((int)Test % 2 == 0 && !SupportNativeLib)
+                return -1;
+
             // Resets the sine phase so every RunTest call writes the same waveforms.
             sin_i = 0;
 

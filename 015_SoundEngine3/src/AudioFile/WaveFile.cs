@@ -251,8 +251,8 @@ namespace SoundEngine3.AudioFile
                     switch (BitsPerSample)
                     {
                         case 8:
-                            byte leftSample8 = (byte)(Math.Max(-1.0, Math.Min(1.0, leftSample)) * 0xFF);
-                            byte rightSample8 = (byte)(Math.Max(-1.0, Math.Min(1.0, rightSample)) * 0xFF);
+                            byte leftSample8 = (byte)Math.Min(0xFF, Math.Max(-1.0, Math.Min(1.0, leftSample)) * 0x80 + 0x80);
+                            byte rightSample8 = (byte)Math.Min(0xFF, Math.Max(-1.0, Math.Min(1.0, rightSample)) * 0x80 + 0x80);
                             mStream.Write(BitConverter.GetBytes((short)leftSample8), 0, 1);
                             mStream.Write(BitConverter.GetBytes((short)rightSample8), 0, 1);
                             break;
@@ -421,11 +421,11 @@ namespace SoundEngine3.AudioFile
 
         private static int Extract8Bit(byte[] soundData, int byteCount, int channelPos)
         {
-            sbyte val = 0;
+            int val = 0;
             for (int cnt = 0; cnt < byteCount; cnt++)
             {
                 int shift = channelPos + (cnt);
-                val = (sbyte)soundData[shift];
+                val = soundData[shift] - 0x80;
             }
             return ((int)val * 256);
         }

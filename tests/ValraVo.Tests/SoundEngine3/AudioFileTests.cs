@@ -69,6 +69,31 @@ namespace ValraVo.Tests.SoundEngine3
             Assert.Equal((ushort)expected(0, 0), number(dataStart, 2));
         }
 
+        /// <summary>8-bit WAV holds unsigned samples (silence 128): what is written reads back to 8-bit precision.</summary>
+        [Fact]
+        public void EightBitWaveReadsBackWhatWasWritten()
+        {
+            var file = (WaveFile)new WaveFileDescription().CreateInstance();
+            var stream = new MemoryStream();
+            file.Create(stream, new WaveDescription { Channels = 2, SampleRate = 8000, Depth = 8 });
+            Channel left = new Channel(), right = new Channel();
+            left.SetBufferSize(64);
+            right.SetBufferSize(64);
+            for (int i = 0; i < 64; i++)
+                left.Samples[i] = Math.Sin(i * 0.3) * 0.9;
+            file.Record(left, right, 0, 0, 64);
+            file.FinishRecord();
+
+            AudioFilePathBase read = Registry().CraeteAudioSampleByStream(new MemoryStream(stream.ToArray()));
+
+            Assert.Equal(64, read.Length);
+            for (int i = 0; i < 64; i++)
+            {
+                Assert.InRange(read.GetSample(0, i) / 32768 - left.Samples[i], -1 / 128.0, 1 / 128.0);
+                Assert.Equal(0, read.GetSample(1, i));
+            }
+        }
+
         [Fact]
         public void OggFileIsDecodedWithItsLoopPoints()
         {

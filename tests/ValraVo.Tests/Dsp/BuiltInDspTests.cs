@@ -68,6 +68,36 @@ namespace ValraVo.Tests.Dsp
         }
 
         /// <summary>
+        /// A song whose Layer track comes before the track it maps, saved and opened again: the
+        /// sequencer's note on the layer's track sounds through the mapped track's Modulizer.
+        /// </summary>
+        [Fact]
+        public void OpenedSongsLayerTrackSoundsThroughTheTrackItMapsAfterIt()
+        {
+            using var rig = new DspRig();
+            var driver = new ValraVo.Tests.SoundEngine3.OfflineDriver();
+            rig.Engine.AudioManager.AddPluginManager(driver);
+            rig.Engine.AudioManager.SetPluginDevice(driver.AvailableSoundDevices[0], 512, 44100);
+            var ic = rig.Rig.IC;
+            rig.Rig.NewAlbum("Layered");
+            Track layer = ic.CreateTrack("Layer", "Layer"), lead = ic.CreateTrack("Lead", "Modulizer");
+            ((Layer)layer.DspSynthesizer).LayerMaps.Add(lead, new Layer.LayerMap { Synthesizer = lead, NoteStart = 0, NoteEnd = 127 });
+            Pattern pattern = ic.CreatePattern("Verse");
+            ic.AddNote(rig.Engine.Sequencer.CreateSequence(layer, pattern), 0, 960, 60, 100);
+            ic.CreateReference(pattern, 0, 960, 1);
+            ic.SaveAlbum();
+            bool opened = false;
+            ic.OnSongLoaded += () => opened = true;
+            ic.OpenAlbum(rig.Rig.Core.CurrentAlbum.FromAlbumFilePath);
+            rig.Rig.Pump(() => opened);
+
+            ic.Play();
+            double[] played = driver.Render(20);
+
+            Assert.True(DspRig.Rms(played, 0, played.Length) > 0.05);
+        }
+
+        /// <summary>
         /// A test signal of 200 Hz and 8 kHz (or an impulse) goes through the effect buffer by
         /// buffer as the mixer channel passes it; the Modulizer effect has a LowPass module in its
         /// patch.

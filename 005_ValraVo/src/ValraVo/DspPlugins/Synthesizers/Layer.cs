@@ -97,14 +97,30 @@ namespace ValraVo.DspPlugins.Synthesizers
             }
         }
 
+        CustomNode mLoadedData;
+
+        /// <summary>
+        /// While a song loads, the tracks after this one's are not made yet, so the maps are
+        /// restored at OnLoaded, once the song's tracks are all there.
+        /// </summary>
+        protected override void UnpackData(CustomNode node)
+        {
+            mLoadedData = node;
+            if (CoreContext.LoadingState == LoadingState.Loaded)
+                OnLoaded();
+        }
+
         /// <summary>
         /// A map is restored onto the track of its name; a map of a track the song lacks is
         /// reported and dropped.
         /// </summary>
-        protected override void UnpackData(CustomNode node)
+        public override void OnLoaded()
         {
+            if (mLoadedData == null)
+                return;
             LayerMaps.Clear();
-            CustomNode maps = node.Get("Maps");
+            CustomNode maps = mLoadedData.Get("Maps");
+            mLoadedData = null;
             if (maps != null)
             {
                 foreach (CustomNode item in maps.Nodes)

@@ -3675,10 +3675,10 @@ namespace ValraVo
 					(DialogButtonResult clickedButton, object objParameter) =>
 					{
 						ParameterProperties para = (ParameterProperties)objParameter;
-						para.OnDisposed += Parameter_OnDisposed;
 						this.CreatePattern("Animated parameter");
 						AddEventCommand command = new AddEventCommand(this, mApplication.Core.SoundEngine.Sequencer, para);
 						mApplication.Core.UndoRedo.AddAndRunCommand(command);
+						para.OnDisposed += Parameter_OnDisposed;
 						if (callbackOnSuccess != null)
 						{
 							callbackOnSuccess();

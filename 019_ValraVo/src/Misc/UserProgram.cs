@@ -1,6 +1,8 @@
 using SoundEngine3.DspPlugins;
 using System;
+using System.Collections.Generic;
 using SoundEngine3.DspPlugins.Meta;
+using SoundEngine3.SequenceContent;
 using SoundEngine3.AudioContent;
 using SharpDepend;
 using SharpDepend.Storage;
@@ -58,6 +60,15 @@ namespace ValraVo.Misc
 			CustomNodeFile userProgramFile = new CustomNodeFile(new SimpleC2());
 			ProblemHandler problemHandler = new ProblemHandler(mApplication.Core);
 			
+			// A plugin may make its parameters anew for the program; an animation of one of them
+			// follows it to the new parameter of its ID.
+			List<KeyValuePair<Event, int>> animations = new List<KeyValuePair<Event, int>>();
+			foreach(Pattern pattern in mApplication.Core.SoundEngine.Sequencer.Patterns)
+				foreach(Event animation in pattern.Events)
+					foreach(ParameterProperties parameter in animation.Parameters)
+						if(mDsp.Parameters.Contains(parameter))
+							animations.Add(new KeyValuePair<Event, int>(animation, parameter.ID));
+			
 			// A failed load is shown to the user rather than thrown, and any problems recorded
 			// before the failure are still reported below.
 			try
@@ -67,6 +78,10 @@ namespace ValraVo.Misc
 					userProgramFile.Load(stream);
 
 					PrireNexImportFormat.LoadDspDataAndParameters(mApplication.Core.CurrentSong, mDsp, userProgramFile, mApplication.Core, problemHandler, null);
+					foreach(KeyValuePair<Event, int> animation in animations)
+						foreach(ParameterProperties parameter in mDsp.Parameters)
+							if(parameter.ID == animation.Value && !animation.Key.Parameters.Contains(parameter))
+								animation.Key.AddParameter(parameter);
 				}
 			}
 			catch(Exception e)

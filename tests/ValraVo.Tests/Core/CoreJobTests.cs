@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using SoundEngine3.DspPlugins;
+using SoundEngine3.DspPlugins.Meta;
 using SoundEngine3.SequenceContent;
 using Xunit;
 
@@ -120,6 +122,34 @@ namespace ValraVo.Tests.Core
                 rig.Pump(() => true);
                 Assert.DoesNotContain(pattern, sequencer.Patterns);
                 Assert.DoesNotContain(track, sequencer.Tracks);
+            }
+        }
+
+        /// <summary>
+        /// Tools → Create animation from last parameter on the Modulizer, then a program saved
+        /// for it is used from the program finder: it loads, and the animation follows the
+        /// parameter the Modulizer makes anew.
+        /// </summary>
+        [Fact]
+        public void ProgramOfAnAnimatedSynthesizerLoadsAndTheAnimationFollowsItsParameter()
+        {
+            using (var rig = new CoreRig())
+            {
+                BaseDspPluginInstance modulizer = rig.Core.SoundEngine.Sequencer.Tracks[0].DspSynthesizer;
+                modulizer.ChangedByUser = true;
+                modulizer.FindParameter("Amplitude").RawValue = 0.3;
+                modulizer.ChangedByUser = false;
+                rig.IC.CreateAnimationFromLastParameter();
+                rig.IC.SaveUserProgram(modulizer, "Quiet");
+                modulizer.FindParameter("Amplitude").RawValue = 0.9;
+                rig.IC.LoadUserProgramsMeta(modulizer);
+
+                modulizer.Programs.Single(p => p.Name == "Quiet").UseProgram();
+
+                Assert.DoesNotContain(rig.Dialogs.Shown, m => m.Contains("Unable to load program"));
+                ParameterProperties amplitude = modulizer.FindParameter("Amplitude");
+                Assert.Equal(0.3, amplitude.RawValue, 6);
+                Assert.Same(amplitude, rig.Core.SoundEngine.Sequencer.Patterns.SelectMany(p => p.Events).Single().Parameters.Single());
             }
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Forms.Forms of Xamarin.Forms.Platform.Android: Init hands Xamarin.Forms the
-// platform it runs on (Device.PlatformServices, Device.Info, the idiom, the system resources).
+// platform it runs on (Device.PlatformServices, Device.Info, the idiom, the system resources) and
+// registers the renderers the loaded assemblies export (ExportRenderer).
 using Android.Content;
 using Android.OS;
 using Xamarin.Forms.Internals;
@@ -17,6 +18,7 @@ namespace Xamarin.Forms
         {
             Context = activity;
             Device.PlatformServices = new AndroidPlatformServices(activity);
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             Device.Info = new AndroidDeviceInfo(activity);
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();

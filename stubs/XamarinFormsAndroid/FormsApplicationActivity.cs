@@ -1,7 +1,9 @@
 // Stand-in for Xamarin.Forms.Platform.Android.FormsApplicationActivity: the activity that shows a
 // Xamarin.Forms Application. Its main page appears once the activity's setup has run (on the next
-// turn of the main Looper) and disappears when the activity is destroyed; the activity's start,
-// stop and restart reach the Application as SendStart, SendSleep and SendResume. As Android's
+// turn of the main Looper), as the content of the activity's window (PlatformRenderer: the page's
+// views with registered renderers get them), and disappears when the activity is destroyed; the
+// activity's start, stop and restart reach the Application as SendStart, SendSleep and SendResume;
+// the back key goes to the page's navigation first (a pushed page is popped). As Android's
 // platform renders pages, the Application's pages are platform-enabled as they join it, and the
 // activity receives their alerts and action sheets (PopupManager) until it is destroyed.
 using System;
@@ -15,6 +17,7 @@ namespace Xamarin.Forms.Platform.Android
     {
         Application mApplication;
         Page mShownPage;
+        PlatformRenderer mPlatform;
         bool mStopped;
 
         protected void LoadApplication(Application application)
@@ -27,12 +30,19 @@ namespace Xamarin.Forms.Platform.Android
             PopupManager.Subscribe(this);
             EnablePages(application);
             application.DescendantAdded += Application_DescendantAdded;
+            application.DescendantRemoved += Application_DescendantRemoved;
             new Handler(Looper.MainLooper).Post(ShowMainPage);
         }
 
         void Application_DescendantAdded(object sender, ElementEventArgs e)
         {
             EnablePages(e.Element);
+            mPlatform?.Add(e.Element);
+        }
+
+        void Application_DescendantRemoved(object sender, ElementEventArgs e)
+        {
+            mPlatform?.Remove(e.Element);
         }
 
         static void EnablePages(Element element)
@@ -49,7 +59,22 @@ namespace Xamarin.Forms.Platform.Android
             if (mApplication == null || mShownPage != null || IsFinishing)
                 return;
             mShownPage = mApplication.MainPage;
-            mShownPage?.SendAppearing();
+            if (mShownPage == null)
+                return;
+            mPlatform = new PlatformRenderer(this, mShownPage);
+            SetContentView(mPlatform);
+            mShownPage.SendAppearing();
+        }
+
+        /// <summary>
+        /// The shown page's navigation takes the press first (a pushed page is popped); a press it
+        /// leaves goes to Android (the activity finishes).
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            if (mShownPage != null && mShownPage.SendBackButtonPressed())
+                return;
+            base.OnBackPressed();
         }
 
         protected override void OnStart()
@@ -73,9 +98,14 @@ namespace Xamarin.Forms.Platform.Android
         {
             mShownPage?.SendDisappearing();
             mShownPage = null;
+            mPlatform?.Dispose();
+            mPlatform = null;
             PopupManager.Unsubscribe(this);
             if (mApplication != null)
+            {
                 mApplication.DescendantAdded -= Application_DescendantAdded;
+                mApplication.DescendantRemoved -= Application_DescendantRemoved;
+            }
             Finish();
             base.OnDestroy();
         }

@@ -8,7 +8,17 @@ namespace Android.App
 {
     public class Activity : Context
     {
-        public Window Window { get; } = new Window();
+        public Activity()
+        {
+            Window = new Window(this);
+        }
+
+        public Window Window { get; private set; }
+
+        public void SetContentView(View view)
+        {
+            Window.SetContentView(view);
+        }
 
         public bool IsFinishing { get; private set; }
 

@@ -13,6 +13,14 @@ namespace Android.Views
             mY = y;
         }
 
+        /// <summary>
+        /// A touch of one pointer at (x, y) on the screen.
+        /// </summary>
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, MetaKeyStates metaState)
+        {
+            return new MotionEvent(action, new[] { x }, new[] { y });
+        }
+
         public MotionEventActions Action { get; private set; }
 
         public MotionEventActions ActionMasked
@@ -66,5 +74,11 @@ namespace Android.Views
         PointerDown = 5,
         PointerUp = 6,
         Mask = 255
+    }
+
+    [System.Flags]
+    public enum MetaKeyStates
+    {
+        None = 0
     }
 }

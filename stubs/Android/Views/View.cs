@@ -1,13 +1,20 @@
-// Stand-in for Android.Views.View (Mono.Android): a view in a tree of views; nothing is drawn here.
+// Stand-in for Android.Views.View (Mono.Android): a view in a tree of views. Layout gives it its
+// frame (OnSizeChanged when the size changes, then OnLayout); it is attached to the window while
+// its tree hangs in an activity's window; Invalidate asks for OnDraw on the main Looper. Nothing
+// reaches a screen here: the canvas keeps no pixels.
 using System;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
+using Android.OS;
 
 namespace Android.Views
 {
     public class View : Java.Lang.Object
     {
+        bool mLayoutRequested;
+        bool mDrawRequested;
+
         public View(Context context)
         {
             Context = context;
@@ -33,11 +40,91 @@ namespace Android.Views
             get { return ViewStates.Visible; }
         }
 
+        public bool IsAttachedToWindow { get; private set; }
+
+        public bool IsLaidOut { get; private set; }
+
+        public int Left { get; private set; }
+        public int Top { get; private set; }
+        public int Right { get; private set; }
+        public int Bottom { get; private set; }
+
+        public int Width
+        {
+            get { return Right - Left; }
+        }
+
+        public int Height
+        {
+            get { return Bottom - Top; }
+        }
+
         /// <summary>
-        /// Asks for OnDraw; there is no screen to draw on here.
+        /// Places the view in its parent; a new size reaches OnSizeChanged and asks for a draw.
+        /// </summary>
+        public void Layout(int l, int t, int r, int b)
+        {
+            int oldw = Width, oldh = Height;
+            bool changed = l != Left || t != Top || r != Right || b != Bottom;
+            Left = l;
+            Top = t;
+            Right = r;
+            Bottom = b;
+            IsLaidOut = true;
+            if (Width != oldw || Height != oldh)
+            {
+                OnSizeChanged(Width, Height, oldw, oldh);
+                Invalidate();
+            }
+            OnLayout(changed, l, t, r, b);
+        }
+
+        protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom)
+        {
+        }
+
+        /// <summary>
+        /// A laid-out view is laid out again in its frame on the next turn of the main Looper.
+        /// </summary>
+        public void RequestLayout()
+        {
+            if (!IsLaidOut || mLayoutRequested)
+                return;
+            mLayoutRequested = true;
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                mLayoutRequested = false;
+                Layout(Left, Top, Right, Bottom);
+            });
+        }
+
+        /// <summary>
+        /// The view's top-left corner on the screen (the window fills the screen).
+        /// </summary>
+        public void GetLocationOnScreen(int[] location)
+        {
+            location[0] = location[1] = 0;
+            for (View view = this; view != null; view = view.Parent)
+            {
+                location[0] += view.Left;
+                location[1] += view.Top;
+            }
+        }
+
+        /// <summary>
+        /// An attached view is drawn (OnDraw) on the next turn of the main Looper.
         /// </summary>
         public void Invalidate()
         {
+            if (!IsAttachedToWindow || mDrawRequested)
+                return;
+            mDrawRequested = true;
+            new Handler(Looper.MainLooper).Post(() =>
+            {
+                mDrawRequested = false;
+                if (IsAttachedToWindow)
+                    OnDraw(new Canvas());
+            });
         }
 
         protected virtual void OnDraw(Canvas canvas)
@@ -48,9 +135,19 @@ namespace Android.Views
         {
         }
 
-        /// <summary>
-        /// Called when the view is put on a window; no window exists here.
-        /// </summary>
+        internal virtual void DispatchAttachedToWindow()
+        {
+            IsAttachedToWindow = true;
+            OnAttachedToWindow();
+            Invalidate();
+        }
+
+        internal virtual void DispatchDetachedFromWindow()
+        {
+            OnDetachedFromWindow();
+            IsAttachedToWindow = false;
+        }
+
         protected virtual void OnAttachedToWindow()
         {
         }

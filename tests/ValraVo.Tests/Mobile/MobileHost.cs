@@ -23,7 +23,8 @@ namespace ValraVo.Tests.Mobile
     /// platform services, brings Xamarin.Forms up, builds the App with AppStart.GetMainPage and
     /// loads it; the main Looper runs the UI (Pump), the GUI timer ticks on it. The welcome's
     /// action sheet is answered "Not now" and kept in Welcome. Test doubles of CoreRig stand for
-    /// the platform's timer, files, keyboard and displays.
+    /// the platform's timer, files and keyboard; the displays and touch are the Android platform's
+    /// (008, 011), which Xamarin.Forms' Android platform renders.
     /// </summary>
     sealed class MobileHost : FormsApplicationActivity, IPlatformWrapper, IDisposable
     {
@@ -34,6 +35,9 @@ namespace ValraVo.Tests.Mobile
         public MainPage Main => (MainPage)App.Navigator.RootPage;
         public Page Top => App.Navigator.Navigation.NavigationStack.Last();
         readonly SynchronizationContext mTestContext = SynchronizationContext.Current;
+        // 011's touch keeps its first instance (the one reading the touches) for the process: it goes with this app.
+        static readonly FieldInfo sFirstTouch = typeof(Raltato.Droid.Wrappers.MultiTouchManager.MultiTouch).GetField("sFirstInstance", BindingFlags.NonPublic | BindingFlags.Static);
+        readonly object mFirstTouch = sFirstTouch.GetValue(null);
 
         public MobileHost()
         {
@@ -63,7 +67,7 @@ namespace ValraVo.Tests.Mobile
         {
             base.OnCreate(bundle);
             Manager.Registrate(new ClientManager(), new ServerManager(), new MulticastManager(),
-                new ThreadManager(), new AESManager(), Timer, new DiskFiles(), null, null, new HeadlessDisplays(), new NoKeyboard(), null, null, new DeviceStatistics());
+                new ThreadManager(), new AESManager(), Timer, new DiskFiles(), new Raltato.Droid.Wrappers.MultiTouchManager(1), null, new global::SharpDepend.Android.GraphicsDisplayManager(), new NoKeyboard(), null, null, new DeviceStatistics());
             global::SharpDepend.XamarinForms.Manager.Init();
             Forms.Init(this, bundle);
             App = AppStart.GetMainPage(this, null, new Version(3, 0, 0, 0));
@@ -133,6 +137,7 @@ namespace ValraVo.Tests.Mobile
             }
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
             App.Core?.Dispose();
+            sFirstTouch.SetValue(null, mFirstTouch);
             SynchronizationContext.SetSynchronizationContext(mTestContext);
             Directory.Delete(Root, true);
         }

@@ -6,6 +6,8 @@ using SharpDepend.XamarinForms.Controls;
 using Android.Widget;
 using ScrollView = Android.Widget.ScrollView;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(NativeView), typeof(SharpDepend.Android.NativeViewPlaceholder))]
+
 namespace SharpDepend.Android
 {
     /// <summary>

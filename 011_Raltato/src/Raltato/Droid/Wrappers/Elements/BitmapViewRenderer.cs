@@ -11,6 +11,8 @@ using SharpDepend.XamarinForms.Controls;
 using System.Runtime.CompilerServices;
 using Manager = SharpDepend.Android.Manager;
 
+[assembly: ExportRenderer(typeof(BitmapView), typeof(Raltato.Droid.Wrappers.Elements.BitmapViewRenderer))]
+
 namespace Raltato.Droid.Wrappers.Elements
 {
     /// <summary>

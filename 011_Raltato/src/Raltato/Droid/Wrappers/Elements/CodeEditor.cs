@@ -12,6 +12,8 @@ using SharpDepend.XamarinForms.Controls;
 using Android.Text;
 using Android.Runtime;
 
+[assembly: ExportRenderer(typeof(NativeCodeEditor), typeof(Raltato.Droid.Wrappers.Elements.CodeEditor))]
+
 namespace Raltato.Droid.Wrappers.Elements
 {
     /// <summary>

@@ -7,6 +7,8 @@ using Xamarin.Forms.Platform.Android;
 using RaltaTo.Wrappers.Elements;
 using Rect = Android.Graphics.Rect;
 
+[assembly: ExportRenderer(typeof(SmartBoxView), typeof(Raltato.Droid.Wrappers.Elements.SmartBoxViewRenderer))]
+
 namespace Raltato.Droid.Wrappers.Elements
 {
     /// <summary>

@@ -155,5 +155,44 @@ namespace ValraVo.Tests.Android
             Note note = pattern.Sequences.SelectMany(s => s.Notes).Except(notes).Single();
             Assert.Equal((beat * 6.5, beat), (note.Start, note.Length));
         }
+
+        [Fact]
+        public void The_track_areas_pen_places_a_reference_and_a_drag_moves_it()
+        {
+            var app = mRig.App;
+            ((MainPage)app.HostWindow).ShowPage<ITrackAreaInterface>();
+            var view = (global::Android.Views.View)((NativeView)app.Core.ZSController.HostApplication.TrackAreaInterface.CurrentGraphicsHost).NativeControl;
+            var area = app.Core.TrackAreaManager;
+            mRig.Pump(() => ((Xamarin.Forms.View)app.Core.ZSController.HostApplication.TrackAreaInterface).IsVisible && area.GraphicsHost.GraphicsDevice.RenderWidth == view.Width);
+            var references = app.Core.SoundEngine.Sequencer.References.ToList();
+            // The user pinches the area to sixteen beats over eight tracks and takes the pen.
+            double beat = app.Core.Time.PpqResolution;
+            area.SetCameraBound(0, beat * 16, 0, 8);
+            area.Tool = ToolButton.Pen;
+            var at = new int[2];
+            view.GetLocationOnScreen(at);
+            int ticks = 0;
+            app.Core.OnGUIUpdate += () => ticks++;
+            // Each touch is taken on the next GUI ticks.
+            void Touch(MotionEventActions action, double tick)
+            {
+                mRig.Activity.DispatchTouchEvent(MotionEvent.Obtain(0, 0, action, at[0] + (float)area.GetScreenPositionX(tick), at[1] + (float)area.GetScreenPositionY(5.5), MetaKeyStates.None));
+                int now = ticks;
+                mRig.Pump(() => ticks > now + 1);
+            }
+
+            Touch(MotionEventActions.Down, beat * 8.5);
+            Touch(MotionEventActions.Up, beat * 8.5);
+            mRig.Pump(() => app.Core.SoundEngine.Sequencer.References.Count > references.Count);
+            Reference placed = app.Core.SoundEngine.Sequencer.References.Except(references).Single();
+            double start = placed.Start;
+            Assert.Equal((short)5, placed.TrackStationIndex);
+
+            Touch(MotionEventActions.Down, start + beat / 2);
+            for (int i = 1; i <= 4; i++)
+                Touch(MotionEventActions.Move, start + beat / 2 + beat * i);
+            Touch(MotionEventActions.Up, start + beat / 2 + beat * 4);
+            Assert.Equal(start + beat * 4, placed.Start);
+        }
     }
 }

@@ -58,15 +58,22 @@ namespace ValraVo.Tests.Android
             }
         }
 
-        [Fact]
-        public void Play_advances_the_song_and_its_notes_sound_through_the_mixer()
+        /// <summary>A note of the given length on the song's instrument, in the first pattern, placed at the song's start for four beats.</summary>
+        void AddNoteAtTheSongsStart(double length)
         {
             var core = mRig.App.Core;
             var sequencer = core.SoundEngine.Sequencer;
             Pattern pattern = sequencer.Patterns[0];
+            core.ZSController.AddNote(sequencer.CreateSequence(sequencer.Tracks[0], pattern), 0, length, 60, 127);
+            core.ZSController.CreateReference(pattern, 0, core.Time.PpqResolution * 4, 0);
+        }
+
+        [Fact]
+        public void Play_advances_the_song_and_its_notes_sound_through_the_mixer()
+        {
+            var core = mRig.App.Core;
             double beat = core.Time.PpqResolution;
-            core.ZSController.AddNote(sequencer.CreateSequence(sequencer.Tracks[0], pattern), 0, beat * 4, 60, 127);
-            core.ZSController.CreateReference(pattern, 0, beat * 4, 0);
+            AddNoteAtTheSongsStart(beat * 4);
 
             core.ZSController.Play();
             double peak = 0;
@@ -84,11 +91,7 @@ namespace ValraVo.Tests.Android
         public void Render_song_ends_after_the_songs_cycle_with_the_song_in_the_wav_file()
         {
             var core = mRig.App.Core;
-            var sequencer = core.SoundEngine.Sequencer;
-            Pattern pattern = sequencer.Patterns[0];
-            double beat = core.Time.PpqResolution;
-            core.ZSController.AddNote(sequencer.CreateSequence(sequencer.Tracks[0], pattern), 0, beat, 60, 127);
-            core.ZSController.CreateReference(pattern, 0, beat * 4, 0);
+            AddNoteAtTheSongsStart(core.Time.PpqResolution);
             core.ZSController.ShowAlbumPropertiesWindow(core.CurrentAlbum);
             string wav = System.IO.Path.GetDirectoryName(core.CurrentSong.FromAlbumFilePath) + "/StartupAlbum - StartupAlbum.wav";
 

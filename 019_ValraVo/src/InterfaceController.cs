@@ -1102,10 +1102,11 @@ namespace ValraVo
 			mApplication.Core.Pool.AddPost(delegate()
 			{
 				// A missing file only shows a warning. BeginOpenOrSave has not run yet, so no
-				// flags need restoring, and the loading state stays as set above.
+				// flags need restoring; the loading state set above is ended.
 				if (!mApplication.Core.FileSystem.PathExist(filePath))
 				{
 					InvokeNowOrLater(() => DialogManager.Show("File do not exist '" + filePath + "'", "File not exist", DialogIcon.Warning));
+					this.SetLoadingState(LoadingState.Loaded, "File do not exist.");
 					return;
 				}
 				// A file no format reads is refused in the same way, the open album kept.
@@ -3682,7 +3683,6 @@ namespace ValraVo
 					(DialogButtonResult clickedButton, object objParameter) =>
 					{
 						ParameterProperties para = (ParameterProperties)objParameter;
-						this.CreatePattern("Animated parameter");
 						AddEventCommand command = new AddEventCommand(this, mApplication.Core.SoundEngine.Sequencer, para);
 						mApplication.Core.UndoRedo.AddAndRunCommand(command);
 						para.OnDisposed += Parameter_OnDisposed;

@@ -254,25 +254,29 @@ namespace SoundEngine3.AudioFile
                             byte leftSample8 = (byte)Math.Min(0xFF, Math.Max(-1.0, Math.Min(1.0, leftSample)) * 0x80 + 0x80);
                             byte rightSample8 = (byte)Math.Min(0xFF, Math.Max(-1.0, Math.Min(1.0, rightSample)) * 0x80 + 0x80);
                             mStream.Write(BitConverter.GetBytes((short)leftSample8), 0, 1);
-                            mStream.Write(BitConverter.GetBytes((short)rightSample8), 0, 1);
+                            if (Channels > 1)
+                                mStream.Write(BitConverter.GetBytes((short)rightSample8), 0, 1);
                             break;
                         case 16:
                             short leftSample16 = (short)(Math.Max(-1.0, Math.Min(1.0, leftSample)) * 0x7FFF);
                             short rightSample16 = (short)(Math.Max(-1.0, Math.Min(1.0, rightSample)) * 0x7FFF);
                             mStream.Write(BitConverter.GetBytes(leftSample16), 0, 2);
-                            mStream.Write(BitConverter.GetBytes(rightSample16), 0, 2);
+                            if (Channels > 1)
+                                mStream.Write(BitConverter.GetBytes(rightSample16), 0, 2);
                             break;
                         case 24:
                             Int24 leftSample24 = (int)(Math.Max(-1.0, Math.Min(1.0, leftSample)) * (int)Int24.MaxValue);
                             Int24 rightSample24 = (int)(Math.Max(-1.0, Math.Min(1.0, rightSample)) * (int)Int24.MaxValue);
                             mStream.Write(BitConverter.GetBytes(leftSample24.Value), 0, 3);
-                            mStream.Write(BitConverter.GetBytes(rightSample24.Value), 0, 3);
+                            if (Channels > 1)
+                                mStream.Write(BitConverter.GetBytes(rightSample24.Value), 0, 3);
                             break;
                         case 32:
                             int leftSample32 = (int)(Math.Max(-1.0, Math.Min(1.0, leftSample)) * int.MaxValue);
                             int rightSample32 = (int)(Math.Max(-1.0, Math.Min(1.0, rightSample)) * int.MaxValue);
                             mStream.Write(BitConverter.GetBytes(leftSample32), 0, 4);
-                            mStream.Write(BitConverter.GetBytes(rightSample32), 0, 4);
+                            if (Channels > 1)
+                                mStream.Write(BitConverter.GetBytes(rightSample32), 0, 4);
                             break;
                         default:
                             throw new NotSupportedException("BitsPerSample " + BitsPerSample + " not supported.");

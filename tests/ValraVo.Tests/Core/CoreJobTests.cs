@@ -127,7 +127,7 @@ namespace ValraVo.Tests.Core
         }
 
         /// <summary>
-        /// Tools → Create animation from last parameter on the Modulizer, then a program saved
+        /// Tools → Create animation from last parameter on the Modulizer (one pattern, holding the event), then a program saved
         /// for it is used from the program finder: it loads, and the animation follows the
         /// parameter the Modulizer makes anew.
         /// </summary>
@@ -140,7 +140,9 @@ namespace ValraVo.Tests.Core
                 modulizer.ChangedByUser = true;
                 modulizer.FindParameter("Amplitude").RawValue = 0.3;
                 modulizer.ChangedByUser = false;
+                int patterns = rig.Core.SoundEngine.Sequencer.Patterns.Count;
                 rig.IC.CreateAnimationFromLastParameter();
+                Assert.Equal(patterns + 1, rig.Core.SoundEngine.Sequencer.Patterns.Count);
                 rig.IC.SaveUserProgram(modulizer, "Quiet");
                 modulizer.FindParameter("Amplitude").RawValue = 0.9;
                 rig.IC.LoadUserProgramsMeta(modulizer);

@@ -23,14 +23,18 @@ namespace ValraVo.Tests.Core
             }
         }
 
-        [Fact]
-        public void FileThatIsNoAlbumIsRefusedAndTheAlbumKept()
+        /// <summary>A file that is no album, or no file at all, is refused; the album is kept and the page usable again.</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void FileThatIsNoAlbumIsRefusedAndTheAlbumKept(bool exists)
         {
             using (var rig = new CoreRig())
             {
                 rig.NewAlbum("Kept");
                 string path = rig.Path2("x.zssln");
-                File.WriteAllText(path, "not an album");
+                if (exists)
+                    File.WriteAllText(path, "not an album");
 
                 rig.IC.OpenAlbum(path);
                 rig.Drain();

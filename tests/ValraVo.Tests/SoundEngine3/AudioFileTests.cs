@@ -94,6 +94,30 @@ namespace ValraVo.Tests.SoundEngine3
             }
         }
 
+        /// <summary>A mono WAV holds one sample a frame: a second of a 440 Hz tone reads back a second long at 440 Hz.</summary>
+        [Fact]
+        public void MonoWaveReadsBackAtItsLengthAndPitch()
+        {
+            var file = (WaveFile)new WaveFileDescription().CreateInstance();
+            var stream = new MemoryStream();
+            file.Create(stream, new WaveDescription { Channels = 1, SampleRate = 11025, Depth = 8 });
+            Channel left = new Channel(), right = new Channel();
+            left.SetBufferSize(11025);
+            right.SetBufferSize(11025);
+            for (int i = 0; i < 11025; i++)
+                left.Samples[i] = Math.Sin(2 * Math.PI * 440 * i / 11025) * 0.9;
+            file.Record(left, right, 0, 0, 11025);
+            file.FinishRecord();
+
+            AudioFilePathBase read = Registry().CraeteAudioSampleByStream(new MemoryStream(stream.ToArray()));
+
+            Assert.Equal(11025, read.Length);
+            double[] samples = new double[11025];
+            for (int i = 0; i < samples.Length; i++)
+                samples[i] = read.GetSample(0, i);
+            Assert.InRange(EngineRig.Frequency(samples, 0, 11025, 11025), 435, 445);
+        }
+
         [Fact]
         public void OggFileIsDecodedWithItsLoopPoints()
         {

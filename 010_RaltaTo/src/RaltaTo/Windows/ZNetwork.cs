@@ -79,7 +79,8 @@ namespace RaltaTo.Windows
         void Tapped(object command)
         {
             var l = (ValraVo.Network.PrireNexClient.ServerInfo)command;
-
+            ClientIp.Text = l.IP;
+            ClientPort.Text = l.Port.ToString();
         }
 
         public void OnShown(object parameter)

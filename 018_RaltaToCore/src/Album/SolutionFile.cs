@@ -3,7 +3,8 @@ namespace RaltaTo.Core.Album
     /// <summary>
     /// An entry of an album: the album itself, a song or a content file. Files of an album lie in
     /// the album's content folder, "&lt;folder of the album file&gt;/&lt;album name&gt;/", and the
-    /// album index names them relative to the album file's folder, as "&lt;album name&gt;/&lt;file&gt;".
+    /// album index names them relative to that folder, as "&lt;file&gt;", so the album can move or
+    /// be saved under another name.
     /// </summary>
     public abstract class SolutionFile
     {
@@ -32,11 +33,11 @@ namespace RaltaTo.Core.Album
         public string FilePath { get; set; }
 
         /// <summary>
-        /// The path as the album index stores it.
+        /// The path as the album index stores it: relative to the album's content folder.
         /// </summary>
         public virtual string RelativeFilePath
         {
-            get { return RootAlbum.Filename + "/" + FilenameWithExtension; }
+            get { return FilenameWithExtension; }
         }
 
         /// <summary>
@@ -44,7 +45,7 @@ namespace RaltaTo.Core.Album
         /// </summary>
         public virtual string FromAlbumFilePath
         {
-            get { return RootAlbum.SolutionFolder + "/" + RelativeFilePath; }
+            get { return RootAlbum.SolutionFolder + "/" + RootAlbum.Filename + "/" + RelativeFilePath; }
         }
 
         public string Label

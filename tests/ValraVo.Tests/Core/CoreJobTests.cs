@@ -4,6 +4,7 @@ using RaltaTo.Core.Album;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
 using SoundEngine3.SequenceContent;
+using ValraVo.DspPlugins.Synthesizers;
 using Xunit;
 
 namespace ValraVo.Tests.Core
@@ -185,6 +186,43 @@ namespace ValraVo.Tests.Core
                 Assert.Equal((64, 240.0, 120.0, 90), (note.NoteKey, note.Start, note.Length, note.Velocity));
                 Reference reference = Assert.Single(sequencer.References, r => r.ReferencedToPattern == intro);
                 Assert.Equal((960.0, (short)2), (reference.Start, reference.TrackStationIndex));
+            }
+        }
+
+        /// <summary>
+        /// An album whose first song has an audio track (an AudioSample playing the album's wav) is
+        /// saved as a new name and the old album's folder deleted: the copy opens, and its first
+        /// song, copied from the old folder, plays the copy's one sample.
+        /// </summary>
+        [Fact]
+        public void AlbumSavedAsANewNameStandsOnItsOwnAndItsSongPlaysItsSample()
+        {
+            using (var rig = new CoreRig())
+            {
+                rig.NewAlbum("Bars");
+                string wav = rig.Path2("kick.wav");
+                File.WriteAllBytes(wav, ValraVo.Tests.Dsp.BuiltInDspTests.Wav(rig.Core.SoundEngine.SoundEngineContext.SampleRate));
+                rig.IC.GetAudioPatternFrom(new FileItem(wav, null, rig.Core.Library));
+                rig.IC.SaveAlbum();
+                rig.Saving(() => rig.IC.SaveAddSong("Chorus"));
+                rig.Dialogs.SaveAs = rig.Path2("docs/Albums/BarsCopy.zssln");
+                rig.Saving(() => rig.IC.ShowSaveAlbumDialog(rig.Core.FileSystem.CurrentDevice));
+                Directory.Delete(rig.Path2("docs/Albums/Bars"), true);
+                File.Delete(rig.Path2("docs/Albums/Bars.zssln"));
+
+                bool loaded = false;
+                rig.IC.OnSongLoaded += () => loaded = true;
+                rig.IC.OpenAlbum(rig.Dialogs.SaveAs);
+                rig.Pump(() => loaded);
+
+                Assert.Equal("Bars", rig.Core.CurrentSong.SongName);
+                ContentFile kick = Assert.Single(rig.Core.CurrentAlbum.Paths.OfType<ContentFile>());
+                Assert.Equal(rig.Path2("docs/Albums/BarsCopy/kick.wav"), kick.ReadPath);
+                var sample = (AudioSample)rig.Core.SoundEngine.Sequencer.Tracks.Single(t => t.DspSynthesizer is AudioSample).DspSynthesizer;
+                Assert.Same(kick, sample.FilePath);
+                sample.PressNote(48, 127, 0);
+                sample.ProcessOutput();
+                Assert.Contains(sample.GetProcessedOutput().Channels[0].Samples, s => s != 0);
             }
         }
 

@@ -189,10 +189,11 @@ namespace ValraVo.Tests.Core
         public void Fire() { if (mStarted) Tick?.Invoke(); }
     }
 
-    /// <summary>Answers every question with Answer and keeps the messages shown.</summary>
+    /// <summary>Answers every question with Answer, a save dialog with SaveAs (cancelled when null), and keeps the messages shown.</summary>
     public sealed class TestDialogs : IDialogManager
     {
         public DialogButtonResult Answer = DialogButtonResult.Yes;
+        public string SaveAs;
         public readonly List<string> Shown = new List<string>();
 
         public override void Show(string message, string title, DialogButtons dialogButtons, DialogIcon dialogIcon, DialogResultCallback result, object parameter)
@@ -203,7 +204,7 @@ namespace ValraVo.Tests.Core
 
         public override void Input(string label, string title, string defaultInput, DialogInputDialoigCallback result, object parameter) => result(false, null, parameter);
         public override void OpenFile(string title, string extensions, string defaultPath, DialogOpenSaveFileDialoigCallback result, object parameter) => result(false, null, parameter);
-        public override void SaveFile(string title, string extensions, string defaultPath, DialogOpenSaveFileDialoigCallback result, object parameter) => result(false, null, parameter);
+        public override void SaveFile(string title, string extensions, string defaultPath, DialogOpenSaveFileDialoigCallback result, object parameter) => result(SaveAs != null, SaveAs, parameter);
         public override void OpenFolder(string title, string defaultPath, DialogOpenSaveFileDialoigCallback result, object parameter) => result(false, null, parameter);
     }
 

@@ -51,7 +51,7 @@ namespace ValraVo.Tests.Core
                 File.WriteAllBytes(outside, new byte[] { 1, 2, 3 });
 
                 ContentFile content = rig.IC.CopyFileItemToAlbum(outside);
-                Assert.Equal("Samples/kick.wav", content.RelativeFilePath);
+                Assert.Equal("kick.wav", content.RelativeFilePath);
                 rig.IC.SaveAlbum();
                 Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(rig.Path2("docs/Albums/Samples/kick.wav")));
 

@@ -1,11 +1,13 @@
 // Stand-in for Android.App.Instrumentation (Mono.Android): how Android calls an activity's
-// lifecycle methods.
+// lifecycle methods; its UiAutomation takes screenshots.
 using Android.OS;
 
 namespace Android.App
 {
     public class Instrumentation
     {
+        public UiAutomation UiAutomation { get; } = new UiAutomation();
+
         public void CallActivityOnCreate(Activity activity, Bundle icicle)
         {
             activity.OnCreate(icicle);

@@ -1,7 +1,7 @@
 // Stand-in for Android.Views.View (Mono.Android): a view in a tree of views. Layout gives it its
 // frame (OnSizeChanged when the size changes, then OnLayout); it is attached to the window while
-// its tree hangs in an activity's window; Invalidate asks for OnDraw on the main Looper. Nothing
-// reaches a screen here: the canvas keeps no pixels.
+// its tree hangs in an activity's window; Invalidate (PostInvalidate from any thread) asks for OnDraw
+// on the main Looper, on a canvas over the screen at the view's place.
 using System;
 using Android.Content;
 using Android.Content.Res;
@@ -12,6 +12,11 @@ namespace Android.Views
 {
     public class View : Java.Lang.Object
     {
+        /// <summary>
+        /// The screen (the display's 1280x720) that the windows' views draw on.
+        /// </summary>
+        internal static readonly Bitmap Screen = new Bitmap(1280, 720);
+
         bool mLayoutRequested;
         bool mDrawRequested;
 
@@ -122,9 +127,19 @@ namespace Android.Views
             new Handler(Looper.MainLooper).Post(() =>
             {
                 mDrawRequested = false;
+                var at = new int[2];
+                GetLocationOnScreen(at);
                 if (IsAttachedToWindow)
-                    OnDraw(new Canvas());
+                    OnDraw(new Canvas(Screen, at[0], at[1]));
             });
+        }
+
+        /// <summary>
+        /// Invalidate from any thread: posted to the main Looper.
+        /// </summary>
+        public void PostInvalidate()
+        {
+            new Handler(Looper.MainLooper).Post(Invalidate);
         }
 
         protected virtual void OnDraw(Canvas canvas)

@@ -9,7 +9,8 @@ namespace SharpDepend.Android
 {
     /// <summary>
     /// The Android surface of a graphics device. With the software renderer the view draws the
-    /// device's back buffer. DeviceLoaded and DeviceUnloaded follow the view being attached to and
+    /// device's back buffer. The device has the view's size (0 by 0 until the view is laid out,
+    /// as an Android view's). DeviceLoaded and DeviceUnloaded follow the view being attached to and
     /// detached from the window. Textures are kept here so a new device gets every texture the
     /// display holds.
     /// </summary>
@@ -123,6 +124,7 @@ namespace SharpDepend.Android
                 if (device != null)
                 {
                     device.ResolutionChanged += Invalidate;
+                    device.SetViewportSize(Width, Height);
                     foreach (Texture texture in mTextures)
                         device.RegisterTexture(texture);
                 }

@@ -5,8 +5,8 @@ namespace SharpDepend.Android
 {
     /// <summary>
     /// Keeps the registered device types and every display it has set up, so that a device change
-    /// can be applied to all of them. The software renderer (BuiltInGraphicsHost) is the device
-    /// this platform starts with.
+    /// can be applied to all of them. The software renderer (SoftwareRenderer) is the device this
+    /// platform starts with.
     /// </summary>
     internal class GraphicsDisplayManager : IGraphicsDisplayManager
     {
@@ -18,20 +18,20 @@ namespace SharpDepend.Android
         {
             mAvailableDevices = new List<GraphicDevice>();
             mUsedDisplays = new List<IGraphicsDisplay>();
-            CurrentUsingDevice = new GraphicDevice(typeof(Classes.BuiltInGraphicsHost), "Software");
+            CurrentUsingDevice = new GraphicDevice(typeof(SoftwareRenderer), "Software");
             mAvailableDevices.Add(CurrentUsingDevice);
         }
 
         /// <summary>
         /// A device type takes a public parameterless constructor, or the initial width and height
-        /// (as BuiltInGraphicsHost does); the display sets the real size.
+        /// (as BuiltInGraphicsHost does), made 0 by 0; the display gives it its view's size.
         /// </summary>
         public IGraphicsDevice CreateDevice(GraphicDevice device)
         {
             Type type = device.GraphicsDeviceType;
             IGraphicsDevice newDevice = type.GetConstructor(Type.EmptyTypes) != null
                 ? (IGraphicsDevice)Activator.CreateInstance(type)
-                : (IGraphicsDevice)Activator.CreateInstance(type, 4, 4);
+                : (IGraphicsDevice)Activator.CreateInstance(type, 0, 0);
             newDevice.Enable = true;
             return newDevice;
         }

@@ -127,35 +127,55 @@ namespace ValraVo.Tests.Android
         }
 
         [Fact]
-        public void The_instrument_roll_draws_at_its_laid_out_size_and_a_pen_touch_adds_a_note()
+        public void The_instrument_roll_shown_after_notes_were_added_has_them_in_view_and_draws_each_frame_after_a_pen_touch()
         {
             var app = mRig.App;
-            // The start shows the track area once the song has loaded; then the user picks the roll.
-            mRig.Pump(() => ((Xamarin.Forms.View)app.Core.ZSController.HostApplication.TrackAreaInterface).IsVisible);
+            var core = app.Core;
+            var track = core.SoundEngine.Sequencer.Tracks.First();
+            double beat = core.Time.PpqResolution;
+            // The start shows the track area once the song has loaded. While the roll is hidden a
+            // new pattern gets two notes on the song's instrument, and the user picks the song's
+            // first pattern, then the new one and the instrument; the roll's camera settles.
+            mRig.Pump(() => ((Xamarin.Forms.View)core.ZSController.HostApplication.TrackAreaInterface).IsVisible);
+            Pattern pattern = core.ZSController.CreatePattern("Roll");
+            Sequence sequence = core.SoundEngine.Sequencer.CreateSequence(track, pattern);
+            core.ZSController.AddNote(sequence, beat * 5, beat, 60, 127);
+            core.ZSController.AddNote(sequence, beat * 7, beat, 64, 127);
+            core.ZSController.SelectedPattern = core.SoundEngine.Sequencer.Patterns[0];
+            core.ZSController.SelectedPattern = pattern;
+            core.InstrumentAndEventAreaManagerWrapper.UseTrack = track;
+            var area = core.InstrumentAndEventAreaManagerWrapper.InstrumentAreaManager;
+            mRig.Pump(() => !area.IsCameraInAnimation);
+
+            // Then the user opens the roll: it draws at its laid-out size with the notes filling it.
             ((MainPage)app.HostWindow).ShowPage<IInstrumentRollInterface>();
-            var host = app.Core.ZSController.HostApplication.InstrumentRollInterface.CurrentGraphicsHost;
+            var host = core.ZSController.HostApplication.InstrumentRollInterface.CurrentGraphicsHost;
             var display = (NativeView)host;
             var view = (global::Android.Views.View)display.NativeControl;
             var device = (BuiltInGraphicsHost)host.GraphicsDevice;
-            mRig.Pump(() => device.RenderWidth == view.Width && device.BackBuffer.Any(p => p != 0));
-            Assert.Equal((display.Width, display.Height), (device.RenderWidth, device.RenderHeight));
-
-            // The user picks the song's instrument and the pen in the roll's tool bar.
-            var roll = app.Core.InstrumentAndEventAreaManagerWrapper;
-            roll.UseTrack = app.Core.SoundEngine.Sequencer.Tracks.First();
-            roll.Tool = ToolButton.Pen;
-            var pattern = app.Core.ZSController.SelectedPattern;
-            var notes = pattern.Sequences.SelectMany(s => s.Notes).ToList();
-            // The user pinches the roll to eight beats over the middle keys and touches it at six and a half beats.
-            var area = roll.InstrumentAreaManager;
-            double beat = app.Core.Time.PpqResolution;
-            area.SetCameraBound(0, beat * 8, 39, 79);
             var at = new int[2];
-            view.GetLocationOnScreen(at);
+            int[] Shown()
+            {
+                view.GetLocationOnScreen(at);
+                var shown = new int[view.Width * view.Height];
+                mRig.Android.UiAutomation.TakeScreenshot().GetPixels(shown, 0, view.Width, at[0], at[1], view.Width, view.Height);
+                return shown;
+            }
+            mRig.Pump(() => device.BackBuffer.Any(p => p != 0) && !area.IsCameraInAnimation);
+            Assert.Equal((display.Width, display.Height), (device.RenderWidth, device.RenderHeight));
+            Assert.InRange(area.GetScreenPositionX(beat * 5), 0, view.Width / 2);
+            Assert.InRange(area.GetScreenPositionX(beat * 8), view.Width / 2, view.Width);
+            Assert.InRange(area.GetScreenPositionY(60.5), 0, view.Height);
+            Assert.InRange(area.GetScreenPositionY(64.5), 0, view.Height);
+
+            // A pen touch between the notes adds one, and the roll's view draws the frame that shows it.
+            core.InstrumentAndEventAreaManagerWrapper.Tool = ToolButton.Pen;
+            var notes = sequence.Notes.ToList();
+            int[] before = Shown();
             foreach (var action in new[] { MotionEventActions.Down, MotionEventActions.Up })
-                mRig.Activity.DispatchTouchEvent(MotionEvent.Obtain(0, 0, action, at[0] + (float)area.GetScreenPositionX(beat * 6.5), at[1] + (float)area.GetScreenPositionY(60.5), MetaKeyStates.None));
-            mRig.Pump(() => pattern.Sequences.Sum(s => s.Notes.Count) > notes.Count);
-            Note note = pattern.Sequences.SelectMany(s => s.Notes).Except(notes).Single();
+                mRig.Activity.DispatchTouchEvent(MotionEvent.Obtain(0, 0, action, at[0] + (float)area.GetScreenPositionX(beat * 6.5), at[1] + (float)area.GetScreenPositionY(62.5), MetaKeyStates.None));
+            mRig.Pump(() => sequence.Notes.Count > notes.Count && Shown() is var shown && shown.SequenceEqual(device.BackBuffer) && !shown.SequenceEqual(before));
+            Note note = sequence.Notes.Except(notes).Single();
             Assert.Equal((beat * 6.5, beat), (note.Start, note.Length));
         }
 

@@ -2828,8 +2828,13 @@ namespace ValraVo
 			if (withDspInfo == null)
 				throw new ArgumentNullException("withDspInfo");
 
+			BaseDspPluginInstance oldDsp = track.DspSynthesizer;
 			BaseDspPluginInstance dsp = mApplication.Core.SoundEngine.DspPluginManager.CreateDspInstance(withDspInfo);
+			oldDsp.OnMixerChannelChanged -= new Action<BaseDspPluginInstance, MixerChannel>(dsp_OnMixerChannelChanged);
 			mApplication.Core.SoundEngine.Sequencer.ReplaceTrack(track, dsp);
+			dsp.OnMixerChannelChanged += new Action<BaseDspPluginInstance, MixerChannel>(dsp_OnMixerChannelChanged);
+			// The replaced instance leaves the engine as a removed track's does.
+			mApplication.Core.SoundEngine.DspPluginManager.RemoveDspInstance(oldDsp);
 		}
 
 		public void RemoveTrack(Track track)
@@ -3682,6 +3687,8 @@ namespace ValraVo
 				DialogManager.Show("Do you want to create animation of '" + parameter.Label + "'?", "Parameter animation", DialogButtons.YesOrNo, DialogIcon.Question,
 					(DialogButtonResult clickedButton, object objParameter) =>
 					{
+						if (clickedButton != DialogButtonResult.Yes)
+							return;
 						ParameterProperties para = (ParameterProperties)objParameter;
 						AddEventCommand command = new AddEventCommand(this, mApplication.Core.SoundEngine.Sequencer, para);
 						mApplication.Core.UndoRedo.AddAndRunCommand(command);
@@ -4714,8 +4721,7 @@ namespace ValraVo
 			{
 				if (dspPlugin != null)
 				{
-					BaseDspPluginInstance dsp = mApplication.Core.SoundEngine.DspPluginManager.CreateDspInstance(dspPlugin);
-					mApplication.Core.SoundEngine.Sequencer.ReplaceTrack(replaceInTrack, dsp);
+					ReplaceTrack(replaceInTrack, dspPlugin);
 				}
 			});
 		}

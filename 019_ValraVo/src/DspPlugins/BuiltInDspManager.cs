@@ -131,10 +131,13 @@ namespace ValraVo.DspPlugins
         }
 
         /// <summary>
-        /// The manager keeps no instances, so there is nothing to let go of.
+        /// The instance has left the engine: its editor and the instance let go of what they hold.
         /// </summary>
         protected override void OnRemovedDspInstance(BaseDspPluginInstance dsp)
         {
+            if (dsp.UIAdapter != null)
+                dsp.UIAdapter.Dispose();
+            dsp.Dispose();
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using RaltaTo.Core.Album;
+using SharpDepend;
 using SoundEngine3.DspPlugins;
 using SoundEngine3.DspPlugins.Meta;
 using SoundEngine3.SequenceContent;
@@ -128,7 +129,7 @@ namespace ValraVo.Tests.Core
         }
 
         /// <summary>
-        /// Tools → Create animation from last parameter on the Modulizer (one pattern, holding the event), then a program saved
+        /// Tools → Create animation from last parameter on the Modulizer (No adds nothing; Yes one pattern, holding the event), then a program saved
         /// for it is used from the program finder: it loads, and the animation follows the
         /// parameter the Modulizer makes anew.
         /// </summary>
@@ -142,6 +143,10 @@ namespace ValraVo.Tests.Core
                 modulizer.FindParameter("Amplitude").RawValue = 0.3;
                 modulizer.ChangedByUser = false;
                 int patterns = rig.Core.SoundEngine.Sequencer.Patterns.Count;
+                rig.Dialogs.Answer = DialogButtonResult.No;
+                rig.IC.CreateAnimationFromLastParameter();
+                Assert.Equal(patterns, rig.Core.SoundEngine.Sequencer.Patterns.Count);
+                rig.Dialogs.Answer = DialogButtonResult.Yes;
                 rig.IC.CreateAnimationFromLastParameter();
                 Assert.Equal(patterns + 1, rig.Core.SoundEngine.Sequencer.Patterns.Count);
                 rig.IC.SaveUserProgram(modulizer, "Quiet");

@@ -252,6 +252,30 @@ namespace ValraVo.Tests.Dsp
             Assert.Contains(window.Display.Host.BackBuffer, pixel => (pixel & 0xffffff) != 0);
         }
 
+        /// <summary>
+        /// The track menu's replace of a Layer whose editor the DSP window opened, then the track
+        /// removed: nothing throws, and the replaced Layer has left the engine.
+        /// </summary>
+        [Fact]
+        public void ReplacedLayerLeavesTheEngineAndItsTrackIsThenRemoved()
+        {
+            using var rig = new DspRig();
+            rig.Dsps.OnHostWindowShow += dsp => new HostWindow(dsp);
+            rig.Rig.NewAlbum("Replaced");
+            DspPluginInfo Info(string name) => rig.Engine.DspPluginManager.AvailableDspSynthesizers.Single(i => i.Name == name && i.PluginManager == rig.Dsps);
+            rig.Rig.IC.CreateTrack("Lead", Info("Modulizer"));
+            Track bass = rig.Rig.IC.CreateTrack("Bass", Info("Layer"));
+            BaseDspPluginInstance layer = bass.DspSynthesizer;
+            layer.ShowWindow(rig.Rig);
+            rig.Rig.Timer.Fire();
+
+            rig.Rig.IC.ReplaceTrack(bass, Info("Modulizer"));
+            rig.Rig.IC.RemoveTrack(bass);
+            rig.Rig.Drain();
+
+            Assert.True(layer.IsDeleted);
+        }
+
         /// <summary>Settings' Run benchmark: the native tests are N/A here, the managed ones report a time.</summary>
         [Fact]
         public void BenchmarkReportsItsManagedTestsWhereTheNativeLibraryDoesNotServeIt()

@@ -135,8 +135,7 @@ namespace ValraVo.DspPlugins
         /// </summary>
         protected override void OnRemovedDspInstance(BaseDspPluginInstance dsp)
         {
-            if (dsp.UIAdapter != null)
-                dsp.UIAdapter.Dispose();
+            dsp.UIAdapter?.Dispose();
             dsp.Dispose();
         }
 

@@ -2109,10 +2109,11 @@ namespace ValraVo
 					}
 
 
-					// The StringBuilder is read when the queued action runs, not when it is
-					// queued. A late update can therefore already contain later test results. A
-					// negative result is shown as N/A, and the final onResult(null) marks the end.
-					InvokeNowOrLater(() => onResult(sb + Environment.NewLine + "..."));
+					// The results are read here, as they stand, since the builder is appended to
+					// while the queued update runs. A negative result is shown as N/A, and the
+					// final onResult(null) marks the end.
+					string results = sb.ToString();
+					InvokeNowOrLater(() => onResult(results + Environment.NewLine + "..."));
 				}
 				InvokeNowOrLater(() =>
 				{

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ValraVo.Tests.Mobile
 {
-    /// <summary>The mobile app's jobs as its host drives it: start, the hamburger menu, the demo welcome, the exit prompt, recording, saving on OneDrive.</summary>
+    /// <summary>The mobile app's jobs as its host drives it: start, the hamburger menu, the demo welcome, the exit prompt, recording, saving on OneDrive, a mixer channel's effects.</summary>
     [Collection("SoundEngine")]
     public class MobileJobTests : System.IDisposable
     {
@@ -171,6 +171,44 @@ namespace ValraVo.Tests.Mobile
             }
         }
 
+        /// <summary>
+        /// A Reverb, which has no editor of its own, on a mixer channel: its row's Edit opens the
+        /// DSP page, whose Undo has nothing to undo; back, then the row's remove deletes it.
+        /// </summary>
+        [Fact]
+        public void EffectWithoutAnEditorIsOpenedWithEditAndThenRemoved()
+        {
+            using (var host = new MobileHost())
+            {
+                WaitForTheStartupAlbum(host);
+                var core = host.App.Core;
+                var channel = core.SoundEngine.Mixerboard.MasterMixerChannel;
+                var reverb = core.SoundEngine.DspPluginManager.CreateDspInstance(core.SoundEngine.DspPluginManager.AvailableDspEffects.Single(i => i.Name == "Reverb"));
+                core.ZSController.ShowEditMixerChannelWindow(channel);
+                core.ZSController.AddEffect(channel, reverb);
+                Element row = null;
+                host.Pump(() => (row = Descendants(host.Top).LastOrDefault(e => e.GetType().Name == "ZMixerChannelEffect")) != null);
+                var channelPage = host.Top;
+                Descendants(row).OfType<ZButton>().First().RaiseClicked();
+                host.Pump(() => host.Top != channelPage);
+                Assert.Equal("Reverb", host.Top.Title);
+                var dspButtons = (StackLayout)((Grid)Descendants(host.Top).Single(e => e.GetType().Name == "ZS3HostWindow")).Children[1];
+                ((ZButton)dspButtons.Children[3]).RaiseClicked();
+                host.OnBackPressed();
+                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => alert.SetResult(true));
+                try
+                {
+                    Descendants(row).OfType<ZButton>().Last().RaiseClicked();
+                    host.Pump(() => !channel.Effects.Contains(reverb));
+                }
+                finally
+                {
+                    MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+                }
+                Assert.True(reverb.IsDeleted);
+            }
+        }
+
         /// <summary>The host's start returns once the startup album is read; its explorer entries come with the tick after the core is ready.</summary>
         static void WaitForTheStartupAlbum(MobileHost host)
         {
@@ -193,8 +231,9 @@ namespace ValraVo.Tests.Mobile
             host.Pump(() => host.Top != host.Main);
         }
 
+        /// <summary>The page's elements; a list box's rows are the views of its table's cells.</summary>
         static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
+            new[] { element }.Concat((element is TableView table ? table.Root.SelectMany(s => s).OfType<ViewCell>().Select(c => (Element)c.View) : ((IElementController)element).LogicalChildren).SelectMany(Descendants));
 
         static ZButton[] DockButtons(Page main)
         {

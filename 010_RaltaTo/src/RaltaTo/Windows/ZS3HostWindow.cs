@@ -109,15 +109,15 @@ namespace RaltaTo.Windows
         }
         /// <summary>
         /// Undo and redo need the plugin's UI adapter to be an UndoRedoDspPluginInstance; any other
-        /// adapter makes the cast throw.
+        /// adapter makes the cast throw. A DSP with no editor has no history, so they do nothing.
         /// </summary>
         private void undoButton_Clicked(object sender, EventArgs e)
         {
-            ((UndoRedoDspPluginInstance)mGuiDspPlugin).UndoRedo.Undo();
+            ((UndoRedoDspPluginInstance)mGuiDspPlugin)?.UndoRedo.Undo();
         }
         private void redoButton_Clicked(object sender, EventArgs e)
         {
-            ((UndoRedoDspPluginInstance)mGuiDspPlugin).UndoRedo.Redo();
+            ((UndoRedoDspPluginInstance)mGuiDspPlugin)?.UndoRedo.Redo();
         }
 
         public string Title
@@ -137,14 +137,15 @@ namespace RaltaTo.Windows
         }
 
         /// <summary>
-        /// The parameter must be a BaseDspPluginInstance whose UIAdapter is a GuiDspPlugin; the
-        /// editor then draws into this window until it closes.
+        /// The parameter must be a BaseDspPluginInstance. Where its UIAdapter is a GuiDspPlugin, the
+        /// editor then draws into this window until it closes; a DSP with no editor shows only the
+        /// buttons.
         /// </summary>
         public void OnShown(object parameter)
         {
             mDspPluginInstance = (BaseDspPluginInstance)parameter;
             mGuiDspPlugin = mDspPluginInstance.UIAdapter as GuiDspPlugin;
-            mGuiDspPlugin.EditorOpen(this);
+            mGuiDspPlugin?.EditorOpen(this);
         }
 
         /// <summary>
@@ -152,7 +153,7 @@ namespace RaltaTo.Windows
         /// </summary>
         private void mWindow_OnClosing()
         {
-            mGuiDspPlugin.EditorOpen(null);
+            mGuiDspPlugin?.EditorOpen(null);
         }
     }
 }

@@ -158,11 +158,16 @@ namespace OblaTo.SoundEngine
             RaiseOnBufferSizeChanged(min, max, preferred);
         }
 
-        private bool bufferUpdating = false;
-        private bool requiredClose = false;
+        private volatile bool bufferUpdating = false;
+        private volatile bool requiredClose = false;
 
         private unsafe void driver_BufferUpdate(object sender, EventArgs e)
         {
+            // Stop spins until this flag drops, so it must be set before any channel or buffer
+            // work and cleared on every exit path.
+            bufferUpdating = true;
+            Thread.MemoryBarrier();
+
             // Once Stop has asked to close, callbacks return at once and touch no buffers, so Stop
             // can proceed to stop the driver.
             if (requiredClose)
@@ -171,9 +176,6 @@ namespace OblaTo.SoundEngine
                 return;
             }
 
-            // Stop spins until this flag drops, so it must be set before any channel or buffer
-            // work and cleared on every exit path.
-            bufferUpdating = true;
             AsioDriver driver = sender as AsioDriver;
 
             // Channel counts start at zero, so the first callback always builds the inputs. Later
@@ -289,6 +291,7 @@ namespace OblaTo.SoundEngine
             // This is set before waiting so that no new callback starts copying while the driver
             // is being stopped.
             requiredClose = true;
+            Thread.MemoryBarrier();
             while (bufferUpdating) ; // wait until not updating to avoid crash
             m_currentDriver.Stop();
             mStarted = false;

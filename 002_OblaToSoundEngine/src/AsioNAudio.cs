@@ -267,16 +267,32 @@ namespace OblaTo.SoundEngine
             RaiseOnBufferUpdate(AudioOutput);
             for (int n = driver.NumberOfOutputChannels - 1; n >= 0; n--)
             {
-                int* outBuffer = (int*)e.OutputBuffers[n].ToPointer();
                 fixed (double* p = AudioOutput.Channels[n].Samples)
                 {
-                    for (int i = AudioOutput.Channels[n].Samples.Length - 1; i >= 0; --i)
+                    switch (e.AsioSampleType)
                     {
-                        // Output is always written as 32-bit integers, whatever AsioSampleType the
-                        // driver reports. The 0.5 factor keeps full scale at half range, so 1.0
-                        // becomes about 1073741823.
-                        int x = (int)(p[i] * int.MaxValue * 0.5);
-                        outBuffer[i] = x;
+                        case AsioSampleType.Int32LSB:
+                        {
+                            int* outBuffer = (int*)e.OutputBuffers[n].ToPointer();
+                            for (int i = AudioOutput.Channels[n].Samples.Length - 1; i >= 0; --i)
+                            {
+                                // Output is written in the AsioSampleType the driver reports. The
+                                // 0.5 factor keeps full scale at half range, so 1.0
+                                // becomes about 1073741823.
+                                int x = (int)(p[i] * int.MaxValue * 0.5);
+                                outBuffer[i] = x;
+                            }
+                        }
+                        break;
+                        case AsioSampleType.Float32LSB:
+                        {
+                            float* outBuffer = (float*)e.OutputBuffers[n].ToPointer();
+                            for (int i = AudioOutput.Channels[n].Samples.Length - 1; i >= 0; --i)
+                            {
+                                outBuffer[i] = (float)(p[i] * 0.5);
+                            }
+                        }
+                        break;
                     }
                 }
             }

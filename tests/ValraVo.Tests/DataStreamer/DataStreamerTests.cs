@@ -75,8 +75,8 @@ namespace ValraVo.Tests.DataStreamer
             Assert.Equal("song", back.Tree.Name);
             Node backTrack = Assert.Single(back.Tree.Nodes);
             Assert.Equal("track", backTrack.Name);
-            Assert.Equal(120.5f, ((TypeFloat32)backTrack.Properties[0].Value).Value);
-            Assert.Equal("Bass", ((TypeString)backTrack.Properties[1].Value).Text);
+            Assert.Equal(120.5f, backTrack.Properties[0].Value);
+            Assert.Equal("Bass", backTrack.Properties[1].Value);
         }
 
         [Fact]

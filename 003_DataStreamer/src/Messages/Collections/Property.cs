@@ -15,7 +15,7 @@ namespace DataStreamer.Messages.Collections
         public String Name { get { return mName.Text; } }
         public object Value
         {
-            get { return mValue;}
+            get { return mValue is TypeFloat32 ? (object)((TypeFloat32)mValue).Value : ((TypeString)mValue).Text; }
             set
             {
                 if (value is String)

@@ -31,11 +31,11 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUI
 
 				double scale = 0;
 
-				// Picks the axis whose content size exceeds the panel by less, then scales both
+				// Picks the axis with the smaller panel-to-content ratio, then scales both
 				// dimensions by that axis's ratio.
 				if (
-					c.Width - this.RealWidth <
-					c.Height - this.RealHeight)
+					this.RealWidth / c.Width <
+					this.RealHeight / c.Height)
 				{
 					scale = this.RealWidth / c.Width;
 				}

@@ -311,12 +311,12 @@ namespace ValraVo.Graphics.Components
             }
             
 
-            // Rounds half up for non-negative values. While the rounded Value is unchanged,
+            // Rounds half up. While the rounded Value is unchanged,
             // mInternallyValue keeps the fraction; once Value changes, OnValueUpdated snaps it to
             // the integer. So 2.4 shows 2, and +0.2 then gives 2.6, which shows 3 and resets the
             // accumulator to 3.
             if (AsInteger)
-                Value = (int)(mInternallyValue+0.5);
+                Value = (int)Math.Floor(mInternallyValue+0.5);
             else
                 Value = mInternallyValue;
             

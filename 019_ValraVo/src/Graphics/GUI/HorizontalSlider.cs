@@ -83,10 +83,10 @@ namespace ValraVo.Graphics.GUI
             // Maps x linearly across the control. With RealX 100, RealWidth 200, min 0 and max 10,
             // x = 150 gives 2.5.
             var val = (maxValue - minValue) / RealWidth * (x - RealX) + minValue;
-            // The Value setter truncates with (int), so adding 0.5 rounds non-negative values: 2.6
-            // becomes 3.1, then 3.
+            // Rounds half up before the Value setter's (int), which then keeps it: 2.6 becomes 3
+            // and -1.3 becomes -1.
             if (IsInteger)
-                val += 0.5;
+                val = Math.Floor(val + 0.5);
             Value = val;
             // The event is raised only from mouse input. Setting Value from code raises nothing.
             if (OnValueChanged != null)

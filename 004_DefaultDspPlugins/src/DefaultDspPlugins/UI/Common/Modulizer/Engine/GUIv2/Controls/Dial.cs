@@ -257,7 +257,7 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Controls
             // Integer parameters round half up from the unrounded accumulator, so small drags
             // still add up over several moves.
             if(AsInteger)
-                Value = (int) (mInternallyValue + 0.5);
+                Value = (int) Math.Floor(mInternallyValue + 0.5);
             else
                 Value = mInternallyValue;
 

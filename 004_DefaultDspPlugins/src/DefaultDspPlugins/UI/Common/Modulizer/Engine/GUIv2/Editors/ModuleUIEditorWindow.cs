@@ -175,6 +175,7 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Editors
             this.Selector.BackgroundColor = new SharpDepend.Datatypes.Color(100, 150, 100, 100);
             this.Selector.Visible = false;
             this.ModuleUIViewer_SelectorLayer.AddPart(this.Selector);
+            this.AddPart(this.ModuleUIViewer_SelectorLayer);
         }
 
         private const int ITEM_HEIGHT = 24;

@@ -168,12 +168,9 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Editors
 
                 // Pointer calls are queued by MouseDown/MouseMove/MouseUp and are run here, after
                 // the controls have their in-canvas bounds and before they are restored, so hit
-                // tests match what was just drawn. They only run on frames while the button is
-                // held.
-                if (this.mMouseDown == true)
-                {
-                    mCallQueuer.CallAll();
-                }
+                // tests match what was just drawn. They run on every frame, so releases and hover
+                // moves are delivered as soon as they arrive.
+                mCallQueuer.CallAll();
 
                 //Deform
                 int j = 0;
@@ -867,6 +864,11 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Editors
         private Vector4 GetInputBound(ModuleInput input, out bool accessible)
         {
             var moduleUI = this.mNodisizer.GetModuleUIPanel(input.Module, this.mNodisizer.CurrentModuleContainer);
+            if (moduleUI == null)
+            {
+                accessible = false;
+                return Vector4.Zero;
+            }
             int index;
             IList<ModuleInput> inputs = null;
             if (moduleUI.Module is GroupModule)

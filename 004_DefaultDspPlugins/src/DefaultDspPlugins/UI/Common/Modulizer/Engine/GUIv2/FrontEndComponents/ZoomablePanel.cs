@@ -43,6 +43,8 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.FrontEndComponents
         {
             // Switches the content to pixel units, so percent sizing is lost once it is placed
             // here.
+            if (mContent == null)
+                return;
             mContent.DimensionInProcent = false;
 
             // Example: 800x600 gives a 600 square at x 100, y 0.

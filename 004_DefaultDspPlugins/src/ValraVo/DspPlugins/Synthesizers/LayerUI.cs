@@ -226,6 +226,11 @@ namespace ValraVo.DspPlugins.Synthesizers
                     ocaveOffset.IsValid = false;
                 }
             }
+            else
+            {
+                int n;
+                ocaveOffset.IsValid = int.TryParse(text, out n);
+            }
         }
 
         private void NoteStart_OnTextChanged(string text)
@@ -243,6 +248,11 @@ namespace ValraVo.DspPlugins.Synthesizers
                     noteStart.IsValid = false;
                 }
             }
+            else
+            {
+                int n;
+                noteStart.IsValid = int.TryParse(text, out n);
+            }
         }
 
         private void NoteEnd_OnTextChanged(string text)
@@ -259,6 +269,11 @@ namespace ValraVo.DspPlugins.Synthesizers
                 {
                     noteEnd.IsValid = false;
                 }
+            }
+            else
+            {
+                int n;
+                noteEnd.IsValid = int.TryParse(text, out n);
             }
         }
 
@@ -286,6 +301,10 @@ namespace ValraVo.DspPlugins.Synthesizers
                 // for a removed track stays in LayerMaps.
                 var item = mItems[obj];
                 mItems.Remove(obj);
+                if (mSelectedItem == obj)
+                {
+                    mSelectedItem = null;
+                }
                 availableSynthesizers.RemoveItem(item);
             }
         }
@@ -300,6 +319,9 @@ namespace ValraVo.DspPlugins.Synthesizers
                 noteStart.Text = "0";
                 noteEnd.Text = "120";
                 ocaveOffset.Text = "0";
+                noteStart.IsValid = true;
+                noteEnd.IsValid = true;
+                ocaveOffset.IsValid = true;
             }
         }
 

@@ -77,7 +77,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Commands
             }
             if (mNodisizer2 != null)
             {
-                mNodisizer2.GoInto(this.mOutput.Module, true);
+                mNodisizer2.GoInto(this.mOutput.Module.ParentModule, true);
                 mNodisizer2.UpdateParameterStates();
             }
             else

@@ -135,9 +135,10 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Controls
                     CreateParameterPanel(param);
                 }
 
-                // This subscribes on every rebuild, even for cached parameters, so repeated
-                // rebuilds attach the handler more than once. Removed unsubscribes only once per
+                // Any earlier subscription is detached first, so the handler stays attached once
+                // per parameter however often the panel is rebuilt. Removed unsubscribes once per
                 // parameter.
+                param.OnValueChanged -= Parameter_OnValueChanged;
                 param.OnValueChanged += Parameter_OnValueChanged;
             }
 
@@ -403,16 +404,22 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Controls
 
             // material Labels
             paramCounter = 0;
-            // Slider labels are never hidden when their parameter is removed by Clear. Only the
-            // sliders are hidden, so the label count can exceed the visible slider count.
+            // Slider labels are hidden together with their sliders when Clear removes them, so
+            // only labels of visible sliders are drawn.
             foreach (var label in mSliderLabels)
             {
+                label.Visible = false;
+            }
+            foreach (var kvp in ModuleParameterSliders)
+            {
+                Label label = LabelForParameters[kvp.Key];
+                label.Visible = true;
                 label.X = inputW;
                 label.Width = Width - inputW*2;
                 label.Height = 60*scaleBoth;
                 // Slider labels use the same pitch as the sliders (80 * scaleBoth * 2 per row), so
-                // each label stays paired by index with its slider. This holds only while
-                // mSliderLabels and ModuleParameterSliders list parameters in the same order.
+                // each label stays paired by index with its slider. Both loops walk
+                // ModuleParameterSliders, so they list parameters in the same order.
                 label.Y = slidersOffsetX*scaleBoth*paramCounter*2 + 20*scaleBoth + label.Height;
                 label.TextColor = new Datatypes.Color((int)labelPreAlpha, 255, 255, 255);
                 paramCounter++;

@@ -309,7 +309,6 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer
                 if (mTempUIData != null)
                 {
                     node.Reset(mTempUIData);
-                    mTempUIData = null;
                 }
             }
             else

@@ -135,8 +135,9 @@ namespace ValraVo.Tests.Dsp
                     output = rig.Process(effect, sine, sine);
                     Assert.True(rig.Amplitude(output[0], from, n, 600) > 0.1);
                     break;
-                case "Delay": // repeats an impulse later, where the input is silent
+                case "Delay": // repeats an impulse later, where the input is silent, at any tempo
                 case "Flanger":
+                    rig.Rig.IC.Tempo = 127.5;
                     output = rig.Process(effect, impulse, impulse);
                     Assert.True(output[0].Skip(5001).Max() > 0.1);
                     break;

@@ -14,6 +14,7 @@ namespace DefaultDspPluginsLib.Depricated
         int _DelayTime, _delayBufferOffset;
         bool _start_record = false;
         int _old_BPM;
+        double _old_Tempo;
         double mDelay;
 
         public double DelayVolyme { get; set; }
@@ -71,10 +72,11 @@ namespace DefaultDspPluginsLib.Depricated
         {
             double Band3i = Band3 * 0.8;
             // A tempo change alters the samples per beat, so the delay length is computed again.
-            if (_old_BPM != data.Tempo)
+            if (_old_Tempo != data.Tempo)
             {
                 SetDelay(_DelayTime, data.SamplesPerBeat);
                 _old_BPM = (int)data.Tempo;
+                _old_Tempo = data.Tempo;
             }
 
             for (int ch = 0; ch < data.channels; ch++)

@@ -645,7 +645,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer
                     {
                         if (i >= pars.Nodes.Count)
                         {
-                            (module.Parameters[i] as InputModuleParameter).InternallyVisible = true;
+                            ((ModuleParameter)module.Parameters[i]).InternallyVisible = true;
                             continue;
                         }
                         CustomNode par = pars.Nodes[i];

@@ -347,13 +347,18 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine // ValraVo.DspPlugins
     {
       SetDisabledCallbacks(true);
 
-      AddInput(ifConnectedWith);
-      bool ret = IsCircularConnected;
-      RemoveInput(ifConnectedWith);
+      try
+      {
+        AddInput(ifConnectedWith);
+        bool ret = IsCircularConnected;
+        RemoveInput(ifConnectedWith);
 
-      SetDisabledCallbacks(false);
-
-      return ret;
+        return ret;
+      }
+      finally
+      {
+        SetDisabledCallbacks(false);
+      }
     }
 
     internal override void ResetupSwitchable(IOType type)

@@ -293,6 +293,24 @@ namespace ValraVo.Tests.Dsp
             Assert.EndsWith("DONE!", report);
         }
 
+        /// <summary>A Modulizer's Mix module whose inputs are all taken away goes silent.</summary>
+        [Fact]
+        public void MixModuleWithNoInputLeftIsSilent()
+        {
+            using var rig = new DspRig();
+            var effect = (BaseModulizer)rig.Create("Modulizer", DspType.Effect);
+            ModuleManager patch = effect.mModuleManager;
+            var mix = new MixModule(patch);
+            patch.AddSubModule(mix);
+            mix.Input1.FromOutput = patch.AudioInput.Left;
+            patch.Out.Left.FromOutput = mix.Out;
+            double[] sine = rig.Sines(rig.Size * 4, (200, 0.5));
+            Assert.True(rig.Process(effect, sine, sine)[0].Max() > 0.1);
+
+            mix.Input1.FromOutput = null;
+            Assert.All(rig.Process(effect, sine, sine)[0], x => Assert.Equal(0, x));
+        }
+
         /// <summary>
         /// Setting an input's FromOutput connects both ends; an output of another kind is refused
         /// and leaves the input unconnected; clearing it disconnects both ends.

@@ -53,11 +53,15 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.HighLevel
             }
             else if( Input2.IsConnected )
             {
-                // When neither input is connected, Out is left untouched and keeps whatever it
-                // held before.
                 for( int i = 0; i < Out.AudioBuffer.Length; i++ )
                     Out.AudioBuffer[ i ] =
                         ( Input2.FromOutput.AudioBuffer[ i ] * Mix[ i ] );
+            }
+            else
+            {
+                // When neither input is connected, Out is cleared to silence.
+                for( int i = 0; i < Out.AudioBuffer.Length; i++ )
+                    Out.AudioBuffer[ i ] = 0;
             }
         }
     }

@@ -31,7 +31,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.HighLevel
         }
         public override void Process()
         {
-            // Unlike MixModule, an unconnected Input writes explicit silence here.
+            // An unconnected Input writes explicit silence here.
             if( Input.IsConnected )
             {
                 if( InVolym.IsConnected )

@@ -63,14 +63,14 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.HighLevel
             var audioin = input.FromOutput.AudioBuffer.Buffer;
             var audioout = output.AudioBuffer.Buffer;
 
-            // Fallback is read once per block from sample 0. A value of 0 makes d_fall infinite.
+            // Fallback is read once per block from sample 0. A value of 0 leaves no falling part.
             int fal = (int)Fallback[0];
             int res_byte = (int)(baseSampling * soundEngine.PpqResolution);
             // The cycle splits into a rising part of length IdleLen and a falling part of length
             // fal. For example, a cycle of 22050 samples with fal 500 gives an IdleLen of 21550.
             int IdleLen = res_byte - fal;
             double d_attack = 1.0 / IdleLen;
-            double d_fall = 1.0 / fal;
+            double d_fall = fal > 0 ? 1.0 / fal : 0.0;
             double lal = 1.0;
             for (int i = 0, l = soundEngine.BufferSize; i < l; i++)
             {

@@ -14,15 +14,17 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.Protected // 
   internal class OutModule : BaseModule
   {
     double[] mDummyBuffer;
+    InternalManager mManager;
     internal ModuleInput Left;
     internal ModuleInput Right;
 
     public OutModule(ModuleManager manager)
       : base(manager)
     {
-      // Returned for an unconnected side; it is sized once from the engine buffer size at
-      // construction.
-      mDummyBuffer = new double[((InternalManager)manager).SoundEngineContext.BufferSize];
+      // Returned for an unconnected side; it follows the engine buffer size and is resized
+      // when that size changes.
+      mManager = (InternalManager)manager;
+      mDummyBuffer = new double[mManager.SoundEngineContext.BufferSize];
 
       AddInput(Left = new ModuleInput("Left", IOType.Audio, this));
       AddInput(Right = new ModuleInput("Right", IOType.Audio, this));
@@ -34,7 +36,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.Protected // 
       {
         if (Left.FromOutput == null)
         {
-          return mDummyBuffer;
+          return GetDummyBuffer();
         }
         else
         {
@@ -49,7 +51,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.Protected // 
       {
         if (Right.FromOutput == null)
         {
-          return mDummyBuffer;
+          return GetDummyBuffer();
         }
         else
         {
@@ -60,6 +62,16 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.Protected // 
 
     public override void Process()
     {
+    }
+
+    private double[] GetDummyBuffer()
+    {
+      int size = mManager.SoundEngineContext.BufferSize;
+      if (mDummyBuffer.Length != size)
+      {
+        mDummyBuffer = new double[size];
+      }
+      return mDummyBuffer;
     }
   }
 }

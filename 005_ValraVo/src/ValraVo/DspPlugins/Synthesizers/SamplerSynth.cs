@@ -245,8 +245,9 @@ namespace ValraVo.DspPlugins.Synthesizers
                            s.CopyTo(stream);
                         }
 
-                        // The memory stream passed on has already been read to its end by CopyTo;
-                        // its position is not reset before loading.
+                        // The memory stream passed on has been read to its end by CopyTo;
+                        // its position is reset before loading.
+                        s.Position = 0;
                         LoadAudioFromFile(file.FromAlbumFilePath, note, s);
                      }
                   }
@@ -623,16 +624,25 @@ namespace ValraVo.DspPlugins.Synthesizers
 
       protected override void OnContentFileHasUpdated(ContentFile contentFile)
       {
+         List<int> notes = new List<int>();
          foreach (KeyValuePair<int, AudioBaseWithPath> pair in m_audios)
          {
             if (pair.Value.File == contentFile)
             {
-               UnloadAudio(pair.Key);
-               LoadAudioFromFile(contentFile.FromAlbumFilePath, pair.Key, null);
-               // Returns after the first match: reloading changes m_audios, so enumeration cannot
+               // Notes are collected first: reloading changes m_audios, so enumeration cannot
                // continue.
-               return;
+               notes.Add(pair.Key);
             }
+         }
+
+         foreach (int n in notes)
+         {
+            UnloadAudio(n);
+         }
+
+         foreach (int n in notes)
+         {
+            LoadAudioFromFile(contentFile.FromAlbumFilePath, n, null);
          }
       }
 

@@ -322,8 +322,9 @@ namespace BeltaNix
         {
             var textures_L = new List<Texture>(this.textures.Keys);
             for (var i = textures_L.Count - 1; i >= 0; i--)
-            {
                 RemoveTextureToOpenGL(textures_L[i]);
+            for (var i = textures_L.Count - 1; i >= 0; i--)
+            {
                 AddTextureToOpenGL(textures_L[i]);
             }
         }
@@ -587,6 +588,7 @@ namespace BeltaNix
                 {
                     var tex = mReadyToUnload[i];
                     tex.OnEndUpdate -= Texture_OnUpdated;
+                    mReadyToUpdate.RemoveAll(x => x == tex);
                     RemoveTextureToOpenGL(tex);
                 }
                 mReadyToUnload.Clear();
@@ -599,8 +601,8 @@ namespace BeltaNix
                 for (int i = 0; i < check1; i++)
                 {
                     var texture1 = mReadyToUpdate[i];
-                    // Throws if the texture was updated after being unregistered, since it is no
-                    // longer in textures_rescaled.
+                    // Unloaded textures were dropped from this queue above, so each entry is
+                    // still in textures_rescaled.
                     var rescaled = textures_rescaled[texture1];
                     // Changed pixels are copied into the power-of-two copy before upload when a
                     // copy is in use.

@@ -87,7 +87,7 @@ namespace SharpDepend.XamarinForms.Architecture.Windows
 
         public void Show(object parameter)
         {
-            if (!ParentWindow.IsFocused)
+            if (!IsOpen)
             {
                 // The title is read again on every show, so content may have changed it since
                 // construction.

@@ -64,11 +64,14 @@ namespace SharpDepend.XamarinForms.Architecture.Windows
                     OnLastWindowHide();
             }
             // If Close already set IsClosed, the pop came from code, so the window's close
-            // handlers are not run again.
-            if (IsClosed) return;
-            IsClosed = true;
+            // handlers are not run again. A page pushed on top leaves the window open.
+            if (!IsClosed)
+            {
+                if (mNavigator.CurrentPage != this) return;
+                IsClosed = true;
 
-            WindowsBase.Close();
+                WindowsBase.Close();
+            }
             WindowContent.OnClose();
         }
 

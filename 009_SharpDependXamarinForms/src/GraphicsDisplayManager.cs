@@ -78,6 +78,7 @@ namespace SharpDepend.XamarinForms
             }
             else
             {
+                mCurrentUsingDevice = null;
                 mGraphicsDisplayManager.SetGraphicsDevice(device);
             }
         }

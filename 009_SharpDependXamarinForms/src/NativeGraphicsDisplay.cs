@@ -34,7 +34,10 @@ namespace SharpDepend.XamarinForms
         {
             // Reuses the last size reported by OnNativeSizeChanged; both stay 0 until the first
             // size change arrives.
-            GraphicsDevice.SetViewportSize(mWidth, mHeight);
+            if (GraphicsDevice != null)
+            {
+                GraphicsDevice.SetViewportSize(mWidth, mHeight);
+            }
         }
 
         void NativeGraphicsDisplay_OnNativeSizeChanged(double width, double height)

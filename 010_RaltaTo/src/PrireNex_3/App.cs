@@ -297,8 +297,8 @@ namespace PrireNex_3
 
         private BaseDspPluginInstanceHostWindow builtInDspManager_OnHostWindowShow(BaseDspPluginInstance dspPluginInstance)
         {
-            // One window per plugin instance is cached and reused, and entries are never removed
-            // here, so a closed window is handed back the next time the same instance asks.
+            // One window per plugin instance is cached and reused until it is closed; closing
+            // removes its entry, so the next request for the same instance gets a new window.
             if (this.mDefaultDspHostWindows.ContainsKey(dspPluginInstance))
             {
                 var pluginWindow = this.mDefaultDspHostWindows[dspPluginInstance];
@@ -306,6 +306,7 @@ namespace PrireNex_3
             }
 
             DefaultDspWindow win = new DefaultDspWindow(this, dspPluginInstance);
+            win.OnClosed += (sender, e) => this.mDefaultDspHostWindows.Remove(dspPluginInstance);
             this.mDefaultDspHostWindows.Add(dspPluginInstance, win);
 
             return win;
@@ -445,8 +446,8 @@ namespace PrireNex_3
                 this.mWindow = null;
                 this.mDspPluginInstance = null;
 
-                // Invoke is called without a null check, so Close throws if nothing subscribed to
-                // OnClosed.
+                // Invoke is called without a null check; the handler added when the window is
+                // created keeps OnClosed subscribed.
                 OnClosed.Invoke(this, EventArgs.Empty);
             }
 

@@ -134,26 +134,36 @@ namespace RaltaTo.Shared
 			return "/drive/special/approot:/" + path;
 		}
 		/// <summary>
-		/// async void: errors from the service are not caught and the callback is not called then.
+		/// async void: errors from the service are passed to the callback with Success false and
+		/// no files.
 		/// Only items with File set are listed.
 		/// </summary>
 		public async void ListFiles(string onedrivePath, EventHandler<ListFilesResult> callback)
 		{
-			onedrivePath = FixPath(onedrivePath);
-			var path = ODConnection.ItemReferenceForSpecialFolder("approot", onedrivePath, null);
-			path.Path = onedrivePath;
-			var list = await Connection.GetChildrenOfItemAsync(path, ChildrenRetrievalOptions.Default);
-
 			ListFilesResult result = new ListFilesResult();
-			List<string> files = new List<string>();
-			foreach (var item in list.Collection)
+			try
 			{
-				if (item.File != null)
+				onedrivePath = FixPath(onedrivePath);
+				var path = ODConnection.ItemReferenceForSpecialFolder("approot", onedrivePath, null);
+				path.Path = onedrivePath;
+				var list = await Connection.GetChildrenOfItemAsync(path, ChildrenRetrievalOptions.Default);
+
+				List<string> files = new List<string>();
+				foreach (var item in list.Collection)
 				{
-					files.Add(item.Name);
+					if (item.File != null)
+					{
+						files.Add(item.Name);
+					}
 				}
+				result.Files = files.ToArray();
 			}
-			result.Files = files.ToArray();
+			catch (Exception e)
+			{
+				result.Files = new string[0];
+				result.Error = e;
+				result.Success = false;
+			}
 			callback(this, result);
 		}
 		public async void ListFolders(string onedrivePath, EventHandler<ListFoldersResult> callback)
@@ -161,7 +171,16 @@ namespace RaltaTo.Shared
 			onedrivePath = FixPath(onedrivePath);
 			var path = ODConnection.ItemReferenceForSpecialFolder("approot", onedrivePath, null);
 			path.Path = onedrivePath;
-			var list = await Connection.GetChildrenOfItemAsync(path, ChildrenRetrievalOptions.Default);
+			ODItemCollection list;
+			try
+			{
+				list = await Connection.GetChildrenOfItemAsync(path, ChildrenRetrievalOptions.Default);
+			}
+			catch (Exception e)
+			{
+				callback(this, new ListFoldersResult() { Folders = new string[0], Error = e, Success = false });
+				return;
+			}
 
 			ListFoldersResult result = new ListFoldersResult();
 			List<string> files = new List<string>();
@@ -261,10 +280,21 @@ namespace RaltaTo.Shared
 			// Uploads overwrite a file of the same name.
 			options.NameConflict = OneDrive.NameConflictBehavior.Replace;
 			// Rewinds the stream so the whole content is sent; the stream must be seekable. The
-			// callback is never called.
-			localFile.Position = 0;
-			var createdFile =
-				await Connection.PutNewFileToParentItemAsync(path, filename, localFile, options);
+			// callback is called when the upload ends.
+			var uploadResult = new UploadFileResult();
+			try
+			{
+				localFile.Position = 0;
+				var createdFile =
+					await Connection.PutNewFileToParentItemAsync(path, filename, localFile, options);
+				uploadResult.Success = true;
+			}
+			catch (Exception e)
+			{
+				uploadResult.Error = e;
+				uploadResult.Success = false;
+			}
+			callback(this, uploadResult);
 		}
 		public async void CreateFile(IOnedriveControl _this, string onedrivePath, EventHandler<CreateFileResult> callback)
 		{

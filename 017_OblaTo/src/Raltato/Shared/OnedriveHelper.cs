@@ -140,8 +140,8 @@ namespace RaltaTo.Shared
         }
 
         /// <summary>
-        /// Only entries that have a File facet are returned, and only their names. The callback
-        /// runs only on success, because any failure escapes this async void method.
+        /// Only entries that have a File facet are returned, and only their names. A failure of
+        /// the service reaches the callback with Success false and no files.
         /// </summary>
         public async void ListFiles(string onedrivePath, EventHandler<ListFilesResult> callback)
         {
@@ -149,7 +149,16 @@ namespace RaltaTo.Shared
             var path = OneDrive.ODConnection.ItemReferenceForSpecialFolder("approot", onedrivePath);
             path.Path = onedrivePath;
 
-            var items = await Connection.GetChildrenOfItemAsync(path, ChildrenRetrievalOptions.Default);
+            ODItemCollection items;
+            try
+            {
+                items = await Connection.GetChildrenOfItemAsync(path, ChildrenRetrievalOptions.Default);
+            }
+            catch (Exception x)
+            {
+                callback(this, new ListFilesResult { Files = new string[0], Error = x, Success = false });
+                return;
+            }
 
             var result = new ListFilesResult();
             var paths = new List<string>();
@@ -173,7 +182,16 @@ namespace RaltaTo.Shared
 
             path.Path = onedrivePath;
 
-            var items = await Connection.GetChildrenOfItemAsync(path, ChildrenRetrievalOptions.Default);
+            ODItemCollection items;
+            try
+            {
+                items = await Connection.GetChildrenOfItemAsync(path, ChildrenRetrievalOptions.Default);
+            }
+            catch (Exception x)
+            {
+                callback(this, new ListFoldersResult { Folders = new string[0], Error = x, Success = false });
+                return;
+            }
 
             var result = new ListFoldersResult();
             var paths = new List<string>();

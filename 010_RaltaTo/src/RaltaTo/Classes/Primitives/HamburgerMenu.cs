@@ -167,9 +167,11 @@ namespace RaltaTo.Classes.Primitives
 
         public void Show()
         {
-            // Passes the landscape widths as width and height, so the orientation picked depends
-            // on those two numbers rather than on the screen.
-            RefreshHamburgerBounds(mLayout.LandscapeLeftWidth, mLayout.LandscapeRightWidth);
+            // Uses the last allocated size, so the orientation picked depends on the screen.
+            if (mLastWidth > 0 && mLastHeight > 0)
+            {
+                RefreshHamburgerBounds(mLastWidth, mLastHeight);
+            }
             mContent.Opacity = 0;
             IsVisible = true;
             // Runs Showing from 0 to 1 over 150 ms, in 16 ms steps.
@@ -302,8 +304,15 @@ namespace RaltaTo.Classes.Primitives
                         
                         var but = new MenuButton(trio[i] + " >");
                         mTreeButtons.Add(subPath, but);
-                        mTreeButtons[parent].AddButton(but);
-                        but.Clicked += button_Clicked;
+                        if (parent == null)
+                        {
+                            this.AddView(but);
+                        }
+                        else
+                        {
+                            mTreeButtons[parent].AddButton(but);
+                            but.Clicked += button_Clicked;
+                        }
                         parent = subPath;
                     }
                 }

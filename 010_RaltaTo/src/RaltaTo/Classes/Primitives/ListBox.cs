@@ -199,7 +199,7 @@ namespace RaltaTo.Classes.Primitives
                 Cell cell = mCommands[command];
                 section.Remove(cell);
                 mCommands.Remove(command);
-                if (LastTapped == command)
+                if (object.Equals(LastTapped, command))
                 {
                     LastTapped = null;
                 }

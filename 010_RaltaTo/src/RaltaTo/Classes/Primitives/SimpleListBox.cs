@@ -199,7 +199,7 @@ namespace RaltaTo.Classes.Primitives
             stack.Children.Remove(row);
             mItemMap.Remove(command);
 
-            if (LastTapped == command)
+            if (object.Equals(LastTapped, command))
                 LastTapped = null;
         }
     }

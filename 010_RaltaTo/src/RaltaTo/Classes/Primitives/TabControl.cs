@@ -77,6 +77,7 @@ namespace RaltaTo.Classes.Primitives
             // button is ignored.
             if (but.IsChecked)
             {
+                mCurrentTabItem = mButtonsInv[but];
                 try
                 {
                     // Any failure while setting the content is swallowed, so SelectionChanged
@@ -117,8 +118,13 @@ namespace RaltaTo.Classes.Primitives
                 // An out-of-range index throws from the list before any state changes.
                 var tabItem = mItems[value];
                 mCurrentTabItem = tabItem;
-                // Goes through the click handler so content and event follow, but the button's
-                // checked state is not changed here.
+                // Checks this tab's button and unchecks the others, as a click in the group does,
+                // then goes through the click handler so content and event follow.
+                foreach (var button in mButtons.Values)
+                {
+                    button.IsChecked = button == mButtons[tabItem];
+                    button.BaseButton.LockClick = button.IsChecked;
+                }
                 ButtonCommandParameter_Clicked(mButtons[tabItem], EventArgs.Empty);
             }
         }

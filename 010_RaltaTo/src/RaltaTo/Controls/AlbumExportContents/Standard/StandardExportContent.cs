@@ -142,9 +142,13 @@ namespace RaltaTo.Controls.AlbumExportContents.Standard
             // it.
             mModel = new ValraVo.WindowsManager.Windows.Album.BaseExporterController(application, this);
 
-            // Collects every child created so far. Tabs added later register themselves in
-            // OnAudioDescriptionAdded.
+            // Collects every child created so far, except the render button and the layouts holding
+            // it. Tabs added later register themselves in OnAudioDescriptionAdded.
             _AddDisabable(this);
+            mDisabable.Remove(StartRenderSong);
+            mDisabable.Remove(panel);
+            mDisabable.Remove(main);
+            mDisabable.Remove(this);
 
         }
 

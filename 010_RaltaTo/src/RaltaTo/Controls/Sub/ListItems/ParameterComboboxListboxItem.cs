@@ -56,7 +56,7 @@ namespace RaltaTo.Controls.Sub.ListItems
 			InitializeComponent(parameters.Editable);
 
 			ParameterLabel.Text = parameter.Label;
-			ParameterDisplay.Text = parameter.Display.TrimStart('_');
+			ParameterDisplay.Text = parameter.Display == null ? "null" : parameter.Display.TrimStart('_');
 			int val = (int)parameter.RawValue;
 
 			if (Device.OS == TargetPlatform.WinPhone)
@@ -98,6 +98,11 @@ namespace RaltaTo.Controls.Sub.ListItems
 			ParameterSlider.SelectedIndex = val - (int)parameter.MinValue;
 
 			Parameter = parameter;
+
+			if (ParameterEditAnimation != null)
+			{
+				OnEditParameterChanged();
+			}
 		}
 
 		private void InitializeComponent(bool editable)
@@ -126,7 +131,6 @@ namespace RaltaTo.Controls.Sub.ListItems
 			if (editable)
 			{
 				ParameterEditAnimation = new ZButton();
-				OnEditParameterChanged();
 				ParameterEditAnimation.Clicked += ParameterEditAnimation_Clicked;
 				SetColumn(ParameterEditAnimation, 3);
 				Children.Add(ParameterEditAnimation);

@@ -70,6 +70,7 @@ namespace RaltaTo.Controls.Sub.ListItems
 			Children.Add(ParameterLabel);
 
 			ParameterButton = new ZButton();
+			ParameterButton.Clicked += ButtonClicked;
 			SetColumn(ParameterButton, 1);
 			Children.Add(ParameterButton);
 

@@ -157,9 +157,8 @@ namespace RaltaTo.Controls
             this.Users.Text = String.Empty;
             foreach (var item in mUsers)
             {
-                // Each entry is a KeyValuePair, so its text is "[alias, user]" and not only the
-                // alias.
-                this.Users.Text += item + Environment.NewLine;
+                // Each entry is a KeyValuePair, so only its key, the alias, is shown.
+                this.Users.Text += item.Key + Environment.NewLine;
             }   
         }
 

@@ -87,13 +87,14 @@ namespace RaltaTo.Windows
 
         /// <summary>
         /// Wider than tall puts the two stacks side by side at 30:70; otherwise they are stacked at
-        /// 30:70. Definitions are added on every call and only the other axis is cleared.
+        /// 30:70. Both axes are cleared on every call before the definitions are added.
         /// </summary>
         void SetLayout(double widthConstraint, double heightConstraint)
         {
             // A square area, for example 400 by 400, takes the stacked branch.
             if (widthConstraint > heightConstraint)
             {
+                ColumnDefinitions.Clear();
                 ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(30, GridUnitType.Star) });
                 ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(70, GridUnitType.Star) });
                 RowDefinitions.Clear();
@@ -106,6 +107,7 @@ namespace RaltaTo.Windows
             }
             else
             {
+                RowDefinitions.Clear();
                 RowDefinitions.Add(new RowDefinition() { Height = new GridLength(30, GridUnitType.Star) });
                 RowDefinitions.Add(new RowDefinition() { Height = new GridLength(70, GridUnitType.Star) });
                 ColumnDefinitions.Clear();

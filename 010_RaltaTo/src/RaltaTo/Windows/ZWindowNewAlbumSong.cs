@@ -77,9 +77,9 @@ namespace RaltaTo.Windows
             switch (mAlternative)
             {
                 case WindowNewAlbumSongAlternative.NewAlbum:
-                    // A selected template is refused for albums. Throwing here also skips Close,
+                    // A selected template is refused for albums. Returning here also skips Close,
                     // so the dialog stays open.
-                    if (song != null) throw new PrireNexHostException("Can not load a song template as an album.");
+                    if (song != null) return;
 
                     mApplication.Core.ZSController.SaveNewAlbum(albumPath, filename);
                     break;

@@ -88,11 +88,11 @@ namespace PrireNex_3_WindowsDesktop.Windows
 
             switch (mAlternative)
             {
-                // An album cannot start from a template, so a selected template throws and the
-                // window stays open.
+                // An album cannot start from a template, so a selected template returns here and
+                // the window stays open.
                 case WindowNewAlbumSongAlternative.NewAlbum:
                     if (template != null)
-                        throw new PrireNexHostException("Can not load a song template as an album.");
+                        return;
 
                     string albumName = AlbumName.Text;
                     string albumPath = AlbumPath.Text;

@@ -48,11 +48,19 @@ namespace RaltaTo.Wrappers
                     mRunning = true;
                     Device.StartTimer(Interval, Loop);
                 }
+                else if (!mTimeHasChangedUnderRunning)
+                {
+                    // The loop is still alive, so a pending stop is cancelled and it keeps running.
+                    mRequestStop = false;
+                }
             }
 
             public void Stop()
             {
-                mRequestStop = true;
+                if (mRunning)
+                {
+                    mRequestStop = true;
+                }
             }
 
             /// <summary>

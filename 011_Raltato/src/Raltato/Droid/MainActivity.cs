@@ -152,8 +152,8 @@ namespace Raltato.Droid
 
 		public override bool DispatchTouchEvent (MotionEvent e)
 		{
-			// Every pointer is recorded with the same masked action before normal dispatch
-			// continues.
+			// Every pointer is recorded before normal dispatch continues. Only the pointer that
+			// went up or down gets that action, and the others are recorded as moves.
 			for (int i = 0; i < e.PointerCount; ++i)
 			{
 				var x = e.GetX (i);
@@ -161,6 +161,8 @@ namespace Raltato.Droid
 				var id = e.GetPointerId (i);
 				var action = e.ActionMasked;
 				var actionIndex = e.ActionIndex;
+				if (i != actionIndex && (action == MotionEventActions.PointerUp || action == MotionEventActions.PointerDown))
+					action = MotionEventActions.Move;
 				Wrappers.MultiTouchManager.MultiTouch.AddTouchInfo (id, x, y, action);
 			}
 			return base.DispatchTouchEvent (e);

@@ -32,6 +32,9 @@ namespace Raltato.Droid.Wrappers.Elements
         {
             base.OnElementChanged(e);
 
+            if (e.NewElement == null)
+                return;
+
             //Set up native control
             surface = new Apa(Manager.Context);
             // If you need to configure the control use the native control member to do so

@@ -79,10 +79,10 @@ namespace Raltato.Droid.Wrappers.Elements
         bool IsInside(int x, int y)
         {
             // Edges are inclusive, and a hidden control never counts as hit.
-            if (x >= Element.Bounds.Left &&
-                x <= Element.Bounds.Right &&
-                y >= Element.Bounds.Top &&
-                y <= Element.Bounds.Bottom && 
+            if (x >= 0 &&
+                x <= Element.Bounds.Width &&
+                y >= 0 &&
+                y <= Element.Bounds.Height && 
                 Control.WindowVisibility == ViewStates.Visible)
             {
                 return true;

@@ -33,6 +33,10 @@ namespace Raltato.Droid.Wrappers
                 mHandler = new Handler(Looper.MainLooper);
                 mPrivateDeviceCallback = new PrivateDeviceCallback(this);
                 mMidiManager.RegisterDeviceCallback(mPrivateDeviceCallback, mHandler);
+                foreach (var info in mMidiManager.GetDevices())
+                {
+                    mPrivateDeviceCallback.OnDeviceAdded(info);
+                }
             }
         }
         public override void Dispose()
@@ -73,7 +77,7 @@ namespace Raltato.Droid.Wrappers
                 foreach (var port in device.GetPorts())
                 {
                     mInstance.mPortDevicePair.Add(port, device);
-                    if (port.Type == MidiPortType.Input)
+                    if (port.Type == MidiPortType.Output)
                     {
                         mInstance.mAvailableMidiInPorts[port] = new MidiInPort(port.Name, port, mInstance);
                     }
@@ -88,7 +92,7 @@ namespace Raltato.Droid.Wrappers
                 foreach (var port in device.GetPorts())
                 {
                     mInstance.mPortDevicePair.Remove(port);
-                    if (port.Type == MidiPortType.Input)
+                    if (port.Type == MidiPortType.Output)
                     {
                         mInstance.mAvailableMidiInPorts.Remove(port);
                     }

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Android.Views;
 using MidiFormats;
@@ -187,6 +188,10 @@ namespace ValraVo.Tests.Android
             var view = (global::Android.Views.View)((NativeView)app.Core.ZSController.HostApplication.TrackAreaInterface.CurrentGraphicsHost).NativeControl;
             var area = app.Core.TrackAreaManager;
             mRig.Pump(() => ((Xamarin.Forms.View)app.Core.ZSController.HostApplication.TrackAreaInterface).IsVisible && area.GraphicsHost.GraphicsDevice.RenderWidth == view.Width);
+            // A camera bound asked for before the area had a size comes 100 ms later.
+            bool settled = false;
+            app.Core.PoolDelayed.AddPost(() => settled = true, TimeSpan.FromMilliseconds(100));
+            mRig.Pump(() => settled);
             var references = app.Core.SoundEngine.Sequencer.References.ToList();
             // The user pinches the area to sixteen beats over eight tracks and takes the pen.
             double beat = app.Core.Time.PpqResolution;
@@ -196,10 +201,12 @@ namespace ValraVo.Tests.Android
             view.GetLocationOnScreen(at);
             int ticks = 0;
             app.Core.OnGUIUpdate += () => ticks++;
+            void Send(MotionEventActions action, double tick) =>
+                mRig.Activity.DispatchTouchEvent(MotionEvent.Obtain(0, 0, action, at[0] + (float)area.GetScreenPositionX(tick), at[1] + (float)area.GetScreenPositionY(5.5), MetaKeyStates.None));
             // Each touch is taken on the next GUI ticks.
             void Touch(MotionEventActions action, double tick)
             {
-                mRig.Activity.DispatchTouchEvent(MotionEvent.Obtain(0, 0, action, at[0] + (float)area.GetScreenPositionX(tick), at[1] + (float)area.GetScreenPositionY(5.5), MetaKeyStates.None));
+                Send(action, tick);
                 int now = ticks;
                 mRig.Pump(() => ticks > now + 1);
             }
@@ -211,8 +218,10 @@ namespace ValraVo.Tests.Android
             double start = placed.Start;
             Assert.Equal((short)5, placed.TrackStationIndex);
 
-            Touch(MotionEventActions.Down, start + beat / 2);
-            for (int i = 1; i <= 4; i++)
+            // The press and its first two moves come between two polls.
+            Send(MotionEventActions.Down, start + beat / 2);
+            Send(MotionEventActions.Move, start + beat / 2 + beat);
+            for (int i = 2; i <= 4; i++)
                 Touch(MotionEventActions.Move, start + beat / 2 + beat * i);
             Touch(MotionEventActions.Up, start + beat / 2 + beat * 4);
             Assert.Equal(start + beat * 4, placed.Start);

@@ -115,13 +115,8 @@ namespace Raltato.Droid.Wrappers
             static void TouchMove(TouchLocation touch)
             {
                 touch.State = TouchLocationState.Move;
-                // On the second move of an id within one poll, its waiting press is dropped. After
-                // that, only the move reaches the controls.
-                if (mTouchMove.ContainsKey(touch.ID))
-                {
-                    mTouchDown.Remove(touch.ID);
-                }
-
+                // A later move of an id within one poll replaces the earlier move. Its waiting press
+                // is kept, so the press still reaches the controls.
                 if (!mTouchMove.ContainsKey(touch.ID))
                 {
                     mTouchMove.Add(touch.ID, touch);
@@ -211,8 +206,15 @@ namespace Raltato.Droid.Wrappers
                 if (sCollection.Count == 0) { return; }
 
                 // A hidden control receives nothing, but it keeps any touches it has already
-                // claimed.
-                if (!XamarinFormsHelper.IsViewVisible(mElement)) { return; }
+                // claimed until they are released.
+                if (!XamarinFormsHelper.IsViewVisible(mElement))
+                {
+                    for (int i = 0; i < sCollection.Count; i++)
+                    {
+                        if (sCollection[i].State == TouchLocationState.Released) { current.Remove(sCollection[i].ID); }
+                    }
+                    return;
+                }
                                 
                 var touchesArray = sCollection;
                 var bounds = XamarinFormsHelper.GetAbsoluteBounds(mElement, ScaleFactor);

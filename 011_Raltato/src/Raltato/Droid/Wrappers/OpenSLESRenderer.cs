@@ -235,7 +235,7 @@ namespace Raltato.Droid.Wrappers
             {
                 // Playback is stopped and the native engine disposed before reinitialising, so no
                 // callback runs against buffers being resized.
-                AudioBufferProcessor.Stop();
+                if (mRunning) AudioBufferProcessor.Stop();
                 NativeStop();
                 NativeDispose();
 
@@ -257,8 +257,11 @@ namespace Raltato.Droid.Wrappers
                     AudioBufferProcessor.Config(OutputChannels, PreferredBufferSize);
                 }
 
-                AudioBufferProcessor.Start();
-                NativeStart();
+                if (mRunning)
+                {
+                    AudioBufferProcessor.Start();
+                    NativeStart();
+                }
             }
         }
 
@@ -270,7 +273,7 @@ namespace Raltato.Droid.Wrappers
             {
                 NativeStop();
                 NativeDispose();
-                AudioBufferProcessor.Stop();
+                if (mRunning) AudioBufferProcessor.Stop();
 
                 lock (SoundEngine.SoundLocker)
                 {
@@ -282,8 +285,11 @@ namespace Raltato.Droid.Wrappers
                     RaiseOnSampleRateChanged(sampleRate);
                 }
 
-                AudioBufferProcessor.Start();
-                NativeStart();
+                if (mRunning)
+                {
+                    AudioBufferProcessor.Start();
+                    NativeStart();
+                }
             }
         }
 

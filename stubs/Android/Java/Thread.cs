@@ -22,5 +22,10 @@ namespace Java.Lang
             mThread.Priority = Priority >= 8 ? System.Threading.ThreadPriority.Highest : System.Threading.ThreadPriority.Normal;
             mThread.Start();
         }
+
+        public void Join()
+        {
+            mThread.Join();
+        }
     }
 }

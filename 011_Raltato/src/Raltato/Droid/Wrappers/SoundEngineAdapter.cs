@@ -31,6 +31,7 @@ namespace Raltato.Droid.Wrappers
         int mRecordBufferSizeInBytes = 2048;
 
         bool mRunning = false;
+        Java.Lang.Thread mWriterThread;
         SoundDevice mLocalSoundDevice;
 
         /// <summary>
@@ -222,10 +223,11 @@ namespace Raltato.Droid.Wrappers
 
                 // Priority 10 is the highest Java thread priority, for the blocking write loop
                 // below.
-                new Java.Lang.Thread(new Action(RunThread), "AudioTrack")
+                mWriterThread = new Java.Lang.Thread(new Action(RunThread), "AudioTrack")
                 {
                     Priority = 10
-                }.Start();
+                };
+                mWriterThread.Start();
             }
         }
 
@@ -236,6 +238,8 @@ namespace Raltato.Droid.Wrappers
                 mRunning = false;
                 AudioBufferProcessor.Stop();
                 mAudioTrack.Stop();
+                mWriterThread?.Join();
+                mWriterThread = null;
             }
         }
 
@@ -360,10 +364,10 @@ namespace Raltato.Droid.Wrappers
 
             audioRecord.StartRecording();
 
-            // Waits until the recorder reports Recording before starting the reader thread, whose
+            // Checks that the recorder reports Recording before starting the reader thread, whose
             // loop exits as soon as that state is lost.
-            while (mAudioRecord == null || mAudioRecord.State != State.Initialized || mAudioRecord.RecordingState != RecordState.Recording)
-                ThreadManager.Sleep(10);
+            if (mAudioRecord == null || mAudioRecord.State != State.Initialized || mAudioRecord.RecordingState != RecordState.Recording)
+                return;
 
             thread = ThreadManager.CreateThread("AudioTrack Recorder", new Action(RecordingThread));
             thread.Start();
@@ -375,7 +379,7 @@ namespace Raltato.Droid.Wrappers
             // Stopping the recorder ends RecordingThread's loop, so the join below can complete.
             mAudioRecord.Stop();
 
-            thread.Join();
+            thread?.Join();
         }
 
         public override void Dispose()

@@ -46,7 +46,10 @@ namespace Raltato.Droid.Wrappers
         public override void Dispose()
         {
             if(m_superpoweredEngine != IntPtr.Zero)
+            {
                 Android_SuperpoweredAudio_Delete(m_superpoweredEngine);
+                m_superpoweredEngine = IntPtr.Zero;
+            }
         }
 
         public override void Initialize(int bufferSize, int sampleRate)

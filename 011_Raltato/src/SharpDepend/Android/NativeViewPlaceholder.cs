@@ -90,8 +90,10 @@ namespace SharpDepend.Android
 
         private void NewElement_OnNativeViewChanged()
         {
-            this.RemoveAllViews();
-            this.AddView(mLastChangedNativeControl);
+            mLastChangedNativeControl = (global::Android.Views.View)Element.NativeControl;
+            Control.RemoveAllViews();
+            mLastChangedNativeControl.RemoveFromParent();
+            Control.AddView(mLastChangedNativeControl);
         }
     }
 }

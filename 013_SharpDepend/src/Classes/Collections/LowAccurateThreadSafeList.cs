@@ -74,11 +74,11 @@ namespace SharpDepend.Classes.Collections
         }
 
         /// <summary>
-        /// Sorts the whole backing array, including slots past Count.
+        /// Sorts the items up to Count; slots past Count are left in place.
         /// </summary>
         public void Sort()
         {
-            Array.Sort<T>(this.mInternalList);
+            Array.Sort<T>(this.mInternalList, 0, this.mInternalListLength);
         }
 
         #region IList<T> Members
@@ -221,8 +221,8 @@ namespace SharpDepend.Classes.Collections
         {
             for (int i = 0; i < this.mInternalListLength; i++)
 			{
-                // Calls Equals on the stored item, so a null stored item throws.
-                if (this.mInternalList[i].Equals(item))
+                // Compares with the default equality comparer, so a null stored item is handled.
+                if (EqualityComparer<T>.Default.Equals(this.mInternalList[i], item))
                 {
                     return i;
                 }
@@ -234,7 +234,7 @@ namespace SharpDepend.Classes.Collections
         {
             for (int i = this.mInternalListLength - 1; i >= 0; i--)
             {
-                if (this.mInternalList[i].Equals(item))
+                if (EqualityComparer<T>.Default.Equals(this.mInternalList[i], item))
                 {
                     return i;
                 }

@@ -33,8 +33,11 @@ namespace SharpDepend.Classes.Threading
 
         public void Clear()
         {
-            // Clear runs without the lock.
-            mQueue.Clear();
+            // Clear runs under the lock.
+            lock (this)
+            {
+                mQueue.Clear();
+            }
         }
     }
 }

@@ -71,11 +71,12 @@ namespace SharpDepend.Classes.Threading
 
         private void UpdateFromOtherThread()
         {
-            mListForReading2.Clear();
+            var next = new Dictionary<TKey, TValue>();
             foreach (var v in mListForReading1)
             {
-                mListForReading2.Add(v.Key, v.Value);
+                next.Add(v.Key, v.Value);
             }
+            mListForReading2 = next;
         }
     }
 }

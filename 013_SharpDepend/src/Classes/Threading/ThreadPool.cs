@@ -103,6 +103,7 @@ namespace SharpDepend.Classes.Threading
                     }
                 }
 
+                if (mEvent != null) mEvent.Dispose();
                 TotalRunningThreadPools--;
             }
 
@@ -111,18 +112,20 @@ namespace SharpDepend.Classes.Threading
                 lock (this)
                 {
                     mMethodsDoubleBuffered.Add(method);
-                    mEvent.Set();
+                    if (mEvent != null) mEvent.Set();
                 }
             }
 
             public void Dispose()
             {
-                mRunning = false;
+                lock (this)
+                {
+                    mRunning = false;
 
-				var mEvent = this.mEvent;
-				this.mEvent = null;
-				mEvent.Set();
-				mEvent.Dispose();
+				    var mEvent = this.mEvent;
+				    this.mEvent = null;
+				    mEvent.Set();
+                }
             }
         }
     }

@@ -102,6 +102,7 @@ namespace SharpDepend.Classes.Threading
                     }
                 }
 
+                if (mEvent != null) mEvent.Dispose();
                 TotalRunningThreadPools--;
             }
 
@@ -115,7 +116,7 @@ namespace SharpDepend.Classes.Threading
                         ToStart = DateTime.Now + delay
                     });
 
-					mEventDelayed.Set();
+					if (mEventDelayed != null) mEventDelayed.Set();
                 }
             }
 
@@ -126,13 +127,14 @@ namespace SharpDepend.Classes.Threading
 
             public void Dispose()
             {
-                this.mRunning = false;
+                lock (this)
+                {
+                    this.mRunning = false;
 
-				var mEventDelayed = this.mEventDelayed;
-				this.mEventDelayed = null;
-
-				mEventDelayed.Set();
-				mEventDelayed.Dispose();
+                    var mEventDelayed = this.mEventDelayed;
+                    this.mEventDelayed = null;
+                    mEventDelayed.Set();
+                }
             }
         }
     }

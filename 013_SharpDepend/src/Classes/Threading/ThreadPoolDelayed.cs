@@ -69,10 +69,11 @@ namespace SharpDepend.Classes.Threading
                 TotalRunningThreadPools++;
                 var mEvent = this.mEventDelayed;
                 var delayedMethods = this.mDelayedMethods;
+                int wait = Timeout.Infinite;
 
                 while (mEvent != null && this.mRunning)
                 {
-                    mEvent.WaitOne();
+                    mEvent.WaitOne(wait);
 
                     lock (this)
                     {
@@ -84,13 +85,21 @@ namespace SharpDepend.Classes.Threading
                         mEvent.Reset();
                     }
 
-                    // ToStart is never compared here, so the delay is not applied: actions run as
-                    // soon as the thread wakes.
-                    while (delayedMethods.Count > 0)
+                    // Only actions whose ToStart has passed run; the rest wait for the next wake.
+                    wait = Timeout.Infinite;
+                    for (int i = 0; i < delayedMethods.Count; )
                     {
+                        DateTime now = DateTime.Now;
+                        if (delayedMethods[i].ToStart > now)
+                        {
+                            int ms = (int)Math.Min(Math.Ceiling((delayedMethods[i].ToStart - now).TotalMilliseconds), int.MaxValue);
+                            if (wait == Timeout.Infinite || ms < wait) wait = ms;
+                            ++i;
+                            continue;
+                        }
                         try
                         {
-                            delayedMethods[0].Method();
+                            delayedMethods[i].Method();
                         }
                         catch (Exception e)
                         {
@@ -98,7 +107,7 @@ namespace SharpDepend.Classes.Threading
                             // still runs.
                             Log.Error(this, e.Message);
                         }
-                        delayedMethods.RemoveAt(0);
+                        delayedMethods.RemoveAt(i);
                     }
                 }
 

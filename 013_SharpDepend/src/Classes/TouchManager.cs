@@ -174,7 +174,8 @@ namespace SharpDepend.Classes
                 var mapperList = mTouchListeners[iCtrl];
 
                 // All mappers in a list share one controller, so the first one reads the state; a
-                // list left empty by unregistering makes index 0 fail here.
+                // list left empty by unregistering is skipped.
+                if (mapperList.Count == 0) continue;
                 mapperList[0].Controller.GetState(touches);
                 // TouchCount ends up holding the count of the last controller polled, not a total.
                 TouchCount = touches.Count;

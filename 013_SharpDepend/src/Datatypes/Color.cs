@@ -61,9 +61,9 @@ namespace SharpDepend.Datatypes
             {
                 PacketSigned = 0;
                 Packet = 0; 
-                R = (byte)b;
+                R = (byte)r;
                 G = (byte)g; 
-                B = (byte)r; 
+                B = (byte)b; 
                 A = (byte)a; 
             }
         }

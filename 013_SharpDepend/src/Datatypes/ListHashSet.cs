@@ -6,8 +6,8 @@ using System.Linq;
 namespace SharpDepend.Datatypes
 {
     /// <summary>
-    /// Pairs a HashSet for membership with a List that keeps insertion order for the indexer. Only
-    /// Add, Remove and Clear update both collections; the other members go to m_set alone.
+    /// Pairs a HashSet for membership with a List that keeps insertion order for the indexer. The
+    /// members that modify the set update both collections; the other members go to m_set alone.
     /// </summary>
     public class ListHashSet<TKey> : ISet<TKey>
     {
@@ -62,6 +62,7 @@ namespace SharpDepend.Datatypes
         public void ExceptWith(IEnumerable<TKey> other)
         {
             ((ISet<TKey>)m_set).ExceptWith(other);
+            m_list.RemoveAll(item => !m_set.Contains(item));
         }
 
         public IEnumerator<TKey> GetEnumerator()
@@ -74,6 +75,7 @@ namespace SharpDepend.Datatypes
         public void IntersectWith(IEnumerable<TKey> other)
         {
             ((ISet<TKey>)m_set).IntersectWith(other);
+            m_list.RemoveAll(item => !m_set.Contains(item));
         }
 
         public bool IsProperSubsetOf(IEnumerable<TKey> other)
@@ -117,12 +119,15 @@ namespace SharpDepend.Datatypes
 
         public void SymmetricExceptWith(IEnumerable<TKey> other)
         {
-            ((ISet<TKey>)m_set).SymmetricExceptWith(other);
+            foreach (TKey item in other.Distinct(m_set.Comparer).ToList())
+                if (!Remove(item))
+                    Add(item);
         }
 
         public void UnionWith(IEnumerable<TKey> other)
         {
-            ((ISet<TKey>)m_set).UnionWith(other);
+            foreach (TKey item in other.ToList())
+                Add(item);
         }
 
         void ICollection<TKey>.Add(TKey item)

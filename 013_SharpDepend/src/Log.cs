@@ -84,7 +84,7 @@ namespace SharpDepend {
         static void WriteException(object instance, Exception exception, int innerExceptionStep) {
             // Locks on the current WriteToFile string, so changing the path while this runs means
             // a new lock object.
-            lock (WriteToFile) {
+            lock (WriteToFile ?? string.Empty) {
                 // The timestamp is written without a newline so the header line below follows it
                 // on the same line.
                 LogToFile(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture) + ": ", false);

@@ -13,7 +13,7 @@ namespace SharpDepend.Storage.DataFormats {
         
         /// <summary>
         /// Holds each distinct string once, and its position is the index written to the file.
-        /// Reusing an instance keeps the old entries.
+        /// Saving with a reused instance keeps the old entries; loading starts from an empty table.
         /// </summary>
         List<string> stringStorage = new List<string>();
 
@@ -58,8 +58,8 @@ namespace SharpDepend.Storage.DataFormats {
             dataLength += 2;
 
             for (int a = 0; a < stringStorage.Count; a++) {
-                // One length byte per string, so a string longer than 255 UTF-8 bytes gets a wrong
-                // stored length.
+                // One length byte per string, so a string longer than 255 UTF-8 bytes cannot be
+                // stored.
                 dataLength += 1;
                 dataLength += Encoding.UTF8.GetByteCount(getStringFromIndex(a));
             }
@@ -70,6 +70,8 @@ namespace SharpDepend.Storage.DataFormats {
 
             for (int a = 0; a < stringStorage.Count; a++) {
                 byte[] _string = Encoding.UTF8.GetBytes(getStringFromIndex(a));
+                if (_string.Length > 255)
+                    throw new ArgumentException("Name is longer than 255 bytes: " + getStringFromIndex(a));
                 put(data, (byte)_string.Length);
                 put(data, _string);
             }
@@ -90,12 +92,13 @@ namespace SharpDepend.Storage.DataFormats {
                 propertyNameIndex[a] = (short)getString(node.Properties[a].Name);
                 if (node.Properties[a].Value == null) {
                     propertyValues[a] = new byte[0];
-                    // 255 marks a null value. A real value of exactly 255 bytes reads back as
-                    // null, and a longer one has its length wrapped.
+                    // 255 marks a null value, so a real value must be shorter than 255 bytes.
                     propertyValueLengths[a] = 255;
                 }
                 else {
                     propertyValues[a] = Encoding.UTF8.GetBytes(node.Properties[a].Value);
+                    if (propertyValues[a].Length >= 255)
+                        throw new ArgumentException("Value of property " + node.Properties[a].Name + " is 255 bytes or longer.");
                     propertyValueLengths[a] = (byte)propertyValues[a].Length;
                 }
             }
@@ -137,6 +140,7 @@ namespace SharpDepend.Storage.DataFormats {
             readBinaryScope(headNodeToLoadTo);
         }
         private void readBinaryHeader() {
+            stringStorage.Clear();
             short length = ReadShort();
             for (int a = 0; a < length; a++) {
                 byte strLength = ReadByte();

@@ -140,7 +140,7 @@ namespace SharpDepend.Utils
 
                 // If part of the string is exponatenial, use the fallback version.
                 if (value.LastIndexOf('+') > -1 || value.LastIndexOf('-') > -1)
-                    return System.Double.Parse(value);
+                    return positive ? -System.Double.Parse(value) : System.Double.Parse(value);
 
                 // The fraction digits are read as one integer and divided by 10 to the power of
                 // their count. For example, "3.05" gives 3 + 5 / 100 = 3.05, and "7." gives 7.

@@ -89,8 +89,8 @@ namespace SharpDepend.WindowsDesktop.Renderer
         }
 
         /// <summary>
-        /// Returns null for no button. A combination, such as Left and Right held together, matches
-        /// no single member and throws.
+        /// Returns null for no button, and for a combination, such as Left and Right held together,
+        /// which matches no single member.
         /// </summary>
         private MouseButton? ConvertToWpf(System.Windows.Forms.MouseButtons winformButton)
         {
@@ -109,7 +109,7 @@ namespace SharpDepend.WindowsDesktop.Renderer
                 case System.Windows.Forms.MouseButtons.XButton2:
                     return MouseButton.XButton2;
                 default:
-                    throw new ArgumentOutOfRangeException("winformButton");
+                    return null;
             }
         }
 
@@ -282,10 +282,10 @@ namespace SharpDepend.WindowsDesktop.Renderer
                 double w = 0;
                 double h = 0;
 
-                if (parent != null)
+                if (parent is FrameworkElement)
                 {
-                    w = ((Parent as System.Windows.Controls.Control).ActualWidth);
-                    h = ((Parent as System.Windows.Controls.Control).ActualHeight);
+                    w = ((Parent as FrameworkElement).ActualWidth);
+                    h = ((Parent as FrameworkElement).ActualHeight);
                 } else
                 {
                     w = ActualWidth;

@@ -52,7 +52,7 @@ namespace SoundEngine3.AudioContent
                     {
                         // Dispose nulls mEvent before setting it, so a woken thread exits here
                         // instead of touching the disposed event.
-                        if (mEvent == null) return;
+                        if (mEvent == null) break;
                         while (mMethodsDoubleBuffered.Count > 0)
                         {
                             methods.Enqueue(mMethodsDoubleBuffered.Dequeue());
@@ -78,29 +78,37 @@ namespace SoundEngine3.AudioContent
                         }
                     }
                 }
+
+                lock (this)
+                {
+                    @event.Dispose();
+                }
             }
 
             internal void AddPost(BaseDspPluginInstance method)
             {
                 lock (this)
                 {
+                    if (mEvent == null) return;
                     mMethodsDoubleBuffered.Enqueue(method);
                     mEvent.Set();
                 }
             }
 
             /// <summary>
-            /// Clearing mRunning and setting the event lets the loop leave its wait; it returns at
-            /// the null check.
+            /// Clearing mRunning and setting the event lets the loop leave its wait; it leaves the
+            /// loop at the null check.
             /// </summary>
             public void Dispose()
             {
-                mRunning = false;
+                lock (this)
+                {
+                    mRunning = false;
 
-                var @event = mEvent;
-                mEvent = null;
-                @event.Set();
-                @event.Dispose();
+                    var @event = mEvent;
+                    mEvent = null;
+                    @event.Set();
+                }
             }
         }
 
@@ -136,8 +144,9 @@ namespace SoundEngine3.AudioContent
 
         public void AddPost(BaseDspPluginInstance method)
         {
-            if (mRunning != null)
-                mRunning.AddPost(method);
+            var running = mRunning;
+            if (running != null)
+                running.AddPost(method);
         }
 
         public void Dispose()

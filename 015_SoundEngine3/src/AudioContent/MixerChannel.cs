@@ -117,7 +117,8 @@ private bool mSolo;
                             }
                         }
                     }
-                    OnPropertyChanged();
+                    if (OnPropertyChanged != null)
+                        OnPropertyChanged();
                 }
             }
         }
@@ -126,12 +127,13 @@ private bool mMute;
             get { return mMute; }
             set {
                 if (mMute != value) {
+                    // Muting a soloed channel drops its solo first, so that an unmute of all
+                    // channels done by Solo does not undo this mute.
+                    if (value && Solo) Solo = false;
                     mMute = value;
                     data.Mute = value;
-                    // Muting a soloed channel drops its solo. That re-enters Solo, which sees
-                    // mMute already set and so does not loop.
-                    if (value && Solo) Solo = false;
-                    OnPropertyChanged();
+                    if (OnPropertyChanged != null)
+                        OnPropertyChanged();
                 }
             }
         }
@@ -739,7 +741,8 @@ internal MixerChannel(SoundEngine soundengine, string name) : base(soundengine.S
                         this.SoundEngineContext.SoundEngine._RemoveRecordableSource(this);
                     if(mRecordable = value)
                         this.SoundEngineContext.SoundEngine._InsertRecordableSource(this);
-                    OnPropertyChanged();
+                    if (OnPropertyChanged != null)
+                        OnPropertyChanged();
                 }
             }
         }

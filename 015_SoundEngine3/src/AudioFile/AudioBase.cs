@@ -82,6 +82,8 @@ namespace SoundEngine3.AudioFile
             var stepVolume = ((volume / 32767 - lastVolumeA) / (length - (int)channelsSampleOffset));
             var stepPitch = SmoothHelper.GetStep(lastPitch, pitch, length - (int)channelsSampleOffset);
             var stepPan = SmoothHelper.GetStep(lastPan, pan, length - (int)channelsSampleOffset);
+            lastVolumeA -= stepVolume * (int)channelsSampleOffset;
+            lastPitch -= stepPitch * (int)channelsSampleOffset;
 
             double sourcePosition = audioFileSamplePosition;
             var endSample = (int)LoopEndSample;
@@ -109,7 +111,7 @@ namespace SoundEngine3.AudioFile
                 for (int i = (int)channelsSampleOffset; i < length; i++)
                 {
                     if (sourcePosition >= mLoopEndSample)
-                        sourcePosition = ((sourcePosition % loopLenght) + mLoopStartSample);
+                        sourcePosition = (((sourcePosition - mLoopStartSample) % loopLenght) + mLoopStartSample);
 
 
                     double cp = lastPitch + stepPitch * i;

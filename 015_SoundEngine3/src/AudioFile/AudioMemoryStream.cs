@@ -49,7 +49,7 @@ namespace SoundEngine3.AudioFile
         {
             int recordedSamples = 0;
 
-            for (int i = channelsSampleOffset; i < left.BufferSize; i++)
+            for (int i = channelsSampleOffset; i < Math.Min(left.BufferSize, channelsSampleOffset + sampleLength); i++)
             {
                 int pos = (int)(i + audioFileSamplePosition);
                 if (pos >= mLeft.Length)
@@ -58,12 +58,12 @@ namespace SoundEngine3.AudioFile
                 }
 
                 mLeft[pos] = left.Samples[i];
-                mLength++;
+                mLength = Math.Max(mLength, pos + 1);
 
                 recordedSamples++;
             }
 
-            for (int i = channelsSampleOffset; i < right.BufferSize; i++)
+            for (int i = channelsSampleOffset; i < Math.Min(right.BufferSize, channelsSampleOffset + sampleLength); i++)
             {
                 int pos = (int)(i + audioFileSamplePosition);
                 if (pos >= mRight.Length)

@@ -240,6 +240,11 @@ namespace SoundEngine3.AudioIO
                     }
                     catch (Exception e)
                     {
+                        mCurrentAudioDriver.OnBufferUpdate -= mCurrentAudioDriver_BufferUpdate;
+                        mCurrentAudioDriver.OnBufferSizeChanged -= mCurrentAudioDriver_OnBufferSizeChanged;
+                        mCurrentAudioDriver.OnInputChannelChanged -= mCurrentAudioDriver_OnInputChannelChanged;
+                        mCurrentAudioDriver.OnOutputChannelChanged -= mCurrentAudioDriver_OnOutputChannelChanged;
+                        mCurrentAudioDriver.OnSampleRateChanged -= mCurrentAudioDriver_OnSampleRateChanged;
                         mCurrentAudioDriver = null;
                         CurrentDevice = null;
                         throw new Exception("Error while setting audio device: " + e.Message);
@@ -329,6 +334,7 @@ namespace SoundEngine3.AudioIO
 
         public void Dispose()
         {
+            var currentDriver = CurrentDevice != null ? CurrentDevice.PluginOwner : null;
             for (int i = mAllAudioDrivers.Count - 1; i >= 0; i--)
             {
                 var driver = mAllAudioDrivers[i];
@@ -336,6 +342,7 @@ namespace SoundEngine3.AudioIO
             }
             // Don't wait for the gc :)
             SetPluginDevice(null);
+            if (currentDriver != null) currentDriver.Dispose();
         }
     }
 }

@@ -21,7 +21,8 @@ namespace SoundEngine3.AudioProcessing.Algorithms
             for (int i = 0; i < audio.Length; i++)
             {
                 // Stores the raw sample, so the ring averages input, not output.
-                mBuffer[mPosition++ % mBuffer.Length] = audio[i];
+                mBuffer[mPosition] = audio[i];
+                mPosition = (mPosition + 1) % mBuffer.Length;
                 audio[i] -= mAverange;
             }
             // Each block subtracts the mean computed two calls earlier; the first two subtract

@@ -42,8 +42,14 @@ namespace SoundEngine3.AudioProcessing.Algorithms
 
             double[] heights = VisualizationData;
 
-            // At most 2 * Resolution samples are used; shorter input is zero-padded by FFT.
-            uint count = (uint)Math.Min(Resolution * 2, left.Length);
+            // At most 2 * Resolution samples are used; shorter input is zero-padded here.
+            uint count = (uint)(Resolution * 2);
+            if (left.Length < count)
+            {
+                double[] padded = new double[count];
+                Array.Copy(left, padded, left.Length);
+                left = padded;
+            }
 
             m_fft.fft_double(count,
                             false,
@@ -80,9 +86,9 @@ namespace SoundEngine3.AudioProcessing.Algorithms
                 {
                 for (int y = 0; y < VisualizationData.Length; y++)
                     {
-                    // Assumes 44100 Hz. With 512 entries each step is about 86.1 Hz, so 1000 Hz
-                    // gives index 12. Frequencies above the last step return 0.
-                    double fre = (y * 44100.0) / VisualizationData.Length;
+                    // Assumes 44100 Hz. With 512 entries each step is about 43.1 Hz, so 1000 Hz
+                    // gives index 24. Frequencies above the last step return 0.
+                    double fre = (y * 44100.0) / (VisualizationData.Length * 2);
                     if (frequency < fre)
                         {
                         return y;

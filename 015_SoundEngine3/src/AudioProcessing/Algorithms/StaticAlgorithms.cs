@@ -24,12 +24,12 @@ namespace SoundEngine3.AudioProcessing.Algorithms
                 // A zero length would make the steps infinity or NaN; 1 keeps them finite.
                 if (length == 0)
                     length = 1;
-				this.Volume = volume;
+				this.Volume = lastVolume;
 			
 				this.step_Volyme = (volume - lastVolume) / length;
                 // Pan is halved here and in pan, so a pan of 1 gives 0.5.
                 this.step_Pan = (pan___ - lastPan) / length * 0.5;
-					this.pan = pan___ * 0.5;
+					this.pan = lastPan * 0.5;
 					this.pan2 = Math.Abs(this.pan);
 					this._pan = 1f - this.pan;
 					this._pan2 = 1f - this.pan2;

@@ -53,7 +53,7 @@ namespace SoundEngine3.AudioProcessing.Filters
         /// </summary>
         public void Reset()
         {
-            hf = 0.0; f2p0 = 0.0; f2p1 = 0.0; f2p2 = 0.0; f2p3 = 0.0; sdm1 = 0.0; sdm2 = 0.0; sdm3 = 0.0; lg = 0.0; mg = 0.0; hg = 0.0;
+            f1p0 = 0.0; f1p1 = 0.0; f1p2 = 0.0; f1p3 = 0.0; f2p0 = 0.0; f2p1 = 0.0; f2p2 = 0.0; f2p3 = 0.0; sdm1 = 0.0; sdm2 = 0.0; sdm3 = 0.0; lg = 0.0; mg = 0.0; hg = 0.0;
         }
         public void Process(double[] input, double[] output)
         {

@@ -35,8 +35,8 @@ namespace SoundEngine3.AudioProcessing.Filters
         public double N = 1;
         public double F1 = 1;
         public double Q1 = 1;
-        public double D1 = 1;
-        public double D2 = 1;
+        public double D1 = 0;
+        public double D2 = 0;
 
         public FilterEQFast()
         {
@@ -55,7 +55,7 @@ namespace SoundEngine3.AudioProcessing.Filters
         }
         public void Reset()
         {
-            Q = 1; L = 1; B = 1; H = 1; N = 1; F1 = 1; Q1 = 1; D1 = 1; D2 = 1;
+            L = 0; B = 0; H = 0; N = 0; F1 = 1; Q1 = 1; D1 = 0; D2 = 0;
             Init();
 
         }

@@ -49,6 +49,10 @@ namespace SoundEngine3.AudioProcessing.Filters
             {
                 length = 64;
             }
+            if (length > BuffMax)
+            {
+                length = BuffMax;
+            }
             BufferLength = length;
             // Clears the unused tail so that a later, longer length does not replay stale samples.
             for (int i = BufferLength; i < BuffMax; i++)

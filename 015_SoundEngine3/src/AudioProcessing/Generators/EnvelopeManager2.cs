@@ -59,13 +59,18 @@ namespace SoundEngine3.AudioProcessing.Generators
             int lenght = input.Length;
 
             double endPos = EndPosition;
+            if ((int)endPos == 0)
+            {
+                Array.Copy(input, output, lenght);
+                return;
+            }
             // Position is truncated to int and wrapped into the loop. With CurrentPosition 250.7
             // and end 100 this gives 50. CurrentPosition is only read here.
             int level = (int)CurrentPosition % (int)endPos;
             IEnvelope envelope = GetEnvelope(level);
             // Caching the current envelope's end means the search runs only when a boundary is
             // crossed.
-            double envRange = envelope.X2;
+            double envRange = envelope != null ? envelope.X2 : level + 1;
 
             for (int i = 0; i < lenght; i++)
             {
@@ -77,18 +82,21 @@ namespace SoundEngine3.AudioProcessing.Generators
                     {
                         level = level % (int)endPos;
                         envelope = GetEnvelope(level);
-                        envRange = envelope.X2;
+                        envRange = envelope != null ? envelope.X2 : level + 1;
                     }
                     else
                     {
                         envelope = GetEnvelope(level);
-                        envRange = envelope.X2;
+                        envRange = envelope != null ? envelope.X2 : level + 1;
                     }
                 }
 
                 double value = input[i];
                 // Level advances one position unit per output sample.
-                envelope.Process(level++, ref value);
+                if (envelope != null)
+                    envelope.Process(level++, ref value);
+                else
+                    level++;
                 output[i] = value;
             }
         }

@@ -110,13 +110,14 @@ namespace SoundEngine3.DataTypes {
         }
 
         public void UpdateRendererList() {
+            List<T> snapshot = new List<T>(mList);
             mSoundengine.Post(new Action(() => {
-                // Runs on the render thread and reads this list at that moment, so the render copy
-                // gets the latest state, not the state at post time. Clear(true) is used only when
+                // Runs on the render thread with a copy taken at post time, so the render copy
+                // stays in step with the other posted actions. Clear(true) is used only when
                 // the list grew.
-                bool resize = Count > RenderedReadableList.Count;
+                bool resize = snapshot.Count > RenderedReadableList.Count;
                 RenderedReadableList.Clear(resize);
-                RenderedReadableList.AddRange(this);
+                RenderedReadableList.AddRange(snapshot);
             }));
         }
     }

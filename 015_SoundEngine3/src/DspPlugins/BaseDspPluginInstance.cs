@@ -178,7 +178,7 @@ namespace SoundEngine3.DspPlugins
         #region Direct MIDI event support
         /// <summary>
         /// Reuses the single-element midiMessages list, overwriting slot 0. Calls are serialized by
-        /// the sound lock, but the slot is written before the lock is taken.
+        /// the sound lock, and the slot is written while the lock is held.
         /// </summary>
         public void PressNote(byte noteKey, byte velocity, double deltaFrame)
         {
@@ -188,10 +188,10 @@ namespace SoundEngine3.DspPlugins
             msg.MidiData.Parameter1 = noteKey;
             msg.MidiData.Parameter2 = velocity;
             msg.DeltaFrame = deltaFrame;
-            midiMessages[0] = msg;
 
             lock (SoundEngineContext.SoundLocker)
             {
+                midiMessages[0] = msg;
                 ProcessEvents(midiMessages);
 
             }
@@ -202,10 +202,10 @@ namespace SoundEngine3.DspPlugins
             msg.MidiData.Parameter1 = noteKey;
             msg.MidiData.Parameter2 = velocity;
             msg.DeltaFrame = deltaFrame;
-            midiMessages[0] = msg;
 
             lock (SoundEngineContext.SoundLocker)
             {
+                midiMessages[0] = msg;
                 ProcessEvents(midiMessages);
 
             }
@@ -304,8 +304,7 @@ namespace SoundEngine3.DspPlugins
             mPrograms = new List<Program>();
             mProgramsReadOnly = new ReadOnlyCollection<Program>(mPrograms);
 
-            // The instance subscribes to the engine event here and nothing shown unsubscribes, so
-            // the engine keeps a reference to it.
+            // The instance subscribes to the engine event here and unsubscribes in Dispose.
             soundengine.SoundEngine.OnSequencerStateChanged += SoundEngine_OnSequencerStateChanged;
         }
 
@@ -387,7 +386,10 @@ namespace SoundEngine3.DspPlugins
         public void Process(BaseAudioBuffer buffer) { throw new NotImplementedException(); }
         #endregion
 
-        public virtual void Dispose() { }
+        public virtual void Dispose()
+        {
+            SoundEngineContext.SoundEngine.OnSequencerStateChanged -= SoundEngine_OnSequencerStateChanged;
+        }
 
         /// <summary> Shows, or brings to front the host window. </summary>
         public void ShowWindow(object application) { SoundEngineContext.DspPluginManager.ShowDspPluginInstance(application, this); }

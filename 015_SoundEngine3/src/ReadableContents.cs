@@ -198,7 +198,7 @@ namespace SoundEngine3
 
         public double MS_To_Samples(double ms)
         {
-            return this.mSoundEngine.Sequencer.PPQ_To_Samples(ms);
+            return ms * this.SampleRate / 1000.0;
         }
 
         public void ProcessShortData(MidiData data, long timestamp)
@@ -460,12 +460,13 @@ namespace SoundEngine3
                 mPostsBuffered.Clear();
             }
 
-            // Runs in post order; a method that throws stays at the head and the rest are left for
+            // Runs in post order; a method that throws is dropped and the rest are left for
             // the next buffer.
             while (mPosts.Count > 0)
             {
-                mPosts[0]();
+                Action post = mPosts[0];
                 mPosts.RemoveAt(0);
+                post();
             }
 
             this.VideoManager.SyncNanoSeconds(this.mTimeInfo.NanoSeconds);

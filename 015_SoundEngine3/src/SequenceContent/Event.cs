@@ -286,6 +286,8 @@ namespace SoundEngine3.SequenceContent
                 i++;
             }
             // When no segment contains the tick, the last point's value is returned.
+            if (mPoints.Count == 0)
+                return 0;
             return mPoints[mPoints.Count - 1].Value;
         }
 
@@ -295,12 +297,16 @@ namespace SoundEngine3.SequenceContent
         /// </summary>
         public void Removed()
         {
+            while (mParameter.Count > 0)
+                RemoveParameter(mParameter[mParameter.Count - 1]);
             mPoints = null;
             mParameter = null;
         }
 
         internal void ProcessEvent(double ppqLocalPosition, double deltaFrame, MidiEventQueue queue)
         { 
+            if (mPoints.Count == 0)
+                return;
             var val = this.GetValue(ppqLocalPosition);
 
             for (int i = 0; i < mParameter.Count; i++)

@@ -84,7 +84,7 @@ namespace SoundEngine3.SequenceContent
         public void SetAudioToVisualization(AudioNotifier audioFile)
         {
             mAudioFile = audioFile;
-            if (mAudioFile.AudioFile != null)
+            if (mAudioFile != null && mAudioFile.AudioFile != null)
                 mAudioFile.RaiseAudioFileChanged(0, (int)mAudioFile.AudioFile.Length);
         }
 
@@ -178,7 +178,8 @@ namespace SoundEngine3.SequenceContent
                     //update min and max keys
                     InternalCalculateMinMaxNotes();
 
-                    oldSeqence.PatternParent.InternalUpdateReferencesLength();
+                    if (oldSeqence.PatternParent != null)
+                        oldSeqence.PatternParent.InternalUpdateReferencesLength();
                 }
             }
         }

@@ -533,8 +533,8 @@ namespace SoundEngine3
 				{
 					var note = seq.Notes[l];
 					double ppq = referenceStart + note.Start;
-					// The window is inclusive at both ends.
-					if (ppq >= startPPQ && ppq <= endPPQ)
+					// The window includes its start and excludes its end.
+					if (ppq >= startPPQ && ppq < endPPQ)
 					{
 						//
 						double tPPQ = ppq - currentPPQ + ppqOffset;
@@ -957,9 +957,9 @@ namespace SoundEngine3
 			{
 				throw new ArgumentNullException("pattern");
 			}
-			lock (this.SoundEngineContext.RenderLocker)
+			lock (this.SoundEngineContext.SoundLocker)
 			{
-				lock (this.SoundEngineContext.SoundLocker)
+				lock (this.SoundEngineContext.RenderLocker)
 				{
 					if (this.m_permanentPatternToPlayHasSet.Contains(pattern))
 					{
@@ -1188,9 +1188,9 @@ namespace SoundEngine3
 				note.Velocity = 0x7F;
 				note.EnableEvents = true;
 				note.Update();
-				// Only the forward map is filled here. The inverse map used by RemovePattern is
-				// not.
+				// Both the forward map and the inverse map used by RemovePattern are filled here.
 				this.mAudioPatterns.Add(track, pattern);
+				this.mAudioPatternsInv[pattern] = track;
 			}
 		}
 

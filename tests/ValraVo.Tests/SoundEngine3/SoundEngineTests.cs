@@ -14,6 +14,30 @@ namespace ValraVo.Tests.SoundEngine3
         public void SequencePlaysItsNotesThroughTheMixerAtTheirPitchAndTime()
         {
             using var rig = new EngineRig();
+            double[] left = Play(rig, 70, (69, 0), (81, 960));
+
+            // One beat at 120 bpm is 22050 samples; each note lasts half a beat.
+            Func<int, int> onset = from => Array.FindIndex(left, from, x => Math.Abs(x) > 1e-6);
+            Assert.InRange(onset(0), 0, 2);
+            Assert.InRange(EngineRig.Frequency(left, 500, 10500, OfflineDriver.Rate), 438, 442);
+            Assert.InRange(onset(11100), 22049, 22053);
+            Assert.InRange(EngineRig.Frequency(left, 22600, 32600, OfflineDriver.Rate), 876, 884);
+            Assert.All(left.Skip(33200), x => Assert.Equal(0, x));
+        }
+
+        [Fact]
+        public void NoteOnTheCycleEndIsNotPlayedWhereTheCycleStartsAgain()
+        {
+            using var rig = new EngineRig();
+            // The cycle ends after eight beats, 176400 samples.
+            double[] left = Play(rig, 370, (69, 0), (81, 960 * 8));
+
+            Assert.InRange(EngineRig.Frequency(left, 176900, 186900, OfflineDriver.Rate), 438, 442);
+        }
+
+        /// <summary>A pattern of half-beat notes on a sine synthesizer's track, played from its start.</summary>
+        static double[] Play(EngineRig rig, int buffers, params (byte key, double start)[] keys)
+        {
             SequenceEngine sequencer = rig.Engine.Sequencer;
             TestDsp synth = rig.Create(rig.Dsps.Synth);
             synth.MixerChannel = rig.Engine.Mixerboard.CreateMixerChannel("Lead");
@@ -22,7 +46,7 @@ namespace ValraVo.Tests.SoundEngine3
             Pattern pattern = sequencer.CreatePattern("Verse");
             sequencer.AddPattern(pattern);
             Sequence notes = sequencer.CreateSequence(track, pattern);
-            foreach (var (key, start) in new[] { ((byte)69, 0.0), ((byte)81, 960.0) })
+            foreach (var (key, start) in keys)
             {
                 Note note = sequencer.CreateNote();
                 note.NoteKey = key;
@@ -34,15 +58,7 @@ namespace ValraVo.Tests.SoundEngine3
             rig.Driver.Render(2); // lets the mixer's volume ramps settle
 
             rig.Engine.Play();
-            double[] left = rig.Driver.Render(70);
-
-            // One beat at 120 bpm is 22050 samples; each note lasts half a beat.
-            Func<int, int> onset = from => Array.FindIndex(left, from, x => Math.Abs(x) > 1e-6);
-            Assert.InRange(onset(0), 0, 2);
-            Assert.InRange(EngineRig.Frequency(left, 500, 10500, OfflineDriver.Rate), 438, 442);
-            Assert.InRange(onset(11100), 22049, 22053);
-            Assert.InRange(EngineRig.Frequency(left, 22600, 32600, OfflineDriver.Rate), 876, 884);
-            Assert.All(left.Skip(33200), x => Assert.Equal(0, x));
+            return rig.Driver.Render(buffers);
         }
 
         [Fact]

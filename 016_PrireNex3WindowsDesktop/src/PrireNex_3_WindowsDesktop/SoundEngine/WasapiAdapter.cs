@@ -227,8 +227,8 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine {
                 }
             }
 
-            // Records the requested rate, not the one that actually worked after a fallback.
-            mLastSampleRate = this.mSR;
+            // Records the rate that actually worked, after any fallback.
+            mLastSampleRate = sampleRate;
 
             // WasapiOut keeps its AudioClient private, so it is fetched by reflection to learn the
             // buffer size and mix format.

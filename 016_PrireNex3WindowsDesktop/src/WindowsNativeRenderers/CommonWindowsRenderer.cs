@@ -12,7 +12,7 @@ namespace WindowsNativeRenderers {
         private int mMS; 
         private int mSR;
         /// <summary>
-        /// Index into the list of common sample rates; mSR is only set once the slider changes.
+        /// Index into the list of common sample rates; mSR is set from it when the list is loaded and when the slider changes.
         /// </summary>
         private int mSRIndex = 4;
         
@@ -24,6 +24,7 @@ namespace WindowsNativeRenderers {
 
         public override void GetGUIControls(List<SoundEngine3.DspPlugins.Meta.ParameterProperties> uiControls) {
             mPossibeSampleRates = SampleRates.GetCommonSampleRates();
+            mSR = mPossibeSampleRates[mSRIndex];
             bufferSizeProperty = new ParameterPropertiesMapper<object>(null, 0, GetLatency, SetLatency);
             // Latency slider runs from 10 to 600 milliseconds, truncated to whole values.
             bufferSizeProperty.MinValue = 10.0;

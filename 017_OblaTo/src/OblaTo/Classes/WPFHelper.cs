@@ -15,9 +15,10 @@ namespace OblaTo.Classes
                 var image = new BitmapImage();
                 image.BeginInit();
                 image.StreamSource = stream;
+                image.CacheOption = BitmapCacheOption.OnLoad;
                 // EndInit runs before the using block disposes the stream. Whether the pixels stay
-                // readable after disposal depends on the BitmapImage cache option, which is left
-                // at its default.
+                // readable after disposal depends on the BitmapImage cache option, which is set
+                // to load fully during EndInit.
                 image.EndInit();
                 return image;
             }

@@ -49,17 +49,18 @@ namespace OblaTo.Controls.Preferences
 
         public override void OnLoadPreference(SharpDepend.Storage.CustomNode node)
         {
-            // Missing keys fall back to defaults; line and background share the same defaults
-            // (255, 180, 200, 255), so an empty node gives both the same colour.
+            // Missing keys fall back to defaults; the line defaults to (255, 180, 200, 255) and
+            // the background to the predefined background colour.
             byte la = node.GetPropertyValue<byte>("LA", 255);
             byte lr = node.GetPropertyValue<byte>("LR", 180);
             byte lg = node.GetPropertyValue<byte>("LG", 200);
             byte lb = node.GetPropertyValue<byte>("LB", 255);
 
-            byte ba = node.GetPropertyValue<byte>("BA", 255);
-            byte br = node.GetPropertyValue<byte>("BR", 180);
-            byte bg = node.GetPropertyValue<byte>("BG", 200);
-            byte bb = node.GetPropertyValue<byte>("BB", 255);
+            Color defaultBackground = Classes.PreDefinedColors.OscilloscopeBackgroundColor.Color;
+            byte ba = node.GetPropertyValue<byte>("BA", defaultBackground.A);
+            byte br = node.GetPropertyValue<byte>("BR", defaultBackground.R);
+            byte bg = node.GetPropertyValue<byte>("BG", defaultBackground.G);
+            byte bb = node.GetPropertyValue<byte>("BB", defaultBackground.B);
 
             // Going through the setters also pushes the loaded colours into the shared brushes,
             // not just the fields.

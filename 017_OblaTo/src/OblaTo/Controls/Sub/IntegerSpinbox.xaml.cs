@@ -124,12 +124,19 @@ namespace OblaTo.Controls.Sub
         }
 
         /// <summary>
-        /// Clearing the flag in the preview handler happens before Click, so Click still sees drag
+        /// After a drag the flag is cleared only once Click has run, so Click still sees drag
         /// mode as on and skips its step.
         /// </summary>
         private void Button_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            this.mMouseMoveingValue = false;
+            if (e.GetPosition(this) == this.mMouseStartPosition)
+            {
+                this.mMouseMoveingValue = false;
+            }
+            else
+            {
+                this.Dispatcher.BeginInvoke(new Action(() => this.mMouseMoveingValue = false));
+            }
         }
     }
 }

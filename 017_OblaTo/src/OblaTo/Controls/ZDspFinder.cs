@@ -102,7 +102,7 @@ namespace OblaTo.Controls
 
             foreach (var e1 in mAllAvailableDspEffects)
             {
-                if (e1.Name.ToLower().Contains(searchText))
+                if (e1.IsInternal == false && e1.Name.ToLower().Contains(searchText))
                 {
                     DspEffectsList.Items.Add(e1);
                 }

@@ -78,10 +78,10 @@ namespace OblaTo.Controls
             RendererPlaceholder.SizeChanged += new SizeChangedEventHandler(RendererPlaceholder_SizeChanged);
             // After this registration the core can call back into this control, so every list must
             // already be ready for callbacks.
-            mApplication.Core.ZSController.HostApplication.InstrumentRollInterface = this;
             // Slot 0 is always "All". OnAddTrack inserts at index 1, which would fail on an empty
             // list, so this must come before any track is added.
             SequenceList.Items.Add("All");
+            mApplication.Core.ZSController.HostApplication.InstrumentRollInterface = this;
         }
 
         public void OnBeatSnapAdded(Snap snap)
@@ -234,12 +234,12 @@ namespace OblaTo.Controls
         {
             if (this.SequenceList.Items.Count > 0)
             {
-                for (int i = 0; i < mTracks.Count; i++)
+                for (int i = 1; i < this.SequenceList.Items.Count; i++)
                 {
-                    if (mTracks[i].Track == track)
+                    if (this.SequenceList.Items[i] == track)
                     {
-                        // Offset by one because slot 0 holds "All".
-                        this.SequenceList.SelectedIndex = i + 1;
+                        // Starts at one because slot 0 holds "All".
+                        this.SequenceList.SelectedIndex = i;
                         break;
                     }
                 }
@@ -316,8 +316,8 @@ namespace OblaTo.Controls
         {
             this.SequenceList.Items.Remove(instrument);
             // Same reversed order as patterns, shifted one place for "All". For example, with 3
-            // items left, newIndex 1 goes to slot 3 (the end) and newIndex 2 goes to slot 2.
-            this.SequenceList.Items.Insert(this.SequenceList.Items.Count - newIndex + 1, instrument);
+            // items left, newIndex 0 goes to slot 3 (the end) and newIndex 2 goes to slot 1.
+            this.SequenceList.Items.Insert(this.SequenceList.Items.Count - newIndex, instrument);
         }
 
         public void OnPermanentPatternStop()

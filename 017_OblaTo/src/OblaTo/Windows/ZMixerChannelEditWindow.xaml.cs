@@ -77,9 +77,12 @@ namespace OblaTo.Windows
 
         public void OnEffectIndexChanged(SoundEngine3.DspPlugins.BaseDspPluginInstance effect)
         {
-            // Removing before adding keeps a moved effect from appearing twice in the list.
-            OnEffectRemoved(effect);
-            OnEffectAdded(effect);
+            // Rebuilt from the channel so a moved effect appears once, at its new position.
+            Effects.Items.Clear();
+            foreach (var i in mMixerChannel.Effects)
+            {
+                Effects.Items.Add(i);
+            }
         }
 
         public void OnEffectRemoved(SoundEngine3.DspPlugins.BaseDspPluginInstance effect)

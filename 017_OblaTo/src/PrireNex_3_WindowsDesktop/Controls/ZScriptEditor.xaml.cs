@@ -84,7 +84,10 @@ namespace PrireNex_3_WindowsDesktop.Controls
             editAlbum.Click += (sender, arg) =>
             {
                 Script script = GetItem<Script>(sender);
-                mApplication.Core.ScriptEngine.ShowScriptProperties(script);
+                if (script != null)
+                {
+                    mApplication.Core.ScriptEngine.ShowScriptProperties(script);
+                }
             };
             mAlbumContextMenu.Items.Add(editAlbum);
 
@@ -93,7 +96,11 @@ namespace PrireNex_3_WindowsDesktop.Controls
             openFolder.Click += (sender, arg) =>
             {
                 // Opens the folder holding the script file through the shell.
-                System.Diagnostics.Process.Start(StringUtils.GetPathFromFullPath(GetItem<Script>(sender).FilePath));
+                Script script = GetItem<Script>(sender);
+                if (script != null)
+                {
+                    System.Diagnostics.Process.Start(StringUtils.GetPathFromFullPath(script.FilePath));
+                }
             }; 
             mAlbumContextMenu.Items.Add(openFolder);
 
@@ -101,7 +108,11 @@ namespace PrireNex_3_WindowsDesktop.Controls
             openFile.Header = "Open file external";
             openFile.Click += (sender, arg) =>
             {
-                System.Diagnostics.Process.Start(GetItem<Script>(sender).FilePath);
+                Script script = GetItem<Script>(sender);
+                if (script != null)
+                {
+                    System.Diagnostics.Process.Start(script.FilePath);
+                }
             };
             mAlbumContextMenu.Items.Add(openFile);
 
@@ -122,8 +133,8 @@ namespace PrireNex_3_WindowsDesktop.Controls
         }
 
         /// <summary>
-        /// Works only for menu items prepared in subitem_ContextMenuOpening; the cast fails if the
-        /// Tag is null or not a T.
+        /// Works only for menu items prepared in subitem_ContextMenuOpening; a null Tag (nothing
+        /// selected) gives null, and a Tag that is not a T makes the cast fail.
         /// </summary>
         private static T GetItem<T>(object sender)
         {
@@ -196,7 +207,10 @@ namespace PrireNex_3_WindowsDesktop.Controls
         }
         private void Save_Click(object sender, RoutedEventArgs e)
         {
-            mApplication.Core.ScriptEngine.SaveScript(mCurrentScript);
+            if (mCurrentScript != null)
+            {
+                mApplication.Core.ScriptEngine.SaveScript(mCurrentScript);
+            }
         }
         private void SaveAs_Click(object sender, RoutedEventArgs e)
         {
@@ -214,6 +228,11 @@ namespace PrireNex_3_WindowsDesktop.Controls
         /// </summary>
         private void ZContent_OnInvokeButtonAdded()
         {
+            if (mCurrentScript == null)
+            {
+                return;
+            }
+
             ScriptInvoke invoke = mCurrentScript.CreateScriptInvoke();
 
             ScriptInvokePanel panel = new ScriptInvokePanel(this, invoke);

@@ -73,6 +73,7 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine.Classes
         /// </summary>
         private int                             mBufferSize;
         private int                             mOutputChannels;
+        private float                           mSampleRate = 44100.0f;
 
         public VstPluginContext VstPlugin
         {
@@ -373,8 +374,8 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine.Classes
                 // Block size and sample rate are sent to the plug-in before processing starts,
                 // since many plug-ins only read them at that point.
                 mVstPlugin.PluginCommandStub.SetBlockSize( bufferSize );
-                mVstPlugin.PluginCommandStub.SetSampleRate( 44100.0f );
-                mVstPlugin.PluginCommandStub.SetProcessPrecision( VstProcessPrecision.Process32 );
+                mVstPlugin.PluginCommandStub.SetSampleRate( mSampleRate );
+                mVstPlugin.PluginCommandStub.SetProcessPrecision( mDoublePrecision ? VstProcessPrecision.Process64 : VstProcessPrecision.Process32 );
 
                 this.StartProcessOnce();
             }
@@ -394,7 +395,8 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine.Classes
 
             // The rate is cut to a whole number before it is sent; for example, 44100.7 Hz reaches
             // the plug-in as 44100.
-            mVstPlugin.PluginCommandStub.SetSampleRate( (float)(int)sampleRate );
+            mSampleRate = (float)(int)sampleRate;
+            mVstPlugin.PluginCommandStub.SetSampleRate( mSampleRate );
 
             this.StartProcessOnce();
         }
@@ -445,9 +447,9 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine.Classes
                 {
                     IDirectBufferAccess64 vstChannel = mInput_buffers64[ i ];
 
-                    fixed ( double* sampleL = output.Channels[ i ].Samples )
+                    fixed ( double* sampleL = input.Channels[ i ].Samples )
                     {
-                        for ( int n = output.Channels[ i ].Samples.Length - 1;
+                        for ( int n = input.Channels[ i ].Samples.Length - 1;
                               n >= 0; --n )
                         {
                             vstChannel.Buffer[ n ] = (float)sampleL[ n ];
@@ -474,8 +476,8 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine.Classes
                 // off between blocks.
                 mVstPlugin.PluginCommandStub.MainsChanged( true );
                 mVstPlugin.PluginCommandStub.StartProcess();
-                mVstPlugin.PluginCommandStub.ProcessReplacing( mInput_buffers,
-                                                               mOutput_buffers );
+                mVstPlugin.PluginCommandStub.ProcessReplacing( mInput_buffers64,
+                                                               mOutput_buffers64 );
                 mVstPlugin.PluginCommandStub.StopProcess();
                 mVstPlugin.PluginCommandStub.MainsChanged( false );
 
@@ -509,9 +511,9 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine.Classes
                 {
                     IDirectBufferAccess32 vstChannel = mInput_buffers[ i ];
 
-                    fixed ( double* sampleL = output.Channels[ i ].Samples )
+                    fixed ( double* sampleL = input.Channels[ i ].Samples )
                     {
-                        for ( int n = output.Channels[ i ].Samples.Length - 1;
+                        for ( int n = input.Channels[ i ].Samples.Length - 1;
                               n >= 0; --n )
                         {
                             vstChannel.Buffer[ n ] = (float)sampleL[ n ];
@@ -694,7 +696,7 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine.Classes
                 // Assigned only after Open succeeds, so if opening fails this field stays null.
                 mVstPlugin = plugin;
 
-                if ( ( mVstPlugin.PluginInfo.Flags & VstPluginFlags.CanDoubleReplacing ) == mVstPlugin.PluginInfo.Flags )
+                if ( ( mVstPlugin.PluginInfo.Flags & VstPluginFlags.CanDoubleReplacing ) == VstPluginFlags.CanDoubleReplacing )
                 {
                     mDoublePrecision = true;
                 }
@@ -744,8 +746,14 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine.Classes
             this.StopProcess();
             mVstPlugin.PluginCommandStub.MainsChanged( false );
 
-            mInput_manager.Dispose();
-            mOutput_manager.Dispose();
+            if ( mInput_manager != null )
+            {
+                mInput_manager.Dispose();
+            }
+            if ( mOutput_manager != null )
+            {
+                mOutput_manager.Dispose();
+            }
 
             // Unsubscribing keeps the stub from calling back into this instance after it is
             // disposed.
@@ -756,6 +764,7 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine.Classes
 
             m_internal_output = null;
 
+            mVstPlugin.Dispose();
             mVstPlugin = null;
             mInput_manager = null;
             mOutput_manager = null;

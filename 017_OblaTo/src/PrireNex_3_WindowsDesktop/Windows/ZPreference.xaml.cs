@@ -31,12 +31,12 @@ namespace PrireNex_3_WindowsDesktop.Windows
                 PreferenceList.Items.Clear();
                 if (contains.Length > 0)
                 {
-                    // The match is case-insensitive but exact: "audio" finds "Audio" but not
+                    // The match is case-insensitive and partial: "audio" finds "Audio" and
                     // "Audio output".
                     string content = contains.ToLower();
                     foreach (var preference in mApplication.Core.PreferenceManager.Preferences)
                     {
-                        if (preference.Name.ToLower().Equals(content))
+                        if (preference.Name.ToLower().Contains(content))
                             PreferenceList.Items.Add(preference);
                     }
                 }

@@ -305,7 +305,15 @@ namespace RaltaTo.Shared
             // The stream is rewound so the whole file is sent even if the caller has already read
             // or written it.
             localFile.Position = 0;
-            var item = await Connection.PutNewFileToParentItemAsync(path2, nameFile, localFile, opts);
+            try
+            {
+                var item = await Connection.PutNewFileToParentItemAsync(path2, nameFile, localFile, opts);
+                callback(this, new UploadFileResult { Success = true });
+            }
+            catch (Exception)
+            {
+                callback(this, new UploadFileResult { Success = false });
+            }
         }
 
         /// <summary>

@@ -35,6 +35,9 @@ namespace RaltaTo.Shared
                 }
 
 
+                if (f.IsFaulted || f.IsCanceled)
+                    return;
+
                 var result = f.Result;
 
                 var task2 = result.GetResponseStreamAsync();
@@ -52,6 +55,7 @@ namespace RaltaTo.Shared
                 var bytes = new byte[responseString.Length];
                 responseString.Read(bytes, 0, bytes.Length);
                 var xml = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
+                responseString.Position = 0;
 
                 if (OpenReadCompleted != null)
                     OpenReadCompleted(this, new OpenReadCompletedEventArgs { ContentType = result.ContentType, Stream = responseString, ContentHeaders = result.ContentHeaders });

@@ -542,12 +542,12 @@ namespace RaltaTo.Core.Album.ProjectFormats
                     Context.SoundEngine.Sequencer.ConfigID(track, trackID);
                 }
                 else
-                    _lastLoadedSynthesizersID.Add(trackID, track.DspSynthesizer.ID);
+                    _lastLoadedSynthesizersID.Add(dspID, track.DspSynthesizer.ID);
 
-                // The recorded key is the track ID, and pattern events later check their DSP ID
-                // against this set.
+                // The recorded key is the synthesizer's DSP ID, and pattern events later check
+                // their DSP ID against this set.
                 if (hadInfo == false)
-                    dspNotFound.Add(track.ID);
+                    dspNotFound.Add(track.DspSynthesizer.ID);
                 else
                     LoadDspDataAndParameters(song, track.DspSynthesizer, synthNode, Context, problems, progress);
 

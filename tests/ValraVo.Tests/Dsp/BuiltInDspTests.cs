@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using RaltaTo.Core.Album.ProjectFormats;
+using RaltaTo.Core.Components.Calculator;
 using RaltaTo.Core.Formats;
 using RaltaTo.Core.Utils;
 using SharpDepend;
@@ -309,6 +310,26 @@ namespace ValraVo.Tests.Dsp
 
             mix.Input1.FromOutput = null;
             Assert.All(rig.Process(effect, sine, sine)[0], x => Assert.Equal(0, x));
+        }
+
+        /// <summary>
+        /// The Modulizer's Algorithm module computes its expression per sample: a function, nested
+        /// brackets and a scalar variable, the same on every buffer.
+        /// </summary>
+        [Fact]
+        public void AlgorithmExpressionGivesItsValueOnEveryBuffer()
+        {
+            var calculator = new CalculatorEngine(3);
+            calculator['T'] = new double[] { 0, 1, 2 };
+            calculator['B'] = 2.0;
+            calculator.Expression = "2*sin(T)+(1+(2*(3+B)))*B";
+            var values = new double[3];
+            for (int buffer = 0; buffer < 2; buffer++)
+            {
+                calculator.GetResults(values);
+                for (int i = 0; i < values.Length; i++)
+                    Assert.Equal(2 * Math.Sin(i) + 22, values[i], 2);
+            }
         }
 
         /// <summary>

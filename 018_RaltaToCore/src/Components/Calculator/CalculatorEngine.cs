@@ -126,7 +126,7 @@ namespace RaltaTo.Core.Components.Calculator {
 
         /// <summary>
         /// Assigning a value with no buffer and no pending scalar removes the variable. A pending
-        /// scalar is spread into a pooled buffer before it is stored.
+        /// scalar is spread into a buffer of its own before it is stored.
         /// </summary>
         public CalcObject this[char parameter] {
             get { return this.mParameters[parameter]; }
@@ -139,12 +139,12 @@ namespace RaltaTo.Core.Components.Calculator {
 
                     if (this.mParameters.ContainsKey(parameter) == false) {
                         if (value.ReadySet) {
-                            value.SetReadyValue(this.BUFFER, this.mArrays.GetObject(this.BUFFER));
+                            value.SetReadyValue(this.BUFFER, new double[this.BUFFER]);
                         }
                         this.mParameters.Add(parameter, value);
                     } else {
                         if (value.ReadySet) {
-                            value.SetReadyValue(this.BUFFER, this.mArrays.GetObject(this.BUFFER));
+                            value.SetReadyValue(this.BUFFER, new double[this.BUFFER]);
                         }
                         this.mParameters[parameter] = value;
                     }
@@ -311,6 +311,7 @@ namespace RaltaTo.Core.Components.Calculator {
                 if (ch == '(') {
                     int count = 1;
                     int funcIndex = offsetIndex;
+                    offsetIndex--;
                     for (; ; ) {
 
                         offsetIndex++;
@@ -375,20 +376,20 @@ namespace RaltaTo.Core.Components.Calculator {
                         if (--count == 0) {
                             stopIndex = i;
 
-                            this._topBrackets.Clear();
+                            FastStructList<CalcObject> topBrackets = new FastStructList<CalcObject>();
                             for (int j = startIndex + 1; j < stopIndex; j++) {
-                                this._topBrackets.Add(objects[j]);
+                                topBrackets.Add(objects[j]);
                             }
-                            int topCount = this._topBrackets.Count;
+                            int topCount = topBrackets.Count;
 
                             // Evaluates the group's contents in a separate list, then puts the
                             // single result where the '(' was.
-                            DoCalc('(', this._topBrackets, 0, ref topCount);
+                            DoCalc('(', topBrackets, 0, ref topCount);
                             if (startIndex > -1) {
-                                DoCalc(this._topBrackets, 0, ref topCount);
+                                DoCalc(topBrackets, 0, ref topCount);
                                 int removeRemove = stopIndex - startIndex;
                                 this.RemoveRange(data, startIndex + 1, removeRemove);
-                                objects[startIndex] = this._topBrackets[0];
+                                objects[startIndex] = topBrackets[0];
 
 
                                 stop -= removeRemove;
@@ -547,13 +548,13 @@ namespace RaltaTo.Core.Components.Calculator {
         }
 
         /// <summary>
-        /// Scans from stop down to start, inclusive of both ends, so that removing an item never
+        /// Scans from the last index before stop down to start, so that removing an item never
         /// shifts an index still waiting to be visited.
         /// </summary>
         private int clearCalcArray(FastStructList<CalcObject> data, int start, int stop) {
             if (stop < start) { throw new ArgumentException("clearCalcArray(...) stop can not be less then start"); }
             int count = 0;
-            for (int i = stop; i >= start; i--) {
+            for (int i = stop - 1; i >= start; i--) {
                 if (data.mInternalList[i].Operator == '_') {
                     this.ClearElement(data, i);
                     data.RemoveAt(i);

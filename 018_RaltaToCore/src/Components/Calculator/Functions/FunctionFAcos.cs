@@ -27,13 +27,15 @@ namespace RaltaTo.Core.Components.Calculator.Functions {
         public override void Process(double[] output) {
             for (int i = 0; i < output.Length; i++) {
 
-                double d = (Arg1[i] * 100.0);
+                double d = (Math.Abs(Arg1[i]) * 100.0);
                 // For example, an input of 0.505 gives d = 50.5, which blends entries 50 and 51
                 // half and half. The modulo wraps indexes past the end of the table.
                 double d1 = FunctionFAcos.acos[((int)d) % FunctionFAcos.acos.Length];
                 double d2 = FunctionFAcos.acos[((int)(d + 1.0)) % FunctionFAcos.acos.Length];
 
-                output[i] = d1 + (d2 - d1) * (d-((int)d));
+                double f = (d-((int)d));
+                double r = (f == 0.0) ? d1 : d1 + (d2 - d1) * f;
+                output[i] = (Arg1[i] < 0.0) ? Math.PI - r : r;
 
             }
         }

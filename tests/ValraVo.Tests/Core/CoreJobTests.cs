@@ -119,6 +119,15 @@ namespace ValraVo.Tests.Core
                 undo.Undo();
                 Assert.Equal(references, sequencer.References.Count);
 
+                // Make unique: the reference gets a pattern of its own with the notes and events.
+                Event animation = sequencer.CreateEvent();
+                animation.CreateTestAnimation();
+                pattern.AddEvent(animation);
+                ic.MakeUniqueReference(reference);
+                Pattern unique = sequencer.References.Single(r => r.Start == 480 && r.ReferencedToPattern != pattern).ReferencedToPattern;
+                Assert.Single(unique.Sequences.Single().Notes);
+                Assert.Equal(animation.Points.Count, Assert.Single(unique.Events).Points.Count);
+
                 // Track and pattern removal.
                 ic.RemovePattern(pattern);
                 ic.RemoveTrack(track);

@@ -72,6 +72,7 @@ namespace ValraVo.Commands.BuiltInCommands
             {
                 Event newEvent = mApplication.Core.SoundEngine.Sequencer.CreateEvent();
                 e.CopyEvent(newEvent);
+                destination.AddEvent(newEvent);
             }
         }
 

@@ -131,7 +131,7 @@ namespace ValraVo.DspPlugins
                         {
                             // Samples are assigned, not added, so where tones overlap the one
                             // processed last wins.
-                            channel.Samples[x] = Math.Sin((double)(x/ongoingSample.Pitch)) * ongoingSample.Pitch;
+                            channel.Samples[x] = ToneSample(ongoingSample, x);
                         }
                     }
                     else if (m_internal_output.Channels.Length > 1)
@@ -143,8 +143,8 @@ namespace ValraVo.DspPlugins
 
                         for (int x = (int) ongoingSample.StartSample; x < channel.BufferSize; x++)
                         {
-                            channel.Samples[x] = Math.Sin((double)(x/ongoingSample.Pitch)) * ongoingSample.Pitch;
-                            channel2.Samples[x] = Math.Sin((double)(x/ongoingSample.Pitch)) * ongoingSample.Pitch;
+                            channel.Samples[x] = ToneSample(ongoingSample, x);
+                            channel2.Samples[x] = ToneSample(ongoingSample, x);
                         }
                     }
 
@@ -162,6 +162,10 @@ namespace ValraVo.DspPlugins
             }
 
             return m_internal_output;
+        }
+        private double ToneSample(OngoingSample ongoingSample, int x)
+        {
+            return Math.Sin((double)(x/ongoingSample.Pitch)) * Volyme;
         }
         public void Dispose()
         {

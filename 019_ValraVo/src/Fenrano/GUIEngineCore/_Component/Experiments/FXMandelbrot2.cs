@@ -164,14 +164,15 @@ namespace Fenrano.GUIEngineCore._Component.Experiments
 			{
 				for (int yy = 0; yy < height; ++yy)
 				{
-					// modul takes the new imaginary part, so the exit test compares that part with
+					// modul takes the magnitude of the new z, so the exit test compares |z| with
 					// 2.
 					while (++countIterators < iters && modul < 2)
 					{
 						double tmpr = (tr * tr) - (ti * ti) + r; // Takes the real part and imaginary part of Z, multiplies it and then adds the result to X
-						modul = ti = (2 * tr * ti) + i; // gets the remaining imaginary part and adds I
+						ti = (2 * tr * ti) + i; // gets the remaining imaginary part and adds I
 
 						tr = tmpr;
+						modul = Math.Sqrt((tr * tr) + (ti * ti));
 					}
 					// Pre-increment from -1 starts at 0; pixels are stored column by column, index
 					// = xx*height + yy.

@@ -89,7 +89,7 @@ namespace ValraVo.Graphics.Animations
 
                     // This registration must precede the five-argument calls for the same key.
                     // Registering the same triple again throws.
-                    AnimationProcessor.Prepeare(this.Name, entityPropertyOwner, entityPropertyName);
+                    AnimationProcessor.Prepeare(animationName, entityPropertyOwner, entityPropertyName);
 
                     if (entityPropertyNode.Nodes.Count > 0)
                     {

@@ -117,14 +117,13 @@ namespace ValraVo.Graphics
 			}
 			
 			// Lookups use the exact runtime type, so names registered for a base type do not apply
-			// to subclasses. The input name must be registered with both AddEventOutput and
-			// AddEventInput, or the lookup at the handler step throws.
-			if(DefinedEntityEventOutputs.ContainsKey(baseObjectDestination.GetType()) == false)
+			// to subclasses. The input name must be registered with AddEventInput.
+			if(DefinedEntityEventInputs.ContainsKey(baseObjectDestination.GetType()) == false)
 			{
 				throw new Exception("BaseObject '" + baseObjectDestination + "' doesent have any event inputs at all.");
 			}
 			
-			if(DefinedEntityEventOutputs[baseObjectDestination.GetType()].Contains(inputName) == false)
+			if(DefinedEntityEventInputs[baseObjectDestination.GetType()].ContainsKey(inputName) == false)
 			{
 				throw new Exception("BaseObject '" + baseObjectDestination + "' doesent have event inputs '" + inputName + "'.");
 			}

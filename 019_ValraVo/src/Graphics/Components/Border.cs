@@ -21,7 +21,6 @@ namespace ValraVo.Graphics.Components
             partCenter.Width = 100;
             partCenter.Height = 100;
             AddPart(partCenter);
-            throw new Exception();
         }
     }
 }

@@ -48,6 +48,7 @@ namespace ValraVo.Graphics.Components
         private Color m_backgroundColor_pressed;
         private Color m_original_color;
         private Color m_lastEnabledColor = Color.Black;
+        private Color m_original_text_color;
         /// <summary>
         /// Stays false until the constructor has built the label and icon, so input and Click are
         /// ignored before then.
@@ -368,6 +369,7 @@ namespace ValraVo.Graphics.Components
 
             if (Label != null)
             {
+                m_original_text_color = Label.TextColor;
                 // Undone by the matching -2 in UnpressedInternal; both must change together.
                 Label.OffsetX += 2;
                 Label.OffsetY += 2;
@@ -423,13 +425,14 @@ namespace ValraVo.Graphics.Components
             {
                 Label.OffsetX -= 2;
                 Label.OffsetY -= 2;
+                Label.TextColor = m_original_text_color;
             }
 
-            if (m_hasIcon)
+            if (m_hasIcon || m_hasPressedIcon)
             {
                 Icon.X -= 2;
                 Icon.Y -= 2;
-                Icon.setFloaterColor(m_color_icon);
+                Icon.setFloaterColor(m_hasIcon ? m_color_icon : Color.Transparent);
                 Icon.SetTexture(m_icon_texture);
             }
             else
@@ -497,7 +500,7 @@ namespace ValraVo.Graphics.Components
 
             ActivateOn = true;
 
-            PressedInternal();
+            pressed();
             if (OnActivate != null)
                 OnActivate(this, 0, 0, -1);
         }
@@ -533,7 +536,7 @@ namespace ValraVo.Graphics.Components
                 ActivateOn = false;
                 // Cleared so a later mouse up does not treat the press as still ongoing.
                 IsMousePressed = false;
-                UnpressedInternal();
+                unpressed();
                 if (OnDeactivate != null) OnDeactivate(this, 0, 0, -1);
             }
         }
@@ -547,7 +550,7 @@ namespace ValraVo.Graphics.Components
 
                 ActivateOn = true;
                 IsMousePressed = false;
-                PressedInternal();
+                pressed();
             }
         }
         public void UnActivateWithoutEvents()
@@ -559,7 +562,7 @@ namespace ValraVo.Graphics.Components
             {
                 ActivateOn = false;
                 IsMousePressed = false;
-                UnpressedInternal();
+                unpressed();
 
             }
         }
@@ -578,6 +581,8 @@ namespace ValraVo.Graphics.Components
                     m_mouse_down_start = 0;
                     m_mouse_down_x = x;
                     m_mouse_down_y = y;
+                    _mouse_start_x = x;
+                    _mouse_start_y = y;
                     m_mouse_down_id = id;
                     IsMousePressed = true;
                     pressed();
@@ -660,6 +665,8 @@ namespace ValraVo.Graphics.Components
                     if (m_disableOnClickOnce)
                     {
                         m_disableOnClickOnce = false;
+                        IsMousePressed = false;
+                        unpressed();
                         return;
                     }
 

@@ -315,7 +315,7 @@ namespace ValraVo.Graphics.Components
                     // The diod count scales the value across the range. Example: MinValue 0,
                     // MaxValue 100, Value 50 and 10 diods give on = 5. Value 100 gives 10, which
                     // is clamped to 9, the last index.
-                    int on = (int)((1 / (MaxValue - MinValue)) * (MinValue + Value) * m_diods_length);
+                    int on = (int)((1 / (MaxValue - MinValue)) * (Value - MinValue) * m_diods_length);
                     if (on >= m_diods_length)
                     {
                         on = m_diods_length - 1;
@@ -345,7 +345,7 @@ namespace ValraVo.Graphics.Components
                 // Value 25 gives 25, so a vertical fill sits at Y 75 and a horizontal one at X
                 // -75. Value is not clamped here, so a value outside the range pushes the fill
                 // past the panel edge.
-                double valuePercent = (100.0 / (MaxValue - MinValue)) * (MinValue + Value);
+                double valuePercent = (100.0 / (MaxValue - MinValue)) * (Value - MinValue);
                 m_valueOn.Height = 100f;
                 m_valueOn.Width = 100f;
                 if (m_horizontal)

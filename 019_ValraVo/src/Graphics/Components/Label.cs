@@ -272,7 +272,7 @@ namespace ValraVo.Graphics.Components
                                 m_panelTexts[i].Texture = Factory.TextureChars[current_char];
                             }
 
-                            double ppx = (OffsetX + ((i == 0) ? 0 : m_panelTexts[i - 1].X + ((char_width + 20) * TextSize * 0.009f)));
+                            double ppx = (i == 0) ? OffsetX : m_panelTexts[i - 1].X + ((char_width + 20) * TextSize * 0.009f);
 
                             m_panelTexts[i].X = ppx;
                             m_panelTexts[i].Y = OffsetY;
@@ -396,7 +396,7 @@ namespace ValraVo.Graphics.Components
                                 if (i != 0)
                                 {
                                     last = m_panelTexts[i - 1];
-                                    last_pos = last.X;
+                                    last_pos = last.X - OffsetX;
                                 }
                             }
                             else

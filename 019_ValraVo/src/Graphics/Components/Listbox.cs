@@ -306,6 +306,10 @@ namespace ValraVo.Graphics.Components
         {
             item.ItemPanel.Remove();
 
+            int index = m_items.IndexOf(item);
+            if (index > -1 && index == m_selectedItemIndex) { m_selectedItemIndex = -1; }
+            else if (index > -1 && index < m_selectedItemIndex) { m_selectedItemIndex--; }
+
             m_items.Remove(item);
 
             m_swipePanel.RemoveComponent(item.ItemPanel);

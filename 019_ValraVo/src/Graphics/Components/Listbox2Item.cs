@@ -308,6 +308,9 @@ namespace ValraVo.Graphics.Components
             // elsewhere.
             if (item.m_parent != null)
                 throw new Exception("Specific item already has a parent.");
+            bool wasExpanded = this.m_expanded;
+            if (wasExpanded)
+                Collapse();
             item.m_parent = this;
             item.m_rootParent = GetRoot();
             this.m_items.Add(item);
@@ -320,12 +323,17 @@ namespace ValraVo.Graphics.Components
 
             // A new child takes this item's selection colour.
             item.SetItemColorSelected(this.m_color_selected);
+            if (wasExpanded)
+                Expand();
         }
 
         public virtual void RemoveItem(Listbox2Item item)
         {
             if (!this.m_items.Contains(item))
                 throw new Exception("Specific item do not exist in this item.");
+            bool wasExpanded = this.m_expanded;
+            if (wasExpanded)
+                Collapse();
             // Clearing the parent lets the item be added to another item.
             item.m_parent = null;
             this.m_items.Remove(item);
@@ -334,6 +342,8 @@ namespace ValraVo.Graphics.Components
             {
                 this.m_hasItems = false;
             }
+            if (wasExpanded)
+                Expand();
         }
 
         /// <summary>

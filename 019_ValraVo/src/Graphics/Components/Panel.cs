@@ -559,7 +559,7 @@ namespace ValraVo.Graphics.Components
 		{
 			if(DimensionInProcent == true)
 				return Width;
-			double parentWidth = this.Parent.Width;
+			double parentWidth = this.Parent.ActualWidth;
 			return (Width / parentWidth) * 100;
 		}
 
@@ -567,7 +567,7 @@ namespace ValraVo.Graphics.Components
 		{
 			if(DimensionInProcent == true)
 				return Height;
-			double parentHeight = this.Parent.Height;
+			double parentHeight = this.Parent.ActualHeight;
 			return (Height / parentHeight) * 100;
 		}
 
@@ -634,7 +634,10 @@ namespace ValraVo.Graphics.Components
 		public virtual void Render(SharpDepend.IGraphicsDevice canvas, Parent parent, bool skipIntersection)
 		{
 			if(skipIntersection == false)
+			{
 				this.Render(canvas, parent);
+				return;
+			}
 			if(parent.OwnerPanel == null) return; // don't render when out of viewport
 
 			if(Visible)

@@ -14,8 +14,8 @@ namespace ValraVo.Graphics.Components
     public class PinchPanel : Panel
     {
         /// <summary>
-        /// True while a touch is down. OnMouseUp keeps it true only while some id in
-        /// m_mouse_first_down is still flagged true.
+        /// True while a touch is down. OnMouseUp keeps it true only while some id is still
+        /// present in m_mouse_first_down.
         /// </summary>
         bool mMouseDown;
 
@@ -176,7 +176,9 @@ namespace ValraVo.Graphics.Components
                 {
                     this.m_touch_2_x = x;
                     this.m_touch_2_y = y;
-                    PinchStart(this.m_touch_1_x, this.m_touch_1_y, m_touch_2_x, m_touch_2_y);
+                    this.m_touch_1_x_move = this.m_touch_1_x_move_last;
+                    this.m_touch_1_y_move = this.m_touch_1_y_move_last;
+                    PinchStart(this.m_touch_1_x_move, this.m_touch_1_y_move, m_touch_2_x, m_touch_2_y);
                     // A further id 1 press without a new id 0 press is therefore ignored.
                     this.m_firstTouchFirst = false;
 
@@ -298,15 +300,15 @@ namespace ValraVo.Graphics.Components
         }
 
         /// <summary>
-        /// Releasing one id does not end the gesture while another id is still flagged true.
+        /// Releasing one id does not end the gesture while another id is still tracked.
         /// </summary>
         public override void OnMouseUp(double x, double y, int id)
         {
             x += MouseOffsetX;
             y += MouseOffsetY;
 
-            m_mouse_first_down[id] = false;
-            this.mMouseDown = false;
+            m_mouse_first_down.Remove(id);
+            this.mMouseDown = m_mouse_first_down.Count > 0;
             foreach(var m in m_mouse_first_down)
             {
                 if (m.Value == true)

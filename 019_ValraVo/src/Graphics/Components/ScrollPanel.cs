@@ -104,6 +104,7 @@ namespace ValraVo.Graphics.Components
 
             // Size changes of a child recompute the area extents.
             component.Events.OnScaleChanged += Events_OnScaleChanged;
+            Events_OnScaleChanged();
         }
 
         public override GlobalLockedList<BaseObject> GetComponents()

@@ -131,7 +131,7 @@ namespace ValraVo.Graphics.Components
                 // Only recomputed while dragging; otherwise the last fraction is kept.
                 // m_down.Height equals m_up.Height here, so this removes the top arrow offset: Y =
                 // 78 gives (78 - 14) / 129 ≈ 0.5.
-                m_positionProcent = ((m_dragBox.Y - m_down.Height) / ((containerheight) - m_dragBox.Height));
+                m_positionProcent = ((containerheight) - m_dragBox.Height) > 0 ? ((double)(m_dragBox.Y - m_down.Height) / ((containerheight) - m_dragBox.Height)) : 0;
             }
 
             var positionMax = (CurrentContentHeight - m_content.Height);

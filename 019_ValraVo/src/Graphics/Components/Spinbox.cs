@@ -166,7 +166,7 @@ namespace ValraVo.Graphics.Components
             if (value < 0)
             {
                 while (value < 0)
-                    value += 9;
+                    value += 10;
             }
             // Listeners are told only when the digit actually changes.
             if (m_lastValue != value)

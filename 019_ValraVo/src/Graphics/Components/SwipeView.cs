@@ -120,6 +120,9 @@ namespace ValraVo.Graphics.Components {
             component.Parent = null;
         }
         public override void ClearComponents() {
+            for (int a = 0; a < m_contentComponents.Count; a++) {
+                m_contentComponents[a].Parent = null;
+            }
             m_contentComponents.Clear();
         }
         public void ResetScroll() {

@@ -293,7 +293,7 @@ namespace ValraVo.Graphics
                 // change.
                 if (success == false) return "#NOTSET";
 
-                SetProperty(baseObject, propertyName, originalValue2);
+                SetProperty(baseObject, propertyName, GetPropertyDefault(baseObject, propertyName) ?? originalValue2);
                 string val = ToString(baseObject, propertyName);
                 SetProperty(baseObject, propertyName, originalValue2);
                 return val;

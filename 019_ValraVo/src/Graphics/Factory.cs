@@ -118,7 +118,7 @@ namespace ValraVo.Graphics
             {
                 for (int y3 = V - 1; y3 >= 0; y3--)
                 {
-                    Color color = new Color(pixels[x3 + U * y3]);
+                    Color color = new Color(pixels[x3 + texture_width * y3]);
                     if (color.A != 0)
                     {
                         TextureCharsWidth[i] = x3;

@@ -82,15 +82,23 @@ namespace ValraVo.Graphics.GUI
         }
 
         /// <summary>
-        /// The manual-render hook is attached whether or not rendering is enabled; the GUI update
-        /// hook only when enabled.
+        /// The manual-render hook and the GUI update hook are each attached only when rendering
+        /// is enabled, and each at most once.
         /// </summary>
         private void Graphics_DeviceLoaded()
         {
             if(Graphics.GraphicsDevice.ManualRendering)
-                Graphics.GraphicsDevice.OnManualRender += OnRender;
-            else if (mRenderEnable)
-                mApplication.Core.OnGUIUpdate += OnRender;
+            {
+                Graphics.GraphicsDevice.OnManualRender -= OnRender;
+                if (mRenderEnable)
+                    Graphics.GraphicsDevice.OnManualRender += OnRender;
+            }
+            else
+            {
+                mApplication.Core.OnGUIUpdate -= OnRender;
+                if (mRenderEnable)
+                    mApplication.Core.OnGUIUpdate += OnRender;
+            }
         }
 
         /// <summary>

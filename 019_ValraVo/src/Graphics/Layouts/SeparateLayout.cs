@@ -67,7 +67,7 @@ namespace ValraVo.Graphics.Layouts
             {
                 if (pos.PositionType == SeparateLayoutPositionType.Percent)
                 {
-                    double actualPosition = w * pos.SeparatePosition;
+                    double actualPosition = 100.0 * pos.SeparatePosition;
                     // Flipping mirrors the split against 100: a split of 30 becomes 70.
                     if (pos.Flipped)
                         actualPosition = 100.0 - actualPosition;
@@ -95,10 +95,10 @@ namespace ValraVo.Graphics.Layouts
                     // Fixed mode switches both panels to absolute units and gives them the
                     // layout's full height h.
                     var projection1 = pos.SeparatePosition;
-                    var projection2 = w * pos.SeparatePosition;
 
                     if (pos.Flipped)
-                        projection2 = 100.0 - projection2;
+                        projection1 = w - projection1;
+                    var projection2 = w - projection1;
                     if (mFirstPanel != null)
                     {
                         mFirstPanel.DimensionInProcent = false;
@@ -111,8 +111,8 @@ namespace ValraVo.Graphics.Layouts
                     {
                         mSecondPanel.DimensionInProcent = false;
                         mSecondPanel.Y = 0;
-                        mSecondPanel.X = projection2;
-                        mSecondPanel.Width = w;
+                        mSecondPanel.X = projection1;
+                        mSecondPanel.Width = projection2;
                         mSecondPanel.Height = h;
                     }
                 }

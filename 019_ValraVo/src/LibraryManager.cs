@@ -45,7 +45,7 @@ namespace ValraVo
         {
             // A repeat of the last search text does nothing, so the UI is not rebuilt for an
             // unchanged query.
-            if (mLastSearchText == text | mLastSearchText.Equals(text))
+            if (mLastSearchText == text || (mLastSearchText != null && mLastSearchText.Equals(text)))
                 return;
 
             // Results from the previous search are removed from the UI before the new results are

@@ -55,13 +55,16 @@ using SharpDepend;
 
         void RaltaToApplication_OnGUIUpdate()
         {
-            if (mNewLogs > 0)
+            lock (this)
             {
-                mNewLogs = 0;
+                if (mNewLogs > 0)
+                {
+                    mNewLogs = 0;
 
-                while (mMessageQueue.Count > 0)
-                    RaiseOnLog("Log", LogState.Append, mMessageQueue.Dequeue());
+                    while (mMessageQueue.Count > 0)
+                        RaiseOnLog("Log", LogState.Append, mMessageQueue.Dequeue());
 
+                }
             }
 
             int now = Environment.TickCount;

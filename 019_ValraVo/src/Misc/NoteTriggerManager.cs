@@ -151,7 +151,7 @@ namespace ValraVo.Misc
 			var currentMapping = mListenerByPattern;
 			var currentMapping2 = mListenerByTrack;
 			
-			if(currentMapping.ContainsKey(midi.FromPattern))
+			if(midi.FromPattern != null && currentMapping.ContainsKey(midi.FromPattern))
 			{
 				// 144 and 128 are the MIDI note-on and note-off status bytes for the first
 				// channel; messages on other channels are ignored.
@@ -165,7 +165,7 @@ namespace ValraVo.Misc
 				}
 			}
 			
-			if(currentMapping2.ContainsKey(midi.SendToTrack))
+			if(midi.SendToTrack != null && currentMapping2.ContainsKey(midi.SendToTrack))
 			{
 				if(midi.MidiData.StatusByte == 144)
 				{

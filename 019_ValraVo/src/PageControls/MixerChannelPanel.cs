@@ -352,7 +352,8 @@ namespace ValraVo.PageControls
 
 
 			Vector4 vec4 = new Vector4();
-			vec4.Y2 = parent.Height - vec4.Y1;
+			vec4.Y1 = parent.Y;
+			vec4.Y2 = parent.Height + vec4.Y1;
 
 			// The pan bar grows from the centre toward the panned side. Width 100 and pan 0.5
 			// covers 50..75; pan -0.5 covers 25..50.

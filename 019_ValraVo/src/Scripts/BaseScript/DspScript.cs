@@ -224,7 +224,7 @@ public class DspPlugin
 
                     for (int s = (int)sample.StartSample; s < mono.BufferSize; s++)
                     {
-                        mono.Samples[s] = Math.Sin(s / sample.Note) * sample.Note;
+                        mono.Samples[s] = Math.Sin(s / (sample.Note + 1.0)) * Volyme;
                     }
                     //size = mAudioFile.Process(mono, null, sample.ProcessedSamples, (int)sample.StartSample, 0, sample.Note, sample.Note);
                 }
@@ -236,8 +236,8 @@ public class DspPlugin
 
                     for (int s = (int)sample.StartSample; s < left.BufferSize; s++)
                     {
-                        left.Samples[s] = Math.Sin(s / sample.Note) * sample.Note;
-                        right.Samples[s] = Math.Sin(s / sample.Note) * sample.Note;
+                        left.Samples[s] = Math.Sin(s / (sample.Note + 1.0)) * Volyme;
+                        right.Samples[s] = Math.Sin(s / (sample.Note + 1.0)) * Volyme;
                     }
                     //size = mAudioFile.Process(left, right, sample.ProcessedSamples, (int)sample.StartSample, 0, sample.Note, Volyme);
                 }

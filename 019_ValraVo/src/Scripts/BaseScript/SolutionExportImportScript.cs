@@ -123,7 +123,7 @@ public class AlbumImportExport
 
         public void SaveSong(Song song, string filePath, bool empty)
         {
-            Invoke("AlbumImportExport.SaveSong", song, filePath, empty);
+            Invoke("AlbumImportExport.SaveSong", song, filePath);
         }
     }
 }

@@ -42,7 +42,7 @@ namespace ValraVo.Scripts
 		{
 			Application.Core.OnGUIUpdate -= Core_OnGUIUpdate;
 			mGUITimer = false;
-			mCallsOnGUI.Clear();
+			lock (mCallsOnGUI) mCallsOnGUI.Clear();
 		}
 
 		List<string> mCallsOnGUI = new List<string>();
@@ -53,10 +53,16 @@ namespace ValraVo.Scripts
 		void Core_OnGUIUpdate()
 		{
       script.Invoke(mTimerMethod);
-      while (mCallsOnGUI.Count > 0)
+      while (true)
       {
-        script.Invoke(mCallsOnGUI[0]);
-        mCallsOnGUI.RemoveAt(0);
+        string call;
+        lock (mCallsOnGUI)
+        {
+          if (mCallsOnGUI.Count == 0) break;
+          call = mCallsOnGUI[0];
+          mCallsOnGUI.RemoveAt(0);
+        }
+        script.Invoke(call);
       }
 
 		}
@@ -106,7 +112,7 @@ namespace ValraVo.Scripts
     /// </summary>
     public void RunOnUIThread(string methodName)
     {
-      mCallsOnGUI.Add(GetScriptMethod(methodName));
+      lock (mCallsOnGUI) mCallsOnGUI.Add(GetScriptMethod(methodName));
     }
 
     public IThread CreateThread(string threadName, string methodName, object data)

@@ -267,7 +267,10 @@ namespace ValraVo.Scripts
 
         void mCurrentScript_OnOutput(string message)
         {
-            mMessages.Enqueue(message);
+            lock (mMessages)
+            {
+                mMessages.Enqueue(message);
+            }
         }
 
         void mCurrentScript_OnDebugging()
@@ -276,11 +279,14 @@ namespace ValraVo.Scripts
 
         void application_OnGUIUpdate()
         {
-            if (mMessages.Count > 0)
+            lock (mMessages)
             {
-                while (mMessages.Count > 0)
+                if (mMessages.Count > 0)
                 {
-                    mApplication.Core.ZSController.HostApplication.ScriptEditor.OnOutputAdded(mMessages.Dequeue());
+                    while (mMessages.Count > 0)
+                    {
+                        mApplication.Core.ZSController.HostApplication.ScriptEditor.OnOutputAdded(mMessages.Dequeue());
+                    }
                 }
             }
         }

@@ -80,6 +80,10 @@ namespace ValraVo.Touch
         public bool OnMouseDown(ref TouchLocation location, int id, int touchCount)
         {
             mTouchWasMoved = false;
+            if (touchCount == 1)
+            {
+                m_isUsingPinch = false;
+            }
             var point_x_move = location.X;
             var point_y_move = location.Y;
 
@@ -144,6 +148,10 @@ namespace ValraVo.Touch
                     }
                         PinchStart(m_touch_1_x, m_touch_1_y, m_touch_2_x, m_touch_2_y); // initial pinch
                 }
+            }
+            if (touchCount > 1)
+            {
+                mLongClickStartTime = -1;
             }
             return true;
         }

@@ -748,6 +748,7 @@ namespace ValraVo.TrackArea
             else
             {
                 this.Selector.Visible = true;
+                mTemp.Clear();
                 for (int i = mSequenceObjects.Count - 1; i >= 0; i--)
                 {
                     ISequenceObject sequenceObject = mSequenceObjects[i];

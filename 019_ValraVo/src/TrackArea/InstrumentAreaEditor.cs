@@ -106,7 +106,7 @@ namespace ValraVo.TrackArea
             {
                 if (moving.TimelinePointer)
                 {
-                    if (moving.TimelinePointer)
+                    if (mInstrumentArea.HostContext.Application.Core.SoundEngine.Sequencer.PermanentPatternContains(mInstrumentArea.SelectedPattern))
                     {
                         double ppq = mInstrumentArea.GetTrackPositionX(args.PositionX, true);
 

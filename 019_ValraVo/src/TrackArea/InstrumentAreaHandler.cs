@@ -642,7 +642,7 @@ namespace ValraVo.TrackArea
             use.Y1 = Double.MaxValue;
             use.Y2 = Double.MinValue;
 
-            var col = SelectedPattern.Sequences;
+            var col = SelectedPattern != null ? SelectedPattern.Sequences : null;
             if (col != null)
             {
                 foreach (var o in col)
@@ -892,7 +892,7 @@ namespace ValraVo.TrackArea
         {
             // Quick recording only records while the pattern is playing as a permanent pattern.
             // Otherwise the key still sounds but no note is added.
-            if (HostContext.Application.Core.SoundEngine.Sequencer.PermanentPatternContains(sequence.PatternParent))
+            if (HostContext.Application.Core.SoundEngine.Sequencer.PermanentPatternContains(sequence.PatternParent) && !mQuickRecordingNotes.ContainsKey(note))
             {
                 var cpos = HostContext.Application.Core.SoundEngine.Sequencer.GetPermanentPatternPlayPosition(sequence.PatternParent);
 
@@ -984,11 +984,19 @@ namespace ValraVo.TrackArea
             {
                 if (UseTrack != null && UseTrack.DspSynthesizer != null && status == MidiStatus.NoteOn)
                 {
-                    // A NoteOn for a key that is already in mOngoingNotes only removes the entry.
-                    // The note is not pressed again.
+                    // A NoteOn for a key that is already in mOngoingNotes releases it and removes
+                    // the entry. The note is not pressed again.
                     if (mOngoingNotes.ContainsKey(note))
                     {
+                        var held = mOngoingNotes[note];
+
                         mOngoingNotes.Remove(note);
+
+                        mHoldingNotesManager.RemovePressedNote(note);
+
+                        held.ReleaseNote(note, velocity, deltaFrame);
+
+                        HandleRecordingEnd(note);
                     }
                     else
                     {

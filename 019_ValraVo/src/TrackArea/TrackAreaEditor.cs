@@ -370,8 +370,8 @@ namespace ValraVo.TrackArea
 
 
                     // closestPoint
-                    double p3x = info.EventClosestLinePoint.X;
-                    double p3y = info.EventClosestLinePoint.Y;
+                    double p3x = mTrackArea.GetEventPointTickX(info.EventClosestLinePoint.X, info.Reference);
+                    double p3y = mTrackArea.GetEventPointTickY(info.EventClosestLinePoint.Y, info.Reference);
 
                     mNewCreatedEventPoint = new AddEventPointCommand(info.InEvent, p3x, p3y);
                

@@ -198,6 +198,7 @@ namespace ValraVo.WindowsManager.Windows.Album
         void Abort()
         {
             mApplication.Core.SoundEngine.OnLoopBack -= SoundEngine_OnLoopBack;
+            mQueuedSongToRender.Clear();
             mApplication.Core.ZSController.Stop();
             mApplication.Core.ZSController.Stop();
             mApplication.Core.SoundEngine.Mixerboard.RecordedFinalAudio.Dispose();

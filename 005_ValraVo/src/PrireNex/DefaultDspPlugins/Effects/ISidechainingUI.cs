@@ -8,7 +8,6 @@ using SoundEngine3.DspPlugins;
 using SoundEngine3.AudioProcessing;
 using SoundEngine3.MIDI.Meta;
 using DefaultDspPluginsLib;
-using RaltaTo.Core.ApplicationContext;
 
 namespace PrireNex.DefaultDspPlugins.Effects
 {
@@ -16,7 +15,7 @@ namespace PrireNex.DefaultDspPlugins.Effects
     /// Implemented by the sidechaining editor. Sidechaining calls Update and then RequestRender
     /// after every parameter or tempo change.
     /// </summary>
-    public interface ISidechainingUI
+    public partial interface ISidechainingUI
     {
         void Update();
         void RequestRender();

@@ -3,10 +3,8 @@ namespace PrireNex.DefaultDspPlugins.Effects
     /// <summary>
     /// Callbacks from the sidechaining effect to its window.
     /// </summary>
-    public interface ISidechainingUI
+    public partial interface ISidechainingUI
     {
-        void Update();
         void UpdateSamplesPerBar( double value );
-        void RequestRender();
     }
 }

@@ -18,7 +18,7 @@ using ValraVo.WindowsManager;
 namespace ValraVo.Tests.Core
 {
     /// <summary>
-    /// A front end for the core as 010's App drives it (App.Initialize, RunApplication, Startup),
+    /// A front end for the core as RaltaTo's App drives it (App.Initialize, RunApplication, Startup),
     /// on this machine's file system in a temporary folder, with a GUI timer the test ticks and
     /// views that do nothing.
     /// </summary>

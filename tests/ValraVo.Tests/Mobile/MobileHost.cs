@@ -19,12 +19,12 @@ using Xamarin.Forms.Platform.Android;
 namespace ValraVo.Tests.Mobile
 {
     /// <summary>
-    /// The mobile app's host as 011's MainActivity is, without its Android drivers: registers the
+    /// The mobile app's host as Raltato.Droid's MainActivity is, without its Android drivers: registers the
     /// platform services, brings Xamarin.Forms up, builds the App with AppStart.GetMainPage and
     /// loads it; the main Looper runs the UI (Pump), the GUI timer ticks on it. The welcome's
     /// action sheet is answered "Not now" and kept in Welcome. Test doubles of CoreRig stand for
     /// the platform's timer, files and keyboard; the displays and touch are the Android platform's
-    /// (008, 011), which Xamarin.Forms' Android platform renders.
+    /// (SharpDepend.Android, Raltato.Droid), which Xamarin.Forms' Android platform renders.
     /// </summary>
     sealed class MobileHost : FormsApplicationActivity, IPlatformWrapper, IDisposable
     {
@@ -35,7 +35,7 @@ namespace ValraVo.Tests.Mobile
         public MainPage Main => (MainPage)App.Navigator.RootPage;
         public Page Top => App.Navigator.Navigation.NavigationStack.Last();
         readonly SynchronizationContext mTestContext = SynchronizationContext.Current;
-        // 011's touch keeps its first instance (the one reading the touches) for the process: it goes with this app.
+        // Raltato.Droid's touch keeps its first instance (the one reading the touches) for the process: it goes with this app.
         static readonly FieldInfo sFirstTouch = typeof(Raltato.Droid.Wrappers.MultiTouchManager.MultiTouch).GetField("sFirstInstance", BindingFlags.NonPublic | BindingFlags.Static);
         readonly object mFirstTouch = sFirstTouch.GetValue(null);
 

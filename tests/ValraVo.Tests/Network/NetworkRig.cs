@@ -87,7 +87,7 @@ namespace ValraVo.Tests.Network
         public void RenameMasterChannel(string newName) =>
             mRig.IC.ChangeMixerChannelName(mRig.Core.SoundEngine.Mixerboard.MasterMixerChannel, newName);
 
-        /// <summary>The parameter finder's slider (010 ParameterListboxItem) on the master channel's last effect.</summary>
+        /// <summary>The parameter finder's slider (RaltaTo ParameterListboxItem) on the master channel's last effect.</summary>
         public void SetMasterEffectParameter(int index, double value)
         {
             BaseDspPluginInstance effect = mRig.Core.SoundEngine.Mixerboard.MasterMixerChannel.Effects.Last();
@@ -170,7 +170,7 @@ namespace ValraVo.Tests.Network
         public void OnMessageReceived(NetworkUser user, string message) { lock (Lines) Lines.Add(message); }
     }
 
-    /// <summary>The platform's web client (as 010/017 OriginalWebClient): a GET read whole on a thread.</summary>
+    /// <summary>The platform's web client (as RaltaTo and OblaTo OriginalWebClient): a GET read whole on a thread.</summary>
     sealed class TestWebClient : IWebClient
     {
         static readonly HttpClient sHttp = new HttpClient();

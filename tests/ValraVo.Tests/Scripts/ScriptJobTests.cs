@@ -123,7 +123,7 @@ class Script
         }
 
         /// <summary>
-        /// The editor's side, as 017's ZScriptEditor: the script it edits is in editor mode, and
+        /// The editor's side, as OblaTo's ZScriptEditor: the script it edits is in editor mode, and
         /// output lines are shown.
         /// </summary>
         sealed class Editor : IScriptEditor

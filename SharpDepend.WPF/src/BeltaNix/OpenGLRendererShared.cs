@@ -7,7 +7,7 @@ using SharpDepend.Datatypes;
 namespace BeltaNix
 {
     /// <summary>
-    /// Batched 2D renderer on desktop OpenGL (the desktop twin of the GLES one in 008): Draw*
+    /// Batched 2D renderer on desktop OpenGL (the desktop twin of the GLES one in SharpDepend.Android): Draw*
     /// calls queue batch items, Update packs them into one set of GL buffers, EndRender issues one
     /// DrawElements per item in queue order. Every call needs the caller's GL context current.
     /// </summary>

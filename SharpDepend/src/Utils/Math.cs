@@ -116,10 +116,10 @@ namespace SharpDepend.Utils
             public static double Double(string value)
             {
                 // A leading '-' is stripped here and the sign is applied again to the result.
-                bool positive = false;
+                bool negative = false;
                 if (value.Length > 0 && value[0] == '-')
                 {
-                    positive = true;
+                    negative = true;
                     value = value.Substring(1);
                 }
 
@@ -132,7 +132,7 @@ namespace SharpDepend.Utils
                     if (pointIndex == -1)
                     {
                         // Without a separator the whole string goes to Int.
-                        if (positive)
+                        if (negative)
                             return -Int(value);
                         return Int(value);
                     }
@@ -140,7 +140,7 @@ namespace SharpDepend.Utils
 
                 // If part of the string is exponatenial, use the fallback version.
                 if (value.LastIndexOf('+') > -1 || value.LastIndexOf('-') > -1)
-                    return positive ? -System.Double.Parse(value) : System.Double.Parse(value);
+                    return negative ? -System.Double.Parse(value) : System.Double.Parse(value);
 
                 // The fraction digits are read as one integer and divided by 10 to the power of
                 // their count. For example, "3.05" gives 3 + 5 / 100 = 3.05, and "7." gives 7.
@@ -154,7 +154,7 @@ namespace SharpDepend.Utils
                     mul *= 10;
 
                 double result = percision / (double)mul + i1;
-                if (positive)
+                if (negative)
                     return -result;
                 return result;
             }

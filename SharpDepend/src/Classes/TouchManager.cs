@@ -248,19 +248,19 @@ namespace SharpDepend.Classes
             List<Mapper> list = mTouchListeners[controller];
 
             // Holds true while the listener is still missing; it is cleared once found.
-            bool listenerFound = true;
+            bool listenerMissing = true;
             for (int i = 0; i < list.Count; i++)
             {
                 var v = list[i];
                 if (v == listener)
                 {
-                    listenerFound = false;
+                    listenerMissing = false;
                     // An emptied list stays under its controller key.
                     list.Remove(v);
                     break;
                 }
             }
-            if (listenerFound) throw new ArgumentOutOfRangeException("Listener not found.");
+            if (listenerMissing) throw new ArgumentOutOfRangeException("Listener not found.");
         }
 
         public string ReportState()

@@ -31,9 +31,9 @@ namespace DataStreamer.CompleteManagements
                     }
                     return;
                 }else if (packet is ChatEngine.ChatMessage){
-                    var myError = (ChatEngine.ChatMessage)packet;
+                    var chatMessage = (ChatEngine.ChatMessage)packet;
                     if(OnGotMessage!=null){
-                        OnGotMessage(myError.Message.Value);    
+                        OnGotMessage(chatMessage.Message.Value);    
                     }
                     return;
                 }else{

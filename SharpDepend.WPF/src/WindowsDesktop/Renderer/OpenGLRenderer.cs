@@ -497,9 +497,9 @@ namespace SharpDepend.WindowsDesktop.Renderer
         public void EndRender()
         {
             // Locals snapshot both fields so they are checked together once for this frame.
-            var gl = this.glControl;
-            var openGL = this.gl;
-            if (gl == null || openGL == null)
+            var control = this.glControl;
+            var renderer = this.gl;
+            if (control == null || renderer == null)
                 return;
 
             // SLock is static, so across every instance only one renderer at a time makes its
@@ -509,12 +509,12 @@ namespace SharpDepend.WindowsDesktop.Renderer
             {
                 try
                 {
-                    gl.MakeCurrent();
-                    openGL.BeginRender();
-                    openGL.Update();
-                    openGL.EndRender();
+                    control.MakeCurrent();
+                    renderer.BeginRender();
+                    renderer.Update();
+                    renderer.EndRender();
                     glControl.SwapBuffers();
-                    gl.Context.MakeCurrent(null);
+                    control.Context.MakeCurrent(null);
                 }
                 catch (Exception e) { }
             }

@@ -419,7 +419,7 @@ namespace BeltaNix
         }
 
 
-        public void DrawCircle(Vector2 center, double radian, Color color)
+        public void DrawCircle(Vector2 center, double radius, Color color)
         {
             mVertices.Clear();
             mIndices.Clear();
@@ -432,7 +432,7 @@ namespace BeltaNix
             var start = mVertices.Count;
 
             // The radius is shrunk by 2 but never below 1, e.g. 10 gives 8 and 2 gives 1.
-            double r = Math.Max(1, radian - 2);
+            double r = Math.Max(1, radius - 2);
             mVertices.Add(center);
             mColors.Add(color);
             // 12 segments; the loop emits 13 rim points so the last one repeats the first angle

@@ -19,7 +19,7 @@ namespace SoundEngine3.AudioProcessing.Algorithms
             /// Steps are per-sample increments over the buffer length. Example: volume 0 to 1 over
             /// 4 samples gives step_Volyme 0.25.
             /// </summary>
-            public VolumePanData(double lastVolume, double volume, double lastPan, double pan___, int length)
+            public VolumePanData(double lastVolume, double volume, double lastPan, double pan, int length)
             {
                 // A zero length would make the steps infinity or NaN; 1 keeps them finite.
                 if (length == 0)
@@ -28,7 +28,7 @@ namespace SoundEngine3.AudioProcessing.Algorithms
 			
 				this.step_Volyme = (volume - lastVolume) / length;
                 // Pan is halved here and in pan, so a pan of 1 gives 0.5.
-                this.step_Pan = (pan___ - lastPan) / length * 0.5;
+                this.step_Pan = (pan - lastPan) / length * 0.5;
 					this.pan = lastPan * 0.5;
 					this.pan2 = Math.Abs(this.pan);
 					this._pan = 1f - this.pan;

@@ -585,7 +585,7 @@ namespace SoundEngine3
 		{
 			double ppq = this.NanoSeconds_To_PPQ(nanoSecond);
 
-			var last = false;
+			var videoDrawn = false;
 			//---try process video from visible time line
 			Array.Clear(videoBuffer.BackBuffer, 0, videoBuffer.BackBuffer.Length);
 			for (int k = 0; k < mAllReferences.Count; k++)
@@ -602,14 +602,14 @@ namespace SoundEngine3
 						var seq = pattern.Sequences[j];
 						if (seq.ReferencedToTrack.DspSynthesizer.SupportVideoProcessing)
 						{
-							last = true;
+							videoDrawn = true;
 							seq.ReferencedToTrack.DspSynthesizer.Process(videoBuffer);
 						}
 					}
 				}
 			}
 			// Fills the whole frame with random ints when no video source drew this frame.
-			if (!last && ShowStarwarsImageWhenNoVideoIsCurrentlyAvailable)
+			if (!videoDrawn && ShowStarwarsImageWhenNoVideoIsCurrentlyAvailable)
 			{
 				var backbuffer = videoBuffer.BackBuffer;
 				var rnd = mVideoStarWars;

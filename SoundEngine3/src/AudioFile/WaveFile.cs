@@ -404,8 +404,8 @@ namespace SoundEngine3.AudioFile
             int val = 0;
             for (int cnt = 0; cnt < byteCount; cnt++)
             {
-                int shift = channelPos + (cnt);
-                val |= ((int)soundData[shift] << ((cnt * 8) + 8));
+                int index = channelPos + (cnt);
+                val |= ((int)soundData[index] << ((cnt * 8) + 8));
             }
             val >>= 8;
             double div = Math.Pow(256, (double)(byteCount - 2));
@@ -417,8 +417,8 @@ namespace SoundEngine3.AudioFile
             int val = 0;
             for (int cnt = 0; cnt < byteCount; cnt++)
             {
-                int shift = channelPos + (cnt);
-                val |= ((short)((int)soundData[shift] << (cnt * 8)));
+                int index = channelPos + (cnt);
+                val |= ((short)((int)soundData[index] << (cnt * 8)));
             }
             return val;
         }
@@ -428,8 +428,8 @@ namespace SoundEngine3.AudioFile
             int val = 0;
             for (int cnt = 0; cnt < byteCount; cnt++)
             {
-                int shift = channelPos + (cnt);
-                val = soundData[shift] - 0x80;
+                int index = channelPos + (cnt);
+                val = soundData[index] - 0x80;
             }
             return ((int)val * 256);
         }

@@ -366,7 +366,7 @@ namespace SoundEngine3.DspPlugins
         }
 
         BaseAudioBuffer mProcessedOutput;
-        int mHasErrors = 0;
+        int mErrorCount = 0;
         /// <summary>
         /// Invalid output is cleared and still returned, so the mixer gets silence. The error is
         /// raised only on the first occurrence per instance; later ones just increment the count.
@@ -375,9 +375,9 @@ namespace SoundEngine3.DspPlugins
         {
             if (!mProcessedOutput.IsValid())
             {
-                mHasErrors++;
+                mErrorCount++;
                 mProcessedOutput.Clear();
-                if (mHasErrors == 1)
+                if (mErrorCount == 1)
                     RaiseError("Caltenex Studio detected invalid audio from DSP...", "DSP problems");
                 return mProcessedOutput; //Buffers are already cleared.
             }

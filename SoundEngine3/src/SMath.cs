@@ -43,19 +43,19 @@ namespace SoundEngine3
         public static int FindNearestIndex(int value, IList<int> values)
         {
             // Holds the previous boundary; it starts at 0, so a value below 0 stops at index 0.
-            int sumAmount = 0;
+            int previousBoundary = 0;
             int nearestIndex = 0;
             for (int i = 0; i < values.Count; i++)
             {
                 // Example: boundaries {10, 20, 30} and value 15 returns 2, the entry after the
                 // first boundary above the value. A value at or past the second-to-last boundary,
                 // or an empty list, returns 0.
-                if (value < sumAmount)
+                if (value < previousBoundary)
                 {
                     nearestIndex = i;
                     break;
                 }
-                sumAmount = values[i];
+                previousBoundary = values[i];
             }
             return nearestIndex;
         }        

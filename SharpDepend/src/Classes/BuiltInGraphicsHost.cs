@@ -136,14 +136,14 @@ namespace SharpDepend.Classes
         {
             get
             {
-                return (int)mWidth;
+                return mWidth;
             }
         }
         public int RenderHeight
         {
             get
             {
-                return (int)mHeight;
+                return mHeight;
             }
         }
 

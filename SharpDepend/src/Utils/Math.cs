@@ -81,7 +81,7 @@ namespace SharpDepend.Utils
         {
             // The result passes through float, so only about 7 significant digits survive. The
             // Vector3 overload does the same, and the Vector2 overload stays in double.
-            return (float)System.Math.Sqrt((double)(x1 - x2) * (x1 - x2) + (y1 - y2) * (y1 - y2));
+            return (float)System.Math.Sqrt((x1 - x2) * (x1 - x2) + (y1 - y2) * (y1 - y2));
         }
 
         /// <summary>

@@ -49,12 +49,12 @@ namespace SharpDepend.Classes.Sockets
 
             public void Connect(string ip, int port)
             {
-                ((TcpClient)mClient).Connect(ip, port);
+                mClient.Connect(ip, port);
             }
 
             public void Write(byte[] data, int offset, int length)
             {
-                ((TcpClient)mClient).GetStream().Write(data, offset, length);
+                mClient.GetStream().Write(data, offset, length);
             }
 
             public int GetAvailable()
@@ -73,7 +73,7 @@ namespace SharpDepend.Classes.Sockets
             /// </summary>
             public void Read(byte[] data, int offset, int length)
             {
-                ((TcpClient)mClient).GetStream().Read(data, offset, length);
+                mClient.GetStream().Read(data, offset, length);
             }
 
             public void Close()

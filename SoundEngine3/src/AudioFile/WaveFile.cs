@@ -431,7 +431,7 @@ namespace SoundEngine3.AudioFile
                 int index = channelPos + (cnt);
                 val = soundData[index] - 0x80;
             }
-            return ((int)val * 256);
+            return val * 256;
         }
 
         private void LoadSmpl(Stream stream, int chunkSize)

@@ -88,7 +88,7 @@ namespace SoundEngine3.AudioProcessing.Filters
         /// </summary>
         public void SetBitrate(double bitrate)
         {
-            SampleRate = (double)bitrate;
+            SampleRate = bitrate;
         }
     }
 

@@ -112,7 +112,7 @@ namespace SoundEngine3.AudioProcessing.Filters
                 
                 // Only the delayed signal, scaled by Output, is returned; the dry input is not
                 // mixed in.
-                output[x] = (double)(dtemp * Output);
+                output[x] = dtemp * Output;
             }
         }
     }

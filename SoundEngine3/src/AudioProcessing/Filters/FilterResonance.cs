@@ -30,7 +30,7 @@ namespace SoundEngine3.AudioProcessing.Filters
         }
         public void SetBitrate(double bitrate)
         {
-            m_bitrateType = 44100.0 / (double)bitrate;
+            m_bitrateType = 44100.0 / bitrate;
         }
 
         /// <summary>

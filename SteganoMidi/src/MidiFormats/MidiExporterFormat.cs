@@ -40,7 +40,7 @@ namespace MidiFormats
         /// The default is the first enum member, PatternsOnly_MultiTrack, until the setting's
         /// change handler runs.
         /// </summary>
-        ExportMidiType mImportType;
+        ExportMidiType mExportType;
 
         public MidiExporterFormat()
         {
@@ -48,7 +48,7 @@ namespace MidiFormats
                 var exportMidiType = new EnumParameter<ExportMidiType>(null);
                 exportMidiType.OnValueChanged += (b) =>
                 {
-                    mImportType = exportMidiType.EnumValue;
+                    mExportType = exportMidiType.EnumValue;
                 };
                 exportMidiType.Label = "Export type";
                 AddSetting(exportMidiType);
@@ -73,7 +73,7 @@ namespace MidiFormats
             var format = MidiSharp.Format.Type1;
             // Both supported types produce a multi-track file. Any other enum value throws before
             // anything is written.
-            switch (mImportType)
+            switch (mExportType)
             {
                 case ExportMidiType.PatternsOnly_MultiTrack:
                     format = MidiSharp.Format.Type1;
@@ -101,7 +101,7 @@ namespace MidiFormats
                         noteCount++;
                 }
             }
-            if (mImportType == ExportMidiType.PatternsOnly_MultiTrack)
+            if (mExportType == ExportMidiType.PatternsOnly_MultiTrack)
             {
                 WritePatternOnly(midiFile);
             }

@@ -251,7 +251,7 @@ namespace RaltaTo.Core.Components.Calculator {
                 this._calcObjects.Add(this.CalcObjects[i]);
             }
             int stop = _calcObjects.Count;
-            NewMethod(_calcObjects, 0, ref stop);
+            EvaluateRange(_calcObjects, 0, ref stop);
             Array.Copy(_calcObjects[0].Value, values, values.Length);
             this.mArrays.Reset();
         }
@@ -260,7 +260,7 @@ namespace RaltaTo.Core.Components.Calculator {
         /// Collapses bracket groups and function calls until none remain, drops consumed '_'
         /// tokens, then applies the operator precedence passes.
         /// </summary>
-        private void NewMethod(FastStructList<CalcObject> data, int start, ref int stop) {
+        private void EvaluateRange(FastStructList<CalcObject> data, int start, ref int stop) {
             int limitCount = 0;
             while (DoCalc('(', data, start, ref stop) == false) {
                 // Guards against input that never reduces, for example unbalanced brackets.
@@ -325,7 +325,7 @@ namespace RaltaTo.Core.Components.Calculator {
                             if (count == 0) {
 
                                 int it = offsetIndex;
-                                this.NewMethod(list, funcIndex, ref offsetIndex);
+                                this.EvaluateRange(list, funcIndex, ref offsetIndex);
                                 data[offsetIndex].Operator = '_';
                                 removed += (it - offsetIndex);
                                 ret = this.Functions[key];
@@ -335,7 +335,7 @@ namespace RaltaTo.Core.Components.Calculator {
                             }
                         } else if (count == 1 && chFunction == ',') {
                             int it = offsetIndex;
-                            this.NewMethod(list, funcIndex, ref offsetIndex);
+                            this.EvaluateRange(list, funcIndex, ref offsetIndex);
                             data[offsetIndex].Operator = '_';
                             removed += (it - offsetIndex);
 

@@ -439,8 +439,8 @@ namespace RaltaTo.Core.Album.ProjectFormats
 
             // Parameters are keyed by their position in the list. Loading therefore depends on the
             // plugin keeping the same parameter order.
-            var values = dsp.Parameters.Count;
-            for (var i = 0; i < values; i++)
+            var parameterCount = dsp.Parameters.Count;
+            for (var i = 0; i < parameterCount; i++)
             {
                 var parameter = dsp.Parameters[i];
                 // File parameters store the content's relative path, or the text "NULL" when

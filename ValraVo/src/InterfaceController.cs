@@ -4089,17 +4089,17 @@ namespace ValraVo
 			if (track == null)
 				throw new ArgumentNullException("track");
 
-			int patternIndex = mApplication.Core.SoundEngine.Sequencer.Tracks.IndexOf(track);
-			if (patternIndex == -1)
+			int trackIndex = mApplication.Core.SoundEngine.Sequencer.Tracks.IndexOf(track);
+			if (trackIndex == -1)
 				throw new PrireNexHostException("Pattern do not exist.");
 
-			patternIndex--;
-			if (patternIndex < 0)
+			trackIndex--;
+			if (trackIndex < 0)
 			{
-				patternIndex = 0;
+				trackIndex = 0;
 			}
 
-			this.SetTrackIndex(track, patternIndex);
+			this.SetTrackIndex(track, trackIndex);
 		}
 
 		public void MoveTrackUp(Track track)
@@ -4123,7 +4123,7 @@ namespace ValraVo
 			this.SetTrackIndex(track, trackIndex);
 		}
 
-		public void SetTrackIndex(Track track, int patternIndex)
+		public void SetTrackIndex(Track track, int trackIndex)
 		{
 			if (track == null)
 				throw new ArgumentNullException("track");
@@ -4134,10 +4134,10 @@ namespace ValraVo
 					throw new PrireNexHostException("Pattern do not exist.");
 
 				int oldIndex = mApplication.Core.SoundEngine.Sequencer.Tracks.IndexOf(track);
-				mApplication.Core.SoundEngine.Sequencer.SetTrackIndex(track, patternIndex);
-				HostApplication.TracksInterface.OnTrackIndexChanged(track, patternIndex);
-				HostApplication.InstrumentRollInterface.OnTrackIndexChanged(track, patternIndex);
-				HostApplication.DrumPatternRollInterface.OnTrackIndexChanged(track, patternIndex);
+				mApplication.Core.SoundEngine.Sequencer.SetTrackIndex(track, trackIndex);
+				HostApplication.TracksInterface.OnTrackIndexChanged(track, trackIndex);
+				HostApplication.InstrumentRollInterface.OnTrackIndexChanged(track, trackIndex);
+				HostApplication.DrumPatternRollInterface.OnTrackIndexChanged(track, trackIndex);
 			}
 
 			mApplication.Core.Network.UpdateTrack(track, TrackMessage.TrackActionEnum.IndexChanged);

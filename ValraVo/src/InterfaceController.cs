@@ -4151,17 +4151,17 @@ namespace ValraVo
 			if (effect == null)
 				throw new ArgumentNullException("effect");
 
-			int patterIndex = mixerChannel.Effects.IndexOf(effect);
-			if (patterIndex == -1)
+			int effectIndex = mixerChannel.Effects.IndexOf(effect);
+			if (effectIndex == -1)
 				throw new PrireNexHostException("Can not change effect index. Effect '" + effect + "' do not exist in mixer channel.");
 
-			patterIndex--;
-			if (patterIndex < 0)
+			effectIndex--;
+			if (effectIndex < 0)
 			{
-				patterIndex = 0;
+				effectIndex = 0;
 			}
 
-			this.SetEffectIndex(mixerChannel, effect, patterIndex);
+			this.SetEffectIndex(mixerChannel, effect, effectIndex);
 		}
 
 		public void MoveEffectIndexDown(MixerChannel mixerChannel, BaseDspPluginInstance effect)

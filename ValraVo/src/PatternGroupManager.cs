@@ -469,7 +469,7 @@ namespace ValraVo
 
             // This is true only for presets. With removeContents false, such a pattern gets a
             // random colour while a song pattern keeps its colour.
-            bool paintWhite = !patternInfo.FromSong;
+            bool isPreset = !patternInfo.FromSong;
             // The pattern is captured before RealPattern is cleared below, so everything after
             // this works on the instance that was actually playing.
             Pattern pattern = patternInfo.RealPattern;//realpattern here. it can be not the real pattern on the patterninfo. caution
@@ -514,7 +514,7 @@ namespace ValraVo
             // channels.
             if(removeContents)
                 mApplication.Core.ZSController.RemovePattern(pattern, false);
-            else if(paintWhite)
+            else if(isPreset)
                 mApplication.Core.ZSController.ChangePatternColor(pattern, Color.Random());
             mApplication.Core.ZSController.AskSafety = true;
             mPlayingPatterns.Remove(patternInfo);

@@ -791,15 +791,15 @@ namespace ValraVo.TrackArea
 			int GridCountEnd = (int)GetTrackPositionX(stop, true);
 			double delta_x_4 = HostContext.Application.Core.Time.PpqResolution * 4;
 
-			bool renderMeasuresLine = true;
-			bool renderSubBeatsLine = true;
+			bool renderSubBeatLines = true;
+			bool renderBeatLines = true;
 
 			if (trueScale < 0.05) {
-				// cannot see bars if zoom too much
-				renderSubBeatsLine = false;
+				// beat lines are too dense this far out
+				renderBeatLines = false;
 			} else if (trueScale < 0.6) {
-				// cannot see sub beat if zoom too much
-				renderMeasuresLine = false;
+				// sub-beat lines are too dense this far out
+				renderSubBeatLines = false;
 			}
 
 			int i0 = 0;
@@ -863,7 +863,7 @@ namespace ValraVo.TrackArea
 					label.Render(device, ScreenParent);
 				}
 
-				for (int j = 0; j < HostContext.Application.Core.Time.TimeSignatureNumerator && renderSubBeatsLine; j++) {
+				for (int j = 0; j < HostContext.Application.Core.Time.TimeSignatureNumerator && renderBeatLines; j++) {
 					double x2 = x1 + j * delta_x_4 / HostContext.Application.Core.Time.TimeSignatureNumerator;
 					x1_2 = (int)GetScreenPositionX(x2);
 					vline.X1 = beatRect.X1 = x1_2;
@@ -882,7 +882,7 @@ namespace ValraVo.TrackArea
 						vline.X2 = beatRect.X2 = x1_2 + 1;
 						beatRect.X2++;
 						beatRect.Y2 = TextSize * 0.5;
-						if (renderMeasuresLine) {
+						if (renderSubBeatLines) {
 							device.Draw(ref vline, color_1_16);
 						}
 						device.Draw(ref beatRect, new Color(60, 123, 123, 123));

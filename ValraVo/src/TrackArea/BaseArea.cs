@@ -819,32 +819,31 @@ namespace ValraVo.TrackArea
                     throw new ArgumentNullException("sequenceObject");
 
                 double screenX = BaseArea.GetScreenPositionX(sequenceObject.Start);
-                // Despite its name, screenY2 holds the right edge in screen X.
-                double screenY2 = BaseArea.GetScreenPositionX(sequenceObject.Start + sequenceObject.DisplayLength);
-                double screenY11 = 0;
-                double screenY22 = 0;
+                double screenX2 = BaseArea.GetScreenPositionX(sequenceObject.Start + sequenceObject.DisplayLength);
+                double screenY1 = 0;
+                double screenY2 = 0;
 
                 if (ReverseHeight)
                 {
-                    screenY11 = BaseArea.GetScreenPositionY(sequenceObject.HeightPosition - sequenceObject.DisplayHeight);
-                    screenY22 = BaseArea.GetScreenPositionY(sequenceObject.HeightPosition);
-                    double screenY1 = screenY11;
-                    screenY11 = screenY22;
-                    screenY22 = screenY1;
+                    screenY1 = BaseArea.GetScreenPositionY(sequenceObject.HeightPosition - sequenceObject.DisplayHeight);
+                    screenY2 = BaseArea.GetScreenPositionY(sequenceObject.HeightPosition);
+                    double swap = screenY1;
+                    screenY1 = screenY2;
+                    screenY2 = swap;
                 }
                 else
                 {
-                    screenY11 = BaseArea.GetScreenPositionY(sequenceObject.HeightPosition);
-                    screenY22 = BaseArea.GetScreenPositionY(sequenceObject.HeightPosition + sequenceObject.DisplayHeight);
+                    screenY1 = BaseArea.GetScreenPositionY(sequenceObject.HeightPosition);
+                    screenY2 = BaseArea.GetScreenPositionY(sequenceObject.HeightPosition + sequenceObject.DisplayHeight);
                 }
 
                 // Only objects lying wholly inside the rectangle are taken. Ones already flagged
                 // as selected are skipped so they are not listed twice.
                 if (
                     screenX >= rectangle.X1
-                    && screenY2 <= rectangle.X2
-                    && screenY11 >= rectangle.Y1
-                    && screenY22 <= rectangle.Y2
+                    && screenX2 <= rectangle.X2
+                    && screenY1 >= rectangle.Y1
+                    && screenY2 <= rectangle.Y2
                     && BaseArea.IsObjectSelected(sequenceObject) == false)
                 {
                     this.mSequenceObjects.Add(sequenceObject);

@@ -438,9 +438,9 @@ namespace ValraVo.PageControls
 				double diff = mMixerChannel.MaxVolume - mMixerChannel.MinVolume;
 				// Bar height is proportional to volume within Min..Max. With Min 0, Max 2, Volyme
 				// 1 and height 300, the bar is 150 pixels, drawn up from the bottom.
-				double onePx = 1 / diff * (mMixerChannel.Volyme - mMixerChannel.MinVolume) * parent.SectHeight;
-				vec4.Y1 = parent.SectHeight - onePx + parent.SectY;
-				vec4.Height = onePx;
+				double barHeight = 1 / diff * (mMixerChannel.Volyme - mMixerChannel.MinVolume) * parent.SectHeight;
+				vec4.Y1 = parent.SectHeight - barHeight + parent.SectY;
+				vec4.Height = barHeight;
 
 				Color rectColor = color * 0.8;
 				rectColor.A = 180;
@@ -481,30 +481,30 @@ namespace ValraVo.PageControls
 		private void CalculateAudioVolymeVisualizer(ref Parent parent, double[] audio, ref double value,
 			ref Vector4 rectangle, double speed)
 		{
-			double onePx = 0;
+			double level = 0;
 			// The level is the mean absolute sample value. An empty array gives 0/0 = NaN, which
 			// fails the comparison below, so the meter just keeps falling.
 			for (int i = audio.Length - 1; i >= 0; i--)
 			{
 				double v = audio[i];
-				onePx += v < 0 ? -v : v;
+				level += v < 0 ? -v : v;
 			}
-			onePx /= audio.Length;
+			level /= audio.Length;
 
 			// Peak hold: a louder average replaces the held value at once, then every render
 			// subtracts speed. An average of 0.5 draws at 0.44, then 0.38 on the next silent
 			// render, never below 0.
-			if (onePx > value)
-				value = onePx;
+			if (level > value)
+				value = level;
 
 			if (value > 0)
 				value -= speed;
 			if (value < 0)
 				value = 0;
 
-			double realOnePx = value * parent.SectHeight;
+			double levelHeight = value * parent.SectHeight;
 
-			rectangle.Y1 = parent.SectHeight - realOnePx + parent.SectY;
+			rectangle.Y1 = parent.SectHeight - levelHeight + parent.SectY;
 			rectangle.Y2 = parent.SectHeight + parent.SectY;
 		}
 

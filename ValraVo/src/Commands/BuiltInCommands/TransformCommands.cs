@@ -345,7 +345,7 @@ namespace ValraVo.Commands.BuiltInCommands
                 if (NoIndexSnap)
                 {
                     // The fractional index is kept; only GetInRangeY is applied.
-                    double values = ((double)state.OldIndex) + deltaTrackIndex;
+                    double values = state.OldIndex + deltaTrackIndex;
                     values = mBaseArea.GetInRangeY(values);
                     state.Index = values;
                 }
@@ -353,7 +353,7 @@ namespace ValraVo.Commands.BuiltInCommands
                 {
                     // Each part is truncated on its own before adding. Example: OldIndex 2.7 and
                     // delta 1.6 give 2 + 1 = 3.
-                    int values = (int)((double)state.OldIndex) + (int)deltaTrackIndex;
+                    int values = (int)state.OldIndex + (int)deltaTrackIndex;
                     values = (int)mBaseArea.GetInRangeY(values);
                     state.Index = values;
                 }
@@ -464,7 +464,7 @@ namespace ValraVo.Commands.BuiltInCommands
 
                 if (NoIndexSnap)
                 {
-                    state.IndexHeight = ((double)state.OldIndexHeight) + deltaTick;
+                    state.IndexHeight = state.OldIndexHeight + deltaTick;
                 }
                 else
                 {

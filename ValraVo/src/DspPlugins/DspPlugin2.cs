@@ -165,7 +165,7 @@ namespace ValraVo.DspPlugins
         }
         private double ToneSample(OngoingSample ongoingSample, int x)
         {
-            return Math.Sin((double)(x/ongoingSample.Pitch)) * Volyme;
+            return Math.Sin(x / ongoingSample.Pitch) * Volyme;
         }
         public void Dispose()
         {

@@ -1229,7 +1229,7 @@ namespace ValraVo.TrackArea
                 {
                     if (mHoldingNotesManager.PressedNotes[i] > 0)
                     {
-                        int j = (int)i;
+                        int j = i;
 
                         double minX = 0;
                         double maxX = GraphicsHost.GraphicsDevice.RenderWidth;

@@ -147,7 +147,7 @@ namespace ValraVo.WindowsManager.Windows.Album
             Viewer.OnRenderProgress(song, state, percent);
             if (state == ProgressState.Rendering || state == ProgressState.Started)
             {
-                mApplication.Core.SetLoadingState(RaltaTo.Core.LoadingState.Loading, "Exporting album " + (int)((double)percent * 100) + "%");
+                mApplication.Core.SetLoadingState(RaltaTo.Core.LoadingState.Loading, "Exporting album " + (int)(percent * 100) + "%");
             }
             else
             {

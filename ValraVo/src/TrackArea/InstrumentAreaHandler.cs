@@ -1102,7 +1102,7 @@ namespace ValraVo.TrackArea
             var use = SharpDepend.Datatypes.Vector4.Default;
             // The key strip is hit-tested first. A press left of x = 100 within a key's row plays
             // that key for this touch id and consumes the event, so no editing happens.
-            for (int i = 0; i < 12 * TotalOctaves; i++)
+            for (int i = 0; i < TotalNotes; i++)
             {
                 GetNote(i, ref use);
 
@@ -1385,7 +1385,7 @@ namespace ValraVo.TrackArea
 
             var screenKeySize = SharpDepend.Datatypes.Vector4.Default;
 
-            for (int i = 0; i < 12 * TotalOctaves; i++)
+            for (int i = 0; i < TotalNotes; i++)
             {
                 GetNote(i, ref screenKeySize);
 

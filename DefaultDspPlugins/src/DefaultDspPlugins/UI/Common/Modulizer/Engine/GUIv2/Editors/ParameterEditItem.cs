@@ -76,15 +76,15 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Editors
                 this.panel.AddComponent(editMinButton);
             }
             {
-                Button editMinButton = FrontEndPanel.GetBaseButton(engineCore);
-                editMinButton.DimensionInProcent = true;
-                editMinButton.Width = 20;
-                editMinButton.Height = 47;
-                editMinButton.X = 80;
-                editMinButton.Y = 2;
-                editMinButton.Label.Text = "Max";
-                editMinButton.OnClicked += EditMaxButton_OnClicked;
-                this.panel.AddComponent(editMinButton);
+                Button editMaxButton = FrontEndPanel.GetBaseButton(engineCore);
+                editMaxButton.DimensionInProcent = true;
+                editMaxButton.Width = 20;
+                editMaxButton.Height = 47;
+                editMaxButton.X = 80;
+                editMaxButton.Y = 2;
+                editMaxButton.Label.Text = "Max";
+                editMaxButton.OnClicked += EditMaxButton_OnClicked;
+                this.panel.AddComponent(editMaxButton);
             }
         }
 

@@ -359,15 +359,15 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Controls
             // example, scale 1.5 gives threshold 1, so the alpha is 100. Below 0.5 the threshold
             // is clamped to 0, which makes labels and sliders invisible.
             double threshold = Math.Min(mNodisizer.mGrid.PinchArea.Scale.X, mNodisizer.mGrid.PinchArea.Scale.Y) - 0.5;
-            // This local hides the inherited BackgroundColor, so only the general label text
-            // colour uses it. The panel's own background is left unchanged.
-            Datatypes.Color BackgroundColor = Datatypes.Color.White;
+            // Text colour of the general labels; its alpha follows the zoom fade below. The
+            // panel's own background is left unchanged.
+            Datatypes.Color labelColor = Datatypes.Color.White;
             if (threshold < 0)
             {
                 threshold = 0;
             }
             double labelPreAlpha = Math.Min(255, threshold * 100);
-            BackgroundColor.A = (byte)(labelPreAlpha);
+            labelColor.A = (byte)(labelPreAlpha);
 
             // Connector columns take a quarter of the width, capped at 90. SetBounds computes the
             // same value, so the connectors and the middle column line up.
@@ -428,7 +428,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.GUI.Controls
             // general Labels
             foreach (var label in mLabels)
             {
-                label.TextColor = BackgroundColor;
+                label.TextColor = labelColor;
             }
 
             // draw after

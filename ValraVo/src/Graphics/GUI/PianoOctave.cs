@@ -600,7 +600,7 @@ namespace ValraVo.Graphics.GUI
             base.Render(canvas, parent);
 
             // Index 1 is C#. Only its height is used, as the shared black key height.
-            Button zeroButton = m_notes[1];
+            Button blackKey = m_notes[1];
 
             for (int i = 0; i < mPanels.Count; i++)
             {
@@ -625,7 +625,7 @@ namespace ValraVo.Graphics.GUI
                         // Every black key shares one height (67 in the design), so the C# key's
                         // height stands in for all of them. The line starts one unit above that
                         // height.
-                        start.Y = parent.SectY + zeroButton.RealHeight - 1;
+                        start.Y = parent.SectY + blackKey.RealHeight - 1;
                     }
                     canvas.DrawLine(start, end, Color.Black);
                 }

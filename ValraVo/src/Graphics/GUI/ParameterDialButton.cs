@@ -179,15 +179,15 @@ namespace ValraVo.Graphics.GUI
 
         static ParameterDialButton()
         {
-            DefinedProperties.AddProperty("DspParameter", new EntityInteger<ParameterDialButton>(BaseObject_Set_Dimensionprocent, BaseObject_Get_Dimensionprocent));
+            DefinedProperties.AddProperty("DspParameter", new EntityInteger<ParameterDialButton>(BaseObject_Set_DspParameter, BaseObject_Get_DspParameter));
         }
 
-        private static void BaseObject_Set_Dimensionprocent(ParameterDialButton obj, int value)
+        private static void BaseObject_Set_DspParameter(ParameterDialButton obj, int value)
         {
 
         }
 
-        private static int BaseObject_Get_Dimensionprocent(ParameterDialButton obj)
+        private static int BaseObject_Get_DspParameter(ParameterDialButton obj)
         {
             return 0;
         }

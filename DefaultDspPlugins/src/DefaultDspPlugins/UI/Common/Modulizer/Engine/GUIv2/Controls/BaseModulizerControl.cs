@@ -204,7 +204,7 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Controls
                 {
                     int index = mReadyParameterIndex;
                     mReadyParameterIndex = -1;
-                    BaseObject_Set_Dimensionprocent(this, index);
+                    BaseObject_Set_DspParameter(this, index);
                 }
                 else
                 {
@@ -258,14 +258,14 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Controls
             // Exposes the parameter as an integer index into the module's visible properties, so a
             // layout can save and restore which parameter a control shows.
             DefinedProperties.AddProperty(PropertyDspParameter,
-                new EntityInteger<BaseModulizerControl>(BaseObject_Set_Dimensionprocent, BaseObject_Get_Dimensionprocent));
+                new EntityInteger<BaseModulizerControl>(BaseObject_Set_DspParameter, BaseObject_Get_DspParameter));
         }
 
         /// <summary>
         /// Without a module the index is kept until SetParameter supplies one. An index outside the
         /// visible properties throws.
         /// </summary>
-        private static void BaseObject_Set_Dimensionprocent(BaseModulizerControl obj, int value)
+        private static void BaseObject_Set_DspParameter(BaseModulizerControl obj, int value)
         {
             if (obj.mModule == null)
             {
@@ -282,7 +282,7 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Controls
         /// Returns the pending index first, then -1 when no module is bound, otherwise the
         /// parameter's position (-1 if it is not visible).
         /// </summary>
-        private static int BaseObject_Get_Dimensionprocent(BaseModulizerControl obj)
+        private static int BaseObject_Get_DspParameter(BaseModulizerControl obj)
         {
             if (obj.mReadyParameterIndex > -1)
             {

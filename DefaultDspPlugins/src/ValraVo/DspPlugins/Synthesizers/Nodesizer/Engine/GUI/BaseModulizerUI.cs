@@ -1888,18 +1888,18 @@ public abstract class BaseModulizerUI : GuiDspPlugin, IModulizerUI
             {
                 TexturePanel p = k.Value;
                 double halfPanelHeight = p.TextureHeight * 0.5;
-                double performence = 1;
+                double samplesPerColumn = 1;
                 if (k.Key.Type == IOType.Waveform)
                 {
                     // Samples of buffer per texture column. Both branches compute the same integer
                     // division. For example, a 512-sample buffer over a 40-pixel texture gives 12,
                     // so column i reads sample 12*i. A buffer shorter than the texture width gives
                     // 0, and every column reads sample 0.
-                    performence = k.Key.AudioBuffer.Length / p.TextureWidth;
+                    samplesPerColumn = k.Key.AudioBuffer.Length / p.TextureWidth;
                 }
                 else
                 {
-                    performence = (k.Key.AudioBuffer.Length / p.TextureWidth);
+                    samplesPerColumn = (k.Key.AudioBuffer.Length / p.TextureWidth);
                 }
                 // Clears the whole texture to black each frame before the waveform is redrawn, so
                 // no pixels from the previous frame remain.
@@ -1907,7 +1907,7 @@ public abstract class BaseModulizerUI : GuiDspPlugin, IModulizerUI
                 p.BeginEdit();
                 for (int i = 0; i < p.TextureWidth; i++)
                 {
-                    int index = (int)(performence * i);
+                    int index = (int)(samplesPerColumn * i);
                     double y = 0;
 
                     // Negated because texture Y grows downward. A positive sample must sit above

@@ -838,17 +838,16 @@ namespace DefaultDspPlugins.UI.Common.Modulizer.Engine.GUIv2.Editors
             var width = right - left;
             var height = bottom - top;
             double center = top + (bottom - top) * 0.5;
-            int k1 = width;
-            double ff = (double)audio.Length / k1;
+            double ff = (double)audio.Length / width;
             Vector2 t1 = Vector2.Zero;
 
 
-            for (int j = 0; j < k1; j++)
+            for (int j = 0; j < width; j++)
             {
                 Vector2 t2 = Vector2.Zero;
                 double val = -audio[(int)(j * ff)];
                 val = Math.Min(1, Math.Max(-1, val)) * 0.5;
-                t2.X = left + ((double)(width) / k1) * j;
+                t2.X = left + j;
                 t2.Y = center + val * height;
                 if (j != 0)
                     canvas.DrawLine(t1.X, t1.Y, t2.X, t2.Y, color, 0.7);

@@ -323,7 +323,7 @@ namespace DefaultDspPluginsLib.Depricated
         /// </summary>
         public void Mute()
         {
-            if (Mode >= 0.5) return;
+            if (Mode >= freezemode) return;
 
             //        clear all comb values and overall buffers bus
             for (int ch = 0; ch < numcombs; ch++)
@@ -364,7 +364,7 @@ namespace DefaultDspPluginsLib.Depricated
 
             // if mode >= 0.5 then freeze the reverb
 
-            if (mode >= 0.5f)
+            if (mode >= freezemode)
             {
                 // Freeze: feedback 1 with no damping keeps the combs looping without loss. Gain 0
                 // stops any new input from entering.

@@ -327,7 +327,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.HighLevel
                             }
                             mProcessRunning++;
                         }
-                        else if (v == 0.9)
+                        else if (v == ModuleIO.NOTE_OFF)
                         {
                             mProcessRunning--;
                             // Extra note-offs are ignored, so the count never goes below zero.

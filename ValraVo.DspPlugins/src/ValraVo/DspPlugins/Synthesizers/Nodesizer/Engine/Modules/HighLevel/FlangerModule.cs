@@ -31,7 +31,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.HighLevel
             const int bufferSize = 1024;
 
             mCounter = 0;
-            mBuffer = new double[1024];
+            mBuffer = new double[bufferSize];
 
             AddInput(Input = new ModuleInput("Input", IOType.Audio, this));
             AddOutput(Output = new ModuleOutput("Output", IOType.Audio, this));
@@ -48,7 +48,7 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine.Modules.HighLevel
             {
                 Label = "Buffer",
                 MinValue = 1,
-                MaxValue = 1024,
+                MaxValue = bufferSize,
             };
             // Changing the buffer length zeroes the part of the delay line past the new length, so
             // stale samples are not read back if the length grows again.

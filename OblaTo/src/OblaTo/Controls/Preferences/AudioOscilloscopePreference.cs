@@ -80,27 +80,24 @@ namespace OblaTo.Controls.Preferences
 
         protected override void OnEditCreate(List<IPreferenceValueEdit> tabs)
         {
-            // The edit stored as mEditLineColor is labelled and wired as the background colour,
-            // and mEditBackgroundColor as the line colour; the label and handler pairs match each
-            // other.
-            mEditLineColor = new ColorEdit();
-            mEditLineColor.ColorPick.SelectedColor = mBackgroundColor;
-            mEditLineColor.OnColorChanged += SetBackground;
-            mEditLineColor.EditName = "Background color";
-            tabs.Add(mEditLineColor);
-
             mEditBackgroundColor = new ColorEdit();
-            mEditBackgroundColor.ColorPick.SelectedColor = mLineColor;
-            mEditBackgroundColor.OnColorChanged += SetLineColor;
-            mEditBackgroundColor.EditName = "Line color";
+            mEditBackgroundColor.ColorPick.SelectedColor = mBackgroundColor;
+            mEditBackgroundColor.OnColorChanged += SetBackground;
+            mEditBackgroundColor.EditName = "Background color";
             tabs.Add(mEditBackgroundColor);
+
+            mEditLineColor = new ColorEdit();
+            mEditLineColor.ColorPick.SelectedColor = mLineColor;
+            mEditLineColor.OnColorChanged += SetLineColor;
+            mEditLineColor.EditName = "Line color";
+            tabs.Add(mEditLineColor);
         }
 
         protected override void OnEditDisposed(List<IPreferenceValueEdit> tabs)
         {
             // Only the edit wired to SetLineColor is unsubscribed here.
-            mEditBackgroundColor.OnColorChanged -= SetLineColor;
-            mEditBackgroundColor = null;
+            mEditLineColor.OnColorChanged -= SetLineColor;
+            mEditLineColor = null;
         }
 
         private void SetBackground(Color color)

@@ -71,15 +71,15 @@ namespace OblaTo.Controls.Sub
 
         private void ParameterSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            var cNumber = Parameter;
+            var parameter = Parameter;
             // Parameter is null during construction and after Dispose, so slider changes at those
             // times are ignored.
-            if (cNumber != null)
+            if (parameter != null)
             {
                 // Marks the change as user-made only while RawValue is assigned.
-                cNumber.ChangedByUser(true);
-                cNumber.RawValue =  e.NewValue;
-                cNumber.ChangedByUser(false);
+                parameter.ChangedByUser(true);
+                parameter.RawValue =  e.NewValue;
+                parameter.ChangedByUser(false);
             }
         }
 

@@ -27,18 +27,18 @@ namespace RaltaTo.Shared
 
             ThreadManager.RunThread("HttpClientRequest", (Action)(() =>
             {
-                var f = httpClient.GetResponseAsync();
+                var responseTask = httpClient.GetResponseAsync();
 
-                while (!f.IsCompleted)
+                while (!responseTask.IsCompleted)
                 {
                     ThreadManager.Sleep(100);
                 }
 
 
-                if (f.IsFaulted || f.IsCanceled)
+                if (responseTask.IsFaulted || responseTask.IsCanceled)
                     return;
 
-                var result = f.Result;
+                var result = responseTask.Result;
 
                 var task2 = result.GetResponseStreamAsync();
 
@@ -48,17 +48,17 @@ namespace RaltaTo.Shared
                 }
 
 
-                var responseString = task2.Result;
+                var responseStream = task2.Result;
 
                 // The buffer is sized from the stream's Length, so the stream must report its
                 // length.
-                var bytes = new byte[responseString.Length];
-                responseString.Read(bytes, 0, bytes.Length);
+                var bytes = new byte[responseStream.Length];
+                responseStream.Read(bytes, 0, bytes.Length);
                 var xml = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
-                responseString.Position = 0;
+                responseStream.Position = 0;
 
                 if (OpenReadCompleted != null)
-                    OpenReadCompleted(this, new OpenReadCompletedEventArgs { ContentType = result.ContentType, Stream = responseString, ContentHeaders = result.ContentHeaders });
+                    OpenReadCompleted(this, new OpenReadCompletedEventArgs { ContentType = result.ContentType, Stream = responseStream, ContentHeaders = result.ContentHeaders });
                 return;
             }));
 

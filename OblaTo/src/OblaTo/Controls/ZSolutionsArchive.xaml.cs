@@ -66,9 +66,9 @@ namespace OblaTo.Controls
 
 
               // The Tag set when the menu opened holds the clicked album node's file.
-              var song =  GetItem<AlbumSolutionFile>(sender);
+              var album =  GetItem<AlbumSolutionFile>(sender);
 
-                mApplication.Core.ZSController.ShowAddNewSongWindow(song);
+                mApplication.Core.ZSController.ShowAddNewSongWindow(album);
             };
             mAlbumContextMenu.Items.Add(addSongMenu);
 
@@ -87,9 +87,9 @@ namespace OblaTo.Controls
             propertiesMenu.Header = "Properties";
             propertiesMenu.Click += (sender, arg) =>
             {
-                var song = GetItem<AlbumSolutionFile>(sender);
+                var album = GetItem<AlbumSolutionFile>(sender);
 
-                mApplication.Core.ZSController.ShowAlbumPropertiesWindow(song);
+                mApplication.Core.ZSController.ShowAlbumPropertiesWindow(album);
             };
             mAlbumContextMenu.Items.Add(propertiesMenu);
         }

@@ -166,16 +166,16 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine.Classes {
                 processBufferPool.ReleaseObject(collectionBuffer);
 
 
-                // Counts floats, not bytes. Used blocks are returned to the pool; a partly used
-                // first block is shifted left so the rest is read first next time.
-                int remainderBytes = sampleCount;
+                // Used blocks are returned to the pool; a partly used first block is shifted left
+                // so the rest is read first next time.
+                int remainingSamples = sampleCount;
                 int g = 0;
                 while (true) {
 
-                    if (remainderBytes >= mProcessedBuffers[0].Count) {
+                    if (remainingSamples >= mProcessedBuffers[0].Count) {
                         // We used everything
                         FastStructList<float> temp = mProcessedBuffers[0];
-                        remainderBytes -= temp.Count;
+                        remainingSamples -= temp.Count;
                         processBufferPool.ReleaseObject(temp);
                         mProcessedBuffers.RemoveAt(0);
                         if (mProcessedBuffers.Count == 0) {
@@ -184,8 +184,8 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine.Classes {
                     } else {
                         // Move left
                         FastStructList<float> temp = mProcessedBuffers[0];
-                        int newLength = temp.Count - remainderBytes;
-                        Array.Copy(temp.ToArray(), remainderBytes, temp.ToArray(), 0, newLength);
+                        int newLength = temp.Count - remainingSamples;
+                        Array.Copy(temp.ToArray(), remainingSamples, temp.ToArray(), 0, newLength);
                         temp.SetLength(newLength);
                         break;
                     }

@@ -86,7 +86,7 @@ namespace OblaTo.Controls {
             // Position in quarter notes. Bars assume four beats per bar, and beat parts are
             // sixteenths; both are shown 1-based. For example, PpqPosition 2640 at resolution 480
             // gives t = 5.5, which is bar 1, beat 2, part 3.
-            double t = (double)(mApplication.Core.Time.PpqPosition / (double)mApplication.Core.Time.PpqResolution);
+            double t = mApplication.Core.Time.PpqPosition / mApplication.Core.Time.PpqResolution;
             int bars = (int)(t / 4);
             int beats = ((int)t % 4) + 1;
             int beatParts = ((int)(t * 4) % 4) + 1;

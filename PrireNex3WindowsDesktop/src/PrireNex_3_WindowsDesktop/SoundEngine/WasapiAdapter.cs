@@ -218,7 +218,7 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine {
             // should that fail too, this loop never ends.
             while (fail) {
                 try {
-                    var wp = new WaveProvider32(this, (int)sampleRate, 2);
+                    var wp = new WaveProvider32(this, sampleRate, 2);
                     mDirectSound.Init(wp);
                     fail = false;
                 } catch (Exception e) {

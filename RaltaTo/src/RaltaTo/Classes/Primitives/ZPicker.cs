@@ -331,7 +331,7 @@ namespace RaltaTo.Classes.Primitives
                         View v = mCustomItemMap[item];
                         if (v is IListboxItem)
                         {
-                            ((IListboxItem)v as IListboxItem).UpdateLayout();
+                            ((IListboxItem)v).UpdateLayout();
                         }
                     }
                 }

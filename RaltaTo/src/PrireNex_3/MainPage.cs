@@ -573,8 +573,7 @@ namespace PrireNex_3
                 {
                     if (p.Value.Content is T)
                     {
-                        var test = mAllDockableButtons[p.Key];
-                        Button_Clicked(test, EventArgs.Empty);
+                        Button_Clicked(mAllDockableButtons[p.Key], EventArgs.Empty);
                         return false;
                     }
                 }

@@ -237,9 +237,9 @@ namespace RaltaTo.Classes.Primitives
             // Walks backwards because Remove shrinks mNodes while the loop runs.
             for (int i = Root.mNodes.Count-1; i >= 0; i--)
             {
-                var kk = Root.mNodes[i];
-                kk.Owner = null;
-                Root.Remove(kk);
+                var node = Root.mNodes[i];
+                node.Owner = null;
+                Root.Remove(node);
             }
         }
         public void Remove(TreeViewItem item)

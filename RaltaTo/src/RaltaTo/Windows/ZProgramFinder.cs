@@ -87,8 +87,7 @@ namespace RaltaTo.Windows
         /// </summary>
         private void DspEffectsList_SelectionChanged(object item)
         {
-            Program type = (Program)item;
-            Controller.UseProgram(type);
+            Controller.UseProgram((Program)item);
 
             mWindow.Close();
         }

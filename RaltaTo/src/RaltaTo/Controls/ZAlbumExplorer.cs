@@ -70,11 +70,9 @@ namespace RaltaTo.Controls
 		
 		private void SelectSong(global::RaltaTo.Classes.Primitives.TreeViewItem selected)
 		{
-			var song = selected;
-			
-			if (song != null)
+			if (selected != null)
 			{
-				var file = (SolutionFile)song.Tag;
+				var file = (SolutionFile)selected.Tag;
 				
 				if (file is Song)
 				{

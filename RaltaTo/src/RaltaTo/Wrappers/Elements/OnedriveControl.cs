@@ -32,9 +32,9 @@ namespace RaltaTo.Wrappers.Elements
         {
             this.InitializeComponent();
             mOnedriveHelper = new OnedriveHelper(clientId, clientSecret);
-            // button_Click is async void, so the constructor returns at its first pending await.
+            // SignIn is async void, so the constructor returns at its first pending await.
             // OnConnected marks the point where a connection exists.
-            button_Click(null, null);
+            SignIn();
         }
 
         private void InitializeComponent()
@@ -85,7 +85,7 @@ namespace RaltaTo.Wrappers.Elements
             this.mOnedriveHelper.CreateFolder(onedrivePath, callback);
         }
         
-        private async void button_Click(object sender, System.EventArgs e)
+        private async void SignIn()
         {
             var scopes = new string[] { "wl.skydrive_update" };
             var ticket = await MicrosoftAccountOAuth.LoginAuthorizationCodeFlowAsync(this.mOnedriveHelper.ClientId, this.mOnedriveHelper.ClientSecret, scopes, this);

@@ -92,16 +92,16 @@ namespace ValraVo.Graphics
         {
             Type originType = type;
 
-            bool hasBeenProcessed = false;
+            bool ignored = false;
             do
             {
-                hasBeenProcessed = mIgnoredProperties.ContainsKey(originType) && mIgnoredProperties[originType].Contains(property);
-                if (hasBeenProcessed) break;
+                ignored = mIgnoredProperties.ContainsKey(originType) && mIgnoredProperties[originType].Contains(property);
+                if (ignored) break;
                 originType = originType.BaseType;
             }
             while (originType != typeof(BaseObject));
 
-            return hasBeenProcessed;
+            return ignored;
         }
         public static bool IsIgnored(Components.BaseObject obj, string property)
         {

@@ -490,7 +490,7 @@ namespace ValraVo.Graphics.Components
             // and a Height of 320.
             for (int a = 0; a < this.m_items.Count; a++)
             {
-                this.m_items[a].Y = (double)pos;
+                this.m_items[a].Y = pos;
                 pos += this.m_items[a].Height;
                 this.m_items[a].Visible = true;
                 this.m_items[a].SetDisplayDeep(deep);
@@ -502,7 +502,7 @@ namespace ValraVo.Graphics.Components
             m_expanded = true;
             // The growth passed to ancestors is summed from row heights, and grandchildren count
             // only while expanded.
-            double addUp = (double)GetCurrentHeightState(this);
+            double addUp = GetCurrentHeightState(this);
             ChangePositionFromListbox2Item(this, addUp);
             UpdateExpandedIcon();
         }
@@ -527,7 +527,7 @@ namespace ValraVo.Graphics.Components
 
             // Ancestors shrink by the same sum they grew by in Expand, so their heights return to
             // what they were.
-            double currentHeight = (double)GetCurrentHeightState(this);
+            double currentHeight = GetCurrentHeightState(this);
             ChangePositionFromListbox2Item(this, -currentHeight);
             UpdateExpandedIcon();
         }
@@ -609,7 +609,7 @@ namespace ValraVo.Graphics.Components
                 // The indent is one row height per level. Example: depth 2 with RootHeight 64 puts
                 // the icon at 128 and the header at 192, with width w - 192.
                 double positionX = m_deepX * RootHeight;
-                this.m_expand_icon.X = (double)positionX;
+                this.m_expand_icon.X = positionX;
                 this.m_expand_icon.Height = this.RootHeight;
                 this.m_expand_icon.Width = this.RootHeight;
 

@@ -425,7 +425,7 @@ namespace ValraVo.Graphics.Components
 
 		private static void BaseObject_Set_BgColor(BaseObject obj, Color value)
 		{
-			((Panel)obj).SetBackgroundColor((Color)value);
+			((Panel)obj).SetBackgroundColor(value);
 		}
 
 		private static Color BaseObject_Get_BgColor(BaseObject obj)
@@ -436,7 +436,7 @@ namespace ValraVo.Graphics.Components
 		private static void BaseObject_Set_Texture(BaseObject obj, object value)
 		{
 			string textureFilename = (string)value;
-			((Panel)obj).SetTexture((string)textureFilename);
+			((Panel)obj).SetTexture(textureFilename);
 		}
 
 		private static object BaseObject_Get_Texture(BaseObject obj)
@@ -447,7 +447,7 @@ namespace ValraVo.Graphics.Components
 		private static void BaseObject_Set_Overlaytexture(BaseObject obj, object value)
 		{
 			string textureFilename = (string)value;
-			((Panel)obj).setOverlayTexture((string)textureFilename);
+			((Panel)obj).setOverlayTexture(textureFilename);
 		}
 
 		private static object BaseObject_Get_Overlaytexture(BaseObject obj)
@@ -457,7 +457,7 @@ namespace ValraVo.Graphics.Components
 
 		private static void BaseObject_Set_Overlaytexturecolor(BaseObject obj, Color value)
 		{
-			((Panel)obj).setOverlayTextureColor((Color)value);
+			((Panel)obj).setOverlayTextureColor(value);
 		}
 
 		private static Color BaseObject_Get_Overlaytexturecolor(BaseObject obj)

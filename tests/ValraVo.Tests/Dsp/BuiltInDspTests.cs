@@ -313,6 +313,28 @@ namespace ValraVo.Tests.Dsp
         }
 
         /// <summary>
+        /// A Modulizer's Sidechaining module with no fall drops to its volume at the beat and gives
+        /// numbers there.
+        /// </summary>
+        [Fact]
+        public void SidechainingModuleWithNoFallGivesNumbersAtTheBeat()
+        {
+            using var rig = new DspRig();
+            var effect = (BaseModulizer)rig.Create("Modulizer", DspType.Effect);
+            ModuleManager patch = effect.mModuleManager;
+            var sidechain = new SidechaningModule(patch);
+            patch.AddSubModule(sidechain);
+            sidechain.Input.FromOutput = patch.AudioInput.Left;
+            patch.Out.Left.FromOutput = sidechain.Output;
+            sidechain.Parameters[1].RawValue = 0; // Fall
+            // Each buffer starts just before the beat.
+            rig.Engine.Sequencer.Time.PpqPosition = rig.Context.PpqResolution - 5;
+            double[] sine = rig.Sines(rig.Size * 2, (200, 0.5));
+
+            Assert.All(rig.Process(effect, sine, sine)[0], x => Assert.False(double.IsNaN(x)));
+        }
+
+        /// <summary>
         /// The Modulizer's Algorithm module computes its expression per sample: a function, nested
         /// brackets and a scalar variable, the same on every buffer.
         /// </summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using SharpDepend;
 using SoundEngine3.SequenceContent;
 using ValraVo.ApplicationInterface;
@@ -27,6 +28,27 @@ namespace ValraVo.Tests.Scripts
                 rig.Pump(() => editor.Output.Count >= 2);
 
                 Assert.Equal(new[] { "Script started.", line }, editor.Output);
+            }
+        }
+
+        /// <summary>The DSP that a script from the template makes plays each note, the lowest too, within full scale.</summary>
+        [Fact]
+        public void DspScriptFromTheTemplatePlaysNotesWithinFullScale()
+        {
+            using (var rig = new CoreRig())
+            {
+                var editor = NewScript(rig, ScriptType.Dsp);
+                rig.Core.ScriptEngine.RunScript(rig.Core.ScriptEngine.CurrentEditableScript);
+                rig.Pump(() => editor.Output.Count >= 2);
+                var dsps = rig.Core.SoundEngine.DspPluginManager;
+                var dsp = dsps.CreateDspInstance(dsps.AvailableDspSynthesizers.Concat(dsps.AvailableDspEffects).Single(i => i.Name == "Job"));
+
+                foreach (byte key in new byte[] { 0, 127 })
+                {
+                    dsp.PressNote(key, 100, 0);
+                    dsp.ProcessOutput();
+                    Assert.All(dsp.GetProcessedOutput().Channels[0].Samples, x => Assert.InRange(x, -1, 1));
+                }
             }
         }
 

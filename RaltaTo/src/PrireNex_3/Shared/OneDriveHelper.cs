@@ -168,31 +168,31 @@ namespace RaltaTo.Shared
 		}
 		public async void ListFolders(string onedrivePath, EventHandler<ListFoldersResult> callback)
 		{
-			onedrivePath = FixPath(onedrivePath);
-			var path = ODConnection.ItemReferenceForSpecialFolder("approot", onedrivePath, null);
-			path.Path = onedrivePath;
-			ODItemCollection list;
+			ListFoldersResult result = new ListFoldersResult();
 			try
 			{
-				list = await Connection.GetChildrenOfItemAsync(path, ChildrenRetrievalOptions.Default);
+				onedrivePath = FixPath(onedrivePath);
+				var path = ODConnection.ItemReferenceForSpecialFolder("approot", onedrivePath, null);
+				path.Path = onedrivePath;
+				var list = await Connection.GetChildrenOfItemAsync(path, ChildrenRetrievalOptions.Default);
+
+				List<string> files = new List<string>();
+				foreach (var item in list.Collection)
+				{
+					if (item.Folder != null)
+					{
+						// Folder names end with "/" so callers can tell them from files.
+						files.Add(item.Name + "/");
+					}
+				}
+				result.Folders = files.ToArray();
 			}
 			catch (Exception e)
 			{
-				callback(this, new ListFoldersResult() { Folders = new string[0], Error = e, Success = false });
-				return;
+				result.Folders = new string[0];
+				result.Error = e;
+				result.Success = false;
 			}
-
-			ListFoldersResult result = new ListFoldersResult();
-			List<string> files = new List<string>();
-			foreach (var item in list.Collection)
-			{
-				if (item.Folder != null)
-				{
-					// Folder names end with "/" so callers can tell them from files.
-					files.Add(item.Name + "/");
-				}
-			}
-			result.Folders = files.ToArray();
 			callback(this, result);
 		}
 		public async void OpenFile(string onedrivePath, EventHandler<OpenFileResult> callback)

@@ -122,9 +122,9 @@ namespace SharpDepend.Classes.Threading
                 {
                     mRunning = false;
 
-				    var mEvent = this.mEvent;
-				    this.mEvent = null;
-				    mEvent.Set();
+                    var mEvent = this.mEvent;
+                    this.mEvent = null;
+                    mEvent.Set();
                 }
             }
         }

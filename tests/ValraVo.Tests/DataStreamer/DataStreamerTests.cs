@@ -87,7 +87,7 @@ namespace ValraVo.Tests.DataStreamer
             var server = new ChatServer(Magic);
             var serverNews = new BlockingCollection<string>();
             server.OnGotMessage += serverNews.Add;
-            ChatClient alice = null, bob = null;
+            ChatClient alice = null, bob = null, second = null;
             try
             {
                 alice = new ChatClient(Magic, "127.0.0.1", "alice");
@@ -110,11 +110,23 @@ namespace ValraVo.Tests.DataStreamer
                 alice.Send("hello?", "carol");
                 Assert.True(toAlice.TryTake(out got, Timeout));
                 Assert.Equal("Alias 'carol' do not exist!", got);
+
+                // An alias already in use is refused, and the same client can connect with another.
+                var refused = new BlockingCollection<string>();
+                server.Server.OnClientAccepted += (s, client) => client.OnMessage += refused.Add;
+                second = new ChatClient(Magic, "127.0.0.1", "bob");
+                Assert.True(refused.TryTake(out got, Timeout));
+                var retry = new ChatClientConnect();
+                retry.Alias.Value = "dave";
+                second.Client.SendPacket(retry);
+                Assert.True(serverNews.TryTake(out news, Timeout));
+                Assert.Equal("'dave' has connected.", news);
             }
             finally
             {
                 alice?.Client.Disconnect();
                 bob?.Client.Disconnect();
+                second?.Client.Disconnect();
                 server.Server.Disconnect();
                 port999.ReleaseMutex();
             }

@@ -68,8 +68,8 @@ namespace DataStreamer.CompleteManagements.ChatEngine
                     throw new Exception("Client with alias '" + myPacket.Alias.Value + "' already has been connected with an alias.");
                 }
 
-                mClients.Add(client);
                 mAliasClients.Add(myPacket.Alias.Value, client);
+                mClients.Add(client);
 
                 if (OnGotMessage != null)
                 {

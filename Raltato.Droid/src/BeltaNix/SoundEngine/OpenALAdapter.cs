@@ -253,11 +253,12 @@ namespace BeltaNix.SoundEngine
 					var lvalue = ((int)left[length]);
 					var rvalue = ((int)right[length]);
 
-					mBytesBuffer[--buffer] = (byte)(lvalue >> 8);
-					mBytesBuffer[--buffer] = (byte)lvalue;
-
+					// Written backward, so the right sample goes first and the left one lands before it.
 					mBytesBuffer[--buffer] = (byte)(rvalue >> 8);
 					mBytesBuffer[--buffer] = (byte)rvalue;
+
+					mBytesBuffer[--buffer] = (byte)(lvalue >> 8);
+					mBytesBuffer[--buffer] = (byte)lvalue;
 				}
 			}
 

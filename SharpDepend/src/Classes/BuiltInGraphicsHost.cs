@@ -281,7 +281,7 @@ namespace SharpDepend.Classes
                             {
                                 if (clipEnable)
                                 {
-                                    if ((x < clipPlane.X) || (x > clipPlane.X2) || (y < clipPlane.Y) || (y > clipPlane.Y2)) return;
+                                    if ((x < clipPlane.X) || (x > clipPlane.X2) || (y < clipPlane.Y) || (y > clipPlane.Y2)) continue;
                                 }
 
                                 int px1 = (int)(y_witdh + fx_size * fx);
@@ -333,7 +333,7 @@ namespace SharpDepend.Classes
                             {
                                 if (clipEnable)
                                 {
-                                    if ((x < clipPlane.X) || (x > clipPlane.X2) || (y < clipPlane.Y) || (y > clipPlane.Y2)) return;
+                                    if ((x < clipPlane.X) || (x > clipPlane.X2) || (y < clipPlane.Y) || (y > clipPlane.Y2)) continue;
                                 }
 
                                 int pos = backbufferWidthY + x;
@@ -389,7 +389,7 @@ namespace SharpDepend.Classes
                         {
                             if (clipEnable)
                             {
-                                if ((x < clipPlane.X) || (x > clipPlane.X2) || (y < clipPlane.Y) || (y > clipPlane.Y2)) return;
+                                if ((x < clipPlane.X) || (x > clipPlane.X2) || (y < clipPlane.Y) || (y > clipPlane.Y2)) continue;
                             }
 
                             int pos = (int)(y_witdh + fx_size * fx);
@@ -900,7 +900,7 @@ namespace SharpDepend.Classes
 
                                 if (clipEnable)
                                 {
-                                    if ((xd < clipPlane.X) || (xd > clipPlane.X2) || (yd < clipPlane.Y) || (yd > clipPlane.Y2)) return;
+                                    if ((xd < clipPlane.X) || (xd > clipPlane.X2) || (yd < clipPlane.Y) || (yd > clipPlane.Y2)) continue;
                                 }
 
                                 int index = backbufferWidth * yd + xd;

@@ -1,3 +1,4 @@
+using System;
 using SharpDepend.Classes;
 using SharpDepend.Datatypes;
 using Xunit;
@@ -74,6 +75,30 @@ namespace ValraVo.Tests.SharpDepend
 
             Assert.Equal(unchecked((int)0xFF00FF00), Pixel(host, 3, 3));
             Assert.Equal(0, Pixel(host, 13, 13));
+        }
+
+        /// <summary>A shape that starts outside the clip rectangle still draws its part inside it.</summary>
+        [Fact]
+        public void ShapesStartingOutsideTheClipDrawWhatIsInsideIt()
+        {
+            var texture = new Texture(2, 1, new[] { unchecked((int)0xFFFFFFFF), unchecked((int)0xFFFFFFFF) });
+            var uv = Vector4.ZeroOne;
+            var draws = new Action<BuiltInGraphicsHost>[]
+            {
+                host => { var rectangle = new Vector4(0, 0, 10, 10); host.Draw(ref rectangle, new Color(128, 255, 0, 0)); },
+                host => { var rectangle = new Vector4(0, 0, 10, 10); host.Draw(ref rectangle, new Color(128, 255, 255, 255), texture, ref uv); },
+                host => { var rectangle = new Vector4(0, 0, 10, 10); host.Draw(ref rectangle, Color.White, texture, ref uv); },
+                host => host.DrawCircle(new Vector2(3, 3), 5, Color.Red),
+            };
+            foreach (var draw in draws)
+            {
+                var host = NewHost();
+                host.SetClip(new Vector4(4, 4, 12, 12));
+                draw(host);
+
+                Assert.NotEqual(0, Pixel(host, 6, 6));
+                Assert.Equal(0, Pixel(host, 2, 2));
+            }
         }
     }
 }

@@ -55,6 +55,8 @@ namespace SoundEngine3.AudioIO
             while (GetProcessedBufferLength(this.mProcessedBuffers) < sampleCount)
             {
                 iterations++;
+                // Each new block takes the next buffer the processor has made.
+                AudioBufferProcessor.GetBuffer(AudioOutput);
                 FastStructList<float> processBuffer = processBufferPool.GetObject();
                 // One block holds PreferredBufferSize frames times OutputChannels, e.g. 512 frames
                 // and 2 channels give 1024 floats.

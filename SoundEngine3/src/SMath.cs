@@ -35,27 +35,23 @@ namespace SoundEngine3
         }
 
         /// <summary>
-        /// Finds the index of the first entry after which the input position lies below the previous entry
+        /// Finds the index of the first entry at or above the input position
         /// </summary>        
         /// <param name="value">input position</param>
         /// <param name="values">boundary positions</param>        
         /// <returns></returns>
         public static int FindNearestIndex(int value, IList<int> values)
         {
-            // Holds the previous boundary; it starts at 0, so a value below 0 stops at index 0.
-            int previousBoundary = 0;
             int nearestIndex = 0;
             for (int i = 0; i < values.Count; i++)
             {
-                // Example: boundaries {10, 20, 30} and value 15 returns 2, the entry after the
-                // first boundary above the value. A value at or past the second-to-last boundary,
-                // or an empty list, returns 0.
-                if (value < previousBoundary)
+                // Example: boundaries {10, 20, 30} and value 15 returns 1. A value past the last
+                // boundary returns the last index, and an empty list 0.
+                nearestIndex = i;
+                if (value <= values[i])
                 {
-                    nearestIndex = i;
                     break;
                 }
-                previousBoundary = values[i];
             }
             return nearestIndex;
         }        

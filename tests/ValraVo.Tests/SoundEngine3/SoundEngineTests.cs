@@ -80,5 +80,15 @@ namespace ValraVo.Tests.SoundEngine3
             Assert.Same(effect, Assert.Single(rig.Engine.DspPluginManager.GetAllUsedDspEffects()));
             Assert.Same(synth, Assert.Single(rig.Engine.DspPluginManager.GetAllUsedDspSynthesizers()));
         }
+
+        /// <summary>The EQ curve's place for a frequency: the first entry at or above it, else the last.</summary>
+        [Fact]
+        public void NearestIndexIsTheFirstEntryAtOrAboveThePosition()
+        {
+            int[] frequencies = { 10, 20, 30 };
+            Assert.Equal(1, SMath.FindNearestIndex(15, frequencies));
+            Assert.Equal(2, SMath.FindNearestIndex(25, frequencies));
+            Assert.Equal(2, SMath.FindNearestIndex(35, frequencies));
+        }
     }
 }

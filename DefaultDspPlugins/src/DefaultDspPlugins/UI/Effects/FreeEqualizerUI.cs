@@ -374,22 +374,19 @@ namespace DefaultDspPlugins.UI.Effects
 		}
 
 		/// <summary>
-		/// Returns the slot just after the first entry at or above value. A value that is never
-		/// below any entry leaves index at 0 and maps to x = 0.
+		/// Returns the slot of the first entry at or above value, as SMath.FindNearestIndex places
+		/// the curve. A value above every entry maps to the last slot.
 		/// </summary>
 		private double GetNearestLastIndexVisualPosition(int value, FastStructList<int> values, double width)
 		{
-			double currValue = 0;
 			double index = 0;
 			for (int i = 0; i < values.Count; i++)
 			{
-				if (value < currValue)
+				index = i;
+				if (value <= values[i])
 				{
-					index = i;
 					break;
 				}
-
-				currValue = values[i];
 			}
 
 

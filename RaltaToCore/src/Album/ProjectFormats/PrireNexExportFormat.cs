@@ -69,7 +69,7 @@ namespace RaltaTo.Core.Album.ProjectFormats
             files.Name = "Files";
 
             // Content goes into a folder named after the album file, beside it. For example
-            // "/music/my.zsalbum" gives "/music/my.zsalbum/".
+            // "/music/my.zsalbum" gives "/music/my/".
             var sfs = StringUtils.GetPathFromFullPath(newAlbumFilePath) + "/" + filename + "/";
 
             if (!Context.FileSystem.PathExist(sfs, true))

@@ -132,6 +132,7 @@ namespace ValraVo.DspPlugins
                             // Samples are assigned, not added, so where tones overlap the one
                             // processed last wins.
                             channel.Samples[x] = ToneSample(ongoingSample, x);
+                            processCount++;
                         }
                     }
                     else if (m_internal_output.Channels.Length > 1)
@@ -145,6 +146,7 @@ namespace ValraVo.DspPlugins
                         {
                             channel.Samples[x] = ToneSample(ongoingSample, x);
                             channel2.Samples[x] = ToneSample(ongoingSample, x);
+                            processCount++;
                         }
                     }
 

@@ -365,10 +365,12 @@ namespace ValraVo
 
 		/// <summary>
 		/// The pattern is renamed to the entered text only while AddPattern reads it. Its own name
-		/// is restored afterwards.
+		/// is restored afterwards. A cancelled dialog adds nothing.
 		/// </summary>
 		private void DialogInputDialoigCallback(bool success_, string input, object parameter)
 		{
+			if (!success_)
+				return;
 			Pattern p = (Pattern)parameter;
 			var patternGroup = mApplication.Core.PatternGroups.DefaultGroup;
 			var oldName = p.Name;

@@ -33,6 +33,22 @@ namespace ValraVo.Tests.Core
         }
 
         [Fact]
+        public void PatternIsAddedAsAPresetUnderTheNameGivenAndNotWhenCancelled()
+        {
+            using (var rig = new CoreRig())
+            {
+                Pattern pattern = rig.Core.SoundEngine.Sequencer.Patterns[0];
+                string presets = rig.Path2("docs/PatternPresets/Default");
+                rig.IC.AddToPreset(pattern);
+                Assert.False(Directory.Exists(presets) && Directory.GetFiles(presets).Any());
+
+                rig.Dialogs.InputAs = "Groove";
+                rig.IC.AddToPreset(pattern);
+                Assert.Equal("Groove.zspattern", Path.GetFileName(Assert.Single(Directory.GetFiles(presets))));
+            }
+        }
+
+        [Fact]
         public void FifthTrackIsRefusedInTheDemo()
         {
             using (var rig = new CoreRig())

@@ -189,11 +189,11 @@ namespace ValraVo.Tests.Core
         public void Fire() { if (mStarted) Tick?.Invoke(); }
     }
 
-    /// <summary>Answers every question with Answer, a save dialog with SaveAs (cancelled when null), and keeps the messages shown.</summary>
+    /// <summary>Answers every question with Answer, a save dialog with SaveAs and a name with InputAs (each cancelled when null), and keeps the messages shown.</summary>
     public sealed class TestDialogs : IDialogManager
     {
         public DialogButtonResult Answer = DialogButtonResult.Yes;
-        public string SaveAs;
+        public string SaveAs, InputAs;
         public readonly List<string> Shown = new List<string>();
 
         public override void Show(string message, string title, DialogButtons dialogButtons, DialogIcon dialogIcon, DialogResultCallback result, object parameter)
@@ -202,7 +202,7 @@ namespace ValraVo.Tests.Core
             result?.Invoke(Answer, parameter);
         }
 
-        public override void Input(string label, string title, string defaultInput, DialogInputDialoigCallback result, object parameter) => result(false, null, parameter);
+        public override void Input(string label, string title, string defaultInput, DialogInputDialoigCallback result, object parameter) => result(InputAs != null, InputAs, parameter);
         public override void OpenFile(string title, string extensions, string defaultPath, DialogOpenSaveFileDialoigCallback result, object parameter) => result(false, null, parameter);
         public override void SaveFile(string title, string extensions, string defaultPath, DialogOpenSaveFileDialoigCallback result, object parameter) => result(SaveAs != null, SaveAs, parameter);
         public override void OpenFolder(string title, string defaultPath, DialogOpenSaveFileDialoigCallback result, object parameter) => result(false, null, parameter);
@@ -211,8 +211,9 @@ namespace ValraVo.Tests.Core
     sealed class HeadlessDisplays : IGraphicsDisplayManager
     {
         readonly GraphicDevice mSoftware = new GraphicDevice(typeof(BuiltInGraphicsHost), "Software");
+        readonly GraphicDevice mSecond = new GraphicDevice(typeof(BuiltInGraphicsHost), "Second");
         public GraphicDevice CurrentUsingDevice => mSoftware;
-        public IEnumerable<GraphicDevice> AvailableDevices => new[] { mSoftware };
+        public IEnumerable<GraphicDevice> AvailableDevices => new[] { mSoftware, mSecond };
         public IEnumerable<IGraphicsDisplay> GraphicsDisplaysInUse => new IGraphicsDisplay[0];
         public IGraphicsDisplay CreateGraphicsDisplay() => new HeadlessDisplay(64, 64);
         public IGraphicsDisplay CreateGraphicsDisplay(IGraphicsDevice graphicsDevice) => new HeadlessDisplay(64, 64);

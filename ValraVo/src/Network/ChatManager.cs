@@ -40,8 +40,8 @@ namespace ValraVo.Network
                 switch (type)
 	            {
                     // An idle message from an unknown alias registers the user first, so
-                    // OnConnectedUser always comes before OnIdleUser. The display alias is
-                    // refreshed from the packet on every idle message.
+                    // OnConnectedUser always comes before OnIdleUser. The display alias and the
+                    // time of the last update are refreshed on every idle message.
                     case UserMessage.UserMessageType.Idle:
                         if (!mUsers.ContainsKey(msg.Alias.Value))
                         {
@@ -52,6 +52,7 @@ namespace ValraVo.Network
                         
                         NetworkUser networkUser = mUsers[msg.Alias.Value];
                         networkUser.Alias = msg.Alias.Text;
+                        networkUser.TimeSinceUpdated = DateTime.Now;
                         mApplication.Core.ZSController.HostApplication.NetworkInterface.OnIdleUser(networkUser);
                         break;
 

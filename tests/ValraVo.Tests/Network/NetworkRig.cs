@@ -154,10 +154,11 @@ namespace ValraVo.Tests.Network
         }
     }
 
-    /// <summary>The chat room page: keeps the lines shown and the users it was told of.</summary>
+    /// <summary>The chat room page: keeps the lines shown and the user last reported idle.</summary>
     sealed class ChatView : INetworkingInterface
     {
         public readonly List<string> Lines = new List<string>();
+        public NetworkUser Idle;
 
         public string Name => "ChatRoom";
         public string Image => "";
@@ -166,7 +167,7 @@ namespace ValraVo.Tests.Network
         public void OnUnfocus() { }
         public void OnConnectedUser(NetworkUser user) { lock (Lines) Lines.Add("joined " + user.Alias); }
         public void OnDisconnectedUser(NetworkUser user) { lock (Lines) Lines.Add("left " + user.Alias); }
-        public void OnIdleUser(NetworkUser user) { }
+        public void OnIdleUser(NetworkUser user) => Idle = user;
         public void OnMessageReceived(NetworkUser user, string message) { lock (Lines) Lines.Add(message); }
     }
 

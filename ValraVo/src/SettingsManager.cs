@@ -71,7 +71,25 @@ namespace ValraVo
 			}
 
 			var graphicsDevicePath = Storage.GetPropertyValue(GRAPHICS_DEVICE);
-			mApplication.Core.GraphicsManager.SetDefaultPluginDevice();
+			// As with audio, a saved device that is no longer available falls back to the default.
+			notApply = true;
+			if (graphicsDevicePath != null)
+			{
+				var graphicsSplit = graphicsDevicePath.Split(':');
+				foreach (var item in mApplication.Core.GraphicsManager.Plugins)
+				{
+					if (item.PluginOwner.Name.Equals(graphicsSplit[0]) &&
+						  item.GraphicDevice.DeviceName.Equals(graphicsSplit[1]))
+					{
+						mApplication.Core.GraphicsManager.SetPluginDevice(item);
+						notApply = false;
+						break;
+					}
+				}
+			}
+
+			if (notApply)
+				mApplication.Core.GraphicsManager.SetDefaultPluginDevice();
 		}
 
 		internal void SaveSettings()

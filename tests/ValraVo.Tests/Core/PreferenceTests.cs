@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using SharpDepend.Storage;
 using ValraVo.Preference;
 using Xunit;
@@ -38,6 +39,18 @@ namespace ValraVo.Tests.Core
 
                 Assert.Equal("short", preference.Text);
                 Assert.DoesNotContain("xxx", File.ReadAllText(rig.GetNativePath("Preferences.prefs")));
+            }
+        }
+
+        [Fact]
+        public void ChosenGraphicsDeviceIsTakenAgainWhenTheSettingsLoad()
+        {
+            using (var rig = new CoreRig())
+            {
+                rig.IC.SetGraphicsDevice(rig.Core.GraphicsManager.Plugins.Last());
+                rig.Core.mStorageManager.LoadStorage();
+
+                Assert.Equal("Second", rig.Core.GraphicsManager.CurrentDevice.GraphicDevice.DeviceName);
             }
         }
     }

@@ -1374,29 +1374,25 @@ public abstract class BaseModulizerUI : GuiDspPlugin, IModulizerUI
 
         RemoveModulePanel(module);
 
-        // Container modules skip parameter unbinding. Only non-container modules had their sliders
-        // tracked in mMappedParameters and OnValueChanged.
-        if (!(module is IModuleContainer))
+        // Every module's sliders were bound in AddModulePanel, so each is unbound here.
+        foreach (KeyValuePair<ParameterProperties, IMinMaxValueControl> k in modulePanel.ModuleParameterSliders)
         {
-            foreach (KeyValuePair<ParameterProperties, IMinMaxValueControl> k in modulePanel.ModuleParameterSliders)
+            if (mMappedParameters.ContainsKey(module))
             {
-                if (mMappedParameters.ContainsKey(module))
+                // Drops the module's list once its last slider is removed, so the dictionary
+                // holds no empty lists.
+                if (mMappedParameters[module].Count > 1)
                 {
-                    // Drops the module's list once its last slider is removed, so the dictionary
-                    // holds no empty lists.
-                    if (mMappedParameters[module].Count > 1)
-                    {
-                        mMappedParameters[module].Remove(k.Value);
-                    }
-                    else
-                    {
-                        mMappedParameters[module].Remove(k.Value);
-                        mMappedParameters.Remove(module);
-                    }
+                    mMappedParameters[module].Remove(k.Value);
                 }
-                UnbindParameter(k.Key);
-                k.Value.OnValueChanged -= Dial_OnValueChanged;
+                else
+                {
+                    mMappedParameters[module].Remove(k.Value);
+                    mMappedParameters.Remove(module);
+                }
             }
+            UnbindParameter(k.Key);
+            k.Value.OnValueChanged -= Dial_OnValueChanged;
         }
 
         HideModulePanel(modulePanel);

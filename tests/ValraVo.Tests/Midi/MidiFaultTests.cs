@@ -26,6 +26,9 @@ namespace ValraVo.Tests.Midi
 
             var notes = new MidiFile(stream, true).Events[0].OfType<NoteOnEvent>().Select(n => (n.NoteNumber, n.AbsoluteTime, n.NoteLength));
             Assert.Equal(new[] { (60, 0L, 200), (62, 20200L, 130) }, notes);
+
+            // A stream that takes only part of the file reports it rather than leaving it cut short.
+            Assert.ThrowsAny<System.Exception>(() => format.WriteToFile(new MemoryStream(new byte[32])));
         }
 
         [Fact]

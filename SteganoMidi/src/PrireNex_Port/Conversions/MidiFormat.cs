@@ -141,6 +141,7 @@ namespace PrireNex_Port.Conversions
             }
             catch (Exception)
             {
+                throw;
             }
         }
                

@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using ValraVo.Network;
+using ValraVo.Network.Messages;
 using ValraVo.Storage.FileSystemStorage.BuiltInPlugins;
 using ValraVo.Tests.Core;
 using WebServices;
@@ -103,6 +104,24 @@ namespace ValraVo.Tests.Network
             }
         }
 
+        [Fact]
+        public void UserWhoKeepsSendingIdleIsNotShownWithAConnectionProblem()
+        {
+            using (var rig = new CoreRig())
+            {
+                var chat = new ChatView();
+                rig.IC.HostApplication.NetworkInterface = chat;
+                var idle = new UserMessage();
+                idle.Alias.Value = "guest";
+                idle.MessageType.Value = UserMessage.UserMessageType.Idle;
+                rig.Core.Network.ChatRoom.OnReceivedChatRoomMessage(idle);
+                chat.Idle.TimeSinceUpdated = DateTime.Now.AddMinutes(-2);
+
+                rig.Core.Network.ChatRoom.OnReceivedChatRoomMessage(idle);
+                Assert.Equal("guest", chat.Idle.ToString());
+            }
+        }
+
         static string StoreData()
         {
             string data = Path.Combine(Path.GetTempPath(), "store-" + Guid.NewGuid().ToString("N"));
@@ -138,6 +157,19 @@ namespace ValraVo.Tests.Network
                 Assert.True(File.Exists(library + "kick.wav"));
             }
             Directory.Delete(data, true);
+        }
+
+        /// <summary>The mobile program's web client on a request no server answers: no answer, and the app runs on.</summary>
+        [Fact]
+        public void MobileWebClientsFailedRequestEndsQuietly()
+        {
+            global::SharpDepend.Manager.ThreadManager = new global::SharpDepend.Classes.Threading.ThreadManager();
+            var client = new RaltaTo.Shared.OriginalWebClient();
+            bool answered = false;
+            client.OpenReadCompleted += (sender, e) => answered = true;
+            client.OpenReadAsync(new Uri("http://127.0.0.1:" + Loopback.FreePort() + "/"));
+            Thread.Sleep(1000);
+            Assert.False(answered);
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace RaltaTo.Shared
 
 		/// <summary>
 		/// Reads on a background thread, polling every 100 ms. OpenReadCompleted is raised on that
-		/// thread, not the UI thread.
+		/// thread, not the UI thread, and not at all when the request fails.
 		/// </summary>
 		public void OpenReadAsync(Uri Address)
 		{
@@ -26,6 +26,9 @@ namespace RaltaTo.Shared
 				{
 					ThreadManager.Sleep(100);
 				}
+				// A failed request ends the read here, so its error does not end the app.
+				if (task.IsFaulted || task.IsCanceled)
+					return;
 				var task2 = task.Result.GetResponseStreamAsync();
 				while (!task2.IsCompleted)
 				{

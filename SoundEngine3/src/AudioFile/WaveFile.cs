@@ -98,9 +98,16 @@ namespace SoundEngine3.AudioFile
                 return;
             }
 
-            ReadInteger(stream);
-            // Read the size of the format chunk
-            ReadInteger(stream);
+            mStream.Read(szText, 0, szText.Length);
+            // Read the size of the format chunk; chunks before it (e.g. JUNK) are skipped
+            int formatSize = ReadInteger(stream);
+            while (!Encoding.UTF8.GetString(szText, 0, szText.Length).Equals("fmt ") && mStream.Position < mStream.Length)
+            {
+                mStream.Position += formatSize;
+                mStream.Read(szText, 0, szText.Length);
+                formatSize = ReadInteger(stream);
+            }
+            long formatEnd = mStream.Position + formatSize;
 
             AudioFormat = (WaveAudioFormat)ReadUShort(mStream);
             if (AudioFormat == WaveAudioFormat.PCM)
@@ -131,7 +138,8 @@ namespace SoundEngine3.AudioFile
                 return;
             }
 
-            
+            // The format chunk can hold more than the fields read above (e.g. 18 bytes).
+            mStream.Position = formatEnd;
 
             szText = new byte[4];
 

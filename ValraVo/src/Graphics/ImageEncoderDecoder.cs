@@ -40,15 +40,15 @@ namespace ValraVo.Graphics
         {
         }
         /// <summary>
-        /// The callback runs from the LoadingCompleted event (with the ImageTools stand-in, at once,
-        /// before this method returns). No failure handler is attached, so a failed load never
-        /// calls back.
+        /// The callback runs from the LoadingCompleted event, attached before the source is set so
+        /// that a quick load cannot complete before it. No failure handler is attached, so a failed
+        /// load never calls back.
         /// </summary>
         public static void LoadTextureAsync(
             System.IO.Stream stream,
             Action<Texture> callback)
         {
-            var image = LoadImage(stream);
+            var image = new ExtendedImage();
 
             image.LoadingCompleted += (a, b) =>
             {
@@ -56,6 +56,7 @@ namespace ValraVo.Graphics
 
                 callback.Invoke(texture);
             };
+            image.SetSource(stream);
         }
         /// <summary>
         /// Calls ExtendedImage's non-public Load through reflection, so decoding finishes on this

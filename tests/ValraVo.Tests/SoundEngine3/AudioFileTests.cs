@@ -98,17 +98,7 @@ namespace ValraVo.Tests.SoundEngine3
         [Fact]
         public void WaveWithAChunkBeforeALongerFormatChunkReadsTheSame()
         {
-            var file = (WaveFile)new WaveFileDescription().CreateInstance();
-            var stream = new MemoryStream();
-            file.Create(stream, new WaveDescription { Channels = 2, SampleRate = 8000, Depth = 16 });
-            Channel left = new Channel(), right = new Channel();
-            left.SetBufferSize(64);
-            right.SetBufferSize(64);
-            for (int i = 0; i < 64; i++)
-                left.Samples[i] = Math.Sin(i * 0.3) * 0.9;
-            file.Record(left, right, 0, 0, 64);
-            file.FinishRecord();
-            byte[] written = stream.ToArray();
+            byte[] written = global::ValraVo.Tests.Dsp.BuiltInDspTests.Wav(8000);
             var other = new MemoryStream();
             other.Write(written, 0, 12);
             other.Write(new byte[] { (byte)'J', (byte)'U', (byte)'N', (byte)'K', 4, 0, 0, 0, 0, 0, 0, 0 });
@@ -117,12 +107,13 @@ namespace ValraVo.Tests.SoundEngine3
             other.Write(new byte[2]);
             other.Write(written, 36, written.Length - 36);
 
+            AudioFilePathBase expected = Registry().CraeteAudioSampleByStream(new MemoryStream(written));
             AudioFilePathBase read = Registry().CraeteAudioSampleByStream(new MemoryStream(other.ToArray()));
 
             Assert.True(read.IsValid);
-            Assert.Equal(64, read.Length);
-            for (int i = 0; i < 64; i++)
-                Assert.Equal((short)(left.Samples[i] * short.MaxValue), read.GetSample(0, i));
+            Assert.Equal(8000, read.Length);
+            for (int i = 0; i < 8000; i += 7)
+                Assert.Equal(expected.GetSample(0, i), read.GetSample(0, i));
         }
 
         /// <summary>A mono WAV holds one sample a frame: a second of a 440 Hz tone reads back a second long at 440 Hz.</summary>

@@ -103,7 +103,7 @@ namespace SoundEngine3.AudioFile
             int formatSize = ReadInteger(stream);
             while (!Encoding.UTF8.GetString(szText, 0, szText.Length).Equals("fmt ") && mStream.Position < mStream.Length)
             {
-                mStream.Position += formatSize;
+                mStream.Position += formatSize + (formatSize & 1);
                 mStream.Read(szText, 0, szText.Length);
                 formatSize = ReadInteger(stream);
             }
@@ -175,6 +175,8 @@ namespace SoundEngine3.AudioFile
                         mStream.Position = nextchunkpos + ChunkSize;
                         break;
                 }
+                // A chunk of odd size is followed by a pad byte.
+                mStream.Position += ChunkSize & 1;
             }
         }
 
@@ -273,8 +275,8 @@ namespace SoundEngine3.AudioFile
                                 mStream.Write(BitConverter.GetBytes(rightSample16), 0, 2);
                             break;
                         case 24:
-                            Int24 leftSample24 = (int)(Math.Max(-1.0, Math.Min(1.0, leftSample)) * (int)Int24.MaxValue);
-                            Int24 rightSample24 = (int)(Math.Max(-1.0, Math.Min(1.0, rightSample)) * (int)Int24.MaxValue);
+                            Int24 leftSample24 = (int)(Math.Max(-1.0, Math.Min(1.0, leftSample)) * 0x7FFFFF);
+                            Int24 rightSample24 = (int)(Math.Max(-1.0, Math.Min(1.0, rightSample)) * 0x7FFFFF);
                             mStream.Write(BitConverter.GetBytes(leftSample24.Value), 0, 3);
                             if (Channels > 1)
                                 mStream.Write(BitConverter.GetBytes(rightSample24.Value), 0, 3);
@@ -398,6 +400,10 @@ namespace SoundEngine3.AudioFile
                     {
                         val = Extract8Bit(data, numByteBits, pos);
                     }
+                    else if (BitsPerSample == 32)
+                    {
+                        val = BitConverter.ToInt32(data, pos) >> 16;
+                    }
 
                     if (ch == 0)
                         mAudioBufferLeft[ix] = (short)val;
@@ -491,7 +497,8 @@ namespace SoundEngine3.AudioFile
         
         public override double GetSample(int channelIndex, int index)
         {
-            if (channelIndex == 0)
+            // A mono file's one channel is also its right channel.
+            if (channelIndex == 0 || Channels == 1)
                 return mAudioBufferLeft[index];
             else
                 return mAudioBufferRight[index];
@@ -501,7 +508,8 @@ namespace SoundEngine3.AudioFile
         {
             return new WaveDescription()
             {
-                Channels = (byte)soundEngine.AudioManager.OutputChannels,
+                // Record writes the left and right channels only.
+                Channels = (byte)Math.Min(2, soundEngine.AudioManager.OutputChannels),
                 Depth = 16,
                 SampleRate = (int)soundEngine.AudioManager.SampleRate
             };

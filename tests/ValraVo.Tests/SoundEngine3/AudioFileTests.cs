@@ -69,13 +69,16 @@ namespace ValraVo.Tests.SoundEngine3
             Assert.Equal((ushort)expected(0, 0), number(dataStart, 2));
         }
 
-        /// <summary>8-bit WAV holds unsigned samples (silence 128): what is written reads back to 8-bit precision.</summary>
-        [Fact]
-        public void EightBitWaveReadsBackWhatWasWritten()
+        /// <summary>8-bit WAV holds unsigned samples (silence 128), 24- and 32-bit signed ones: what is written reads back to 8-bit precision.</summary>
+        [Theory]
+        [InlineData(8)]
+        [InlineData(24)]
+        [InlineData(32)]
+        public void WaveOfEachDepthReadsBackWhatWasWritten(byte depth)
         {
             var file = (WaveFile)new WaveFileDescription().CreateInstance();
             var stream = new MemoryStream();
-            file.Create(stream, new WaveDescription { Channels = 2, SampleRate = 8000, Depth = 8 });
+            file.Create(stream, new WaveDescription { Channels = 2, SampleRate = 8000, Depth = depth });
             Channel left = new Channel(), right = new Channel();
             left.SetBufferSize(64);
             right.SetBufferSize(64);
@@ -94,17 +97,18 @@ namespace ValraVo.Tests.SoundEngine3
             }
         }
 
-        /// <summary>A chunk before the format chunk and an 18-byte format chunk (as other writers make them) read the same.</summary>
+        /// <summary>Odd-sized chunks (with their pad byte) before and after an 18-byte format chunk, as other writers make them, read the same.</summary>
         [Fact]
-        public void WaveWithAChunkBeforeALongerFormatChunkReadsTheSame()
+        public void WaveWithOddChunksAroundALongerFormatChunkReadsTheSame()
         {
             byte[] written = global::ValraVo.Tests.Dsp.BuiltInDspTests.Wav(8000);
             var other = new MemoryStream();
             other.Write(written, 0, 12);
-            other.Write(new byte[] { (byte)'J', (byte)'U', (byte)'N', (byte)'K', 4, 0, 0, 0, 0, 0, 0, 0 });
+            other.Write(new byte[] { (byte)'J', (byte)'U', (byte)'N', (byte)'K', 3, 0, 0, 0, 0, 0, 0, 0 });
             other.Write(new byte[] { (byte)'f', (byte)'m', (byte)'t', (byte)' ', 18, 0, 0, 0 });
             other.Write(written, 20, 16);
             other.Write(new byte[2]);
+            other.Write(new byte[] { (byte)'L', (byte)'I', (byte)'S', (byte)'T', 3, 0, 0, 0, 0, 0, 0, 0 });
             other.Write(written, 36, written.Length - 36);
 
             AudioFilePathBase expected = Registry().CraeteAudioSampleByStream(new MemoryStream(written));
@@ -116,7 +120,7 @@ namespace ValraVo.Tests.SoundEngine3
                 Assert.Equal(expected.GetSample(0, i), read.GetSample(0, i));
         }
 
-        /// <summary>A mono WAV holds one sample a frame: a second of a 440 Hz tone reads back a second long at 440 Hz.</summary>
+        /// <summary>A mono WAV holds one sample a frame: a second of a 440 Hz tone reads back a second long at 440 Hz, on both sides.</summary>
         [Fact]
         public void MonoWaveReadsBackAtItsLengthAndPitch()
         {
@@ -138,6 +142,7 @@ namespace ValraVo.Tests.SoundEngine3
             for (int i = 0; i < samples.Length; i++)
                 samples[i] = read.GetSample(0, i);
             Assert.InRange(EngineRig.Frequency(samples, 0, 11025, 11025), 435, 445);
+            Assert.Equal(samples[100], read.GetSample(1, 100));
         }
 
         [Fact]

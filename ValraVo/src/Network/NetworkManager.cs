@@ -554,6 +554,9 @@ namespace ValraVo.Network
                     Pattern pat = mApplication.Core.SoundEngine.Sequencer.FindPattern(TPatternId);
                     mApplication.Core.SoundEngine.Sequencer.RemovePattern(pat);
                     break;
+                case PatternMessage.PatternActionEnum.IndexChanged:
+                    // The message holds no index, so the order here stays as it is.
+                    break;
                 default:
                     throw new NotSupportedException();
             }
@@ -606,6 +609,9 @@ namespace ValraVo.Network
                 case TrackMessage.TrackActionEnum.Remove:
                     var TrackremoveIt = mApplication.Core.SoundEngine.Sequencer.FindTrack(TTrackId);
                     mApplication.Core.ZSController.RemoveTrack(TrackremoveIt);
+                    break;
+                case TrackMessage.TrackActionEnum.IndexChanged:
+                    // The message holds no index, so the order here stays as it is.
                     break;
                 default:
                     throw new NotSupportedException();

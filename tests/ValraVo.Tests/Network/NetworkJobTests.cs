@@ -66,6 +66,11 @@ namespace ValraVo.Tests.Network
                     host.SetMasterEffectParameter(1, 0.25);
                     Until(() => guest.Song == host.Song);
 
+                    // A moved track or pattern keeps the session going (the message holds no index).
+                    host.MoveFirstTrackAndPatternDown();
+                    host.AddNote(67, 960);
+                    Until(() => ((string)guest.Song).Contains(" key 67 at 960"));
+
                     Assert.Contains(" key 64 at 480", (string)guest.Song);
                     Assert.Contains(" Bass" + Environment.NewLine, host.Song);
                     Assert.Contains(" Main volume 0.5", (string)guest.Song);

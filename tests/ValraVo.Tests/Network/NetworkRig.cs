@@ -65,6 +65,13 @@ namespace ValraVo.Tests.Network
         }
 
         public void AddTrack(string name) => mRig.IC.CreateTrack(name, "Modulizer");
+
+        /// <summary>The track and pattern lists' down buttons on their first entries.</summary>
+        public void MoveFirstTrackAndPatternDown()
+        {
+            mRig.IC.MoveTrackDown(mRig.Core.SoundEngine.Sequencer.Tracks[0]);
+            mRig.IC.MovePatternDown(mRig.Core.SoundEngine.Sequencer.Patterns[0]);
+        }
         public void AddPattern(string name) => mRig.IC.CreatePattern(name);
 
         /// <summary>The effect finder's pick (ShowAddEffect's callback) on the master channel.</summary>

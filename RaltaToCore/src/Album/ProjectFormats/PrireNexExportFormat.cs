@@ -169,7 +169,7 @@ namespace RaltaTo.Core.Album.ProjectFormats
                 var empty = GetProperty("empty") == "true";
                 SaveSong(memStream, song, empty);
 
-                using (var stream = Context.FileSystem.CreateFile(song.FromAlbumFilePath))
+                using (var stream = Context.FileSystem.CreateFile(song.FilePath))
                 {
                     memStream.Position = 0;
                     memStream.CopyTo(stream);

@@ -525,6 +525,8 @@ namespace ValraVo
 		/// </summary>
 		public void CutSelectedReferences()
 		{
+			// Takes the span and end point as a copy does, for the paste.
+			CopySelectedReferences();
 			EmptyCommand command = new EmptyCommand("Cut references");
 
 			mCopiedReferences.Clear();
@@ -534,8 +536,8 @@ namespace ValraVo
 				RemoveReference(reference, command);
 			}
 
-			// Cut leaves the span and end point from the last copy and disables the in-place
-			// branch. A paste after a cut therefore always goes through the camera-centred branch.
+			// Cut disables the in-place branch. A paste after a cut therefore always goes through
+			// the camera-centred branch.
 			mPastReferencesInfo.Enabled = false;
 			mApplication.Core.UndoRedo.AddAndRunCommand(command);
 		}
@@ -598,9 +600,9 @@ namespace ValraVo
 					{
 						// Here offsetX plus OriginalMoveForwardX equals start minus minX. With the
 						// camera centre at 1000, the item copied at 100 goes to 1000 and the one
-						// at 200 goes to 1100, before snapping. The short cast truncates
-						// fractional ticks toward zero, so -37.5 becomes -37.
-						double offsetX = (short)(referenceOldInfos.TickStart - mPastReferencesInfo.CopiedReferenceNewPoint.X);
+						// at 200 goes to 1100, before snapping. Math.Truncate drops fractional
+						// ticks toward zero, so -37.5 becomes -37.
+						double offsetX = Math.Truncate(referenceOldInfos.TickStart - mPastReferencesInfo.CopiedReferenceNewPoint.X);
 						short offsetY = (short)(referenceOldInfos.TrackStationIndex - mPastReferencesInfo.CopiedReferenceNewPoint.Y);
 						newReference.Start = mApplication.Core.TrackAreaManager.Snap(boundary.CenterX + offsetX + mPastReferencesInfo.OriginalMoveForwardX);
 						newReference.AutoJustifyLength = referenceOldInfos.AutoJustifyLength;
@@ -628,6 +630,8 @@ namespace ValraVo
 		/// </summary>
 		public void CutSelectedNotes()
 		{
+			// Takes the span and end point as a copy does, for the paste.
+			CopySelectedNotes();
 			EmptyCommand command = new EmptyCommand("Cut notes");
 
 			mCopiedNotes.Clear();
@@ -693,7 +697,7 @@ namespace ValraVo
 						// Same placement as for references: the earliest copied note starts at the
 						// camera centre and the lowest key lands on the centre row. GetInRangeY
 						// clamps the key before the byte cast.
-						double offsetX = (short)(noteOldInfos.Start - mPastNotesInfo.CopiedReferenceNewPoint.X);
+						double offsetX = Math.Truncate(noteOldInfos.Start - mPastNotesInfo.CopiedReferenceNewPoint.X);
 						short offsetY = (short)(noteOldInfos.NoteKey - mPastNotesInfo.CopiedReferenceNewPoint.Y);
 						newNote.Start = mApplication.Core.TrackAreaManager.Snap(boundary.CenterX + offsetX + mPastNotesInfo.OriginalMoveForwardX);
 						newNote.Length = noteOldInfos.Length;
@@ -1011,7 +1015,8 @@ namespace ValraVo
 
 		internal void AddStartupAlbum(string albumName, IValraVoApplication application)
 		{
-			StartupAlbumPath = mApplication.GetNativePath("TemporaryAlbum/StartupAlbum.zssln");
+			// In the form the opened album's path takes, so that SaveAlbum recognises it.
+			StartupAlbumPath = StringUtils.FixPath(mApplication.GetNativePath("TemporaryAlbum/StartupAlbum.zssln"));
 
 			OpenAlbum(this.StartupAlbumPath);
 		}

@@ -49,6 +49,25 @@ namespace ValraVo.Tests.Core
         }
 
         [Fact]
+        public void SongExportedAsASongFileIsWrittenThereAndTheAlbumsSongIsLeftAsSaved()
+        {
+            using (var rig = new CoreRig())
+            {
+                rig.NewAlbum("Bars");
+                string albumSong = rig.Path2("docs/Albums/Bars/Bars.zssong");
+                string saved = File.ReadAllText(albumSong);
+                rig.IC.CreateTrack("Lead", "Modulizer");
+
+                string exported = rig.Path2("docs/Lead.zssong");
+                rig.IC.SaveAlbum(rig.Core.CurrentAlbum, exported);
+                rig.Drain();
+
+                Assert.Contains("Lead", File.ReadAllText(exported));
+                Assert.Equal(saved, File.ReadAllText(albumSong));
+            }
+        }
+
+        [Fact]
         public void FifthTrackIsRefusedInTheDemo()
         {
             using (var rig = new CoreRig())
@@ -150,6 +169,35 @@ namespace ValraVo.Tests.Core
                 rig.Pump(() => true);
                 Assert.DoesNotContain(pattern, sequencer.Patterns);
                 Assert.DoesNotContain(track, sequencer.Tracks);
+            }
+        }
+
+        /// <summary>Cut notes ten bars apart are pasted with the first at the view's centre and their spacing kept.</summary>
+        [Fact]
+        public void CutNotesArePastedAtTheViewsCentreTheirSpacingKept()
+        {
+            using (var rig = new CoreRig())
+            {
+                rig.NewAlbum("Cut");
+                var ic = rig.IC;
+                Track track = ic.CreateTrack("Lead", "Modulizer");
+                Pattern pattern = ic.CreatePattern("Verse");
+                ic.SelectedTrack = track;
+                ic.SelectedPattern = pattern;
+                rig.Pump(() => true);
+                Sequence sequence = rig.Core.SoundEngine.Sequencer.CreateSequence(track, pattern);
+                ic.AddNote(sequence, 960, 120, 60, 100);
+                ic.AddNote(sequence, 960 + 38400, 120, 62, 100);
+                var roll = rig.Core.InstrumentAndEventAreaManagerWrapper.InstrumentAreaManager;
+                roll.Editor.SelectorHandler.SetSelect(sequence.Notes.ToList());
+
+                ic.CutSelectedNotes();
+                ic.PasteSelectedNotes();
+
+                Note[] pasted = roll.Editor.SelectorHandler.SelectedObjects.OfType<Note>().OrderBy(n => n.Start).ToArray();
+                var view = roll.GetCameraBound(false);
+                Assert.Equal(rig.Core.TrackAreaManager.Snap(view.CenterX), pasted[0].Start);
+                Assert.Equal(38400, pasted[1].Start - pasted[0].Start);
             }
         }
 

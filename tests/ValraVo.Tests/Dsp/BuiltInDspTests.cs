@@ -68,6 +68,23 @@ namespace ValraVo.Tests.Dsp
             Assert.Equal(0, DspRig.Rms(after, 0, after.Length));
         }
 
+        /// <summary>A chord released on the last frame of a buffer, its three note-offs crowding the buffer's end, stops.</summary>
+        [Fact]
+        public void ModulizerChordReleasedOnTheLastFrameOfABufferStops()
+        {
+            using var rig = new DspRig();
+            BaseDspPluginInstance synth = rig.Create("Modulizer", DspType.Synthesizer);
+            foreach (byte key in new byte[] { 60, 64, 67 })
+                synth.PressNote(key, 100, 0);
+            rig.Render(synth, 2);
+            foreach (byte key in new byte[] { 60, 64, 67 })
+                synth.ReleaseNote(key, 0, rig.Size - 1);
+            rig.Render(synth, 1);
+
+            double[] after = rig.Render(synth, 3);
+            Assert.Equal(0, DspRig.Rms(after, 0, after.Length));
+        }
+
         /// <summary>
         /// A song whose Layer track comes before the track it maps, saved and opened again: the
         /// sequencer's note on the layer's track sounds through the mapped track's Modulizer.
@@ -373,6 +390,9 @@ namespace ValraVo.Tests.Dsp
 
             lowPass.Input.FromOutput = oscilator.Output;
             Assert.Contains(lowPass.Input, oscilator.Output.ConnectedInputs);
+            // A wire moved where it would close a loop is refused, and stays where it was.
+            Assert.True(lowPass.Output.CheckCircularConnection(lowPass.Input));
+            Assert.Same(oscilator.Output, lowPass.Input.FromOutput);
             lowPass.Input.FromOutput = null;
             Assert.DoesNotContain(lowPass.Input, oscilator.Output.ConnectedInputs);
         }

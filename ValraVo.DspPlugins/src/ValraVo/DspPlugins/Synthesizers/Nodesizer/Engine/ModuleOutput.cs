@@ -260,8 +260,8 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine // ValraVo.DspPlugins
     {
       while (true)
       {
-        // Past the last slot, values are shifted backwards to make room at the end instead of
-        // growing the buffer.
+        // Past the last slot, the values at the end are shifted backwards, in their order, to make
+        // room at the end instead of growing the buffer.
         if (index == buffer.Length)
         {
           double prevValue = value;
@@ -269,15 +269,10 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine // ValraVo.DspPlugins
           {
             if (buffer[i] != 0)
             {
-              double temp = buffer[i - 1];
-              buffer[i - 1] = buffer[i];
+              double temp = buffer[i];
               buffer[i] = prevValue;
               prevValue = temp;
-              if (buffer[i - 2] != 0)
-              {
-                continue;
-              }
-              break;
+              continue;
             }
             else
             {
@@ -346,12 +341,15 @@ namespace ValraVo.DspPlugins.Synthesizers.Nodesizer.Engine // ValraVo.DspPlugins
     public bool CheckCircularConnection(ModuleInput ifConnectedWith)
     {
       SetDisabledCallbacks(true);
+      ModuleOutput previous = ifConnectedWith.FromOutput;
 
       try
       {
         AddInput(ifConnectedWith);
         bool ret = IsCircularConnected;
         RemoveInput(ifConnectedWith);
+        if (previous != null)
+          previous.AddInput(ifConnectedWith);
 
         return ret;
       }

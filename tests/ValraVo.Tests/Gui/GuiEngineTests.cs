@@ -49,6 +49,21 @@ namespace ValraVo.Tests.Gui
             display.Host.EndRender();
         }
 
+        /// <summary>Saving a layout, as the module UI editor does, leaves a frame panel's border its colour.</summary>
+        [Fact]
+        public void SavedFramePanelKeepsItsBorderColour()
+        {
+            var display = new HeadlessDisplay(64, 64);
+            var gui = NewGui(display);
+            var frame = Add(gui, new FramePanel(gui), 8, 8, 40, 40, Color.Blue);
+            frame.SetBorderColor(Color.Red);
+
+            gui.Save(frame, new global::SharpDepend.Storage.CustomNode());
+            Frame(display, gui);
+
+            Assert.Equal(Red, display.Pixel(20, 8));
+        }
+
         [Fact]
         public void PanelTreeDrawsEachComponentWhereItsLayoutPutsIt()
         {

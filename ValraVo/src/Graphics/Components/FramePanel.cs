@@ -118,14 +118,13 @@ namespace ValraVo.Graphics.Components
         private void setBorderColor(Color callbackData)
         {
             m_borderColor = callbackData;
-            // The field keeps the value so the property getter returns what was set, not the panel
-            // colour.
             SetBorderColor(m_borderColor);
         }
 
         private Color getBorderColor()
         {
-            return m_borderColor;
+            // The border's own colour, which SetBorderColor and SetColor also change.
+            return GetBorderColor();
         }
 
         private void setBorderSize(int callbackData)

@@ -374,23 +374,12 @@ namespace DefaultDspPlugins.UI.Effects
 		}
 
 		/// <summary>
-		/// Returns the slot of the first entry at or above value, as SMath.FindNearestIndex places
+		/// Returns the slot of the first entry at or above value, where SMath.FindNearestIndex places
 		/// the curve. A value above every entry maps to the last slot.
 		/// </summary>
 		private double GetNearestLastIndexVisualPosition(int value, FastStructList<int> values, double width)
 		{
-			double index = 0;
-			for (int i = 0; i < values.Count; i++)
-			{
-				index = i;
-				if (value <= values[i])
-				{
-					break;
-				}
-			}
-
-
-			return (width / values.Count) * index;
+			return (width / values.Count) * SoundEngine3.SMath.FindNearestIndex(value, values);
 		}
 
 		/// <summary>

@@ -100,8 +100,9 @@ namespace ValraVo.Tests.Gui
             var gui = NewGui(display);
             var button = Add(gui, new Button(gui), 100, 0, 100, 40, Color.Green);
             var slider = Add(gui, NewSlider(gui, 0, 1), 100, 100, 40, 100, Color.White);
-            int clicks = 0;
+            int clicks = 0, longClicks = 0;
             button.OnClicked += (sender, x, y, id) => clicks++;
+            slider.OnLongClick += (sender, x, y, id) => longClicks++;
             Frame(display, gui);
 
             display.Press(150, 20);
@@ -112,8 +113,15 @@ namespace ValraVo.Tests.Gui
             display.Press(120, 190);
             display.Move(120, 150);
             display.Release(120, 150);
+            // A steady hold on the slider's button, away from where the drag ended, is a long click.
+            Frame(display, gui);
+            display.Press(135, 150);
+            for (int i = 0; i < 70; i++)
+                Frame(display, gui);
+            display.Release(135, 150);
 
             Assert.Equal(1, clicks);
+            Assert.Equal(1, longClicks);
             Assert.Equal(0.5, slider.Value, 3);
         }
 

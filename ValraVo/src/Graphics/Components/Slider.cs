@@ -413,6 +413,8 @@ namespace ValraVo.Graphics.Components
         public void m_button_OnMouseDown(object sender, double x, double y, int id)
         {
             m_mouse_down_start = 0;
+            m_mouse_down_x = x;
+            m_mouse_down_y = y;
             _mouse_start_x = x;
             _mouse_start_y = y;
         }

@@ -212,7 +212,11 @@ namespace ValraVo
                 throw new PrireNexHostException("RemovePath FileItem instance error.");
 
             if (!mStorageLock)
+            {
                 Storage.RemoveProperty("Path");
+                foreach (var item in mPaths)
+                    Storage.AddProperty("Path", item.Path);
+            }
 
             mApplication.Core.ZSController.HostApplication.LibraryInterface.OnRemoveItem(file, null);
             file = null;
@@ -238,7 +242,8 @@ namespace ValraVo
         }
 
         /// <summary>
-        /// Runs on a background thread. Default folders are added only when storage held no paths.
+        /// Runs on a background thread. A saved folder that no longer exists is skipped and kept in
+        /// storage. Default folders are added only when no saved folder was added.
         /// The lock is off by then, so the defaults are saved to storage.
         /// </summary>
         public override void LoadStorage()
@@ -248,7 +253,8 @@ namespace ValraVo
                 mStorageLock = true;
 
                 foreach (var path in Storage.Properties)
-                    AddPath(path.Value);
+                    if (FileManager.PathExist(path.Value, true))
+                        AddPath(path.Value);
 
                 mStorageLock = false;
 

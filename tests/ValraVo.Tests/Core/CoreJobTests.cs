@@ -343,5 +343,32 @@ namespace ValraVo.Tests.Core
                 Assert.DoesNotContain("Second", File.ReadAllText(album.FromAlbumFilePath));
             }
         }
+
+        /// <summary>
+        /// Library folders are kept in storage: a removed one leaves the others there, and one that
+        /// is gone from the disk by the next start is passed over.
+        /// </summary>
+        [Fact]
+        public void LibraryFoldersKeptAreLoadedAgainWithoutTheRemovedOrTheMissingOne()
+        {
+            using (var rig = new CoreRig())
+            {
+                string[] folders = { rig.Path2("docs/A/"), rig.Path2("docs/B/"), rig.Path2("docs/C/") };
+                foreach (string folder in folders)
+                    Directory.CreateDirectory(folder);
+                var storage = new global::SharpDepend.Storage.CustomNode();
+                var library = new LibraryManager(rig, storage);
+                foreach (string folder in folders)
+                    library.AddPath(folder);
+
+                library.RemovePath(folders[0]);
+                Directory.Delete(folders[2]);
+                var next = new LibraryManager(rig, storage);
+                next.LoadStorage();
+                rig.Pump(() => next.Paths.Count > 0);
+
+                Assert.Equal(folders[1], Assert.Single(next.Paths).Path);
+            }
+        }
     }
 }

@@ -84,12 +84,16 @@ namespace ValraVo.Scripts
         }
 
         /// <summary>
-        /// The editor is told to drop every listed script before the lists are cleared. Each .cs
-        /// file found is then loaded as a new Script object, so scripts from earlier refreshes are
-        /// no longer listed.
+        /// The editor and the button containers are told to drop every listed script before the
+        /// lists are cleared. Each .cs file found is then loaded as a new Script object, so scripts
+        /// from earlier refreshes are no longer listed.
         /// </summary>
         public void RefreshScriptList()
         {
+            foreach (var container in mScriptBttonContainers)
+                foreach (var item in mGlobalScripts.Concat(mDspScripts).Concat(mFormatScripts))
+                    container.RemoveScriptButton(item);
+
             foreach (var item in mGlobalScripts)
             {
                 mApplication.Core.ZSController.HostApplication.ScriptEditor.

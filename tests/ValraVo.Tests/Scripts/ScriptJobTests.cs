@@ -132,6 +132,22 @@ class Script
             }
         }
 
+        /// <summary>A script button container holds one button a listed script after each refresh.</summary>
+        [Fact]
+        public void RefreshedScriptListLeavesOneButtonAScript()
+        {
+            using (var rig = new CoreRig())
+            {
+                var buttons = new Buttons();
+                rig.Core.ScriptEngine.AddButtonContainer(buttons);
+                NewScript(rig, ScriptType.Global);
+
+                rig.Core.ScriptEngine.RefreshScriptList();
+
+                Assert.Equal("Job.cs", System.IO.Path.GetFileName(Assert.Single(buttons.Scripts).FilePath));
+            }
+        }
+
         /// <summary>
         /// "New script" in the editor: the name dialog answers "Job.cs".
         /// </summary>
@@ -161,6 +177,14 @@ class Script
             public void OnCurrentEditScriptChanged(Script script) => script.EditorMode = true;
             public void OnOutputAdded(string line) => Output.Add(line);
             public void OnStatusChanged(ScriptState state) { }
+        }
+
+        sealed class Buttons : ValraVo.Scripts.ScriptContainer.IScriptButtonContainer
+        {
+            public readonly List<Script> Scripts = new List<Script>();
+            public string Title { get; set; }
+            public void AddScriptButton(string path, global::SharpDepend.Datatypes.Texture image, Script script) => Scripts.Add(script);
+            public void RemoveScriptButton(Script script) => Scripts.Remove(script);
         }
 
         sealed class NameDialog : IDialogManager

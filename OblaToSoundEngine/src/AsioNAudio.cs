@@ -91,6 +91,8 @@ namespace OblaTo.SoundEngine
                 mCurrentBufferedProvider.ClearBuffer();
                 mCurrentBufferedProvider.DiscardOnBufferOverflow = true;
                 mCurrentBufferedProvider = null;
+                m_last_input_channels = 0;
+                m_last_output_channels = 0;
 
                 m_currentDriver.Dispose();
                 m_currentDriver.AudioAvailable -= driver_BufferUpdate;
@@ -173,6 +175,7 @@ namespace OblaTo.SoundEngine
                 m_last_input_channels = driver.NumberOfInputChannels;
 
                 AudioInput.SetChannels(m_last_input_channels, e.SamplesPerBuffer);
+                ClearInputs();
 
                 // Each input channel is named from the driver and registered with the engine as
                 // its own AudioInput.

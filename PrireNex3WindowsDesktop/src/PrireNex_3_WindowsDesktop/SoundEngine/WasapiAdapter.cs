@@ -44,6 +44,11 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine {
 
         private List<WasapiCapture> mCapturings = new List<WasapiCapture>();
 
+        /// <summary>
+        /// One capture queue per input channel, so inputs recording together do not mix.
+        /// </summary>
+        private Dictionary<SoundEngine3.AudioProcessing.Channel, RecordHelper> mRecordHelpers = new Dictionary<SoundEngine3.AudioProcessing.Channel, RecordHelper>();
+
         private EnumParameter<MillisecondsLatency> bufferSizeProperty;
         private EnumParameter<SoundEngine3.DataTypes.SampleRates.Value> sampleRateProperty;
 
@@ -73,6 +78,7 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine {
                 AudioInput.Channels[i].Name = s;
                 SoundEngine3.AudioProcessing.AudioInput ai = new SoundEngine3.AudioProcessing.AudioInput(this, AudioInput.Channels[i], s);
                 AddInput(ai);
+                mRecordHelpers.Add(AudioInput.Channels[i], new RecordHelper());
 
                 var wc = new WasapiCapture();
                 // Every capture asks for 48 kHz 16-bit mono, whatever the output rate;
@@ -94,10 +100,11 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine {
             var waveInput = (WasapiCapture)sender;
             int index = mCurrentAudioCapturings[waveInput];
             SoundEngine3.AudioProcessing.Channel channelInput = AudioInput.Channels[index];
+            RecordHelper recordHelper = mRecordHelpers[channelInput];
 
             // Input is only kept while output plays; otherwise the queue is cleared so old audio
             // does not pile up.
-            lock (RecordHelper) {
+            lock (recordHelper) {
                 if (mDirectSound != null && mDirectSound.PlaybackState == PlaybackState.Playing) {
                     int bps = waveInput.WaveFormat.BitsPerSample / 8; // byte per sample
                     for (int i = 0; i < e.BytesRecorded; ) {
@@ -110,14 +117,14 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine {
                         }
 
                         double temp = (double)readValue / short.MaxValue;
-                        RecordHelper.FillInputLockfree(temp);
+                        recordHelper.FillInputLockfree(temp);
 
                         // Steps by BlockAlign, so with more channels only the first channel would
                         // be read.
                         i += waveInput.WaveFormat.BlockAlign;
                     }
                 } else {
-                    RecordHelper.ClearInput();
+                    recordHelper.ClearInput();
                 }
             }
         }
@@ -126,20 +133,20 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine {
         /// Called from the buffer processor; drains the queued capture data into the channel.
         /// </summary>
         protected override void FeatchInputSamples(SoundEngine3.AudioProcessing.Channel inputChannel) {
-            RecordHelper.FillOutput(inputChannel.Samples);
+            mRecordHelpers[inputChannel].FillOutput(inputChannel.Samples);
         }
 
         protected override void OnStartRecording(SoundEngine3.AudioProcessing.AudioInput audioInput) {
             // Throws KeyNotFoundException for inputs not created in the constructor.
             var waveInput = mCurrentAudioCapturings2[audioInput];
-            RecordHelper.SetupRecording(waveInput.WaveFormat.SampleRate);
+            mRecordHelpers[AudioInput.Channels[mCurrentAudioCapturings[waveInput]]].SetupRecording(waveInput.WaveFormat.SampleRate);
             waveInput.StartRecording();
             mCapturings.Add(waveInput);
         }
 
         protected override void OnStopRecording(SoundEngine3.AudioProcessing.AudioInput audioInput) {
             var waveInput = mCurrentAudioCapturings2[audioInput];
-            RecordHelper.ClearInput();
+            mRecordHelpers[AudioInput.Channels[mCurrentAudioCapturings[waveInput]]].ClearInput();
             waveInput.StopRecording();
             mCapturings.Remove(waveInput);
         }
@@ -243,7 +250,9 @@ namespace PrireNex_3_WindowsDesktop.SoundEngine {
             // Shared mode uses the mix format's channel count, which can differ from the two
             // channels the provider declares.
             this.mOutputChannels = mClient.MixFormat.Channels;
-            RecordHelper.SetupOutput((int)mSampleRate);
+            foreach (RecordHelper recordHelper in mRecordHelpers.Values) {
+                recordHelper.SetupOutput((int)mSampleRate);
+            }
 
             foreach (SoundEngine3.AudioProcessing.Channel channel in AudioInput.Channels) {
                 channel.SetBufferSize(PreferredBufferSize);

@@ -114,7 +114,7 @@ namespace ValraVo.Graphics
             System.IO.Stream stream,
             Action<Texture, int> callback,int tag)
         {
-            var image = LoadImage(stream);
+            var image = new ExtendedImage();
             image.LoadingCompleted += (a, b) =>
             {
                 Texture texture = CreateTextureFromImage(image);
@@ -125,6 +125,7 @@ namespace ValraVo.Graphics
             {
                 callback.Invoke(null, tag);
             };
+            image.SetSource(stream);
         }
 
         /// <summary>

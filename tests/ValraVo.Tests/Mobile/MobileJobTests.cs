@@ -124,6 +124,34 @@ namespace ValraVo.Tests.Mobile
             }
         }
 
+        /// <summary>A drive where the album's folder can't be made (a file holds its name): the save ends and the user is told.</summary>
+        [Fact]
+        public void SaveOnOneDriveThatCannotBeWrittenTellsTheUser()
+        {
+            using (var host = new MobileHost())
+            {
+                OneDrive.ODConnection.LocalFolder = Path.Combine(host.Root, "onedrive");
+                Directory.CreateDirectory(Path.Combine(host.Root, "onedrive", "approot"));
+                File.WriteAllText(Path.Combine(host.Root, "onedrive", "approot", "Cloudy"), "");
+                OpenMenuEntry(host, "File/Save as/Save on OneDrive...");
+                var alerts = new List<string>();
+                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => { lock (alerts) alerts.Add(alert.Message); });
+                try
+                {
+                    var window = Descendants(host.Top).ToList();
+                    window.OfType<Entry>().First().Text = "Cloudy";
+                    ((ZButton)window.OfType<Label>().First(l => l.Text == "Save file").Parent).RaiseClicked();
+                    host.Pump(() => { lock (alerts) return alerts.Count > 0; });
+
+                    Assert.StartsWith("Failed to save", alerts[0]);
+                }
+                finally
+                {
+                    MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+                }
+            }
+        }
+
         [Fact]
         public void AlbumWithAnAudioFileOpensWithTheMainPageEnabled()
         {

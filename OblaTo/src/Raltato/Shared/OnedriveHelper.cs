@@ -366,7 +366,15 @@ namespace RaltaTo.Shared
                     "Must use a supported ODItemReference (ODItemFeference::IsValid() returns false)");
             }
            
-            var item = await Connection.CreateFolderAsync(path2, folderName);
+            try
+            {
+                var item = await Connection.CreateFolderAsync(path2, folderName);
+            }
+            catch (Exception x)
+            {
+                callback(this, new CreateFolderResult { Error = x, Success = false });
+                return;
+            }
             var result = new CreateFolderResult { Success = true };
             callback(this, result);
         }

@@ -337,7 +337,15 @@ namespace RaltaTo.Shared
 			{
 				throw new Exception();
 			}
-			var folderCreateResultTask = await Connection.CreateFolderAsync(folderReference, foldername);
+			try
+			{
+				var folderCreateResultTask = await Connection.CreateFolderAsync(folderReference, foldername);
+			}
+			catch (Exception e)
+			{
+				callback(this, new CreateFolderResult { Error = e, Success = false });
+				return;
+			}
 
 			var result = new CreateFolderResult();
 			result.Success = true;

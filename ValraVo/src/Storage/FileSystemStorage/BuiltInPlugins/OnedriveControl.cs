@@ -72,8 +72,10 @@ namespace ValraVo.Storage.FileSystemStorage.BuiltInPlugins
     private void UploadFileDone(object sender, UploadFileResult result)
     {
       // The memory buffer is released only after the upload reports back, so it stays readable
-      // while the upload runs.
+      // while the upload runs. A failed upload is shown, as nothing else reports it.
       base.Dispose(mDisposing);
+      if (!result.Success)
+        DialogManager.Show("Failed to save '" + mStreamPath + "' on OneDrive.", "OneDrive", SharpDepend.DialogIcon.Error);
     }
   }
 }

@@ -344,6 +344,10 @@ namespace SoundEngine3.AudioFile
                     {
                         di = Extract8Bit(data, byteCount, channelPos);
                     }
+                    else if (BitsPerSample == 32)
+                    {
+                        di = Extract16Bit(data, 2, channelPos);
+                    }
                     if (j == 0) mAudioBufferLeft[i] = (short)di;
                     else if (j == 1) mAudioBufferRight[i] = (short)di;
                 }
@@ -419,8 +423,8 @@ namespace SoundEngine3.AudioFile
         {
             lock (this)
             {
-                mStreamInUse = true;
                 if (mStream == null) return 0;
+                mStreamInUse = true;
                 mStream.Position = mDataPosition + AudioDataLength;
                 int length = left.Samples.Length;
                 for (int i = 0; i < length; i++)
@@ -467,6 +471,7 @@ namespace SoundEngine3.AudioFile
                             }
                             break;
                         default:
+                            mStreamInUse = false;
                             throw new NotSupportedException("BitsPerSample " + BitsPerSample + " not supported.");
                     }
                 }
@@ -621,7 +626,7 @@ namespace SoundEngine3.AudioFile
 
         public override double GetSample(int channelIndex, int index)
         {
-            if (channelIndex == 0) return mAudioBufferLeft[index];
+            if (channelIndex == 0 || Channels == 1) return mAudioBufferLeft[index];
             else return mAudioBufferRight[index];
         }
 

@@ -131,6 +131,11 @@ namespace SoundEngine3.AudioFile
                 byte[] subFormat = new byte[16];
                 mStream.Read(subFormat, 0, 16);
                 Encoding.UTF8.GetString(subFormat, 0, subFormat.Length);
+                if (BitConverter.ToUInt16(subFormat, 0) != (ushort)WaveAudioFormat.PCM)
+                {
+                    mSuccess = false;
+                    return;
+                }
             }
             else
             {
@@ -202,7 +207,7 @@ namespace SoundEngine3.AudioFile
             
             //Chunk Size
             mChunkSizePosition = stream.Position;
-            WriteInteger(stream, 52);
+            WriteInteger(stream, 36);
             
             //Format
             stream.Write(Encoding.UTF8.GetBytes("WAVE"), 0, 4);
@@ -289,6 +294,7 @@ namespace SoundEngine3.AudioFile
                                 mStream.Write(BitConverter.GetBytes(rightSample32), 0, 4);
                             break;
                         default:
+                            mStreamInUse = false;
                             throw new NotSupportedException("BitsPerSample " + BitsPerSample + " not supported.");
                     }
                 }

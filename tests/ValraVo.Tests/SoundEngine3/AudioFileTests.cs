@@ -145,6 +145,85 @@ namespace ValraVo.Tests.SoundEngine3
             Assert.Equal(samples[100], read.GetSample(1, 100));
         }
 
+        /// <summary>A take stopped before its first buffer is an empty file whose RIFF size counts its header.</summary>
+        [Fact]
+        public void EmptyWaveTakeHasAConsistentHeader()
+        {
+            var file = (WaveFile)new WaveFileDescription().CreateInstance();
+            var stream = new MemoryStream();
+            file.Create(stream, new WaveDescription { Channels = 2, SampleRate = 8000, Depth = 16 });
+            file.FinishRecord();
+
+            byte[] bytes = stream.ToArray();
+            Assert.Equal(bytes.Length - 8, BitConverter.ToInt32(bytes, 4));
+        }
+
+        /// <summary>A Record that writes nothing, with no stream or at a depth the writer has no form for, leaves the file not recording, so FinishRecord ends.</summary>
+        [Theory]
+        [InlineData("aiff", false)]
+        [InlineData("wav", true)]
+        [InlineData("aiff", true)]
+        public void RecordThatWritesNothingLeavesTheFileNotRecording(string type, bool created)
+        {
+            AudioFileDescription description = type == "wav" ? new WaveFileDescription() : new AiffFileDescription();
+            var file = (AudioFileBase<WaveDescription>)description.CreateInstance();
+            Channel left = new Channel(), right = new Channel();
+            left.SetBufferSize(4);
+            right.SetBufferSize(4);
+
+            if (created)
+            {
+                file.Create(new MemoryStream(), new WaveDescription { Channels = 2, SampleRate = 8000, Depth = 12 });
+                Assert.Throws<NotSupportedException>(() => file.Record(left, right, 0, 0, 4));
+            }
+            else
+                Assert.Equal(0, file.Record(left, right, 0, 0, 4));
+
+            Assert.False(file.IsRecording);
+        }
+
+        /// <summary>AIFF from other writers: a mono file is heard on both sides, and 32-bit samples read at 16-bit precision.</summary>
+        [Theory]
+        [InlineData(1, 16, new byte[] { 0x10, 0, 0xE0, 0 }, new short[] { 4096, 4096, -8192, -8192 })]
+        [InlineData(2, 32, new byte[] { 0x40, 0, 0, 0, 0xC0, 0, 0, 0 }, new short[] { 16384, -16384 })]
+        public void AiffOfOtherFormsReadsItsSamples(byte channels, byte depth, byte[] data, short[] expected)
+        {
+            int frames = data.Length / (channels * depth / 8);
+            var aiff = new MemoryStream();
+            aiff.Write(new byte[] { (byte)'F', (byte)'O', (byte)'R', (byte)'M', 0, 0, 0, (byte)(46 + data.Length), (byte)'A', (byte)'I', (byte)'F', (byte)'F' });
+            aiff.Write(new byte[] { (byte)'C', (byte)'O', (byte)'M', (byte)'M', 0, 0, 0, 18, 0, channels, 0, 0, 0, (byte)frames, 0, depth, 0x40, 0x0B, 0xFA, 0, 0, 0, 0, 0, 0, 0 });
+            aiff.Write(new byte[] { (byte)'S', (byte)'S', (byte)'N', (byte)'D', 0, 0, 0, (byte)(8 + data.Length), 0, 0, 0, 0, 0, 0, 0, 0 });
+            aiff.Write(data);
+
+            AudioFilePathBase read = Registry().CraeteAudioSampleByStream(new MemoryStream(aiff.ToArray()));
+
+            Assert.IsType<AiffFile>(read);
+            Assert.Equal(frames, read.Length);
+            for (int i = 0; i < frames; i++)
+            {
+                Assert.Equal(expected[2 * i], read.GetSample(0, i));
+                Assert.Equal(expected[2 * i + 1], read.GetSample(1, i));
+            }
+        }
+
+        /// <summary>A WAV whose extensible format holds float samples is refused, as a plain float WAV is, and not read as integers.</summary>
+        [Fact]
+        public void ExtensibleFloatWaveIsRefused()
+        {
+            var wav = new MemoryStream();
+            wav.Write(new byte[] { (byte)'R', (byte)'I', (byte)'F', (byte)'F', 68, 0, 0, 0, (byte)'W', (byte)'A', (byte)'V', (byte)'E' });
+            wav.Write(new byte[] { (byte)'f', (byte)'m', (byte)'t', (byte)' ', 40, 0, 0, 0, 0xFE, 0xFF, 2, 0, 0x40, 0x1F, 0, 0, 0, 0xFA, 0, 0, 8, 0, 32, 0, 22, 0, 32, 0, 3, 0, 0, 0 });
+            wav.Write(new byte[] { 3, 0, 0, 0, 0, 0, 0x10, 0, 0x80, 0, 0, 0xAA, 0, 0x38, 0x9B, 0x71 });
+            wav.Write(new byte[] { (byte)'d', (byte)'a', (byte)'t', (byte)'a', 8, 0, 0, 0 });
+            wav.Write(BitConverter.GetBytes(0.25f));
+            wav.Write(BitConverter.GetBytes(-0.25f));
+
+            AudioFilePathBase read = Registry().CraeteAudioSampleByStream(new MemoryStream(wav.ToArray()));
+
+            Assert.False(read.IsValid);
+            Assert.Equal(0, read.Length);
+        }
+
         [Fact]
         public void OggFileIsDecodedWithItsLoopPoints()
         {

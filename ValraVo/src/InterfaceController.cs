@@ -2223,12 +2223,15 @@ namespace ValraVo
 		{
 			// Closes every channel's take and clears RecordedAudio, so a later finish call skips
 			// channels that are already finished.
-			foreach (MixerChannel channel in mApplication.Core.SoundEngine.Mixerboard.AllMixerChannels)
+			lock (SoundEngine.SoundLocker)
 			{
-				if (channel.RecordedAudio != null)
+				foreach (MixerChannel channel in mApplication.Core.SoundEngine.Mixerboard.AllMixerChannels)
 				{
-					channel.RecordedAudio.FinishRecord();
-					channel.RecordedAudio = null;
+					if (channel.RecordedAudio != null)
+					{
+						channel.RecordedAudio.FinishRecord();
+						channel.RecordedAudio = null;
+					}
 				}
 			}
 
@@ -2296,15 +2299,18 @@ namespace ValraVo
 
 		private void EnableRecordableReferences()
 		{
-			if (mRecordedReferences.Count > 0)
+			lock (SoundEngine.SoundLocker)
 			{
-
-				foreach (Reference reference in mRecordedReferences)
+				if (mRecordedReferences.Count > 0)
 				{
-					reference.Enabled = true;
-				}
 
-				mRecordedReferences.Clear();
+					foreach (Reference reference in mRecordedReferences)
+					{
+						reference.Enabled = true;
+					}
+
+					mRecordedReferences.Clear();
+				}
 			}
 		}
 

@@ -327,6 +327,35 @@ namespace ValraVo.Tests.Core
             }
         }
 
+        /// <summary>
+        /// Stop while recording, with the audio thread inside a buffer (holding SoundLocker, as
+        /// AudioManager_OnBufferUpdate does while it goes through the takes): the takes are
+        /// handed back only when the buffer is done.
+        /// </summary>
+        [Fact]
+        public void StoppingARecordingWaitsForTheAudioBufferInProgress()
+        {
+            using (var rig = new CoreRig())
+            {
+                rig.NewAlbum("Take");
+                var engine = rig.Core.SoundEngine;
+                engine.Mixerboard.MasterMixerChannel.IsRecordable = true;
+                rig.IC.Record();
+                engine.Record(); // the Start record window's button
+                rig.IC.Play();
+                Reference take = engine.Sequencer.References.Single(r => !r.Enabled);
+
+                var stop = new System.Threading.Thread(rig.IC.Stop);
+                lock (global::SoundEngine3.SoundEngine.SoundLocker)
+                {
+                    stop.Start();
+                    Assert.False(System.Threading.SpinWait.SpinUntil(() => take.Enabled, 1000));
+                }
+                stop.Join();
+                Assert.True(take.Enabled);
+            }
+        }
+
         [Fact]
         public void RemovingTheCurrentSongKeepsTheAlbumToSave()
         {

@@ -148,68 +148,74 @@ namespace ValraVo.Network
             if (mIncommingMessages.Count > 0)
             {
                 mInUse = true;
-                while (mIncommingMessages.Count > 0)
+                try
                 {
-                    PrireNexMessageBase TPacket;
-                    lock (mIncommingMessages)
+                    while (mIncommingMessages.Count > 0)
                     {
-                        TPacket = mIncommingMessages.Dequeue();
-                    }
-                    if (TPacket is PrireNexMessageBase)
-                    {
-                        ((PrireNexMessageBase)TPacket).Initialize(mApplication);
-                        //Check type
-                        if (TPacket is SongFormatMessage)
+                        PrireNexMessageBase TPacket;
+                        lock (mIncommingMessages)
                         {
-                            RemoteLoadSong((SongFormatMessage)TPacket);
+                            TPacket = mIncommingMessages.Dequeue();
                         }
-                        else if (TPacket is RequestResultMessage)
+                        if (TPacket is PrireNexMessageBase)
                         {
-                            RemoteRequestResult((RequestResultMessage)TPacket);
-                        }
-                        else if (TPacket is NotifyMessage)
-                        {
-                            RemoteNotifyResult((NotifyMessage)TPacket);
-                        }
-                        else if (TPacket is ReferenceMessage)
-                        {
-                            RemoteUpdateReference((ReferenceMessage)TPacket);
-                        }
-                        else if (TPacket is PatternMessage)
-                        {
-                            RemoteUpdatePattern((PatternMessage)TPacket);
-                        }
-                        else if (TPacket is TrackMessage)
-                        {
-                            RemoteUpdateTrack((TrackMessage)TPacket);
-                        }
-                        else if (TPacket is NoteMessage)
-                        {
-                            RemoteUpdateNote((NoteMessage)TPacket);
-                        }
-                        else if (TPacket is ParameterMessage)
-                        {
-                            RemoteUpdateParameter((ParameterMessage)TPacket);
-                        }
-                        else if (TPacket is MixerChannelMessage)
-                        {
-                            RemoteMixerChannel((MixerChannelMessage)TPacket);
-                        }
-                        else if (TPacket is EffectMessage)
-                        {
-                            RemoteMixerChannelEffect((EffectMessage)TPacket);
-                        }
-                        else if (TPacket is RemoteDspInfoMessage)
-                        {
-                            RemoteRequestRemoteDspSettings((RemoteDspInfoMessage)TPacket);
-                        }
-                        else
-                        {
-                            ChatRoom.OnReceivedChatRoomMessage(TPacket);
+                            ((PrireNexMessageBase)TPacket).Initialize(mApplication);
+                            //Check type
+                            if (TPacket is SongFormatMessage)
+                            {
+                                RemoteLoadSong((SongFormatMessage)TPacket);
+                            }
+                            else if (TPacket is RequestResultMessage)
+                            {
+                                RemoteRequestResult((RequestResultMessage)TPacket);
+                            }
+                            else if (TPacket is NotifyMessage)
+                            {
+                                RemoteNotifyResult((NotifyMessage)TPacket);
+                            }
+                            else if (TPacket is ReferenceMessage)
+                            {
+                                RemoteUpdateReference((ReferenceMessage)TPacket);
+                            }
+                            else if (TPacket is PatternMessage)
+                            {
+                                RemoteUpdatePattern((PatternMessage)TPacket);
+                            }
+                            else if (TPacket is TrackMessage)
+                            {
+                                RemoteUpdateTrack((TrackMessage)TPacket);
+                            }
+                            else if (TPacket is NoteMessage)
+                            {
+                                RemoteUpdateNote((NoteMessage)TPacket);
+                            }
+                            else if (TPacket is ParameterMessage)
+                            {
+                                RemoteUpdateParameter((ParameterMessage)TPacket);
+                            }
+                            else if (TPacket is MixerChannelMessage)
+                            {
+                                RemoteMixerChannel((MixerChannelMessage)TPacket);
+                            }
+                            else if (TPacket is EffectMessage)
+                            {
+                                RemoteMixerChannelEffect((EffectMessage)TPacket);
+                            }
+                            else if (TPacket is RemoteDspInfoMessage)
+                            {
+                                RemoteRequestRemoteDspSettings((RemoteDspInfoMessage)TPacket);
+                            }
+                            else
+                            {
+                                ChatRoom.OnReceivedChatRoomMessage(TPacket);
+                            }
                         }
                     }
                 }
-                mInUse = false;
+                finally
+                {
+                    mInUse = false;
+                }
             }
         }
 
@@ -466,6 +472,7 @@ namespace ValraVo.Network
                 mReferenceMessage.ID.Value = (uint)reference.ID;
                 mReferenceMessage.PatternId.Value = (ushort)inPattern.ID;
                 mReferenceMessage.Start.Value = (float)reference.Start;
+                mReferenceMessage.Length.Value = (float)reference.Length;
                 mReferenceMessage.TrackIndex.Value = (ushort)reference.TrackStationIndex;
                 //
                 mReferenceMessage.ReferenceAction.Value = action;
@@ -493,13 +500,30 @@ namespace ValraVo.Network
             switch (TAction)
             {
                 case ReferenceMessage.ReferenceActionEnum.Add:
+                    // A reference removed here and put back by the sender's Undo keeps its ID.
+                    result = mApplication.Core.SoundEngine.Sequencer.FindReference(TReferenceId);
+                    if (result != null && !result.ExistOnArea)
+                    {
+                        mApplication.Core.SoundEngine.Sequencer.AddReference(pat, result);
+                        break;
+                    }
                     result = mApplication.Core.ZSController.CreateReference(pat, TStart, TLength, TIndex);
                     mApplication.Core.SoundEngine.Sequencer.ConfigID(result, TReferenceId);
+                    if (result.Length != TLength)
+                    {
+                        result.AutoJustifyLength = false;
+                        result.Length = TLength;
+                    }
                     break;
                 case ReferenceMessage.ReferenceActionEnum.Transform:
                     result = mApplication.Core.SoundEngine.Sequencer.FindReference(TReferenceId);
                     result.Start = TStart;
                     result.TrackStationIndex = TIndex;
+                    if (result.Length != TLength)
+                    {
+                        result.AutoJustifyLength = false;
+                        result.Length = TLength;
+                    }
                     break;
                 case ReferenceMessage.ReferenceActionEnum.Remove:
                     result = mApplication.Core.SoundEngine.Sequencer.FindReference(TReferenceId);

@@ -83,6 +83,44 @@ namespace ValraVo.Tests.Network
             }
         }
 
+        /// <summary>
+        /// References of fixed length (a resized one, as saved and loaded) duplicated, resized, and
+        /// removed and put back by Undo on the host are the same on the guest; a new one stays
+        /// as long as its notes.
+        /// </summary>
+        [Fact]
+        public void ReferencesDuplicatedResizedAndPutBackMatchOnThePeer()
+        {
+            using (host = new SessionPeer())
+            {
+                guest = SessionPeer.CreateInOwnContext();
+                try
+                {
+                    int port = Loopback.FreePort();
+                    host.AddPattern("Verse");
+                    host.AddNote(60, 0);
+                    host.AddReference(0, 1);
+                    host.FixLastReferenceLength(1920);
+                    host.Host(port);
+                    guest.Join(port);
+                    Until(() => guest.Song == host.Song);
+
+                    host.DuplicateLastReference();
+                    host.ResizeLastReference(480);
+                    host.RemoveLastReferenceAndUndo();
+                    host.AddReference(3840, 2);
+                    host.AddNote(62, 480);
+                    Until(() => guest.Song == host.Song);
+                    Assert.Contains("reference 1 pattern 1 at 1920 length 2400 row 1", (string)guest.Song);
+                    Assert.Contains("reference 2 pattern 1 at 3840 length 480 row 2", (string)guest.Song);
+                }
+                finally
+                {
+                    guest.Dispose();
+                }
+            }
+        }
+
         [Fact]
         public void ChatLineReachesTheOtherUser()
         {

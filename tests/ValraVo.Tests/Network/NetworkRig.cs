@@ -74,6 +74,42 @@ namespace ValraVo.Tests.Network
         }
         public void AddPattern(string name) => mRig.IC.CreatePattern(name);
 
+        /// <summary>The track area's placing of the last pattern.</summary>
+        public void AddReference(double start, short row)
+        {
+            var sequencer = mRig.Core.SoundEngine.Sequencer;
+            mRig.IC.CreateReference(sequencer.Patterns[sequencer.Patterns.Count - 1], start, 480, row);
+        }
+
+        /// <summary>The last placed reference given a fixed length, as a song saved with a resized reference loads it.</summary>
+        public void FixLastReferenceLength(double length)
+        {
+            Reference reference = mRig.Core.SoundEngine.Sequencer.References.OrderBy(r => r.ID).Last();
+            reference.AutoJustifyLength = false;
+            reference.Length = length;
+        }
+
+        /// <summary>The track area's Duplicate on the last placed reference.</summary>
+        public void DuplicateLastReference() =>
+            mRig.IC.DuplicateReferences(new[] { mRig.Core.SoundEngine.Sequencer.References.OrderBy(r => r.ID).Last() });
+
+        /// <summary>The track area's drag of the last placed reference's right edge by the ticks given.</summary>
+        public void ResizeLastReference(double ticks)
+        {
+            var resize = new ValraVo.Commands.BuiltInCommands.TransformReferenceCommand(mRig, new[] { mRig.Core.SoundEngine.Sequencer.References.OrderBy(r => r.ID).Last() });
+            resize.DeltaMoveRight(ticks);
+            if (resize.FinishTransform())
+                mRig.Core.UndoRedo.AddAndRunCommand(resize);
+        }
+
+        /// <summary>The last placed reference removed (Delete key), then Edit, Undo.</summary>
+        public void RemoveLastReferenceAndUndo()
+        {
+            var sequencer = mRig.Core.SoundEngine.Sequencer;
+            mRig.IC.RemoveReference(sequencer.References.OrderBy(r => r.ID).Last());
+            mRig.Core.UndoRedo.Undo();
+        }
+
         /// <summary>The effect finder's pick (ShowAddEffect's callback) on the master channel.</summary>
         public void AddMasterEffect(string name)
         {
@@ -122,6 +158,8 @@ namespace ValraVo.Tests.Network
                         foreach (Note note in sequence.Notes)
                             song.AppendLine(" note " + note.ID + " track " + sequence.ReferencedToTrack.ID + " key " + note.NoteKey + " at " + note.Start);
                 }
+                foreach (Reference reference in sequencer.References.OrderBy(r => r.ID))
+                    song.AppendLine("reference " + reference.ID + " pattern " + reference.ReferencedToPattern.ID + " at " + reference.Start + " length " + reference.Length + " row " + reference.TrackStationIndex);
                 MixerBoard mixer = mRig.Core.SoundEngine.Mixerboard;
                 foreach (MixerChannel channel in new[] { mixer.MasterMixerChannel }.Concat(mixer.MixerChannels))
                 {

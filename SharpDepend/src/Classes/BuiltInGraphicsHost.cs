@@ -566,8 +566,8 @@ namespace SharpDepend.Classes
                 double yend = y1 + gradient * (xend - x1);
                 double xgap = reverseDecimals(x1 + 0.5);
 
-                uint xpxl1 = (uint)xend;
-                uint ypxl1 = (uint)yend;
+                uint xpxl1 = (uint)(int)xend;
+                uint ypxl1 = (uint)(int)yend;
 
                 dla_plot(xpxl1, ypxl1, (float)(reverseDecimals(yend) * xgap), r, g, b);
                 dla_plot(xpxl1, ypxl1 + 1, (float)(decimals(yend) * xgap), r, g, b);
@@ -576,18 +576,18 @@ namespace SharpDepend.Classes
                 xend = x2;
                 yend = y2 + gradient * (xend - x2);
                 xgap = decimals(x2 + 0.5);
-                uint xpxl2 = (uint)xend;
-                uint ypxl2 = (uint)yend;
+                uint xpxl2 = (uint)(int)xend;
+                uint ypxl2 = (uint)(int)yend;
 
                 dla_plot(xpxl2, ypxl2, (float)(reverseDecimals(yend) * xgap), r, g, b);
                 dla_plot(xpxl2, ypxl2 + 1, (float)(decimals(yend) * xgap), r, g, b);
 
-                for (uint x = (xpxl1 + 1); x <= (xpxl2 - 1); x++)
+                for (int x = x1 + 1; x <= x2 - 1; x++)
                 {
                     // X only increases after the swap, so the loop can stop at the right edge.
                     if (x >= mWidth) break;
-                    dla_plot(x, (uint)intery, (float)reverseDecimals(intery), r, g, b);
-                    dla_plot(x, (uint)intery + 1, (float)decimals(intery), r, g, b);
+                    dla_plot((uint)x, (uint)(int)intery, (float)reverseDecimals(intery), r, g, b);
+                    dla_plot((uint)x, (uint)(int)intery + 1, (float)decimals(intery), r, g, b);
                     intery += gradient;
                 }
             }
@@ -599,14 +599,14 @@ namespace SharpDepend.Classes
                     Swap(ref y1, ref y2);
                 }
 
-                double gradient = dx / dy;
+                double gradient = dy == 0 ? 0 : dx / dy;
 
                 double yend = y1;
                 double xend = x1 + gradient * (yend - y1);
                 double ygap = reverseDecimals(y1 + 0.5);
 
-                uint ypxl1 = (uint)yend;
-                uint xpxl1 = (uint)xend;
+                uint ypxl1 = (uint)(int)yend;
+                uint xpxl1 = (uint)(int)xend;
 
                 dla_plot(xpxl1, ypxl1, (float)(reverseDecimals(xend) * ygap), r, g, b);
                 dla_plot(xpxl1, ypxl1 + 1, (float)(decimals(xend) * ygap), r, g, b);
@@ -616,18 +616,18 @@ namespace SharpDepend.Classes
                 xend = x2 + gradient * (yend - y2);
                 ygap = decimals(y2 + 0.5);
 
-                uint ypxl2 = (uint)yend;
-                uint xpxl2 = (uint)xend;
+                uint ypxl2 = (uint)(int)yend;
+                uint xpxl2 = (uint)(int)xend;
 
                 dla_plot(xpxl2, ypxl2, (float)(reverseDecimals(xend) * ygap), r, g, b);
                 dla_plot(xpxl2, ypxl2 + 1, (float)(decimals(xend) * ygap), r, g, b);
 
-                for (uint y = (ypxl1 + 1); y <= (ypxl2 - 1); y++)
+                for (int y = y1 + 1; y <= y2 - 1; y++)
                 {
                     // Y only increases after the swap, so the loop can stop at the bottom edge.
                     if (y >= mHeight) break;
-                    dla_plot((uint)interx, y, (float)reverseDecimals(interx), r, g, b);
-                    dla_plot((uint)interx + 1, y, (float)decimals(interx), r, g, b);
+                    dla_plot((uint)(int)interx, (uint)y, (float)reverseDecimals(interx), r, g, b);
+                    dla_plot((uint)(int)interx + 1, (uint)y, (float)decimals(interx), r, g, b);
                     interx += gradient;
                 }
             }
@@ -639,7 +639,7 @@ namespace SharpDepend.Classes
         /// </summary>
         public void DrawWuLine(int x1, int y1, int x2, int y2, Color color)
         {
-            DrawWuLine((short)x1, (short)y1, (short)x2, (short)y2, color.PacketSigned);
+            DrawWuLine((short)x1, (short)y1, (short)x2, (short)y2, ToArgb(color));
         }
 
         /// <summary>
@@ -700,7 +700,7 @@ namespace SharpDepend.Classes
                 while (--dy != 0)
                 {  // рассчитываем смещение
                     ulong t = e;
-                    e += w;
+                    e = (ushort)(e + w);
                     if (e <= t) X0 = X0 + sx;  // вывод пиксела
                     Y0++;
                     ulong alpha = (e >> 8);
@@ -753,7 +753,7 @@ namespace SharpDepend.Classes
             while (--dx > 0)
             {  // рассчитываем смещение
                 ulong t = e;
-                e += ww;
+                e = (ushort)(e + ww);
                 if (e <= t) Y0++;
                 X0 = X0 + sx;
                 ulong alpha = (e >> 8);
@@ -800,12 +800,13 @@ namespace SharpDepend.Classes
         }
 
         /// <summary>
-        /// x and y must lie inside the buffer, because the index is not checked. A y outside throws
-        /// IndexOutOfRangeException, and an x past the width reads a pixel of the neighbouring row.
+        /// Leaves r, g, b and a unchanged when the index falls outside the buffer. An x past the
+        /// width reads a pixel of the neighbouring row.
         /// </summary>
         public void GetPixel(int x, int y, ref int r, ref int g, ref int b, ref int a)
         {
             int index = mWidth * y + x;
+            if (index < 0 || index >= mBackBuffer.Length) return;
             int argb = mBackBuffer[index];
 
             Color color = new Color(argb);
@@ -850,7 +851,7 @@ namespace SharpDepend.Classes
             int xd = x;
             int yd = y;
 
-            if ((xd < mWidth) && (xd > 0) && (yd < mHeight) && (yd > 0))
+            if ((xd < mWidth) && (xd >= 0) && (yd < mHeight) && (yd >= 0))
             {
 
                 if (clipEnable)
@@ -895,7 +896,7 @@ namespace SharpDepend.Classes
                         {
                             int xd = dx + j;
                             int yd = dy + i;
-                            if ((xd < backbufferWidth) && (xd > 0) && (yd < backbufferHeight) && (yd > 0))
+                            if ((xd < backbufferWidth) && (xd >= 0) && (yd < backbufferHeight) && (yd >= 0))
                             {
 
                                 if (clipEnable)

@@ -100,5 +100,56 @@ namespace ValraVo.Tests.SharpDepend
                 Assert.Equal(0, Pixel(host, 2, 2));
             }
         }
+
+        /// <summary>
+        /// Lines, pixels and circles reach the top row and left column; a line of no length draws
+        /// its point only, and one starting outside the buffer keeps its course.
+        /// </summary>
+        [Fact]
+        public void LinesReachTheTopRowAndLeftColumnAndKeepTheirCourseFromOutside()
+        {
+            var host = NewHost();
+            host.DrawPixel(0, 5, unchecked((int)0xFFFF0000));
+            host.DrawLine(new Vector2(0, 0), new Vector2(10, 0), Color.White);
+            host.DrawCircle(new Vector2(1, 12), 3, Color.Red);
+            host.DrawLine(new Vector2(4, 8), new Vector2(4, 8), Color.White);
+            Assert.Equal(unchecked((int)0xFFFF0000), Pixel(host, 0, 5));
+            Assert.Equal(unchecked((int)0xFFFFFFFF), Pixel(host, 5, 0));
+            Assert.Equal(unchecked((int)0xFFFF0000), Pixel(host, 0, 12));
+            Assert.NotEqual(0, Pixel(host, 4, 8));
+            Assert.Equal(0, Pixel(host, 0, 8));
+
+            var sloped = NewHost();
+            sloped.DrawLine(new Vector2(-5, 3), new Vector2(10, 8), Color.White);
+            sloped.DrawLine(new Vector2(13, -5), new Vector2(13, 0), Color.White);
+            Assert.NotEqual(0, Pixel(sloped, 4, 6));
+            Assert.Equal(0, Pixel(sloped, 4, 4));
+            Assert.Equal(0, Pixel(sloped, 13, 8));
+        }
+
+        /// <summary>
+        /// A sloped Wu line steps across its minor axis, sharing each step's coverage between two
+        /// pixels; one reaching past the buffer draws its inside part, and a Color keeps its channels.
+        /// </summary>
+        [Fact]
+        public void WuLinesStepAcrossTheirMinorAxisAndDrawWhatIsInsideTheBuffer()
+        {
+            var steep = NewHost();
+            steep.DrawWuLine(2.0, 2.0, 5.0, 10.0);
+            Assert.Equal(0, Pixel(steep, 2, 9));
+            Assert.Equal(255, ((Pixel(steep, 4, 9) >> 16) & 0xFF) + ((Pixel(steep, 5, 9) >> 16) & 0xFF));
+
+            var shallow = NewHost();
+            shallow.DrawWuLine(2.0, 2.0, 12.0, 6.0);
+            Assert.NotEqual(0, Pixel(shallow, 7, 4));
+            Assert.Equal(0, Pixel(shallow, 10, 2));
+
+            var outside = NewHost();
+            outside.DrawWuLine(5.0, -3.0, 9.0, 10.0);
+            outside.DrawWuLine(2.0, 10.0, 14.0, 16.0);
+            outside.DrawWuLine(1, 14, 12, 14, new Color(255, 255, 0, 0));
+            Assert.Equal(unchecked((int)0xFFFFFFFF), Pixel(outside, 9, 10));
+            Assert.Equal(unchecked((int)0xFFFF0000), Pixel(outside, 5, 14));
+        }
     }
 }

@@ -237,12 +237,12 @@ namespace SharpDepend.Classes
                 int endX = Math.Max(0, (int)rectangle.X2);
                 int endY = Math.Max(0, (int)rectangle.Y2);
 
-                // Ends are clamped to the last column and row, and the loops stop before endX and
-                // endY, so this method reaches at most column width - 2 and row height - 2.
-                startX = Math.Min(backbufferWidth - 1, startX);
-                startY = Math.Min(backbufferHeight - 1, startY);
-                endX = Math.Min(backbufferWidth - 1, endX);
-                endY = Math.Min(backbufferHeight - 1, endY);
+                // Clamped to the buffer size; the loops stop before endX and endY, so the last
+                // column and row are reached.
+                startX = Math.Min(backbufferWidth, startX);
+                startY = Math.Min(backbufferHeight, startY);
+                endX = Math.Min(backbufferWidth, endX);
+                endY = Math.Min(backbufferHeight, endY);
 
                 // How far the rectangle reaches past the right or bottom edge, e.g. X2 = 700 in a
                 // 640-wide buffer gives 60. It is subtracted below so that a cut on that side does
@@ -269,9 +269,10 @@ namespace SharpDepend.Classes
                         // First texture row and column to sample when the top or left is cut off:
                         // the rectangle size, minus the drawn span, minus the far-side overflow.
                         // E.g. height 100 at Y = -20 draws rows 0..79, so sampling starts at row
-                        // 20, scaled by fy_size.
-                        int t_endY = (int)(rectangle.Height - (endY - startY)) - overflowY;
-                        int t_endX = (int)(rectangle.Width - (endX - startX)) - overflowX;
+                        // 20, scaled by fy_size. Cut on the far side, a fractional start can give
+                        // -1, so sampling starts at row or column 0 at the least.
+                        int t_endY = Math.Max(0, (int)(rectangle.Height - (endY - startY)) - overflowY);
+                        int t_endX = Math.Max(0, (int)(rectangle.Width - (endX - startX)) - overflowX);
                         for (int y = startY, fy = t_endY; y < endY; y++, fy++)
                         {
                             int py1 = (int)(fy_size * fy);
@@ -375,13 +376,13 @@ namespace SharpDepend.Classes
                     int textLen = textureData.Length;
 
 
-                    int t_endY = (int)(rectangle.Height - (endY - startY)) - overflowY;
+                    int t_endY = Math.Max(0, (int)(rectangle.Height - (endY - startY)) - overflowY);
 
 
                     for (int y = startY, fy = t_endY; y < endY; y++, fy++)
                     {
                         // Same horizontal start offset as t_endX above, recomputed for each row.
-                        int px2 = (int)(dwDecimalX - (endX - startX)) - overflowX;
+                        int px2 = Math.Max(0, (int)(dwDecimalX - (endX - startX)) - overflowX);
                         int py1 = (int)(fy_size * fy);
                         int y_witdh = lwd * py1;
                         int backbufferWidthY = backbufferWidth * y;
@@ -448,13 +449,13 @@ namespace SharpDepend.Classes
                 {
                     startX = Math.Max(startX, (int)mClipPlane.X1);
                     startY = Math.Max(startY, (int)mClipPlane.Y1);
-                    endX = Math.Min(endX, (int)mClipPlane.X2);
-                    endY = Math.Min(endY, (int)mClipPlane.Y2);
+                    endX = Math.Min(endX, (int)mClipPlane.X2 + 1);
+                    endY = Math.Min(endY, (int)mClipPlane.Y2 + 1);
 
                     startX = Math.Max((int)mClipPlane.X1 - 1, startX);
                     startY = Math.Max((int)mClipPlane.Y1 - 1, startY);
-                    endX = Math.Min((int)mClipPlane.X2 - 1, endX);
-                    endY = Math.Min((int)mClipPlane.Y2 - 1, endY);
+                    endX = Math.Min((int)mClipPlane.X2 + 1, endX);
+                    endY = Math.Min((int)mClipPlane.Y2 + 1, endY);
                 }
 
                 // A span of zero or negative width gives length <= 0, and MemSet then writes

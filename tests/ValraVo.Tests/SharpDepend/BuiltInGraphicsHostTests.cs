@@ -77,6 +77,38 @@ namespace ValraVo.Tests.SharpDepend
             Assert.Equal(0, Pixel(host, 13, 13));
         }
 
+        /// <summary>
+        /// A rectangle over the whole viewport fills the last row and column, its texture starting
+        /// at the first texel; under a clip, an opaque fill reaches the clip's far edge as a
+        /// textured one does.
+        /// </summary>
+        [Fact]
+        public void OpaqueFillsReachTheLastRowAndColumnAndTheClipsFarEdge()
+        {
+            var texture = new Texture(2, 1, new[] { unchecked((int)0xFF0000FF), unchecked((int)0xFFFF0000) });
+            var uv = Vector4.ZeroOne;
+            var whole = new Vector4(0, 0, 16, 16);
+            var host = NewHost();
+            host.Draw(ref whole, Color.Red);
+            Assert.Equal(unchecked((int)0xFFFF0000), Pixel(host, 15, 15));
+            host.Draw(ref whole, Color.White, texture, ref uv);
+            Assert.Equal(0xFE, (Pixel(host, 7, 0) >> 16) & 0xFF);
+            Assert.Equal(0xFE, Pixel(host, 15, 15) & 0xFF);
+            // A texture wider than a rectangle that starts between pixels and ends past the edge.
+            var past = new Vector4(0.6, 0, 17.5, 16);
+            host.Draw(ref past, Color.White, new Texture(32, 1, new int[32]), ref uv);
+
+            foreach (var draw in new Action<BuiltInGraphicsHost>[] { h => h.Draw(ref whole, Color.Red), h => h.Draw(ref whole, Color.White, texture, ref uv) })
+            {
+                host = NewHost();
+                host.SetClip(new Vector4(4, 4, 12, 12));
+                draw(host);
+
+                Assert.NotEqual(0, Pixel(host, 12, 12));
+                Assert.Equal(0, Pixel(host, 13, 13));
+            }
+        }
+
         /// <summary>A shape that starts outside the clip rectangle still draws its part inside it.</summary>
         [Fact]
         public void ShapesStartingOutsideTheClipDrawWhatIsInsideIt()

@@ -425,66 +425,71 @@ namespace SoundEngine3.AudioFile
             {
                 if (mStream == null) return 0;
                 mStreamInUse = true;
-                mStream.Position = mDataPosition + AudioDataLength;
-                int length = left.Samples.Length;
-                for (int i = 0; i < length; i++)
+                try
                 {
-                    double leftValue = left.Samples[i];
-                    double rightValue = right.Samples[i];
-
-                    switch (BitsPerSample)
+                    mStream.Position = mDataPosition + AudioDataLength;
+                    int length = left.Samples.Length;
+                    for (int i = 0; i < length; i++)
                     {
-                        case 8:
-                            {
-                                byte leftSample = (byte)(Math.Max(-1, Math.Min(1, leftValue)) * (byte.MaxValue));
-                                byte rightSample = (byte)(Math.Max(-1, Math.Min(1, rightValue)) * (byte.MaxValue));
+                        double leftValue = left.Samples[i];
+                        double rightValue = right.Samples[i];
 
-                                WriteBigEndian(mStream, leftSample, 1);
-                                WriteBigEndian(mStream, rightSample, 1);
-                            }
-                            break;
-                        case 16:
-                            {
-                                short leftSample = (short)(Math.Max(-1, Math.Min(1, leftValue)) * (short.MaxValue));
-                                short rightSample = (short)(Math.Max(-1, Math.Min(1, rightValue)) * (short.MaxValue));
+                        switch (BitsPerSample)
+                        {
+                            case 8:
+                                {
+                                    byte leftSample = (byte)(Math.Max(-1, Math.Min(1, leftValue)) * (byte.MaxValue));
+                                    byte rightSample = (byte)(Math.Max(-1, Math.Min(1, rightValue)) * (byte.MaxValue));
 
-                                WriteBigEndian(mStream, leftSample, 2);
-                                WriteBigEndian(mStream, rightSample, 2);
-                            }
-                            break;
-                        case 24:
-                            {
-                                Int24 leftSample = (Int24)(int)(Math.Max(-1, Math.Min(1, leftValue)) * (int)Int24.MaxValue);
-                                Int24 rightSample = (Int24)(int)(Math.Max(-1, Math.Min(1, rightValue)) * (int)Int24.MaxValue);
+                                    WriteBigEndian(mStream, leftSample, 1);
+                                    WriteBigEndian(mStream, rightSample, 1);
+                                }
+                                break;
+                            case 16:
+                                {
+                                    short leftSample = (short)(Math.Max(-1, Math.Min(1, leftValue)) * (short.MaxValue));
+                                    short rightSample = (short)(Math.Max(-1, Math.Min(1, rightValue)) * (short.MaxValue));
 
-                                WriteBigEndian(mStream, leftSample.Value, 3);
-                                WriteBigEndian(mStream, rightSample.Value, 3);
-                            }
-                            break;
-                        case 32:
-                            {
-                                int leftSample = (int)(Math.Max(-1, Math.Min(1, leftValue)) * (int.MaxValue));
-                                int rightSample = (int)(Math.Max(-1, Math.Min(1, rightValue)) * (int.MaxValue));
+                                    WriteBigEndian(mStream, leftSample, 2);
+                                    WriteBigEndian(mStream, rightSample, 2);
+                                }
+                                break;
+                            case 24:
+                                {
+                                    Int24 leftSample = (Int24)(int)(Math.Max(-1, Math.Min(1, leftValue)) * (int)Int24.MaxValue);
+                                    Int24 rightSample = (Int24)(int)(Math.Max(-1, Math.Min(1, rightValue)) * (int)Int24.MaxValue);
 
-                                WriteBigEndian(mStream, leftSample, 4);
-                                WriteBigEndian(mStream, rightSample, 4);
-                            }
-                            break;
-                        default:
-                            mStreamInUse = false;
-                            throw new NotSupportedException("BitsPerSample " + BitsPerSample + " not supported.");
+                                    WriteBigEndian(mStream, leftSample.Value, 3);
+                                    WriteBigEndian(mStream, rightSample.Value, 3);
+                                }
+                                break;
+                            case 32:
+                                {
+                                    int leftSample = (int)(Math.Max(-1, Math.Min(1, leftValue)) * (int.MaxValue));
+                                    int rightSample = (int)(Math.Max(-1, Math.Min(1, rightValue)) * (int.MaxValue));
+
+                                    WriteBigEndian(mStream, leftSample, 4);
+                                    WriteBigEndian(mStream, rightSample, 4);
+                                }
+                                break;
+                            default:
+                                throw new NotSupportedException("BitsPerSample " + BitsPerSample + " not supported.");
+                        }
                     }
+                    mCurrentLength += left.Samples.Length;
+                    AudioLength = mCurrentLength;
+                    mStream.Position = 4;
+                    WriteInteger(mStream, (int)(mDataPosition - 8 + AudioDataLength));
+                    mStream.Position = 22;
+                    WriteInteger(mStream, AudioLength);
+                    mStream.Position = mDataPosition - 12;
+                    WriteInteger(mStream, AudioDataLength + 8);
+                    return left.Samples.Length;
                 }
-                mCurrentLength += left.Samples.Length;
-                AudioLength = mCurrentLength;
-                mStream.Position = 4;
-                WriteInteger(mStream, (int)(mDataPosition - 8 + AudioDataLength));
-                mStream.Position = 22;
-                WriteInteger(mStream, AudioLength);
-                mStream.Position = mDataPosition - 12;
-                WriteInteger(mStream, AudioDataLength + 8);
-                mStreamInUse = false;
-                return left.Samples.Length;
+                finally
+                {
+                    mStreamInUse = false;
+                }
             }
         }
 

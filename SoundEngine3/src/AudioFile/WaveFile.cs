@@ -250,63 +250,66 @@ namespace SoundEngine3.AudioFile
                     return 0;
 
                 mStreamInUse = true;
-
-                mStream.Position = mDataPosition + AudioDataLength;
-
-                mCurrentLength += left.Samples.Length;
-                AudioLength = mCurrentLength;
-
-                for (int i = 0; i < left.Samples.Length; i++ )
+                try
                 {
-                    var leftSample = left.Samples[i];
-                    var rightSample = right.Samples[i];
+                    mStream.Position = mDataPosition + AudioDataLength;
 
+                    mCurrentLength += left.Samples.Length;
+                    AudioLength = mCurrentLength;
 
-
-                    switch (BitsPerSample)
+                    for (int i = 0; i < left.Samples.Length; i++ )
                     {
-                        case 8:
-                            byte leftSample8 = (byte)Math.Min(0xFF, Math.Max(-1.0, Math.Min(1.0, leftSample)) * 0x80 + 0x80);
-                            byte rightSample8 = (byte)Math.Min(0xFF, Math.Max(-1.0, Math.Min(1.0, rightSample)) * 0x80 + 0x80);
-                            mStream.Write(BitConverter.GetBytes((short)leftSample8), 0, 1);
-                            if (Channels > 1)
-                                mStream.Write(BitConverter.GetBytes((short)rightSample8), 0, 1);
-                            break;
-                        case 16:
-                            short leftSample16 = (short)(Math.Max(-1.0, Math.Min(1.0, leftSample)) * 0x7FFF);
-                            short rightSample16 = (short)(Math.Max(-1.0, Math.Min(1.0, rightSample)) * 0x7FFF);
-                            mStream.Write(BitConverter.GetBytes(leftSample16), 0, 2);
-                            if (Channels > 1)
-                                mStream.Write(BitConverter.GetBytes(rightSample16), 0, 2);
-                            break;
-                        case 24:
-                            Int24 leftSample24 = (int)(Math.Max(-1.0, Math.Min(1.0, leftSample)) * 0x7FFFFF);
-                            Int24 rightSample24 = (int)(Math.Max(-1.0, Math.Min(1.0, rightSample)) * 0x7FFFFF);
-                            mStream.Write(BitConverter.GetBytes(leftSample24.Value), 0, 3);
-                            if (Channels > 1)
-                                mStream.Write(BitConverter.GetBytes(rightSample24.Value), 0, 3);
-                            break;
-                        case 32:
-                            int leftSample32 = (int)(Math.Max(-1.0, Math.Min(1.0, leftSample)) * int.MaxValue);
-                            int rightSample32 = (int)(Math.Max(-1.0, Math.Min(1.0, rightSample)) * int.MaxValue);
-                            mStream.Write(BitConverter.GetBytes(leftSample32), 0, 4);
-                            if (Channels > 1)
-                                mStream.Write(BitConverter.GetBytes(rightSample32), 0, 4);
-                            break;
-                        default:
-                            mStreamInUse = false;
-                            throw new NotSupportedException("BitsPerSample " + BitsPerSample + " not supported.");
+                        var leftSample = left.Samples[i];
+                        var rightSample = right.Samples[i];
+
+
+
+                        switch (BitsPerSample)
+                        {
+                            case 8:
+                                byte leftSample8 = (byte)Math.Min(0xFF, Math.Max(-1.0, Math.Min(1.0, leftSample)) * 0x80 + 0x80);
+                                byte rightSample8 = (byte)Math.Min(0xFF, Math.Max(-1.0, Math.Min(1.0, rightSample)) * 0x80 + 0x80);
+                                mStream.Write(BitConverter.GetBytes((short)leftSample8), 0, 1);
+                                if (Channels > 1)
+                                    mStream.Write(BitConverter.GetBytes((short)rightSample8), 0, 1);
+                                break;
+                            case 16:
+                                short leftSample16 = (short)(Math.Max(-1.0, Math.Min(1.0, leftSample)) * 0x7FFF);
+                                short rightSample16 = (short)(Math.Max(-1.0, Math.Min(1.0, rightSample)) * 0x7FFF);
+                                mStream.Write(BitConverter.GetBytes(leftSample16), 0, 2);
+                                if (Channels > 1)
+                                    mStream.Write(BitConverter.GetBytes(rightSample16), 0, 2);
+                                break;
+                            case 24:
+                                Int24 leftSample24 = (int)(Math.Max(-1.0, Math.Min(1.0, leftSample)) * 0x7FFFFF);
+                                Int24 rightSample24 = (int)(Math.Max(-1.0, Math.Min(1.0, rightSample)) * 0x7FFFFF);
+                                mStream.Write(BitConverter.GetBytes(leftSample24.Value), 0, 3);
+                                if (Channels > 1)
+                                    mStream.Write(BitConverter.GetBytes(rightSample24.Value), 0, 3);
+                                break;
+                            case 32:
+                                int leftSample32 = (int)(Math.Max(-1.0, Math.Min(1.0, leftSample)) * int.MaxValue);
+                                int rightSample32 = (int)(Math.Max(-1.0, Math.Min(1.0, rightSample)) * int.MaxValue);
+                                mStream.Write(BitConverter.GetBytes(leftSample32), 0, 4);
+                                if (Channels > 1)
+                                    mStream.Write(BitConverter.GetBytes(rightSample32), 0, 4);
+                                break;
+                            default:
+                                throw new NotSupportedException("BitsPerSample " + BitsPerSample + " not supported.");
+                        }
                     }
+
+                    mStream.Position = mDataPosition - 4;
+                    WriteInteger(mStream, (int)(mStream.Length - 44));
+                    mStream.Position = mChunkSizePosition;
+                    WriteInteger(mStream, (int)(mStream.Length - 8));
+
+                    return left.Samples.Length;
                 }
-
-                mStream.Position = mDataPosition - 4;
-                WriteInteger(mStream, (int)(mStream.Length - 44));
-                mStream.Position = mChunkSizePosition;
-                WriteInteger(mStream, (int)(mStream.Length - 8));
-
-                mStreamInUse = false;
-
-                return left.Samples.Length;
+                finally
+                {
+                    mStreamInUse = false;
+                }
             }
         }
 

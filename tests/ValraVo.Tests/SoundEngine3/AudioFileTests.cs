@@ -158,12 +158,14 @@ namespace ValraVo.Tests.SoundEngine3
             Assert.Equal(bytes.Length - 8, BitConverter.ToInt32(bytes, 4));
         }
 
-        /// <summary>A Record that writes nothing, with no stream or at a depth the writer has no form for, leaves the file not recording, so FinishRecord ends.</summary>
+        /// <summary>A Record that writes nothing, with no stream, at a depth the writer has no form for or on a full stream, leaves the file not recording, so FinishRecord ends.</summary>
         [Theory]
-        [InlineData("aiff", false)]
-        [InlineData("wav", true)]
-        [InlineData("aiff", true)]
-        public void RecordThatWritesNothingLeavesTheFileNotRecording(string type, bool created)
+        [InlineData("aiff", 0)]
+        [InlineData("wav", 12)]
+        [InlineData("aiff", 12)]
+        [InlineData("wav", 16)]
+        [InlineData("aiff", 16)]
+        public void RecordThatWritesNothingLeavesTheFileNotRecording(string type, byte depth)
         {
             AudioFileDescription description = type == "wav" ? new WaveFileDescription() : new AiffFileDescription();
             var file = (AudioFileBase<WaveDescription>)description.CreateInstance();
@@ -171,9 +173,13 @@ namespace ValraVo.Tests.SoundEngine3
             left.SetBufferSize(4);
             right.SetBufferSize(4);
 
-            if (created)
+            if (depth > 0)
             {
-                file.Create(new MemoryStream(), new WaveDescription { Channels = 2, SampleRate = 8000, Depth = 12 });
+                var format = new WaveDescription { Channels = 2, SampleRate = 8000, Depth = depth };
+                // At 16 bits the stream has room for the header alone, as on a full disk.
+                var header = new MemoryStream();
+                ((AudioFileBase<WaveDescription>)description.CreateInstance()).Create(header, format);
+                file.Create(depth == 16 ? new MemoryStream(new byte[header.Length]) : new MemoryStream(), format);
                 Assert.Throws<NotSupportedException>(() => file.Record(left, right, 0, 0, 4));
             }
             else

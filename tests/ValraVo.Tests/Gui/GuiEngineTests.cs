@@ -1,3 +1,4 @@
+using System.Linq;
 using SharpDepend.Datatypes;
 using ValraVo.Graphics;
 using ValraVo.Graphics.Components;
@@ -119,7 +120,13 @@ namespace ValraVo.Tests.Gui
             for (int i = 0; i < 70; i++)
                 Frame(display, gui);
             display.Release(135, 150);
+            // Enabling a button that is enabled keeps its text colour.
+            button.Label.Text = "H";
+            button.SetTextColor(Color.Red);
+            button.SetEnable(true);
+            Frame(display, gui);
 
+            Assert.Equal(Color.Red, button.Label.GetParts().OfType<Panel>().First(text => text.Visible).BackgroundColor);
             Assert.Equal(1, clicks);
             Assert.Equal(1, longClicks);
             Assert.Equal(0.5, slider.Value, 3);

@@ -694,11 +694,10 @@ namespace ValraVo.Graphics.Components
 
         public void SetEnable(bool enable)
         {
+            if (m_enable == enable) return;
             m_enable = enable;
             if (m_enable)
             {
-                // m_lastEnabledColor starts as Black, so enabling a button that was never disabled
-                // sets its text black.
                 Label.SetTextColor(m_lastEnabledColor);
             }
             else

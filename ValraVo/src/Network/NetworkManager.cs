@@ -627,6 +627,9 @@ namespace ValraVo.Network
                     {
                         dspInfo = PrireNexImportFormat.CreateRemoteDspPluginInfo(mApplication.Core.SoundEngine, TSynthesizerName, DspType.Synthesizer);
                     }
+                    // As when a song is loaded, a synthesizer that is not installed here is replaced
+                    // by the first one found.
+                    if (dspInfo == null) dspInfo = mApplication.Core.SoundEngine.DspPluginManager.AvailableDspSynthesizers[0];
                     var newTrack = mApplication.Core.ZSController.CreateTrack(TName, dspInfo);
                     mApplication.Core.SoundEngine.Sequencer.ConfigID(newTrack, TTrackId);
                     break;
@@ -848,6 +851,12 @@ namespace ValraVo.Network
                 case EffectMessage.EffectActionEnum.Add:
                     var mixerChannel = mApplication.Core.SoundEngine.Mixerboard.FindMixerChannel(TMixerChannelId);
                     var dspInfo = mApplication.Core.SoundEngine.DspPluginManager.FindDspInfo(TDspName,DspType.Effect);
+                    if (dspInfo == null)
+                    {
+                        dspInfo = PrireNexImportFormat.CreateRemoteDspPluginInfo(mApplication.Core.SoundEngine, TDspName, DspType.Effect);
+                    }
+                    // As when a song is loaded, an effect that is not installed here is left out.
+                    if (dspInfo == null) break;
                     var dspInstance = mApplication.Core.SoundEngine.DspPluginManager.CreateDspInstance(dspInfo);
                     mApplication.Core.ZSController.AddEffect(mixerChannel, dspInstance);
                     break;

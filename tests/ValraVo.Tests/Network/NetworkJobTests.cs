@@ -75,6 +75,17 @@ namespace ValraVo.Tests.Network
                     Assert.Contains(" Bass" + Environment.NewLine, host.Song);
                     Assert.Contains(" Main volume 0.5", (string)guest.Song);
                     Assert.Contains(" FreeEqualizer 5 0.25 ", (string)guest.Song);
+
+                    // Plug-ins the host lacks: the track plays on a synthesizer it has, and the
+                    // effect is left out.
+                    host.Uninstall("Nodesizer");
+                    host.Uninstall("Distortion");
+                    guest.AddTrack("Pad", "Nodesizer");
+                    guest.AddMasterEffect("Distortion");
+                    guest.SetMasterVolume(0.75);
+                    Until(() => host.Song.Contains(" Main volume 0.75"));
+                    Assert.Contains(" Pad" + Environment.NewLine, host.Song);
+                    Assert.DoesNotContain("Distortion", host.Song);
                 }
                 finally
                 {
@@ -198,6 +209,16 @@ namespace ValraVo.Tests.Network
                 string library = rig.GetNativeDocumentPath("DownloadsFromStore/Samples/") + "DrumKit/";
                 rig.Pump(() => rig.Core.Library.PathExist(library));
                 Assert.True(File.Exists(library + "kick.wav"));
+
+                // A download that names no file lands under "Unknown"; a search the server can't
+                // answer ends its loading too.
+                WebClientRegistration.CreateWebClient = () => new TestWebClient { WithoutFileName = true };
+                rig.IC.DownloadStoreProduct(window.Products[0]);
+                string unnamed = rig.GetNativeDocumentPath("DownloadsFromStore/Samples/") + "Unknown/";
+                rig.Pump(() => rig.Core.Library.PathExist(unnamed));
+                PrireNexAccountManager.WebPage = server.BaseAddress + "gone/";
+                rig.IC.SearchOnStore("drum");
+                rig.Pump(() => window.Loading.Count(state => state == -1) == 2);
             }
             Directory.Delete(data, true);
         }

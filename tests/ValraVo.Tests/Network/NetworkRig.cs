@@ -64,7 +64,15 @@ namespace ValraVo.Tests.Network
             mRig.IC.AddNote(sequence, start, 240, key, 100);
         }
 
-        public void AddTrack(string name) => mRig.IC.CreateTrack(name, "Modulizer");
+        public void AddTrack(string name, string synthesizer = "Modulizer") => mRig.IC.CreateTrack(name, synthesizer);
+
+        /// <summary>The program without the plug-in named, as one that never had it installed.</summary>
+        public void Uninstall(string dspName)
+        {
+            var dsps = mRig.Core.SoundEngine.DspPluginManager;
+            DspPluginInfo info = dsps.AvailableDspSynthesizers.Concat(dsps.AvailableDspEffects).First(i => i.Name == dspName);
+            info.PluginManager.Remove(info);
+        }
 
         /// <summary>The track and pattern lists' down buttons on their first entries.</summary>
         public void MoveFirstTrackAndPatternDown()
@@ -221,6 +229,9 @@ namespace ValraVo.Tests.Network
     {
         static readonly HttpClient sHttp = new HttpClient();
 
+        /// <summary>Drops the Content-Disposition header, as a server that names no file.</summary>
+        public bool WithoutFileName;
+
         public event DownloadProgressChangedEventHandler DownloadProgressChanged;
         public event OpenReadCompletedEventHandler OpenReadCompleted;
 
@@ -234,7 +245,7 @@ namespace ValraVo.Tests.Network
                 {
                     ContentType = response.Content.Headers.ContentType?.ToString(),
                     Stream = new MemoryStream(body, false),
-                    ContentHeaders = response.Content.Headers.ToDictionary(h => h.Key, h => string.Join(",", h.Value)),
+                    ContentHeaders = response.Content.Headers.Where(h => !WithoutFileName || h.Key != "Content-Disposition").ToDictionary(h => h.Key, h => string.Join(",", h.Value)),
                 });
             });
         }

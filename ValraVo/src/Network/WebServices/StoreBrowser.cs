@@ -171,11 +171,11 @@ namespace ValraVo.Network.WebServices
                             if (product != null) AddProduct(product);
                         }
                     }
-
-                    RaiseOnLoadingStoreState(1);
-                    RaiseOnLoadingStoreState(-1);
-                    mIsBusy = false;
                 }
+
+                RaiseOnLoadingStoreState(1);
+                RaiseOnLoadingStoreState(-1);
+                mIsBusy = false;
 
                 requestCompleted();
             };
@@ -220,9 +220,9 @@ namespace ValraVo.Network.WebServices
                     {
                         filename = "Unknown";
                     }
-
-                    downloadCompleted(e.Stream, filename);
                 }
+
+                downloadCompleted(e.Stream, filename);
 
                 RaiseOnDownloadingState(1);
                 RaiseOnDownloadingState(-1);
